@@ -1,0 +1,6 @@
+namespace Torleren.PelnoVik.Migration
+{
+	    // Delegate events
+    public delegate void IntEvent(int count);
+
+}

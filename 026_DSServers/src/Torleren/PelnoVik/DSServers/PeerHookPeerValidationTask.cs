@@ -1,0 +1,18 @@
+using Torleren.Platform.Tasks;
+
+namespace Torleren.PelnoVik.DSServers
+{
+    public partial class PeerHookPeerValidationTask : BaseTask
+    {
+        /// <summary>
+        /// Registers the peer validation and acknowledgement callbacks with the shared peer driver
+        /// communications, which must already be set.
+        /// </summary>
+        public unsafe override void ExecuteTask()
+        {
+            IODataSource.IOPeerDriverComms.RegisterPeerValidatorHandler(m_userData, m_peerValidationCallback, m_peerValidationAckCallback);
+        }
+
+        private unsafe void* m_userData;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torleren.Platform.Scheduling
+{
+    /// <summary>
+    /// Running state of a node.
+    /// </summary>
+    public enum RunState { Stopped, Started, Unknown = 255 }
+}

@@ -1,0 +1,16 @@
+namespace Torleren.Platform.PSI
+{
+    using System;
+
+    /// <summary>
+    /// Flags allow Override and ControlInhibit together, value 3; None is 0.
+    /// </summary>
+    [Serializable]
+    [Flags]
+    public enum TagStatus : byte
+    {
+        None = 0,
+        Override = 1,
+        ControlInhibit = 2
+    }
+}

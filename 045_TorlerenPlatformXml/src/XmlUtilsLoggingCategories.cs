@@ -1,0 +1,7 @@
+namespace Torleren.Platform.Xml
+{
+    public class XmlUtilsLoggingCategories
+    {
+        public const string XmlUtils = "XmlUtils";
+    }
+}
