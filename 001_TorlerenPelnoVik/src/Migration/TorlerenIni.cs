@@ -78,7 +78,7 @@ namespace Torleren.PelnoVik.Migration
             StringBuilder pathChars = new StringBuilder(256);
             // The buffer holds at most 256 characters; a zero return is treated as no path and
             // yields an empty string.
-            UInt16 val = DiskAid.GetTorlerenIniFilePath(pathChars, 256);
+            UInt16 val = (UInt16)DiskAid.GetTorlerenIniFilePath(pathChars, 256);
             if (val > 0)
                 return pathChars.ToString();
 
