@@ -5,7 +5,7 @@ namespace Torleren.Common
 	/// <summary>
 	/// API for common array-handling logic.
 	/// </summary>
-	public static class Array
+	public static class ArrayHelper
 	{
 		/// <summary>
 		/// Performs deeper checking for array equality.

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Torleren.Common.Xml;
 using Torleren.Common;
 using System.Xml.XPath;
 
@@ -23,6 +22,6 @@ namespace Torleren.Common.UpgradeServices
         CatastrophicError,
         Error,
         Warning,
-        Info,
+        Information,
     }
 }

@@ -97,6 +97,8 @@ namespace Torleren.Vellelia.Common.ManagedThreadPoolSystem
             }
         }
 
+        private static readonly bool perfCounterCategoryInstalled = ManagedThreadPoolPerfCounterInstaller.InstallCategory();
+
         /// <summary>
         /// Fixed for the process lifetime, as per-processor setting × processor count. Example: 4
         /// per processor on 8 cores gives 32.
