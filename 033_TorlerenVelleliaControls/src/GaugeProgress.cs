@@ -8,7 +8,6 @@ using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using System.Drawing.Drawing2D;
 
-using Torleren.Vellelia.Controls.Design;
 
 namespace Torleren.Vellelia.Controls
 {

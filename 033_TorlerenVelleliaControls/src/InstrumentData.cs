@@ -1104,7 +1104,7 @@ namespace Torleren.Vellelia.Controls
         protected void ClearErrorMessage()
         {
             if (this.message != null &&
-                this.message.MessageType == MessageSeverity.Error)
+                this.message.MessageType == MessageType.Error)
             {
                 this.message = null;
             }

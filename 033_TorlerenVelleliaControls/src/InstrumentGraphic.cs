@@ -1212,7 +1212,7 @@ namespace Torleren.Vellelia.Controls
                 // than None only decide whether the warning icon appears.
                 if (showMessages || showErrors )
                 {
-                    if (Message.MessageType != Torleren.Vellelia.Portal.Components.IMessage.Type.None)
+                    if (Message.MessageType != MessageType.None)
                         drawMessageIcon(e, SystemIcons.Warning);
                 }
             }

@@ -18,6 +18,12 @@ namespace Torleren.Vellelia.Controls
         /// <summary>
         /// An error message, e.g. "Unable to load data", "Could not play video file" (should always be given a detailed error message as well) 
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// No message type: a message drawn without the warning icon. Appended last so that the
+        /// values above keep their numbers.
+        /// </summary>
+        None
     }
 }

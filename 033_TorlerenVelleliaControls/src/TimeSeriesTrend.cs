@@ -6,11 +6,7 @@ namespace Torleren.Vellelia.Controls
     using System.ComponentModel;
     using System.Globalization;
 
-    using Torleren.Vellelia.General;
-    using Torleren.Vellelia.General.Common;
-    using Torleren.Vellelia.General.Resources;
     using Torleren.Vellelia.Controls.DataHelper;
-    using Torleren.Vellelia.Controls.Model;
     using System.Drawing.Drawing2D;
 
     public class TimeSeriesTrend : ProgressGraphics
