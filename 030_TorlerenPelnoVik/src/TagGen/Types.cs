@@ -9,7 +9,9 @@ namespace Torleren.PelnoVik.TagGen
         Error   = 3,
         Summary = 5,
         Details = 10,
-        Verbose = 15
+        Info    = 12,
+        Verbose = 15,
+        Extended = 20
     }   
     // We are allowing only one mode per instance
     // To support multiple modes call the run task once per mode
