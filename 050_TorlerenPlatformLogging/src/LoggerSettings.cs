@@ -3,7 +3,7 @@ using System.Configuration;
 namespace Torleren.Platform.Logging
 {
     /// <summary>
-    /// Settings of the logger, read from the userSettings section
+    /// Settings of the logger, read from the applicationSettings section
     /// "Torleren.Platform.Logging.LoggerSettings" of the program's configuration file.
     /// The file settings override those of each log-file listener; -1 leaves them unset.
     /// </summary>
@@ -19,7 +19,7 @@ namespace Torleren.Platform.Logging
         /// <summary>
         /// Size in bytes at which a log file rolls over.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("-1")]
         public int MaxFileSize
         {
@@ -30,7 +30,7 @@ namespace Torleren.Platform.Logging
         /// <summary>
         /// 1 keeps a rolled log file as an archive, 0 or more otherwise drops it.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("-1")]
         public int ArchiveFiles
         {
@@ -41,7 +41,7 @@ namespace Torleren.Platform.Logging
         /// <summary>
         /// Period in milliseconds at which log files are flushed.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("-1")]
         public int FlushPeriod
         {
@@ -52,7 +52,7 @@ namespace Torleren.Platform.Logging
         /// <summary>
         /// Highest priority number that is logged.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("10")]
         public int Level
         {
@@ -63,7 +63,7 @@ namespace Torleren.Platform.Logging
         /// <summary>
         /// Comma-separated categories that are logged; empty logs all.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("")]
         public string Categories
         {

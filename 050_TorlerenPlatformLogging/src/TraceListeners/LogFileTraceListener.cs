@@ -12,7 +12,8 @@ namespace Torleren.Platform.Logging.TraceListeners
     /// Writes formatted log entries to a file. A line that would take the file past
     /// maxFileSize bytes (when above 0) first rolls the file over: it is kept as
     /// "name.N.ext" (the first free N) when rollFile is set, else dropped. Lines are buffered
-    /// and flushed every flushPeriod milliseconds, or at once when flushPeriod is 0 or less.
+    /// and flushed every flushPeriod milliseconds and at process exit, or at once when
+    /// flushPeriod is 0 or less.
     /// </summary>
     public class LogFileTraceListener : TraceListener
     {
@@ -38,6 +39,7 @@ namespace Torleren.Platform.Logging.TraceListeners
             if (flushPeriod > 0)
             {
                 flushTimer = new Timer(state => Flush(), null, flushPeriod, flushPeriod);
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => Flush();
             }
         }
 
