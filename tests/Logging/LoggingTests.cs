@@ -70,17 +70,23 @@ namespace Torleren.Platform.Logging.Tests
             Console.SetOut(output);
             try
             {
-                var listener = new Torleren.Platform.Logging.TraceListeners.ConsoleTraceListener();
-                listener.Formatter = new TraceLogFormatter(new NameValueCollection());
-                listener.TraceData(new TraceEventCache(), "Transport", TraceEventType.Warning, 0, Entry("hello"));
-                listener.Flush();
+                // The block builds the console listener of the "Console" category with its formatter.
+                using (var writer = new LogWriter(new SystemConfigurationSource()))
+                {
+                    LogEntry entry = Entry("hello");
+                    entry.Categories.Clear();
+                    entry.Categories.Add("Console");
+                    writer.Write(entry);
+                    entry.Severity = TraceEventType.Information;
+                    writer.Write(entry);
+                }
             }
             finally
             {
                 Console.SetOut(console);
             }
 
-            Assert.Equal(Head() + "hello" + Environment.NewLine, output.ToString());
+            Assert.Equal(Head().Replace(" Transport", "   Console") + "hello" + Environment.NewLine, output.ToString());
         }
 
         [Fact]
