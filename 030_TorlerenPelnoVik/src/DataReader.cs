@@ -142,7 +142,6 @@ namespace Torleren.PelnoVik
 					throw new DataAccessorException(string.Format(Localised.ErrorDANoDataSource, aSection.FullName));
 				}
 				string path = string.IsNullOrEmpty(mDataPath) ? file : Path.Combine(mDataPath, file);
-				Logger.Log(LogLevel.Verbose, path);
 				return new DbfDataAccessor(path, aFieldNames, aKeyColumns);
 			}
 		}

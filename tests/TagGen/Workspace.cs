@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using SocialExplorer.IO.FastDBF;
+using Torleren.PelnoVik.TagGen;
 
 namespace TagGen.Tests
 {
@@ -76,6 +77,40 @@ namespace TagGen.Tests
 			}
 			file.Close();
 			return rows;
+		}
+
+		/// <summary>
+		/// Validates the template and runs it in the given mode with this folder as data path,
+		/// logging at Verbose into log.txt; returns false with the log as message on failure.
+		/// </summary>
+		public bool Run(Engine anEngine, string aTemplate, ProcessMode aMode, out string rLog)
+		{
+			anEngine.DataPath = Folder;
+			anEngine.SetLogInfo(PathOf("log.txt"), LogLevel.Verbose);
+			bool result = anEngine.Run(Write("template.xml", aTemplate), aMode);
+			anEngine.Dispose();
+			rLog = File.ReadAllText(PathOf("log.txt"));
+			return result;
+		}
+
+		/// <summary>
+		/// A template with parameter area=A1, input "in" on equip.dbf and output "vars" on
+		/// variable.dbf keyed by tag; the given XML goes into the input and the output.
+		/// </summary>
+		public static string Template(string anInput, string anOutput, string anOutputAttributes = "", string anInputAttributes = "")
+		{
+			return string.Format(@"<?xml version=""1.0""?>
+<template name=""t"" desc=""Test template"">
+  <param name=""p""><string name=""area"" desc=""Plant area"">A1</string></param>
+  <input name=""in"" file=""equip.dbf"" {3}>
+    <field name=""name""/>
+    <field name=""type""/>
+    {0}
+  </input>
+  <output name=""vars"" file=""variable.dbf"" key=""tag"" {2}>
+    {1}
+  </output>
+</template>", anInput, anOutput, anOutputAttributes, anInputAttributes);
 		}
 
 		public void Dispose()
