@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Torleren.Common.Tests
 {
+    [Collection("WinForms")]
     public class AboutFormTests
     {
         private sealed class OpenAboutForm : AboutForm
