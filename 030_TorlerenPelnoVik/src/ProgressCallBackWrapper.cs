@@ -14,21 +14,25 @@ namespace Torleren.PelnoVik
 			[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 			private delegate int ProgressCallBack(IntPtr aCookie, int aPos, int aTotal, [MarshalAs(UnmanagedType.LPWStr)] string aText);
 
-			private ProgressCallBack mCallBack;
+			/// <summary>
+			/// Kept as a Delegate: for a pointer made from a managed delegate, Mono hands back that
+			/// delegate rather than one of the requested type.
+			/// </summary>
+			private Delegate mCallBack;
 			private IntPtr mCookie;
 
 			public ProgressCallBackWrapper(IntPtr aCallBack, IntPtr aCookie)
 			{
 				if (IntPtr.Zero != aCallBack)
 				{
-					mCallBack = (ProgressCallBack)Marshal.GetDelegateForFunctionPointer(aCallBack, typeof(ProgressCallBack));
+					mCallBack = Marshal.GetDelegateForFunctionPointer(aCallBack, typeof(ProgressCallBack));
 				}
 				mCookie = aCookie;
 			}
 
 			public int SetProgress(int aPos, int aTotal, string aText)
 			{
-				return (null != mCallBack) ? mCallBack(mCookie, aPos, aTotal, aText) : 0;
+				return (null != mCallBack) ? (int)mCallBack.DynamicInvoke(mCookie, aPos, aTotal, aText) : 0;
 			}
 		}
 	}

@@ -457,10 +457,11 @@ namespace Torleren.PelnoVik.TagGen
               IExpression theChildExpression = GetStringExpression( theCurlyTokenizer, "{Join(" + theParameter + ")}" );
               theExpressions.Add( theChildExpression );
             }
-            else if ( theTokenType == TokenType.None )
+            else if ( theTokenType == TokenType.None
+            ||   ( TokenType.Literal == theTokenType && theParameter.Trim( ' ', '\'', ',' ).Length == 0 ) )
             {
-              // Tokens of type None carry no parameter and are skipped. They do not move the error
-              // window.
+              // The quotes and commas between the parameters come as literals; they, and tokens of
+              // type None, carry no parameter and are skipped. They do not move the error window.
               continue;
             }
             else
