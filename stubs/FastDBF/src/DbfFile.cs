@@ -23,10 +23,6 @@ namespace SocialExplorer.IO.FastDBF
 		/// <summary>Header of the open file; a new file gets an empty one to add fields to.</summary>
 		public DbfHeader Header { get { return mHeader; } }
 
-		public string FileName { get; private set; }
-
-		public bool IsOpen { get { return mStream != null; } }
-
 		/// <summary>
 		/// Opens an existing table (FileMode.Open) or starts a new, empty one (FileMode.Create or
 		/// CreateNew); the header of a new table is written with the first record or on Close.
@@ -34,7 +30,6 @@ namespace SocialExplorer.IO.FastDBF
 		public void Open(string aPath, FileMode aMode)
 		{
 			mStream = new FileStream(aPath, aMode, FileAccess.ReadWrite, FileShare.Read);
-			FileName = aPath;
 			mReadIndex = 0;
 			if (mStream.Length > 0)
 			{
@@ -51,7 +46,7 @@ namespace SocialExplorer.IO.FastDBF
 		/// <summary>
 		/// Reads the record at anIndex into aRecord; false past the last record.
 		/// </summary>
-		public bool Read(int anIndex, DbfRecord aRecord)
+		private bool Read(int anIndex, DbfRecord aRecord)
 		{
 			if (anIndex < 0 || anIndex >= mHeader.RecordCount)
 			{
@@ -99,7 +94,7 @@ namespace SocialExplorer.IO.FastDBF
 		}
 
 		/// <summary>Writes the header (record count, field list) at the start of the file.</summary>
-		public void WriteHeader()
+		private void WriteHeader()
 		{
 			mStream.Seek(0, SeekOrigin.Begin);
 			BinaryWriter writer = new BinaryWriter(mStream, mEncoding);

@@ -23,10 +23,10 @@ namespace SocialExplorer.IO.FastDBF
 		public int RecordCount { get; internal set; }
 
 		/// <summary>Header bytes: 32, 32 per field, and the 0x0D terminator.</summary>
-		public int HeaderLength { get { return 32 + 32 * mColumns.Count + 1; } }
+		internal int HeaderLength { get { return 32 + 32 * mColumns.Count + 1; } }
 
 		/// <summary>Record bytes: the deletion flag and every field.</summary>
-		public int RecordLength
+		internal int RecordLength
 		{
 			get
 			{
