@@ -126,11 +126,12 @@ namespace Torleren.PelnoVik
 				return 0 != mSelection.Count;
 			}
 
+			/// <summary>Moves to the next selected record; false at the end or when closed.</summary>
 			public bool Read()
 			{
 				if (!mOpen)
 				{
-					throw new DataAccessorException(string.Format(Localised.ErrorDARead, mPath, Localised.ErrorDANoCurrentRecord));
+					return false;
 				}
 				do
 				{
