@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using Torleren.Common;
 using Torleren.Common.Globalization;
@@ -13,42 +14,53 @@ namespace Torleren.Common.Tests
         {
             string fileName = "CommonTests." + System.Guid.NewGuid().ToString("N") + ".options.config";
             VisualizationOptions options = new VisualizationOptions(new OptionsManager(fileName, OptionsType.User));
-            Assert.Equal(TimeZoneDisplayOption.Local, options.TimeZoneDisplayOption);
-            Assert.Same(TimeZoneInformation.CurrentTimeZone, options.TimeZoneInformation);
-            options.TimeZoneDisplayOption = TimeZoneDisplayOption.Specific;
-            options.TimeZoneId = "GMT Standard Time";
+            try
+            {
+                Assert.Equal(TimeZoneDisplayOption.Local, options.TimeZoneDisplayOption);
+                showPane(options, controls =>
+                {
+                    Assert.Equal(TimeZoneInformation.GetAvailableZones().Length, controls.TimeZoneCombo.Items.Count);
+                    Assert.True(controls.LocalRadioButton.Checked);
+                    Assert.Same(TimeZoneInformation.CurrentTimeZone, controls.TimeZoneCombo.SelectedItem);
+                });
+                Assert.Same(TimeZoneInformation.CurrentTimeZone, options.TimeZoneInformation);
 
+                options.TimeZoneDisplayOption = TimeZoneDisplayOption.Specific;
+                options.TimeZoneId = "GMT Standard Time";
+                showPane(options, controls =>
+                {
+                    Assert.Equal("Visualization", controls.DisplayName);
+                    Assert.True(controls.SpecificRadioButton.Checked);
+                    Assert.Same(TimeZoneInformation.FromId("GMT Standard Time"), controls.TimeZoneCombo.SelectedItem);
+                    controls.LocalRadioButton.Checked = true;
+                    Assert.Same(TimeZoneInformation.CurrentTimeZone, controls.TimeZoneCombo.SelectedItem);
+                    controls.UtcRadioButton.Checked = true;
+                    controls.ShowAdvancedProperties.Checked = true;
+                });
+
+                Assert.Equal(TimeZoneDisplayOption.Utc, options.TimeZoneDisplayOption);
+                Assert.True(options.ShowAdvancedFeatures);
+                Assert.Same(TimeZoneInformation.FromId("GMT Standard Time"), options.TimeZoneInformation);
+                Assert.Equal(System.TimeSpan.Zero, System.TimeZoneInfo.FindSystemTimeZoneById(options.TimeZoneId).BaseUtcOffset);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(VelleliaEnvironment.UserApplicationData, fileName));
+            }
+        }
+
+        private static void showPane(VisualizationOptions options, System.Action<IVisualizationOptionsPaneTest> check)
+        {
             using (Form dialog = new Form())
             {
                 OptionsPane pane = options.OptionsPane;
-                IVisualizationOptionsPaneTest controls = (IVisualizationOptionsPaneTest)pane;
                 dialog.Controls.Add(pane);
                 dialog.Show();
                 Application.DoEvents();
-
-                Assert.Equal("Visualization", pane.DisplayName);
-                Assert.Equal(TimeZoneInformation.GetAvailableZones().Length, controls.TimeZoneCombo.Items.Count);
-                Assert.True(controls.SpecificRadioButton.Checked);
-                Assert.Same(TimeZoneInformation.FromId("GMT Standard Time"), controls.TimeZoneCombo.SelectedItem);
-
-                controls.LocalRadioButton.Checked = true;
-                Assert.Same(TimeZoneInformation.CurrentTimeZone, controls.TimeZoneCombo.SelectedItem);
-                controls.UtcRadioButton.Checked = true;
-                controls.ShowAdvancedProperties.Checked = true;
+                check((IVisualizationOptionsPaneTest)pane);
                 pane.SaveOptions();
                 dialog.Close();
             }
-
-            Assert.Equal(TimeZoneDisplayOption.Utc, options.TimeZoneDisplayOption);
-            Assert.True(options.ShowAdvancedFeatures);
-            Assert.Same(TimeZoneInformation.FromId("GMT Standard Time"), options.TimeZoneInformation);
-            Assert.Equal(System.TimeSpan.Zero, TimeZoneInfo(options).BaseUtcOffset);
-            System.IO.File.Delete(System.IO.Path.Combine(VelleliaEnvironment.UserApplicationData, fileName));
-        }
-
-        private static System.TimeZoneInfo TimeZoneInfo(VisualizationOptions options)
-        {
-            return System.TimeZoneInfo.FindSystemTimeZoneById(options.TimeZoneId);
         }
     }
 }

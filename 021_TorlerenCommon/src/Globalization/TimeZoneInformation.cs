@@ -113,6 +113,11 @@ namespace Torleren.Common.Globalization
                     {
                         zones[info.Id] = new TimeZoneInformation(info);
                     }
+                    // The machine's own zone is offered even where the system list leaves it out.
+                    if (!zones.ContainsKey(TimeZoneInfo.Local.Id))
+                    {
+                        zones.Add(TimeZoneInfo.Local.Id, new TimeZoneInformation(TimeZoneInfo.Local));
+                    }
                 }
                 return zones;
             }
