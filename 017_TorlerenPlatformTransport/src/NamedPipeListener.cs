@@ -143,16 +143,16 @@ namespace Torleren.Platform.Transport
         {
             NamedPipeServerStream serverStream = null;
 
-            PipeSecurity pipeSecurity;
+            PipeSecurity pipeSecurity = null;
 
             // A configured named-pipe resource whose name matches case-insensitively supplies the
             // ACL; otherwise the default grants the current user read/write plus new instances,
-            // and gives LocalSystem and Administrators full control.
+            // and gives LocalSystem and Administrators full control. Pipes on Unix have no ACL.
             if (_securityModel?.Resources.Any((r) => (r.Type == SecureResourceType.NamedPipe) && string.Equals(r.Name, _secureResourceName, StringComparison.CurrentCultureIgnoreCase)) == true)
             {
                 pipeSecurity = (PipeSecurity)this._securityModel.GetSecurityForResource(_secureResourceName);
             }
-            else
+            else if (Environment.OSVersion.Platform != PlatformID.Unix)
             {
                 pipeSecurity = new System.IO.Pipes.PipeSecurity();
 
@@ -169,7 +169,7 @@ namespace Torleren.Platform.Transport
             // Denying the Network SID blocks clients coming over the network, and deny rules take
             // precedence over the allow rules above; this applies to both the configured and the
             // default ACL.
-            if (!_allowRemote)
+            if (!_allowRemote && pipeSecurity != null)
             {
                 pipeSecurity.AddAccessRule(new System.IO.Pipes.PipeAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.NetworkSid, null),
                     System.IO.Pipes.PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Deny));

@@ -35,7 +35,7 @@ namespace Torleren.Platform.Transport
         /// <param name="diagnostics">The diagnostic service to use.</param>
         public NamedPipeTransport(ITaskQueue taskQueue, string name, string secureResourceName, IDiagnosticService diagnostics,
                     ISecureStreamConfigurationFactory secureStreamConfigurationFactory = null)
-            : base(taskQueue, "localhost", name, secureResourceName, diagnostics, secureStreamConfigurationFactory, new StandardSecurityDescriptionProvider(requireEncryption: true, encryptKey: false, allowInteractiveAccess: false))
+            : base(taskQueue, "localhost", name, secureResourceName, diagnostics, secureStreamConfigurationFactory, new StandardSecurityDescriptionProvider(showSslProtocol: true, showCipherAlgorithm: false, showHashAlgorithm: false))
         {
             // Identity is set after the base constructor, so during base construction ToString
             // returns null.
@@ -53,7 +53,7 @@ namespace Torleren.Platform.Transport
         /// <param name="diagnostics">The diganostic service to use.</param>
         public NamedPipeTransport(ITaskQueue taskQueue, PipeStream pipeStream, string name, ISecureConnectionWorkerDiagnosticService diagnostics,
                     ISecureStreamConfigurationFactory secureStreamConfigurationFactory = null)
-            : base(taskQueue, "localhost", name, pipeStream, diagnostics, secureStreamConfigurationFactory, new StandardSecurityDescriptionProvider(requireEncryption: true, encryptKey: false, allowInteractiveAccess: false))
+            : base(taskQueue, "localhost", name, pipeStream, diagnostics, secureStreamConfigurationFactory, new StandardSecurityDescriptionProvider(showSslProtocol: true, showCipherAlgorithm: false, showHashAlgorithm: false))
         {
             _name = name;
             Identity = string.Format(CultureInfo.InvariantCulture, "[\\\\.\\{0} SERVER #{1}]", _name, Instance);

@@ -143,7 +143,7 @@ namespace Torleren.Platform.Transport
             EndStop(stopTask);
         }
 
-        protected override void AddTransport(Task<Transport.Interfaces.ITransport, bool> addTransportTask)
+        protected override void AddTransport(Task<ITransport, bool> addTransportTask)
         {
             // A Null session passes messages directly and never has a transport.
             throw new InvalidOperationException("A transport object cannot be added to a Null session");

@@ -562,12 +562,12 @@ namespace Torleren.Platform.Transport
 			if (String.IsNullOrEmpty(_secureResourceName))
 				throw new InvalidOperationException("Empty resource name for client side transport");
 
-			PipeSecurity clientSecurity;
+			PipeSecurity clientSecurity = null;
 			if (_securityModel?.Resources.Any(r => r.Type == SecureResourceType.NamedPipe && String.Equals(r.Name, _secureResourceName, StringComparison.CurrentCultureIgnoreCase)) == true)
 			{
 				clientSecurity = (PipeSecurity)_securityModel.GetSecurityForResource(_secureResourceName);
 			}
-			else
+			else if (Environment.OSVersion.Platform != PlatformID.Unix) // pipes on Unix have no ACL
 			{
 				clientSecurity = new PipeSecurity();
 
@@ -582,7 +582,7 @@ namespace Torleren.Platform.Transport
 
 			// Deny access over the network
 			var ClientNetworkIdentifier = new SecurityIdentifier(WellKnownSidType.NetworkSid, null);
-			clientSecurity.AddAccessRule(new PipeAccessRule(ClientNetworkIdentifier, PipeAccessRights.FullControl, AccessControlType.Deny));
+			clientSecurity?.AddAccessRule(new PipeAccessRule(ClientNetworkIdentifier, PipeAccessRights.FullControl, AccessControlType.Deny));
 
 			// create a new security channel
 			var localPipeServer = Guid.NewGuid();

@@ -1,6 +1,5 @@
 using Torleren.Platform.Net.Message ;
 using Torleren.Platform.Tasks;
-using Torleren.Platform.Transport.Authentication.Interfaces;
 
 namespace Torleren.Platform.Transport
 {

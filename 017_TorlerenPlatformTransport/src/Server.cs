@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torleren.Platform.Tasks;
-using Torleren.Platform.Transport.Authentication.Interfaces;
 
 namespace Torleren.Platform.Transport
 {

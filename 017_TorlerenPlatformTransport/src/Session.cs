@@ -303,7 +303,7 @@ namespace Torleren.Platform.Transport
 						if (!(user is User))
 						{
 							// Add LoginMessage to queue
-							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>(tokenMessage.FirstMessage, user));
+							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>((IMessage)tokenMessage.FirstMessage, user));
 						}
 					}
 					// Handler RemoveUserMessage
@@ -316,7 +316,7 @@ namespace Torleren.Platform.Transport
 						
 						if (!(user is User))
 						{
-							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>(tokenMessage.FirstMessage, user));
+							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>((IMessage)tokenMessage.FirstMessage, user));
 						}
 					}
 					else if (tokenMessage.SecondMessage is IUserToken)
@@ -324,7 +324,7 @@ namespace Torleren.Platform.Transport
 						IUser user = null;
 						if (_tokenManager.TryGetValue(tokenMessage.SecondMessage as IUserToken, out user))
 						{
-							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>(tokenMessage.FirstMessage, user));
+							newqueue.Enqueue(new KeyValuePair<IMessage, IUser>((IMessage)tokenMessage.FirstMessage, user));
 						}
 						else if (Logger.ShouldLog(0, TraceEventType.Warning, "Transport"))
 						{

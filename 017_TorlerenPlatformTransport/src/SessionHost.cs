@@ -48,7 +48,7 @@ namespace Torleren.Platform.Transport
         /// The message version this session will use from the server.
         /// </param>
         public SessionHost(string name, ITaskQueue taskQueue, MessageVersion requestedMessageVersion, IDiagnosticService diagnostics)
-            : base(name, isServer: false, taskQueue: taskQueue, requestedMessageVersion: requestedMessageVersion, remoteAddress: null, diagnostics: diagnostics)
+            : base(name, server: false, taskQueue: taskQueue, messageVersion: requestedMessageVersion, remoteAddress: null, diagnostics: diagnostics)
         {
             Torleren.Platform.Logging.Logger.Write("SessionHost::SessionHost(" + name + ")", Torleren.Platform.Logging.LogCategories.None, TraceEventType.Information, "Transport");
             _receivedMessageId = _defaultMessageId;
@@ -62,7 +62,7 @@ namespace Torleren.Platform.Transport
         #region Constructors
 
         internal SessionHost(string name, TransportHost transportHost, int sessionId, int peerSessionId, ITaskQueue taskQueue, MessageVersion requestedMessageVersion, IDiagnosticService diagnostics, DelayedEnqueueManager delayedEnqueueManager)
-            : base(name: name, isServer: true, taskQueue: taskQueue, requestedMessageVersion: (MessageVersion)Math.Min((short)requestedMessageVersion, (short)transportHost.MessageVersion), diagnostics: diagnostics, remoteAddress: transportHost.RemoteAddress)
+            : base(name: name, server: true, taskQueue: taskQueue, messageVersion: (MessageVersion)Math.Min((short)requestedMessageVersion, (short)transportHost.MessageVersion), diagnostics: diagnostics, remoteAddress: transportHost.RemoteAddress)
         {
             _delayedEnqueueManager = delayedEnqueueManager;
             SessionTransport sessionTransport = new SessionTransport(taskQueue, transportHost, true, _delayedEnqueueManager);

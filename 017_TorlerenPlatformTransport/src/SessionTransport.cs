@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using Torleren.Platform.Logging;
 using Torleren.Platform.Net.Message;
 using Torleren.Platform.Tasks;
@@ -24,7 +25,7 @@ namespace Torleren.Platform.Transport
 		public event TransportHostEventHandler LowWaterMark;
 
 
-		public SessionTransport(ITaskQueue taskQueue, TransportHost transportHost, bool server, DelayedEnqueueManager delayedEnqueueManager, bool autoReconnect)
+		public SessionTransport(ITaskQueue taskQueue, TransportHost transportHost, bool server, DelayedEnqueueManager delayedEnqueueManager, bool autoReconnect = true)
 		{
 			_transportHost = transportHost;
 			_taskQueue = taskQueue;
@@ -213,7 +214,7 @@ namespace Torleren.Platform.Transport
 		}
 
 
-		public void Start(int sessionId, bool delayStart)
+		public void Start(int sessionId, bool delayStart = false)
 		{
 			if (_transportHost == null)
 			{
@@ -652,9 +653,7 @@ namespace Torleren.Platform.Transport
 
 							if (_state != ConnectionState.Stopping)
 							{
-								if (result == SecureConnectionResult.proceedIncomplete ||
-								    result == SecureConnectionResult.invalid ||
-								    result == SecureConnectionResult.argumentError)
+								if (result == SecureConnectionResult.proceedIncomplete)
 								{
 									_transportHost.NegotiateConnection(_taskQueue, () =>
 											{

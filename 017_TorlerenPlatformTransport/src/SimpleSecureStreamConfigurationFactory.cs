@@ -2,7 +2,6 @@ using System;
 using Torleren.Platform.Transport.Interfaces;
 using PCS.Security.ResourceProtection;
 using Torleren.Platform.Tasks;
-using Torleren.Platform.Transport.Authentication.Interfaces;
 
 namespace Torleren.Platform.Transport
 {

@@ -88,7 +88,7 @@ namespace Torleren.Platform.Transport
                                 }
                             }
                         }
-                        catch (NetworkInformationException)
+                        catch (Exception ex) when (ex is NetworkInformationException || ex is NotImplementedException)
                         {
                         }
                     }
@@ -216,7 +216,7 @@ namespace Torleren.Platform.Transport
                     else
                     {
                         // Add IPv4 addresses for IPv4 address type or IPv4 and IPv6 address type
-                        if (AddressType == AddressType.IPv4_Address_Only || AddressType == AddressType.IPv4_IPv6_Addresses)
+                        if (AddressType == AddressType.IPv4Address_Only || AddressType == AddressType.IPv4_IPv6_Addresses)
                         {
                             if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                             {

@@ -988,6 +988,8 @@ namespace Torleren.Platform.Transport
                         // If negotiated then OnNegotiated
                         case SecureConnectionResult.connectedSecured:
                         case SecureConnectionResult.connectedNotSecuredRejection:
+                        case SecureConnectionResult.connectedNotSecuredCapabilities:
+                        case SecureConnectionResult.connectedNotSecuredConfiguration:
                             // The connection was settled without an asynchronous handshake, so no
                             // callback follows and the outcome is reported here.
                             onNegotiated();

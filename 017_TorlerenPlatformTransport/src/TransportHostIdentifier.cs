@@ -82,7 +82,9 @@ namespace Torleren.Platform.Transport
             // reply has been sent.
             if (ipResult == SecureConnectionResult.proceedIncomplete ||
                 ipResult == SecureConnectionResult.connectedSecured ||
-                ipResult == SecureConnectionResult.connectedNotSecuredRejection)
+                ipResult == SecureConnectionResult.connectedNotSecuredRejection ||
+                ipResult == SecureConnectionResult.connectedNotSecuredCapabilities ||
+                ipResult == SecureConnectionResult.connectedNotSecuredConfiguration)
             {
                 SendIdentifyMessage(onSuccess, onFailure, true);
             }

@@ -181,7 +181,7 @@ namespace Torleren.Platform.Transport
 
         if (_receivedMessageHandlers.TryGetValue(typeof(AddUserMessage), out userMessageHandler))
         {
-          userMessageHandler(sender, (AddUserMessage)combinedMessage.FirstMessage, targetUser, originatingTask);
+          userMessageHandler(sender, (AddUserMessage)combinedMessage.FirstMessage, originatingTask, targetUser);
         }
       }
       else if ((combinedMessage.FirstMessage is RemoveUserMessage) && _isServer)
@@ -191,14 +191,14 @@ namespace Torleren.Platform.Transport
 
         if (_receivedMessageHandlers.TryGetValue(typeof(RemoveUserMessage), out userMessageHandler))
         {
-          userMessageHandler(sender, (RemoveUserMessage)combinedMessage.FirstMessage, targetUser, originatingTask);
+          userMessageHandler(sender, (RemoveUserMessage)combinedMessage.FirstMessage, originatingTask, targetUser);
         }
       }
       else if (_tokenManager.TryGetValue(combinedMessage.SecondMessage as IUserToken, out targetUser))
       {
         if (_receivedMessageHandlers.TryGetValue(combinedMessage.FirstMessage.GetType(), out userMessageHandler))
         {
-          userMessageHandler(sender, combinedMessage.FirstMessage, targetUser, originatingTask);
+          userMessageHandler(sender, (IMessage)combinedMessage.FirstMessage, originatingTask, targetUser);
         }
         else if(Logger.ShouldLog(0, System.Diagnostics.TraceEventType.Error, "Transport"))
         {
