@@ -1246,6 +1246,8 @@ namespace Torleren.Vellelia.Controls
 			if (!this.disposed)
 			{
 				this.ResetDataParams();
+				// An error of the last request goes; the provider sets a new one if this one fails.
+				this.ClearErrorMessage();
 
 				try
 				{

@@ -1,11 +1,15 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using MetricsService;
 using Torleren.Vellelia.Controls;
+
+// WinForms on Mono takes one form at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Torleren.Vellelia.Controls.Tests
 {
@@ -36,6 +40,10 @@ namespace Torleren.Vellelia.Controls.Tests
   <kpi path='Plant.Line1.Metrics.Quality' title='Quality' units='%' format='##0.0EU' minimum='0' maximum='100' step='20' minorStep='5'>
     <reading time='2026-12-13T09:30:00' value='97' target='99' />
     <reading time='2026-12-13T10:15:00' value='98' target='99' />
+  </kpi>
+  <kpi path='Plant.Line1.Metrics.Scrap' title='Scrap' units='%' format='##0.0EU' minimum='0' maximum='10' step='2' minorStep='1'>
+    <reading time='2026-12-13T09:30:00' value='2' target='1' />
+    <reading time='2026-12-13T10:15:00' value='2' target='1' />
   </kpi>
 </metrics>";
 
@@ -85,6 +93,22 @@ namespace Torleren.Vellelia.Controls.Tests
 			}
 			Application.DoEvents();
 			return true;
+		}
+
+		/// <summary>The control as drawn on screen.</summary>
+		public static Bitmap Render(Control control)
+		{
+			Bitmap bitmap = new Bitmap(control.Width, control.Height);
+			control.DrawToBitmap(bitmap, new Rectangle(0, 0, control.Width, control.Height));
+			return bitmap;
+		}
+
+		/// <summary>The colour in the middle of the trend image.</summary>
+		public static Color TrendImageColor(InstrumentGraphic control)
+		{
+			using (Bitmap bitmap = Render(control))
+				return bitmap.GetPixel(control.TrendDirectionLocation.X + control.TrendDirectionSize.Width / 2,
+					control.TrendDirectionLocation.Y + control.TrendDirectionSize.Height / 2);
 		}
 
 		public void Dispose()

@@ -1,8 +1,10 @@
 using System;
+using System.Drawing;
 using Xunit;
 
 namespace Torleren.Vellelia.Controls.Tests
 {
+	/// <summary>Each control loads, gets its KPI through the provider and shows value, target and trend.</summary>
 	public class InstrumentTests
 	{
 		[Fact]
@@ -14,15 +16,100 @@ namespace Torleren.Vellelia.Controls.Tests
 
 				Assert.Null(gauge.Message);
 				// Hourly averages 62, 70, 75, 78, 81: the last 5 hours, the current one last.
-				Assert.Equal(5, gauge.Samples.Count);
-				Assert.Equal(81, gauge.CurrentSampleValue);
-				Assert.Equal(62, gauge.Samples[0].Value);
+				Assert.Equal(new double[] { 62, 70, 75, 78, 81 }, values(gauge));
 				Assert.Equal(85, gauge.Target);
 				Assert.True(gauge.TrendDirection > 0);
 				Assert.Equal("Line 1 OEE", gauge.Title);
 				Assert.Equal(100, gauge.Maximum);
 				Assert.Equal(3, gauge.Thresholds.Count);
+				Assert.Equal(Color.Green.ToArgb(), Dashboard.TrendImageColor(gauge).ToArgb());
 			}
+		}
+
+		[Fact]
+		public void HorizontalBarShowsFallingTrend()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				HorizontalProgress bar = dashboard.Show(new HorizontalProgress(), "Plant.Line1.Metrics.Availability");
+
+				Assert.Equal(new double[] { 95, 90 }, values(bar));
+				Assert.Equal(90, bar.Target);
+				Assert.True(bar.TrendDirection < 0);
+				Assert.Equal(Color.Red.ToArgb(), Dashboard.TrendImageColor(bar).ToArgb());
+			}
+		}
+
+		[Fact]
+		public void VerticalBarShowsFlatTrend()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				VerticalProgress bar = dashboard.Show(new VerticalProgress(), "Plant.Line1.Metrics.Scrap");
+
+				Assert.Equal(2, bar.CurrentSampleValue);
+				Assert.Equal(1, bar.Target);
+				Assert.Equal(10, bar.Maximum);
+				Assert.Equal(0, bar.TrendDirection);
+				Assert.Equal(Color.Black.ToArgb(), Dashboard.TrendImageColor(bar).ToArgb());
+			}
+		}
+
+		[Fact]
+		public void OeeShowsItsComponentsFromTheServer()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				OEE oee = dashboard.Show(new OEE());
+
+				Assert.Null(oee.Message);
+				Assert.Equal(81, oee.CurrentSampleValue);
+				// Availability and Quality of the current hour, in the server's order.
+				Assert.Equal(new double[] { 90, 98 }, new double[] {
+					oee.CurrentSample.SampleItems[0].Value, oee.CurrentSample.SampleItems[1].Value });
+				Assert.Equal(90, oee.CurrentSample.SampleItems[0].Target);
+			}
+		}
+
+		[Fact]
+		public void TimeSeriesTrendShowsPeriodsWithTargetAndBudget()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				TimeSeriesTrend trend = new TimeSeriesTrend();
+				trend.ShowBudget = true;
+				trend.RequestDuration = "3";
+				dashboard.Show(trend);
+
+				Assert.Equal(new double[] { 75, 78, 81 }, values(trend));
+				Assert.Equal(new[] { "08:00", "09:00", "10:00" },
+					new[] { trend.Samples[0].Axis, trend.Samples[1].Axis, trend.Samples[2].Axis });
+				Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 0), trend.CurrentSample.Timestamp);
+				Assert.Equal(80, trend.Budget);
+				Assert.Equal(85, trend.Target);
+			}
+		}
+
+		[Fact]
+		public void ThresholdImagerLightsTheColourOfTheValuesThreshold()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				ThresholdImager imager = dashboard.Show(new ThresholdImager());
+
+				// 81 lies in the "Fair" band (60 to 85): yellow.
+				Assert.Equal("Fair", imager.Thresholds.Find(imager.CurrentSampleValue).Name);
+				using (Bitmap bitmap = Dashboard.Render(imager))
+					Assert.Equal(Color.Yellow.ToArgb(), bitmap.GetPixel(imager.Width / 2, imager.Height / 2).ToArgb());
+			}
+		}
+
+		static double[] values(InstrumentData control)
+		{
+			double[] result = new double[control.Samples.Count];
+			for (int i = 0; i < result.Length; i++)
+				result[i] = control.Samples[i].Value;
+			return result;
 		}
 	}
 }
