@@ -1,6 +1,7 @@
 namespace Torleren.Common.Gui.Hierarchical
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
@@ -58,6 +59,9 @@ namespace Torleren.Common.Gui.Hierarchical
             // Label editing is on by default; OnBeforeLabelEdit still cancels it per node unless
             // the action provider allows a rename.
             LabelEdit = true;
+            // The menu is filled from the selected node's action provider each time it opens.
+            ContextMenuStrip = new ContextMenuStrip();
+            ContextMenuStrip.Opening += onContextMenuOpening;
         }
 
         /// <summary>
@@ -670,6 +674,143 @@ namespace Torleren.Common.Gui.Hierarchical
                 }
 
                 disposeEventHandlers(item.Nodes);
+            }
+        }
+
+        /// <summary>
+        /// Fills the context menu with the menu items of the selected node; a node without any
+        /// gets no menu.
+        /// </summary>
+        /// <param name="sender">The context menu.</param>
+        /// <param name="e">The event arguments.</param>
+        private void onContextMenuOpening(object sender, CancelEventArgs e)
+        {
+            var menu = (ContextMenuStrip)sender;
+            menu.Items.Clear();
+            HierarchicalTreeNode node = SelectedTreeNode;
+            if (node != null && node.Data.ActionProvider != null)
+            {
+                addMenuItems(menu.Items, node.Data.ActionProvider.GetMenuItems(node.Data), node);
+            }
+
+            e.Cancel = menu.Items.Count == 0;
+        }
+
+        /// <summary>
+        /// Converts the menu items into system menu items, with a separator between groups.
+        /// </summary>
+        /// <param name="target">The system menu items to add to.</param>
+        /// <param name="items">The menu items.</param>
+        /// <param name="node">The node that the menu acts on.</param>
+        private void addMenuItems(ToolStripItemCollection target, IEnumerable<IHierarchicalMenuItem> items, HierarchicalTreeNode node)
+        {
+            if (items == null)
+            {
+                return;
+            }
+
+            bool groupEnded = false;
+            foreach (IHierarchicalMenuItem item in items)
+            {
+                if ((item.StartGroup || groupEnded) && target.Count > 0)
+                {
+                    target.Add(new ToolStripSeparator());
+                }
+
+                groupEnded = item.EndGroup;
+                var menuItem = new ToolStripMenuItem(item.Text);
+                if (item.ImageProvider != null && !string.IsNullOrEmpty(item.ImageKey))
+                {
+                    Icon icon = item.ImageProvider.ResolveImage(item.ImageKey);
+                    if (icon != null)
+                    {
+                        menuItem.Image = icon.ToBitmap();
+                    }
+                }
+
+                var standardItem = item as IStandardMenuItem;
+                var customItem = item as ICustomMenuItem;
+                if (standardItem != null)
+                {
+                    HierarchicalMenuAction action = standardItem.Action;
+                    menuItem.Enabled = canRun(action, node.Data);
+                    menuItem.Click += (s, args) => run(action, node);
+                }
+                else if (customItem != null)
+                {
+                    menuItem.Enabled = customItem.Enabled;
+                    addMenuItems(menuItem.DropDownItems, customItem.MenuItems, node);
+                    if (menuItem.DropDownItems.Count == 0)
+                    {
+                        menuItem.Click += (s, args) => invoke(customItem, node);
+                    }
+                }
+
+                target.Add(menuItem);
+            }
+        }
+
+        /// <summary>
+        /// Asks the action provider whether the standard action is allowed on the data.
+        /// </summary>
+        private static bool canRun(HierarchicalMenuAction action, IHierarchyData data)
+        {
+            switch (action)
+            {
+                case HierarchicalMenuAction.Rename:
+                    return data.ActionProvider.CanRename(data);
+                case HierarchicalMenuAction.Delete:
+                    return data.ActionProvider.CanDelete(data);
+                case HierarchicalMenuAction.Copy:
+                    return data.ActionProvider.CanCopy(data);
+                default:
+                    return data.ActionProvider.CanPaste(data);
+            }
+        }
+
+        /// <summary>
+        /// Carries out the standard action on the node.
+        /// </summary>
+        private void run(HierarchicalMenuAction action, HierarchicalTreeNode node)
+        {
+            switch (action)
+            {
+                case HierarchicalMenuAction.Rename:
+                    node.BeginEdit();
+                    break;
+                case HierarchicalMenuAction.Delete:
+                    Delete(node);
+                    break;
+                case HierarchicalMenuAction.Copy:
+                    Copy(node);
+                    break;
+                case HierarchicalMenuAction.Paste:
+                    Paste(node);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Invokes the custom menu item on the node's data, then selects the item that the handler
+        /// names, and starts renaming it if the handler asks for that.
+        /// </summary>
+        private void invoke(ICustomMenuItem item, HierarchicalTreeNode node)
+        {
+            var args = new InvokedEventArgs(node.Data);
+            item.Invoke(args);
+            if (args.ChildData == null)
+            {
+                return;
+            }
+
+            TreeNode[] nodes = Nodes.Find(args.ChildData.Key, true);
+            if (nodes.Length == 1)
+            {
+                SelectedNode = nodes[0];
+                if (args.RenameChildData)
+                {
+                    nodes[0].BeginEdit();
+                }
             }
         }
 
