@@ -5,7 +5,6 @@ using Xunit;
 
 namespace Torleren.Common.Tests
 {
-    [Collection("WinForms")]
     public class AboutFormTests
     {
         private sealed class OpenAboutForm : AboutForm

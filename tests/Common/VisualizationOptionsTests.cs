@@ -6,7 +6,6 @@ using Xunit;
 
 namespace Torleren.Common.Tests
 {
-    [Collection("WinForms")]
     public class VisualizationOptionsTests
     {
         [Fact]
