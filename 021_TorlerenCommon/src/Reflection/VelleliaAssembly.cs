@@ -23,14 +23,6 @@ namespace Torleren.Common.Reflection
         }
 
         /// <summary>
-        /// Gets the loaded assembly.
-        /// </summary>
-        public Assembly Assembly
-        {
-            get { return assembly; }
-        }
-
-        /// <summary>
         /// Creates one instance of every public concrete type of the assembly that is assignable to
         /// <typeparamref name="T"/> and has a public parameterless constructor.
         /// </summary>
