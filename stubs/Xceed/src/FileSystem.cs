@@ -12,12 +12,6 @@ namespace Xceed.FileSystem
         /// <summary>The full name of the file within its folder or archive.</summary>
         public abstract string FullName { get; }
 
-        public abstract bool Exists { get; }
-
-        public abstract void Create();
-
-        public abstract void Delete();
-
         public abstract Stream OpenRead();
 
         public abstract Stream OpenWrite(bool overwrite);
@@ -32,10 +26,6 @@ namespace Xceed.FileSystem
     /// <summary>A folder holding files, possibly in sub-folders.</summary>
     public abstract class AbstractFolder
     {
-        public abstract bool Exists { get; }
-
-        public abstract void Create();
-
         /// <summary>The files of the folder matching the mask, keyed by their path relative to the folder ('/' separated).</summary>
         protected internal abstract IEnumerable<KeyValuePair<string, AbstractFile>> ListFiles(bool recursive, string fileMask);
 
@@ -66,14 +56,12 @@ namespace Xceed.FileSystem
 
         public override string FullName { get { return "memory"; } }
 
-        public override bool Exists { get { return data != null; } }
-
-        public override void Create()
+        public void Create()
         {
             data = new byte[0];
         }
 
-        public override void Delete()
+        public void Delete()
         {
             data = null;
         }
@@ -127,18 +115,6 @@ namespace Xceed.FileSystem
 
         public override string FullName { get { return path; } }
 
-        public override bool Exists { get { return File.Exists(path); } }
-
-        public override void Create()
-        {
-            File.WriteAllBytes(path, new byte[0]);
-        }
-
-        public override void Delete()
-        {
-            File.Delete(path);
-        }
-
         public override Stream OpenRead()
         {
             return File.OpenRead(path);
@@ -160,9 +136,9 @@ namespace Xceed.FileSystem
             this.path = Path.GetFullPath(path);
         }
 
-        public override bool Exists { get { return Directory.Exists(path); } }
+        public bool Exists { get { return Directory.Exists(path); } }
 
-        public override void Create()
+        public void Create()
         {
             Directory.CreateDirectory(path);
         }

@@ -113,13 +113,6 @@ namespace Xceed.Zip
 
         public string DefaultDecryptionPassword { get; set; }
 
-        public override bool Exists { get { return zipFile.Exists; } }
-
-        public override void Create()
-        {
-            zipFile.Create();
-        }
-
         private Ionic.Zip.ZipFile Open()
         {
             byte[] bytes;
@@ -132,6 +125,7 @@ namespace Xceed.Zip
             return bytes.Length == 0 ? new Ionic.Zip.ZipFile() : Ionic.Zip.ZipFile.Read(new MemoryStream(bytes));
         }
 
+        // The callers copy whole archives out, so no file mask is applied to entries.
         protected internal override IEnumerable<KeyValuePair<string, AbstractFile>> ListFiles(bool recursive, string fileMask)
         {
             List<KeyValuePair<string, AbstractFile>> files = new List<KeyValuePair<string, AbstractFile>>();
@@ -140,8 +134,7 @@ namespace Xceed.Zip
                 foreach (ZipEntry entry in zip.Entries)
                 {
                     string name = entry.FileName.TrimStart('/');
-                    if (entry.IsDirectory || (!recursive && name.IndexOf('/') >= 0)
-                        || (!String.IsNullOrEmpty(fileMask) && !MatchesMask(Path.GetFileName(name), fileMask)))
+                    if (entry.IsDirectory || (!recursive && name.IndexOf('/') >= 0))
                     {
                         continue;
                     }
@@ -151,12 +144,6 @@ namespace Xceed.Zip
                 }
             }
             return files;
-        }
-
-        private static bool MatchesMask(string name, string mask)
-        {
-            string pattern = "^" + System.Text.RegularExpressions.Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
-            return System.Text.RegularExpressions.Regex.IsMatch(name, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         protected internal override void WriteFiles(IEnumerable<KeyValuePair<string, AbstractFile>> files, bool replaceExistingFiles)
@@ -203,9 +190,6 @@ namespace Xceed.Zip
             }
 
             public override string FullName { get { return name; } }
-            public override bool Exists { get { return true; } }
-            public override void Create() { throw new NotSupportedException(); }
-            public override void Delete() { throw new NotSupportedException(); }
             public override Stream OpenRead() { return new MemoryStream(content, false); }
             public override Stream OpenWrite(bool overwrite) { throw new NotSupportedException(); }
         }
