@@ -50,7 +50,8 @@ namespace Torleren.Platform.Transport
 					return false;
 				}
 				X509Certificate2 certToValidate =	certificate != null ? new X509Certificate2(certificate) : null;
-				return certToValidate != null && chain.Build(certToValidate);
+				// Mono's TLS hands in a chain that cannot be built again, so a new one with the same policy is tried.
+				return certToValidate != null && (chain.Build(certToValidate) || new X509Chain { ChainPolicy = chain.ChainPolicy }.Build(certToValidate));
 			}
 			catch (CryptographicException)
 			{

@@ -269,8 +269,9 @@ namespace Torleren.Platform.Transport
         /// <returns><c>true</c> if the stream is valid, otherwise <c>false</c>.</returns>
         public bool BeginReceive(byte[] receiveBuffer, int offset, AsyncCallback receiveCompletionHandler)
         {
+            // The read runs as a task: Mono's SslStream lets a pending BeginRead hold up BeginWrite.
             return ResultOfOperation(Logger.Priority.Medium, 
-                stream => stream.BeginRead(receiveBuffer, offset, receiveBuffer.Length - offset, receiveCompletionHandler, null) != null, false, "BeginReceive")
+                stream => stream.ReadAsync(receiveBuffer, offset, receiveBuffer.Length - offset).ContinueWith(t => receiveCompletionHandler(t)) != null, false, "BeginReceive")
                 .Otherwise(false);
         }
 
@@ -284,7 +285,7 @@ namespace Torleren.Platform.Transport
         {
             // Zero means end of stream, no stream, or a handled failure. Each of these tears the
             // connection down.
-            int result = ResultOfOperation(Logger.Priority.Medium, stream => stream.EndRead(asyncResult), true, "EndReceive").Otherwise(0);
+            int result = ResultOfOperation(Logger.Priority.Medium, stream => ((System.Threading.Tasks.Task<int>)asyncResult).GetAwaiter().GetResult(), true, "EndReceive").Otherwise(0);
             if (result == 0) CleanupConnection();
             return result;
         }

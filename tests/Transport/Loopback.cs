@@ -57,10 +57,14 @@ namespace Torleren.Transport.Tests
             return item;
         }
 
-        public static void Nothing<T>(BlockingCollection<T> items, int milliseconds = 500)
+        public static void Eventually(Func<bool> condition)
         {
-            T item;
-            Assert.False(items.TryTake(out item, milliseconds), "something arrived that should not");
+            var until = DateTime.UtcNow + Timeout;
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "condition not met in time");
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         /// <summary>

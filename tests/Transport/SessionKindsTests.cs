@@ -36,10 +36,8 @@ namespace Torleren.Transport.Tests
                 client.Start();
                 Take(hostA.Proxies);
                 Take(hostB.Proxies);
-                while (redundant.ActiveSessionName != "A")
-                {
-                    Take(activeConnected);
-                }
+                Eventually(() => redundant.ActiveSessionName == "A" && client.Proxy.State == ConnectionState.Connected);
+                while (activeConnected.TryTake(out _)) { }
 
                 client.Proxy.Send(Validation("one"));
                 Assert.Equal("A:one", Take(received));
@@ -47,7 +45,7 @@ namespace Torleren.Transport.Tests
                 hostA.Dispose();
                 Take(client.Disconnected);
                 Assert.Equal("B", Take(activeConnected));
-                Take(client.Connected);
+                Eventually(() => client.Proxy.State == ConnectionState.Connected);
                 client.Proxy.Send(Validation("two"));
                 Assert.Equal("B:two", Take(received));
                 client.Stop();

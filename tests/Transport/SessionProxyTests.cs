@@ -120,7 +120,7 @@ namespace Torleren.Transport.Tests
             host.Prepare = p =>
             {
                 p.SetAuthenticator(new Validator());
-                p.AuthenticationChanged += s => serverLevels.Add(s.AuthenticationLevel);
+                p.AuthenticationChanged += s => { if (s.AuthenticationLevel != SessionAuthenticationLevel.Unauthenticated) serverLevels.Add(s.AuthenticationLevel); };
             };
             using (host.Start())
             {

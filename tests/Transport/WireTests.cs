@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Security.Cryptography;
+using System.Diagnostics;
+using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Torleren.PelnoVik.PlatformMessages;
 using Torleren.Platform.Transport;
@@ -23,7 +24,7 @@ namespace Torleren.Transport.Tests
             var host = Host.Tcp(port);
             host.Prepare = p =>
             {
-                foreach (var type in new[] { typeof(PeerDriverMessage), typeof(PeerValidation), typeof(PeerValidationAck), typeof(TranEncapsulationMessage) })
+                foreach (var type in new[] { typeof(PeerDriverMessage), typeof(PeerValidation), typeof(PeerValidationAck), typeof(TranEncapsulationMessage), typeof(Torleren.Platform.Net.Message.TranEncapsulationMessage) })
                 {
                     p.RegisterReceivedMessageHandler(type, (s, m, t) => received.Add(m));
                 }
@@ -50,9 +51,20 @@ namespace Torleren.Transport.Tests
                 Assert.Equal("IODev1", validation.IODeviceName);
                 Assert.Equal(2, validation.Unit.Priority);
                 Assert.True(((PeerValidationAck)Take(received)).Success);
-                var encapsulated = (TranEncapsulationMessage)Take(received);
-                Assert.Equal(7, encapsulated.Type);
-                Assert.Equal(tran, encapsulated.Data);
+                // A peer older than 8.20 names the message by its old home, which a newer peer reads
+                // as the platform's own TranEncapsulationMessage.
+                IMessage encapsulated = Take(received);
+                if (version < ProductVersion.VERSION_V820_REV_0)
+                {
+                    var modern = (Torleren.Platform.Net.Message.TranEncapsulationMessage)encapsulated;
+                    Assert.Equal(7, modern.Type);
+                    Assert.Equal(tran, modern.Data);
+                }
+                else
+                {
+                    Assert.Equal(7, ((TranEncapsulationMessage)encapsulated).Type);
+                    Assert.Equal(tran, ((TranEncapsulationMessage)encapsulated).Data);
+                }
                 client.Stop();
             }
         }
@@ -69,8 +81,7 @@ namespace Torleren.Transport.Tests
         [Fact]
         public void TlsSecuresTheSessionWithTheServerCertificate()
         {
-            X509Certificate2 certificate = MakeCertificate("localhost");
-            try
+            using (var certificate = new ServerCertificate("localhost"))
             {
                 int port = FreePort();
                 var serverFactory = new SimpleSecureStreamConfigurationFactory(new Provider(certificate.Thumbprint));
@@ -91,45 +102,77 @@ namespace Torleren.Transport.Tests
                 serverFactory.Dispose();
                 clientFactory.Dispose();
             }
-            finally
-            {
-                foreach (var name in new[] { StoreName.My, StoreName.Root })
-                {
-                    using (var store = new X509Store(name, StoreLocation.LocalMachine))
-                    {
-                        store.Open(OpenFlags.ReadWrite);
-                        store.Remove(certificate);
-                    }
-                }
-            }
         }
 
         /// <summary>
-        /// A self-signed server certificate with its private key, put where the server looks it up
-        /// by thumbprint (LocalMachine My) and trusted as a root.
+        /// A self-signed server certificate made with openssl, installed with its private key where
+        /// the server looks it up by thumbprint (LocalMachine My) and trusted as a root; Mono's TLS
+        /// reads trusted roots from its own folder of hashed names.
         /// </summary>
-        private static X509Certificate2 MakeCertificate(string commonName)
+        private sealed class ServerCertificate : IDisposable
         {
-            using (RSA rsa = RSA.Create(2048))
+            private readonly X509Certificate2 _certificate;
+            private readonly string _dir = Path.Combine(Path.GetTempPath(), "transport-tls-" + Guid.NewGuid().ToString("N"));
+            private readonly string _monoTrust;
+
+            public ServerCertificate(string commonName)
             {
-                var request = new CertificateRequest("CN=" + commonName, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
-                var sans = new SubjectAlternativeNameBuilder();
-                sans.AddDnsName(commonName);
-                request.CertificateExtensions.Add(sans.Build());
-                using (X509Certificate2 created = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+                Directory.CreateDirectory(_dir);
+                OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 1 -keyout key.pem -out cert.pem -subj /CN=" + commonName + " -addext subjectAltName=DNS:" + commonName);
+                OpenSsl("pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+                _certificate = new X509Certificate2(Path.Combine(_dir, "cert.pem"));
+                if (Type.GetType("Mono.Runtime") != null)
                 {
-                    var certificate = new X509Certificate2(created.Export(X509ContentType.Pfx, "pw"), "pw",
-                        X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
-                    foreach (var name in new[] { StoreName.My, StoreName.Root })
-                    {
-                        using (var store = new X509Store(name, StoreLocation.LocalMachine))
-                        {
-                            store.Open(OpenFlags.ReadWrite);
-                            store.Add(certificate);
-                        }
-                    }
-                    return certificate;
+                    Run("certmgr", "-importKey -c -m -p pw My cert.pfx");
+                    Run("certmgr", "-add -c -m -p pw My cert.pfx");
+                    string trust = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ".mono", "new-certs", "Trust");
+                    Directory.CreateDirectory(trust);
+                    _monoTrust = Path.Combine(trust, OpenSsl("x509 -in cert.pem -noout -subject_hash").Trim() + ".0");
+                    File.Copy(Path.Combine(_dir, "cert.pem"), _monoTrust, true);
+                }
+                else
+                {
+                    Store(StoreName.My, s => s.Add(new X509Certificate2(Path.Combine(_dir, "cert.pfx"), "pw", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet)));
+                }
+                Store(StoreName.Root, s => s.Add(_certificate));
+            }
+
+            public string Thumbprint { get { return _certificate.Thumbprint; } }
+
+            public void Dispose()
+            {
+                Store(StoreName.My, s => s.Remove(_certificate));
+                Store(StoreName.Root, s => s.Remove(_certificate));
+                if (_monoTrust != null)
+                {
+                    File.Delete(_monoTrust);
+                }
+                Directory.Delete(_dir, true);
+            }
+
+            private static void Store(StoreName name, Action<X509Store> action)
+            {
+                using (var store = new X509Store(name, StoreLocation.LocalMachine))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    action(store);
+                }
+            }
+
+            private string OpenSsl(string arguments)
+            {
+                return Run("openssl", arguments);
+            }
+
+            private string Run(string program, string arguments)
+            {
+                var start = new ProcessStartInfo(program, arguments) { WorkingDirectory = _dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                using (var process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.StandardError.ReadToEnd();
+                    Assert.True(process.WaitForExit(30000) && process.ExitCode == 0, program + " " + arguments);
+                    return output;
                 }
             }
         }
