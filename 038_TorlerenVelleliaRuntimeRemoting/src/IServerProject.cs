@@ -69,7 +69,7 @@ namespace Torleren.Vellelia.Runtime.Remoting
 		/// <param name="preservePersistedRuntimeProperties">Flag whether to preserve persisted runtime 
 		/// property values in the backup file.</param>
 		/// <param name="userSpecifiedUpgradeParameters">User supplied upgrade parameters.</param>
-		Common.UpgradeServices.UpgradeResults Restore(Stream restoreStream, bool preservePersistedRuntimeProperties, StringDictionary userSpecifiedUpgradeParameters);
+		global::Torleren.Common.UpgradeServices.UpgradeResults Restore(Stream restoreStream, bool preservePersistedRuntimeProperties, StringDictionary userSpecifiedUpgradeParameters);
 
 		/// <summary>
 		/// Exports the project to a user supplied stream.
@@ -85,7 +85,7 @@ namespace Torleren.Vellelia.Runtime.Remoting
 		/// <param name="preservePersistedRuntimeProperties">Flag whether to preserve persisted runtime 
 		/// property values in the import file.</param>
 		/// <param name="userSpecifiedUpgradeParameters">User supplied upgrade parameters.</param>
-		Common.UpgradeServices.UpgradeResults Import(Stream importStream, bool preservePersistedRuntimeProperties, StringDictionary userSpecifiedUpgradeParameters);
+		global::Torleren.Common.UpgradeServices.UpgradeResults Import(Stream importStream, bool preservePersistedRuntimeProperties, StringDictionary userSpecifiedUpgradeParameters);
 		#endregion
 
 		#region --- Security ---

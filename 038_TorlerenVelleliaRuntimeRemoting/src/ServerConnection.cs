@@ -6,7 +6,7 @@ using System.Collections;
 using System.Runtime.Remoting;
 
 using Torleren.Common;
-using Torleren.Common.ConfigurationFileManagement.PlatformConfiguration;
+using static Torleren.Common.ConfigurationFileManagement.PlatformConfiguration;
 
 namespace Torleren.Vellelia.Runtime.Remoting
 {
