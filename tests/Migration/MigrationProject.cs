@@ -45,10 +45,10 @@ namespace Migration.Tests
                 foreach (string table in new[] { "TREND", "SPC", "REPORTS", "EVENTS", "DEVICES" })
                     Table(folder, table, "NAME PERIOD", Some(main, new[] { table + "1", "1er Février" }, new[] { table + "2", "Mardi" },
                         new[] { table + "3", "10:00:00" }));
-                Table(folder, "UNITS", "NAME SERVER NUMBER ADDR PROTOCOL PORT MEMORY PERSIST COMMENT",
-                    new[] { "MEM1", "IOServer", "1", "", "", "MEMORY", "", "", "memory device" },
-                    new[] { "ALM1", "IOServer", "2", "", "ALARM", "ALARM", "", "", "alarm device" },
-                    new[] { "PLC1", "IOServer", "3", "10.0.0.5", "MODBUS", "PORT1", "", "", "field device" });
+                Table(folder, "UNITS", "NAME SERVER NUMBER ADDR PROTOCOL PORT MEMORY PERSIST COMMENT PERIOD",
+                    new[] { "MEM1", "IOServer", "1", "", "", "MEMORY", "", "", "memory device", "" },
+                    new[] { "ALM1", "IOServer", "2", "", "ALARM", "ALARM", "", "", "alarm device", "" },
+                    new[] { "PLC1", "IOServer", "3", "10.0.0.5", "MODBUS", "PORT1", "", "", "field device", "Lundi" });
                 Table(folder, "USERS", Privileges("NAME FULL_NAME PASSWORD", "TYPE ROLES"), Some(main,
                     new[] { "ann", "Ann A", "pw1", "1", "1", "1", "", "", "", "", "", "", "", "", "", "", "", "" },
                     new[] { "bob", "Bob B", "pw2", "1", "1", "1", "", "", "", "", "", "", "", "", "", "", "", "" },
@@ -93,12 +93,12 @@ namespace Migration.Tests
             file.Close();
         }
 
-        /// <summary>The records of a table as the program reads them, by NAME (or the first field).</summary>
-        public static Dictionary<string, DataRow> Rows(string project, string table)
+        /// <summary>The records of a table as the program reads them, by the value of the key field.</summary>
+        public static Dictionary<string, DataRow> Rows(string project, string table, string key = "NAME")
         {
             var rows = new Dictionary<string, DataRow>();
             foreach (DataRow row in new DbfConnection(Folder(project)).GetTable(table).Tables[0].Rows)
-                rows.Add((string)row[0], row);
+                rows.Add((string)row[key], row);
             return rows;
         }
     }
