@@ -15,7 +15,7 @@ namespace Torleren.Platform.Tasks
         /// fires. The callback runs on callbackTaskQueue. Cancellation becomes a canceled TPL task,
         /// and a stored Exception becomes a faulted one.
         /// </summary>
-        public static Task ToTplTask( this ITask task, ITaskQueue callbackTaskQueue )
+        public static System.Threading.Tasks.Task ToTplTask( this ITask task, ITaskQueue callbackTaskQueue )
         {
             // Validation happens before the cast below, so a null task throws
             // ArgumentNullException rather than NullReferenceException. Any ITask that does not
@@ -54,7 +54,7 @@ namespace Torleren.Platform.Tasks
         /// This works like the non-generic overload, except that the result is taken from Prop1
         /// when the task succeeds.
         /// </summary>
-        public static Task<TProp1> ToTplTask<TProp1>( this ITask<TProp1> task, ITaskQueue callbackTaskQueue )
+        public static System.Threading.Tasks.Task<TProp1> ToTplTask<TProp1>( this ITask<TProp1> task, ITaskQueue callbackTaskQueue )
         {
             ValidateTaskArgument( task );
 
@@ -85,7 +85,7 @@ namespace Torleren.Platform.Tasks
         /// Both properties are packed into a Tuple because TaskCompletionSource carries a single
         /// result.
         /// </summary>
-        public static Task<Tuple<TProp1, TProp2>> ToTplTask<TProp1, TProp2>( this ITask<TProp1, TProp2> task, ITaskQueue callbackTaskQueue )
+        public static System.Threading.Tasks.Task<Tuple<TProp1, TProp2>> ToTplTask<TProp1, TProp2>( this ITask<TProp1, TProp2> task, ITaskQueue callbackTaskQueue )
         {
             ValidateTaskArgument( task );
 
@@ -117,13 +117,13 @@ namespace Torleren.Platform.Tasks
         /// rethrown or returned; otherwise TimeoutException is thrown. The wrapped task is not
         /// cancelled on timeout and keeps running.
         /// </summary>
-        public static async Task TimeoutAfter( this Task task, TimeSpan timeout )
+        public static async System.Threading.Tasks.Task TimeoutAfter( this System.Threading.Tasks.Task task, TimeSpan timeout )
         {
             using ( var timeoutCancellationTokenSource = new System.Threading.CancellationTokenSource() )
             {
                 // WhenAny never throws for a faulted input. The fault only surfaces when the task
                 // is awaited in the branch below.
-                if ( await Task.WhenAny( task, Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
+                if ( await System.Threading.Tasks.Task.WhenAny( task, System.Threading.Tasks.Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
                 {
                     // Cancelling the delay stops its timer once the task has won the race.
                     timeoutCancellationTokenSource.Cancel();
@@ -139,11 +139,11 @@ namespace Torleren.Platform.Tasks
         /// <summary>
         /// This is the same race as the non-generic overload, but it returns the task's result.
         /// </summary>
-        public static async Task<TProp1> TimeoutAfter<TProp1>( this Task<TProp1> task, TimeSpan timeout )
+        public static async System.Threading.Tasks.Task<TProp1> TimeoutAfter<TProp1>( this System.Threading.Tasks.Task<TProp1> task, TimeSpan timeout )
         {
             using ( var timeoutCancellationTokenSource = new System.Threading.CancellationTokenSource() )
             {
-                if ( await Task.WhenAny( task, Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
+                if ( await System.Threading.Tasks.Task.WhenAny( task, System.Threading.Tasks.Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
                 {
                     timeoutCancellationTokenSource.Cancel();
                     return await task.ConfigureAwait( false );
@@ -158,11 +158,11 @@ namespace Torleren.Platform.Tasks
         /// <summary>
         /// This is the same race, for the tuple produced by the two-property ToTplTask.
         /// </summary>
-        public static async Task<Tuple<TProp1,TProp2>> TimeoutAfter<TProp1, TProp2>( this Task<Tuple<TProp1,TProp2>> task, TimeSpan timeout )
+        public static async System.Threading.Tasks.Task<Tuple<TProp1,TProp2>> TimeoutAfter<TProp1, TProp2>( this System.Threading.Tasks.Task<Tuple<TProp1,TProp2>> task, TimeSpan timeout )
         {
             using ( var timeoutCancellationTokenSource = new System.Threading.CancellationTokenSource() )
             {
-                if ( await Task.WhenAny( task, Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
+                if ( await System.Threading.Tasks.Task.WhenAny( task, System.Threading.Tasks.Task.Delay( timeout, timeoutCancellationTokenSource.Token ) ).ConfigureAwait( false ) == task )
                 {
                     timeoutCancellationTokenSource.Cancel();
                     return await task.ConfigureAwait( false );

@@ -214,8 +214,10 @@ namespace Torleren.Platform.Tasks
         {
             get
             {
-                // Counts the bits set in the affinity mask; a mask of 0b1011 gives 3.
-                return IteratedBitcount((ulong)(long)Process.GetCurrentProcess().ProcessorAffinity);
+                // Counts the bits set in the affinity mask; a mask of 0b1011 gives 3. A runtime that
+                // reports no mask (0, as Mono does) leaves every processor to the process.
+                int count = IteratedBitcount((ulong)(long)Process.GetCurrentProcess().ProcessorAffinity);
+                return count > 0 ? count : Environment.ProcessorCount;
             }
         }
 

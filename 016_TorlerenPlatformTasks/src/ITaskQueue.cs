@@ -1,15 +1,15 @@
 namespace Torleren.Platform.Tasks
 {
+    /// <summary>
+    /// Note: Implementations of ITaskQueue must be thread-safe.
+    /// </summary>
     public interface ITaskQueue
     {
-        int ID { get; }
         string Name { get; }
-        string Type { get; }
 
         /// <summary>
-        /// Enqueue returns at once; EnqueueAndWait blocks until the task has run.
+        /// Enqueues an item for background execution.
         /// </summary>
         void Enqueue(ITask task);
-        void EnqueueAndWait(ITask task);
     }
 }

@@ -17,14 +17,13 @@ namespace System.Diagnostics
 		public CounterCreationDataCollection Counters { get; } = new CounterCreationDataCollection();
 
 		/// <summary>
-		/// Creates the category with its counters, replacing one of the same name.
+		/// Creates the category with its counters, unless it exists already.
 		/// </summary>
 		public override void Install( IDictionary stateSaver )
 		{
 			base.Install( stateSaver );
-			if ( PerformanceCounterCategory.Exists( CategoryName ) )
-				PerformanceCounterCategory.Delete( CategoryName );
-			PerformanceCounterCategory.Create( CategoryName, CategoryHelp, CategoryType, Counters );
+			if ( !PerformanceCounterCategory.Exists( CategoryName ) )
+				PerformanceCounterCategory.Create( CategoryName, CategoryHelp, CategoryType, Counters );
 		}
 	}
 }
