@@ -1,9 +1,4 @@
 using Torleren.PelnoVik.RuntimeConfiguration;
-using Torleren.Runtime.Scada.Admin.Configuration;
-using Torleren.Runtime.Scada.Admin;
-using Torleren.PelnoVik.Authoring.Tasks;
-using Torleren.PelnoVik.Runtime;
-using Torleren.Runtime.Data;
 
 namespace Torleren.PelnoVik.RuntimeConfiguration
 {

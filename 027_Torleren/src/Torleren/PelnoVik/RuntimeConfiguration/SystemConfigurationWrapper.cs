@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torleren.PelnoVik.RuntimeConfiguration;
 using System.Runtime.ExceptionServices;
-using Torleren.Runtime.Scada.Admin.Configuration;
-using Torleren.Runtime.Scada.Admin;
-using Torleren.PelnoVik.Authoring.Tasks;
-using Torleren.PelnoVik.Runtime;
-using Torleren.Runtime.Data;
+using Torleren.Runtime.Configuration;
 
 namespace Torleren.PelnoVik.RuntimeConfiguration
 {
@@ -14,7 +10,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
     /// Owns the native SystemConfiguration pointer and the component and network point lists.
     /// Dispose and the finalizer both release them through cleanup.
     /// </summary>
-    public class SystemConfigurationWrapper : IDisposable
+    public partial class SystemConfigurationWrapper : IDisposable
     {
         List<TorlerenComponentWrapper> m_pAllComponentList;
         List<TorlerenComponentWrapper> m_pMyComponentList;
@@ -39,6 +35,9 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
 
             m_torlerenINIpath = commandLineOptions;
             m_projectPath = projectPath;
+            m_pAllComponentList = new List<TorlerenComponentWrapper>();
+            m_pMyComponentList = new List<TorlerenComponentWrapper>();
+            m_pNetworkPointList = new List<NetworkPointWrapper>();
         }
         ~SystemConfigurationWrapper()
         {

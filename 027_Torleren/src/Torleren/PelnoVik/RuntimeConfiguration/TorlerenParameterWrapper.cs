@@ -8,7 +8,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
     /// Static access to the runtime ini settings. Every member except EnsureIniFileExists first
     /// checks that the ini layer is initialised and throws NotInitialisedException if it is not.
     /// </summary>
-    public class TorlerenParameterWrapper : RuntimeConfigurationWrapper
+    public partial class TorlerenParameterWrapper : RuntimeConfigurationWrapper
     {
         unsafe public static void SetEnvStr(string section, string key, string data)
         {

@@ -4,7 +4,7 @@ using System.Runtime.ExceptionServices;
 
 namespace Torleren.PelnoVik.RuntimeConfiguration
 {
-    public class TorlerenServerWrapper : TorlerenComponentWrapper
+    public partial class TorlerenServerWrapper : TorlerenComponentWrapper
     {
         List<NetworkPointWrapper> m_pNetworkPointList;
         /// <summary>

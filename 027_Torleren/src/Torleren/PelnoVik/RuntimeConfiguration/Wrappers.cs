@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using Torleren.Runtime.Configuration;
 
 namespace Torleren.PelnoVik.RuntimeConfiguration
 {
@@ -9,7 +10,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
     /// Wraps a native component pointer without owning it. Dispose frees nothing native, and
     /// equality means wrapping the same native object.
     /// </summary>
-    public class TorlerenComponentWrapper : IEquatable<TorlerenComponentWrapper>, IDisposable
+    public partial class TorlerenComponentWrapper : IEquatable<TorlerenComponentWrapper>, IDisposable
     {
         protected unsafe TorlerenComponent* m_pComponent;
 
