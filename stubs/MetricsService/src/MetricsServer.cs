@@ -35,17 +35,10 @@ namespace MetricsService
 		readonly string dataFile;
 		readonly HttpListener listener = new HttpListener();
 		readonly Hashtable sessions = Hashtable.Synchronized(new Hashtable());
-		int requests;
 
 		public MetricsServer(string dataFile)
 		{
 			this.dataFile = dataFile;
-		}
-
-		/// <summary>Number of SOAP requests answered so far.</summary>
-		public int Requests
-		{
-			get { return this.requests; }
 		}
 
 		/// <summary>Serves http://serverName/b1/ ("host:port").</summary>
@@ -104,7 +97,6 @@ namespace MetricsService
 					"</faultstring></soap:Fault>";
 			}
 
-			Interlocked.Increment(ref this.requests);
 			byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" +
 				SoapEnvelope + "\"><soap:Body>" + body + "</soap:Body></soap:Envelope>");
 			context.Response.StatusCode = status;
