@@ -54,7 +54,8 @@ namespace Torleren.Platform.PluginFramework
     /// The fully qualified path name of the assembly
     /// </param>
     /// <param name="bMappedInTheCurrentAppDomain">
-    /// Indicates whether this assembly is mapped in the current AppDoamin of this object.
+    /// Indicates whether this call mapped the assembly into the current AppDomain; false when it was
+    /// mapped already, so that callers initialise a plugin only once.
     /// </param>
     /// <returns>
     /// Returns an assembly object, which may be null if the assembly is not loaded into the current AppDomain
@@ -163,11 +164,11 @@ namespace Torleren.Platform.PluginFramework
       #endregion Establishing the reference, deferred loading and if required map the assembly os assembly details.
 
       #region Set the return result flag if it wasn't resolved.
-      bMappedInTheCurrentAppDomain = bSharedAssembly;
+      bMappedInTheCurrentAppDomain = false;
 
       // If the load added assemblies to the AppDomain since the snapshot, the assembly is treated
       // as now mapped; for example 40 assemblies before and 41 after gives true.
-      if (bMappedInTheCurrentAppDomain == false)
+      if (bSharedAssembly == false)
       {
         Assembly[] postSnapshot = AppDomain.CurrentDomain.GetAssemblies();
         bMappedInTheCurrentAppDomain = (snapshot.Length == postSnapshot.Length) ? bSharedAssembly : true;

@@ -47,6 +47,9 @@ namespace Torleren.Platform.PluginFramework
       {
         RetrieveConfigurationElement(reader);
       }
+      // The configuration system reads on from where this leaves the reader, so the element is
+      // consumed here; left on it, the same element would be handed in again.
+      reader.Skip();
     }
 
     /// <summary>
