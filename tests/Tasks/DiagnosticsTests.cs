@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Torleren.Platform.Logging;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Tasks.Diagnostics;
@@ -10,6 +11,23 @@ using Task = Torleren.Platform.Tasks.Task;
 
 namespace Tasks.Tests
 {
+    /// <summary>
+    /// The listener that the test configuration gives the TaskFramework category.
+    /// </summary>
+    public class RecordingListener : TraceListener
+    {
+        public static readonly List<LogEntry> Entries = new List<LogEntry>();
+
+        public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, object data)
+        {
+            lock (Entries) Entries.Add((LogEntry)data);
+        }
+
+        public override void Write(string message) { }
+
+        public override void WriteLine(string message) { }
+    }
+
     public class DiagnosticsTests : IDisposable
     {
         public class SessionDiagnosticRecord : DiagnosticRecord
@@ -69,7 +87,14 @@ namespace Tasks.Tests
                 Assert.True(hub.Logger.ShouldLog(10, TraceEventType.Error, "TaskFramework"));
                 Assert.False(hub.Logger.ShouldLog(11, TraceEventType.Error, "TaskFramework"));
                 Assert.False(hub.Logger.ShouldLog(0, TraceEventType.Error, "Transport"));
-                hub.Logger.Write("title", "message", 0, TraceEventType.Error, "TaskFramework", "data");
+                hub.Logger.Write("hub title", "hub message", 0, TraceEventType.Error, "TaskFramework", "data");
+
+                lock (RecordingListener.Entries)
+                {
+                    var entry = RecordingListener.Entries.Single(e => e.Title == "hub title");
+                    Assert.Equal("hub message", entry.Message);
+                    Assert.Equal(new object[] { "data" }, (object[])entry.ExtendedProperties["data"]);
+                }
             }
             finally
             {
