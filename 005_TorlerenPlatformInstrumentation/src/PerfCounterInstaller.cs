@@ -78,19 +78,19 @@ namespace Torleren.Platform.Instrumentation
 
 		public static CounterCreationData[] SessionTransportPerfCounterData = new CounterCreationData[]
 		{
-			new CounterCreationData( "#MessagesInSendQueue", "Number of messages in send queue", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "MessagesInSendQueue", "Number of messages in send queue", PerformanceCounterType.NumberOfItems32 ),
 			new CounterCreationData( "PreferredSendSize", "The preferred send size in bytes", PerformanceCounterType.NumberOfItems32 ),
 			new CounterCreationData( "SizeInBytesOfMessagesInSendQueue", "Size in bytes of messages in send queue", PerformanceCounterType.NumberOfItems32 ),
-			new CounterCreationData( "#SentImmediately", "The number of times packets are sent immediately", PerformanceCounterType.NumberOfItems32 ),
-			new CounterCreationData( "#DelayedSent", "The number of times transport send messages due to the wait time being exceeded", PerformanceCounterType.NumberOfItems32 ),
-			new CounterCreationData( "#BatchBytesSent", "The size of the current buffer in bytes being sent", PerformanceCounterType.NumberOfItems32 ),
-			new CounterCreationData( "#TotalBytesSent", "The total number of bytes sent", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "SentImmediately", "The number of times packets are sent immediately", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "DelayedSent", "The number of times transport send messages due to the wait time being exceeded", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "BatchBytesSent", "The size of the current buffer in bytes being sent", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "TotalBytesSent", "The total number of bytes sent", PerformanceCounterType.NumberOfItems32 ),
 			new CounterCreationData( "AvgBatchBytesSentPerSecond", "The average size of the buffer in bytes sent per second", PerformanceCounterType.RateOfCountsPerSecond32 )
 		};
 
 		public static CounterCreationData[] TransportHostPerfCounterData = new CounterCreationData[]
 		{
-			new CounterCreationData( "#BeginSendInvocations", "Number of times BeginSend has been called", PerformanceCounterType.NumberOfItems32 ),
+			new CounterCreationData( "BeginSendInvocations", "Number of times BeginSend has been called", PerformanceCounterType.NumberOfItems32 ),
 			new CounterCreationData( "AvgBeginSendPerSecond", "Number of times BeginSend is being called per second", PerformanceCounterType.RateOfCountsPerSecond32 )
 		};
 

@@ -45,6 +45,7 @@ namespace Tasks.Tests
             foreach (var name in new[] { "PSI.Client", "PSI.Server", "Net", "Tasks.TaskManager", "Tasks.TaskQueue", "Tasks.TaskThread", "Transport.SessionTransport", "Transport.TransportHost" })
                 Assert.True(PerformanceCounterCategory.Exists("Torleren.Platform." + name), name);
             Assert.True(PerformanceCounterCategory.CounterExists("AvgAckDelayBase", "Torleren.Platform.Net"));
+            Assert.True(PerformanceCounterCategory.CounterExists("MessagesInSendQueue", "Torleren.Platform.Transport.SessionTransport"));
 
             var net = NetPerfCounter.CreateInstance("session 1");
             net.Increment("#BytesSent", 300);
