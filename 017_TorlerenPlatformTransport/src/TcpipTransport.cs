@@ -178,7 +178,9 @@ namespace Torleren.Platform.Transport
                 // Shutdown comes before the asynchronous disconnect; false means the socket is not
                 // kept for reuse.
                 _socket.Shutdown(SocketShutdown.Both);
-                return (_socket.BeginDisconnect(false, disconnectCompletionHandler, null) != null);
+                // Disconnect runs as a task: Mono's BeginDisconnect may never complete while a write is pending.
+                Socket socket = _socket;
+                return (System.Threading.Tasks.Task.Run(() => socket.Disconnect(false)).ContinueWith(t => disconnectCompletionHandler(t)) != null);
             }
         }
 
@@ -186,7 +188,7 @@ namespace Torleren.Platform.Transport
         {
             if (_socket != null)
             {
-                _socket.EndDisconnect(asyncResult);
+                ((System.Threading.Tasks.Task)asyncResult).GetAwaiter().GetResult();
             }
         }
 
