@@ -16,7 +16,7 @@ namespace Torleren.PelnoVik.ZalvoTo
 {
     internal partial class Module1
     {
-        [DllImport("", EntryPoint="DllGetBrandInfo", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("ZalvoTo.dll", EntryPoint="DllGetBrandInfo", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe Int32 DllGetBrandInfo(Byte* _0, Byte* _1);
@@ -41,7 +41,7 @@ namespace Torleren.PelnoVik.ZalvoTo
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe HWND__* SetParent(HWND__* _0, HWND__* _1);
 
-        [DllImport("", EntryPoint="strRscLoad", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ZalvoTo.dll", EntryPoint="strRscLoad", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe SByte* strRscLoad(UInt32 _0);
@@ -56,7 +56,7 @@ namespace Torleren.PelnoVik.ZalvoTo
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe Int32 GetWindowLongA(HWND__* _0, Int32 _1);
 
-        [DllImport("", EntryPoint="DllGetVersionLabel", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("ZalvoTo.dll", EntryPoint="DllGetVersionLabel", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe void DllGetVersionLabel(UInt32 _0, UInt32 _1, UInt32 _2, UInt32 _3, Byte _4, Byte _5, Byte* _6);
