@@ -5,65 +5,6 @@ using System.Linq;
 namespace Torleren.PelnoVik.RuntimeManager
 {
     /// <summary>
-    /// Enumeration of Torleren processes
-    /// </summary>
-    public enum TorlerenProcessType
-    {
-        /// <summary>
-        /// Unknown process
-        /// </summary>
-        None           = 0x0,
-        /// <summary>
-        /// Torleren32 instantiates the single process host that runs all components
-        /// UI, IOServer, Alarm and Trend
-        /// </summary>
-        Torleren32       = 0x1,
-        /// <summary>
-        /// Process type identifying a data source server host. Its value 0x2 is unrelated to
-        /// TorlerenComponentEnum.DataSourceServer (0x20): the two enums are numbered separately, so
-        /// casting one to the other gives a different member. Existing values should keep their
-        /// numbers if types are added, because stored or exchanged integers would otherwise map to
-        /// the wrong type.
-        /// </summary>
-        DataSourceServer = 0x2
-    }
-
-    /// <summary>
-    /// Enumeration of Torleren Process Components
-    /// </summary>
-    public enum TorlerenComponentEnum
-    {
-        /// <summary>
-        /// Unknown component
-        /// </summary>
-        None                 = 0x00,
-        /// <summary>
-        /// UI Client component
-        /// </summary>
-        Client               = 0x1,
-        /// <summary>
-        /// UI Report component
-        /// </summary>
-        Report               = 0x2,
-        /// <summary>
-        /// Alarm component
-        /// </summary>
-        Alarm                = 0x4,
-        /// <summary>
-        /// Trend component
-        /// </summary>
-        Trend                = 0x8,
-        /// <summary>
-        /// IOServer component
-        /// </summary>
-        IOServer             = 0x10,
-        /// <summary>
-        /// DataSourceServer
-        /// </summary>
-        DataSourceServer     = 0x20
-    }
-
-    /// <summary>
     /// Enumeration of Runtime Manager Instance states
     /// </summary>
     public enum InstanceStateEnum

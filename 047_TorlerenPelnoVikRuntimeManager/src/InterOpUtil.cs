@@ -54,6 +54,10 @@ namespace Torleren.PelnoVik.RuntimeManager
         public static extern bool PostMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool AllowSetForegroundWindow(Int32 ProcessId);
+        [DllImport("user32.dll", CharSet = CharSet.Ansi)]
+        public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// Return codes of DLL build number functions dllGetBuildType and dllGetBuildInfo

@@ -80,7 +80,43 @@ namespace Torleren.PelnoVik.RuntimeManager
         /// <summary>
         /// The runtime process crash processing has concluded
         /// </summary>
-        ExceptionCompleted = 15
+        ExceptionCompleted = 15,
+        /// <summary>
+        /// A trace text from another Runtime Manager instance
+        /// </summary>
+        VerboseTrace = 16,
+        /// <summary>
+        /// PelnoVik process is reloading its runtime databases
+        /// </summary>
+        ReloadRDB = 17,
+        /// <summary>
+        /// PelnoVik process reports the result of a reload (IntField: RDBReloadReturnStateEnum)
+        /// </summary>
+        ReloadRDBError = 18,
+        /// <summary>
+        /// PelnoVik process is not responding
+        /// </summary>
+        Hanging = 19,
+        /// <summary>
+        /// PelnoVik process is identifying itself
+        /// </summary>
+        Identifying = 20,
+        /// <summary>
+        /// Status message of a PelnoVik process
+        /// </summary>
+        Message = 21,
+        /// <summary>
+        /// Status message of a PelnoVik process that is kept until the next state change
+        /// </summary>
+        MessageOneShot = 22,
+        /// <summary>
+        /// Number of pending operations of a PelnoVik process
+        /// </summary>
+        Gas = 23,
+        /// <summary>
+        /// The crash dump of a PelnoVik process is written and the process has ended
+        /// </summary>
+        ExceptionDump = 24
     }
     #endregion
            
@@ -183,7 +219,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         /// then a fixed 1024-byte message buffer. Marshal.SizeOf of this struct is the only size
         /// check on incoming WM_COPYDATA data.
         /// </summary>
-        private struct VerboseInfo
+        protected struct VerboseInfo
         {
             public VerboseTypeEnum nType;			// Comms msg for Open , Gate, Closed, or message
             public int nGas;						// Gas count
@@ -192,18 +228,19 @@ namespace Torleren.PelnoVik.RuntimeManager
 
         }
 
-        private enum VerboseTypeEnum
+        protected enum VerboseTypeEnum
         {
             Open = 0,
             Gas = 1,
             Msg = 2,
             Close = 3,
-            ErrMsg = 4
+            ErrMsg = 4,
+            VerboseTrace = 5
         }
         #endregion
 
         #region copy data structure
-        private struct CopyDataStruct
+        protected struct CopyDataStruct
         {
             /// <summary>
             /// dwData is read as a signed 32-bit process id.
@@ -229,29 +266,36 @@ namespace Torleren.PelnoVik.RuntimeManager
         #endregion
         //the form in the current app domain that receives the window messages
         private Form hiddenForm;
-        private Hashtable channels;
+        protected Hashtable channels;
         private MessageReceivedEventHandler h;
         /// <summary>
         /// Zero tells the sender the message was not handled. WM_COPYDATA replies use this value
         /// for rejected or unreadable payloads.
         /// </summary>
-        private readonly IntPtr msgNotProcessed = IntPtr.Zero;
+        protected readonly IntPtr msgNotProcessed = IntPtr.Zero;
         /// <summary>
         /// Registered start, stop and progress messages from an unknown process id get -1 rather
         /// than zero, so the sender can tell "seen but unknown" apart from "not handled".
         /// </summary>
         private readonly IntPtr msgProcessedError = new IntPtr(-1);
-        private readonly IntPtr msgProcessed = new IntPtr(1);
+        protected readonly IntPtr msgProcessed = new IntPtr(1);
 
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public WindowMessageCommunication()
+        public WindowMessageCommunication() : this(hiddenWindowText)
+        {
+        }
+
+        /// <summary>
+        /// Constructor of a hidden window with the given title
+        /// </summary>
+        public WindowMessageCommunication(string windowText)
         {
             //create the form and assign it to this window so can can receive message
             hiddenForm = new Form();
-            hiddenForm.Text = hiddenWindowText;
+            hiddenForm.Text = windowText;
             hiddenForm.ShowInTaskbar = false;
             hiddenForm.WindowState = FormWindowState.Minimized;
             // The hidden form's handle is borrowed so WndProc below receives this process's
@@ -582,7 +626,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         /// </summary>
         /// <param name="id">process id associated with the window handle</param>
         /// <param name="handle">window handle</param>
-        private void addChannel(Int32 id, IntPtr handle)
+        protected void addChannel(Int32 id, IntPtr handle)
         {
             channels[id] = handle;
         }
@@ -616,7 +660,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         /// </summary>
         /// <param name="comMsg">new ICommunication to send to the target process</param>
         /// <returns>true if message is successfully sent</returns>
-        bool ICommunication.SendMessage(CommunicationMessage comMsg)
+        public virtual bool SendMessage(CommunicationMessage comMsg)
         {
             Boolean retVal = false;
             //choose the window handle based on the process ID, all Globals use HWND_BROADCAST
