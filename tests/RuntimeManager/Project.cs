@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Torleren.PelnoVik.RuntimeConfiguration;
@@ -27,6 +28,11 @@ namespace RuntimeManager.Tests
         }
 
         public string Ini { get { return Path.Combine(Folder, "Torleren.ini"); } }
+
+        /// <summary>
+        /// RuntimeManager.log of the log folder (named "logs\RuntimeManager.log" where MONO_IOMAP is not set).
+        /// </summary>
+        public string Log { get { return File.ReadAllText(Directory.GetFiles(Folder, "*RuntimeManager.log", SearchOption.AllDirectories).Single()); } }
 
         public string[] Started { get { string f = Path.Combine(Folder, "started.txt"); return File.Exists(f) ? File.ReadAllLines(f) : new string[0]; } }
 
