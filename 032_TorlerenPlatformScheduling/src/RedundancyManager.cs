@@ -4,7 +4,7 @@ using System.Linq;
 using Torleren.Platform.Logging;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Transport;
-using Torleren.Platform.XmlUtils;
+using Torleren.Platform.Xml;
 using Torleren.Platform.PSI;
 
 namespace Torleren.Platform.Scheduling
@@ -851,7 +851,7 @@ namespace Torleren.Platform.Scheduling
                         RecurrenceInfo recurrenceInfo = scheduleInfo.RecurrenceInfo;
 
                         // Create a recurrence object that will be passed to the schedule
-                        if (recurrenceInfo != null && recurrenceInfo.Frequency != Recurrence.Frequencies.Undefined)
+                        if (recurrenceInfo != null && recurrenceInfo.Frequency != Recurrence.RecurrenceFrequency.None)
                         {
                             recurrence = new Recurrence(recurrenceInfo.Frequency,
                                                         recurrenceInfo.Interval,
@@ -883,7 +883,7 @@ namespace Torleren.Platform.Scheduling
                         Recurrence recurrence = null;
                         RecurrenceInfo recurrenceInfo = scheduleInfo.RecurrenceInfo;
 
-                        if (recurrenceInfo != null && recurrenceInfo.Frequency != Recurrence.Frequencies.Undefined)
+                        if (recurrenceInfo != null && recurrenceInfo.Frequency != Recurrence.RecurrenceFrequency.None)
                         {
                             recurrence = new Recurrence(recurrenceInfo.Frequency,
                                                         recurrenceInfo.Interval,

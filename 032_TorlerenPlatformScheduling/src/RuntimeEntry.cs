@@ -347,13 +347,12 @@ namespace Torleren.Platform.Scheduling
             if (CanRunCommand())
             {
                 ITask task = command.Run();
-                task.CallbackQueue = SchedulerTaskQueue;
-                TaskCompletedEventHandler commandCompleted = null;
+                TaskCallbackMethod<ITask> commandCompleted = null;
                 // The handler removes itself so the task holds no reference after it completes; it
-                // runs on SchedulerTaskQueue, which is set as the callback queue.
+                // runs on SchedulerTaskQueue, the queue it is registered with.
                 commandCompleted = (ITask completedTask) =>
                 {
-                    completedTask.Completed -= commandCompleted;
+                    completedTask.Completed.Unregister(commandCompleted);
                     IsCommandRunning = false;
                     if (IsCommandBlocking)
                     {
@@ -364,7 +363,7 @@ namespace Torleren.Platform.Scheduling
                 // Set before Enqueue so a completion that arrives straight away cannot be
                 // overwritten by setting it to true afterwards.
                 IsCommandRunning = true;
-                task.Completed += commandCompleted;
+                task.Completed.Register(SchedulerTaskQueue, commandCompleted);
                 task.Enqueue();
                 return true;
             }

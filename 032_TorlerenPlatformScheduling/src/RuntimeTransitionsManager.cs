@@ -231,7 +231,7 @@ namespace Torleren.Platform.Scheduling
                 foreach (Resource resource in _futureEntries.Keys)
                 {
                     if (_runtimeEntries.ContainsKey(resource) &&
-                        resource.Mode == Resource.OperatingMode.Auto)
+                        resource.Mode == Resource.OperatingMode.Automatic)
                     {
                         int i = 0;
                         // Entries are in start order, so the loop stops at the first one that
@@ -274,7 +274,7 @@ namespace Torleren.Platform.Scheduling
                     Resource resource = runtimeEntry.Key;
                     RuntimeEntry entry = runtimeEntry.Value;
 
-                    if (resource.Mode == Resource.OperatingMode.Auto)
+                    if (resource.Mode == Resource.OperatingMode.Automatic)
                     {
                         if (entry != null)
                         {
@@ -423,7 +423,7 @@ namespace Torleren.Platform.Scheduling
 
                 bool hasUpdatedEntry = false;
                 SortedList<Timestamp, RuntimeEntry> futureEntries;
-                if (entry != null && resource.Mode == Resource.OperatingMode.Auto && entry.IsUserEntry())
+                if (entry != null && resource.Mode == Resource.OperatingMode.Automatic && entry.IsUserEntry())
                 {
                     if (_futureEntries.TryGetValue(resource, out futureEntries))
                     {

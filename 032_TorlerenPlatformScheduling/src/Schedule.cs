@@ -343,10 +343,10 @@ namespace Torleren.Platform.Scheduling
             // The modified time is updated even when the recurrence turns out unusable and is
             // cleared.
             this.ModifiedTime = modifiedTime;
-            // An Invalid or Undefined frequency removes the recurrence instead of storing it.
+            // An Invalid or None frequency removes the recurrence instead of storing it.
             // Because Frequency is read, recurrence must not be null.
             if (recurrence.Frequency == Recurrence.RecurrenceFrequency.Invalid || 
-                recurrence.Frequency == Recurrence.RecurrenceFrequency.Undefined)
+                recurrence.Frequency == Recurrence.RecurrenceFrequency.None)
             {
                 this.Recurrence = null;
             }

@@ -418,16 +418,15 @@ namespace Torleren.Platform.Scheduling
 
             task.CompleteManually = true;
             var readTask = XmlCache.Read(loadData);
-            readTask.CallbackQueue = _taskQueue;
             // The callback is sent to the scheduler queue, so the model is only ever changed on
             // that queue.
-            readTask.Completed += delegate(ITask completedTask)
+            readTask.Completed.Register(_taskQueue, delegate(ITask completedTask)
             {
                // The initialise task completes only after the model has been rebuilt, so callers
                // can rely on ScheduleLoaded once it finishes.
                XmlScheduleReadCompleted(completedTask);
                task.Complete();
-            };
+            });
             readTask.Enqueue();
          }
       }
@@ -444,11 +443,10 @@ namespace Torleren.Platform.Scheduling
 
             task.CompleteManually = true;
             var persistTask = XmlCache.Stop();
-            persistTask.CallbackQueue = _taskQueue;
-            persistTask.Completed += delegate(ITask writeTask)
+            persistTask.Completed.Register(_taskQueue, delegate(ITask writeTask)
                                      {
                                         task.Complete();
-                                     };
+                                     });
             persistTask.Enqueue();
          }
       }
@@ -1088,11 +1086,10 @@ namespace Torleren.Platform.Scheduling
 
                // Write changes to the file
                var persistTask = XmlCache.Persist(BuildXmlScheduling());
-               persistTask.CallbackQueue = _taskQueue;
-               persistTask.Completed += delegate(ITask completedTask)
+               persistTask.Completed.Register(_taskQueue, delegate(ITask completedTask)
                                         {
                                            XmlSchedulePersistCompleted(completedTask);
-                                        };
+                                        });
                persistTask.Enqueue();
 
                // Pending actions are cleared only after the write is enqueued. The dictionary must

@@ -2,7 +2,7 @@ using System;
 using Torleren.Platform.Logging;
 using Torleren.Platform.PSI;
 using Torleren.Platform.Scheduling.Definitions;
-using Torleren.Platform.XmlUtils;
+using Torleren.Platform.Xml;
 
 namespace Torleren.Platform.Scheduling
 {
