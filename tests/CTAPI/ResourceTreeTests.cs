@@ -60,5 +60,99 @@ namespace CTAPI.Tests
             Assert.Equal(new[] { "Cluster1", "Cluster2" }, _clusters.Task.Result);
             Assert.InRange(_tree.RDBMemTime, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         }
+
+        static DateTime Local(long fileTime)
+        {
+            return DateTime.FromFileTime(fileTime);
+        }
+
+        [Fact]
+        public void ReadsTheStatesModeAndStateOfAResource()
+        {
+            _tree.SetCluster("Cluster1");
+
+            Assert.Equal(new[] { "Off", "On", "Maintenance" }, Wait<List<string>>(done => _tree.GetStates("Site.Line1.Pump1", (name, states) => done(states))));
+            Assert.Empty(Wait<List<string>>(done => _tree.GetStates("Site.Line1.Pump2", (name, states) => done(states))));
+            Assert.Equal(1, Wait<int>(done => _tree.GetResourceMode("Site.Line1.Pump2", mode => done(mode))));
+            Assert.Equal("Off", Wait<string>(done => _tree.GetResourceState("Site.Line1.Pump1", (name, state) => done(state))));
+        }
+
+        [Fact]
+        public void LoadsConfiguredSchedulesWithRecurrenceAndRuntimeSchedulesWithInheritedOnes()
+        {
+            _tree.SetCluster("Cluster1");
+            DateTime monday = Local(Runtime.Monday8 - 8 * Runtime.Hour);
+
+            var config = Wait<SchedulerResourceAppointments>(done => _tree.LoadSchedules("Site.Line1.Pump1", monday.AddHours(12), monday.AddDays(7), s => done(s), null));
+            var runtime = Wait<SchedulerResourceAppointments>(done => _tree.LoadRuntimeSchedules("Site.Line1.Pump1", monday, monday.AddDays(7), s => done(s), null));
+
+            var entry = config.Schedules.Single();
+            Assert.Equal(new object[] { 1, "On", Local(Runtime.Monday8), Local(Runtime.Monday8 + Runtime.Day), "morning run" }, new object[] { entry.Id, entry.State, entry.Start, entry.OccurrenceStart, entry.Description });
+            Assert.Equal(ScheduleEntryRecurrenceData.RecurrenceFrequency.Daily, entry.Recurrence.Frequency);
+            Assert.Equal(3, entry.Recurrence.MaxOccurrences);
+            Assert.Null(entry.Recurrence.RecursUntil);
+            Assert.Null(entry.Recurrence.DayOfMonth);
+            // Three daily runs of the pump and the line's check, which the pump inherits, in time order.
+            Assert.Equal(new[] { "Site.Line1.Pump1 On " + Local(Runtime.Monday8), "Site.Line1 Maintenance " + Local(Runtime.Monday8 + 4 * Runtime.Hour),
+                "Site.Line1.Pump1 On " + Local(Runtime.Monday8 + Runtime.Day), "Site.Line1.Pump1 On " + Local(Runtime.Monday8 + 2 * Runtime.Day) },
+                runtime.Schedules.Select(a => a.ResourceFullName + " " + a.State + " " + a.Start));
+            Assert.Null(Wait<SchedulerResourceAppointments>(done => _tree.LoadSchedules("Site.Line1.Pump2", monday, monday.AddDays(7), s => done(s), null)));
+        }
+
+        [Fact]
+        public void LoadsSpecialDayCategoriesAndSpecialDays()
+        {
+            _tree.SetCluster("Cluster1");
+
+            var categories = Wait<List<SpecialDayCategory>>(done => _tree.Load(new LoadedEventHandler<SpecialDayCategory>(done)));
+            var days = Wait<List<SpecialDay>>(done => _tree.Load(new LoadedEventHandler<SpecialDay>(done)));
+
+            Assert.Equal(new[] { "1 Holidays", "2 Shutdowns" }, categories.Select(c => c.Id + " " + c.Name));
+            Assert.Equal("7 New Year " + Local(Runtime.Monday8) + " Holidays", string.Join(",", days.Select(d => d.Id + " " + d.Name + " " + d.Day + " " + d.CategoryName)));
+        }
+
+        [Fact]
+        public void ChangesGoBackToTheRuntimeThroughCicode()
+        {
+            _tree.SetCluster("Cluster1");
+            DateTime monday = Local(Runtime.Monday8 - 8 * Runtime.Hour);
+            var recurrence = new ScheduleEntryRecurrenceData(ScheduleEntryRecurrenceData.RecurrenceFrequency.Weekly, 1, DayOfWeek.Sunday,
+                ScheduleEntryRecurrenceData.RecurrenceDays.Monday | ScheduleEntryRecurrenceData.RecurrenceDays.Friday, null, null, null, null, null,
+                ScheduleEntryRecurrenceData.RecurrenceSpecialDaysIncluded.None, "");
+            var added = new SchedulerResourceAppointment("Site.Line1.Pump2", "On", monday.AddHours(6), monday.AddHours(6), monday.AddHours(7), monday.AddHours(7), "early", recurrence, 0);
+
+            _tree.SetResourceState("Site.Line1.Pump1", "Maintenance");
+            _tree.SetResourceState("Site.Line1.Pump1", "NoSuchState");
+            _tree.SetResourceMode("Site.Line1.Pump1", 2);
+            Wait<bool>(done => _tree.AddSchedule(added, () => done(true)));
+            Wait<bool>(done => _tree.ModifySchedule(new SchedulerResourceAppointment("Site.Line1.Pump1", "Off", monday.AddHours(9), monday.AddHours(10), false, 1, "late run"), () => done(true)));
+            var line = Wait<SchedulerResourceAppointments>(done => _tree.LoadSchedules("Site.Line1", monday, monday.AddDays(7), s => done(s), null));
+            Wait<bool>(done => _tree.DeleteSchedule(line.Schedules.Single(), () => done(true)));
+
+            Assert.Equal("Maintenance", Wait<string>(done => _tree.GetResourceState("Site.Line1.Pump1", (name, state) => done(state))));
+            Assert.Equal(2, Wait<int>(done => _tree.GetResourceMode("Site.Line1.Pump1", mode => done(mode))));
+            Assert.Equal(3, added.Id);
+            Assert.Equal(new[] { monday.AddHours(6), monday.AddDays(4).AddHours(6) },
+                Wait<SchedulerResourceAppointments>(done => _tree.LoadRuntimeSchedules("Site.Line1.Pump2", monday, monday.AddDays(7), s => done(s), null)).Schedules.Select(a => a.Start));
+            Assert.Null(Wait<SchedulerResourceAppointments>(done => _tree.LoadSchedules("Site.Line1", monday, monday.AddDays(7), s => done(s), null)));
+            Assert.Equal("Off late run " + monday.AddHours(9), string.Join(",", Wait<SchedulerResourceAppointments>(done => _tree.LoadSchedules("Site.Line1.Pump1", monday, monday.AddDays(7), s => done(s), null)).Schedules.Select(a => a.State + " " + a.Description + " " + a.Start)));
+        }
+
+        [Fact]
+        public void AClusterChangeCancelsThePendingReadsOfTheOldCluster()
+        {
+            var release = new ManualResetEventSlim();
+            var answered = new ManualResetEventSlim();
+            _tree.SetCluster("Cluster1");
+            new Torleren.Platform.Tasks.Task(_runtime.Queue, t => release.Wait(10000)).Enqueue();
+            _tree.GetStates("Site.Line1.Pump1", (name, states) => answered.Set());
+
+            _tree.SetCluster("Cluster2");
+            release.Set();
+
+            Assert.True(_treeBuilt.Wait(10000));
+            Assert.False(answered.Wait(1000));
+            Assert.Equal("Other*(Pump)", Show(_trees.Last()));
+        }
     }
 }
