@@ -59,13 +59,11 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
 
             this._timerTaskSync = new TimerTask(_taskQueue, new TaskMethod(Synchronizing));
             this._timerTaskSync.CompleteManually = true;
-            this._timerTaskSync.CallbackQueue = this._taskQueue;
-            this._timerTaskSync.Completed += delegate(ITask timerTask) { _isSynchronizing = false; };
+            this._timerTaskSync.Completed.Register(this._taskQueue, delegate(ITask timerTask) { _isSynchronizing = false; });
 
             this._timerTaskConfig = new TimerTask(_taskQueue, new TaskMethod(CheckConfiguration));
             this._timerTaskConfig.CompleteManually = true;
-            this._timerTaskConfig.CallbackQueue = this._taskQueue;
-            this._timerTaskConfig.Completed += delegate(ITask timerTask) { _isSynchronizing = false; };
+            this._timerTaskConfig.Completed.Register(this._taskQueue, delegate(ITask timerTask) { _isSynchronizing = false; });
         }
 
         ~TimeSynchronizer()
@@ -204,7 +202,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                 });
 
             configTask.CompleteManually = true;
-            configTask.Completed += delegate(ITask thisTask) { _isSynchronizing = false; };
+            configTask.Completed.Register(_taskQueue, delegate(ITask thisTask) { _isSynchronizing = false; });
             configTask.EnqueueAndWait(TIMEOUT_SYNCHRONIZER);
 
             return triggered;
@@ -360,8 +358,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
             if (timeSourceNames != null && timeSourceNames.Count > 0)
             {
                 IterativeTask<List<string>> syncTask = new IterativeTask<List<string>>(timeSourceNames, parentTask.TaskQueue, Synchronize);
-                syncTask.CallbackQueue = parentTask.TaskQueue;
-                syncTask.Completed += delegate(ITask thisTask) { parentTask.Complete(); };
+                syncTask.Completed.Register(parentTask.TaskQueue, delegate(ITask thisTask) { parentTask.Complete(); });
                 
                 syncTask.Enqueue();
                 
@@ -509,8 +506,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
         {
             // Call a method to cycle through the sync attempts, and call it when this task completes
             IterativeTask<TimeClient, Nullable<DateTime>> syncTask = new IterativeTask<TimeClient, Nullable<DateTime>>(timeClient, _taskQueue, Synchronize);
-            syncTask.CallbackQueue = parentTask.TaskQueue;
-            syncTask.Completed += delegate(ITask thisTask)
+            syncTask.Completed.Register(parentTask.TaskQueue, delegate(ITask thisTask)
             {
                 if (syncTask.Prop2 != null)
                 {
@@ -529,7 +525,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
 
                 parentTask.Prop1 = syncTask.Prop2;
                 parentTask.Complete(); // Time synchronization complete, notify interested parties
-            };
+            });
 
             syncTask.Enqueue();
         }
