@@ -696,9 +696,8 @@ namespace Torleren.Platform.Scheduling
          if (XmlCache != null)
          {
             task.CompleteManually = true;
-            // PersistXml is handled by the shared logging case in InvokeProcessAction and never
-            // reaches ScheduleActionsPersisted. If it is the only pending action,
-            // ScheduleActionsPersisted stays empty after the batch is applied.
+            // The shared logging case in InvokeProcessAction records it in
+            // ScheduleActionsPersisted, so the write's completion completes it.
             PendingScheduleActions[task.Prop1] = task;
 
             PersistXmlScheduling();
@@ -1175,6 +1174,10 @@ namespace Torleren.Platform.Scheduling
                goto case ActionData.ActionType.PersistXml;
 
             case ActionData.ActionType.PersistXml:
+               if (actionType == ActionData.ActionType.PersistXml)
+               {
+                  ScheduleActionsPersisted[actionData] = task;
+               }
                if (actionData != null)
                {
                   Logger.Write(String.Format("Scheduler:Processing action, {0}", actionData.ToString()), 0, TraceEventType.Information, Scheduler.ComponentNameScheduler);

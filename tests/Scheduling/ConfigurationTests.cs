@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Torleren.Platform.Scheduling;
+using Torleren.Platform.Scheduling.Definitions;
+using Torleren.Platform.Scheduling.Interfaces;
+using Xunit;
+using static Scheduling.Tests.SchedulerHost;
+
+namespace Scheduling.Tests
+{
+    public class ConfigurationTests : IDisposable
+    {
+        static readonly DateTime Day = new DateTime(2030, 3, 4);
+        readonly SchedulerHost _host = new SchedulerHost();
+        readonly IScheduler _scheduler;
+        readonly List<string> _events = new List<string>();
+
+        Scheduler Model => (Scheduler)_scheduler;
+
+        public ConfigurationTests()
+        {
+            _scheduler = _host.Create("plant.sch");
+            Run(_scheduler.AddResource("Plant.Line1", "line one", "Idle"));
+            foreach (string state in new[] { "Idle", "Run", "Clean" })
+            {
+                Run(_scheduler.AddState("Plant.Line1", state, "", state, 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
+            }
+            Run(_scheduler.Initialise());
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+        }
+
+        List<IFields> ConfigEntries(bool ignoreDeleted)
+        {
+            return Run(_scheduler.GetSchedules(ScheduleEntryType.Config, ignoreDeleted, "Plant.Line1", At(Day), At(Day.AddDays(1)))).Prop1.ScheduleEntries;
+        }
+
+        [Fact]
+        public void SchedulesAreAddedModifiedAndDeletedWithTheirEvents()
+        {
+            Model.ScheduleAdded += (r, e) => _events.Add("added " + r.FullName() + " " + e.Schedule.DRStates.Name);
+            Model.ScheduleModified += (r, e) => _events.Add("modified " + r.FullName() + " " + e.Schedule.DRStates.Name);
+            Model.ScheduleDeleted += (r, e) => _events.Add("deleted " + r.FullName() + " " + e.Schedule.DRStates.Name);
+
+            var add = Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "shift")).Prop1;
+            Assert.Equal(Error.NoError, add.Result);
+            Assert.Equal("Plant.Line1", Run(_scheduler.GetResourceName(add.ScheduleId)).Prop1.ResourceName);
+
+            Assert.Equal(Error.NoError, Run(_scheduler.ModifySchedule(add.ScheduleId, "Clean", At(Day.AddHours(9)), At(Day.AddHours(10)), "clean")).Prop1.Result);
+            IFields entry = Assert.Single(ConfigEntries(true));
+            Assert.Equal("Clean", entry.GetfieldData("state"));
+            Assert.Equal(At(Day.AddHours(9)).ToString(), entry.GetfieldData("start"));
+
+            Assert.Equal(Error.NoError, Run(_scheduler.DeleteSchedule(add.ScheduleId)).Prop1.Result);
+            Assert.Empty(ConfigEntries(true));
+            Assert.Single(ConfigEntries(false));
+
+            Assert.Equal(new[] { "added Plant.Line1 Run", "modified Plant.Line1 Clean", "deleted Plant.Line1 Clean" }, _events);
+        }
+
+        [Fact]
+        public void ScheduleRequestsWithUnknownIdsOrBadTimesFail()
+        {
+            var add = Run(_scheduler.AddSchedule("Plant.Line1", "Run", 0, At(Day), "no start")).Prop1;
+            Assert.Equal(Error.InvalidTimestamp, add.Result);
+            Assert.Equal(-1, add.ScheduleId);
+            Assert.Equal(Error.UnknownScheduleIdError, Run(_scheduler.ModifySchedule(999, "Run", At(Day), At(Day.AddHours(1)), "")).Prop1.Result);
+            Assert.Equal(Error.UnknownScheduleIdError, Run(_scheduler.SetRecurrence(999, 4, 1, 0, 0, -1, -1, 0, 0, 0, 0, "")).Prop1.Result);
+            Assert.Equal(Error.UnknownKey, Run(_scheduler.GetResourceName(999)).Prop1.Result);
+            Assert.Empty(ConfigEntries(false));
+        }
+
+        [Fact]
+        public void ResourcesAndStatesChangeWithTheirEvents()
+        {
+            Model.ResourceAdded += r => _events.Add("resource added " + r.FullName());
+            Model.ResourceDeleted += r => _events.Add("resource deleted " + r.FullName());
+            Model.StateAdded += (r, s) => _events.Add("state added " + r.FullName() + " " + s);
+            Model.StateModified += (r, s) => _events.Add("state modified " + r.FullName() + " " + s);
+            Model.StateDeleted += (r, s) => _events.Add("state deleted " + r.FullName() + " " + s);
+            Model.DefaultStateChanged += (r, s) => _events.Add("default " + r.FullName() + " " + r.DefaultState.Name + ">" + s);
+
+            // Once the file is loaded these changes join the next write; the host does not wait on
+            // them, the explicit save at the end completes with that write.
+            _scheduler.AddResource("Plant.Line2", "line two", "Idle").Enqueue();
+            _scheduler.AddState("Plant.Line2", "Idle", "", "idle", 0, new CountingCommand(_host.Queue), null, 0, 0, 0).Enqueue();
+            Run(_scheduler.ModifyState("Plant.Line1", "Run", "", "running", 5, new CountingCommand(_host.Queue), null, 0, 0, 0));
+            _scheduler.ModifyResource("Plant.Line1", "first line", "Run").Enqueue();
+            _scheduler.DeleteState("Plant.Line1", "Clean", 0).Enqueue();
+            _scheduler.DeleteResource("Plant.Line2").Enqueue();
+            Assert.Equal(Error.NoError, Run(_scheduler.PersistXml()).Prop1.Result);
+
+            Assert.Equal(new[]
+            {
+                "resource added Plant.Line2", "state added Plant.Line2 Idle", "state modified Plant.Line1 Run",
+                "default Plant.Line1 Idle>Run", "state deleted Plant.Line1 Clean", "resource deleted Plant.Line2",
+            }, _events);
+            Resource line1 = Model.ResourceTree.FindByFullName("Plant.Line1");
+            Assert.Null(Model.ResourceTree.FindByFullName("Plant.Line2"));
+            Assert.Equal("first line", line1.Description);
+            Assert.Equal("Run", line1.DefaultState.Name);
+            Assert.Equal(5, line1.GetState("Run").Delay);
+            Assert.False(line1.ContainsState("Clean"));
+        }
+
+        [Fact]
+        public void ResourcePropertiesSetTheModeDownTheTree()
+        {
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant", "mode", "2")).Prop1.Result);
+            Assert.Equal("1", Run(_scheduler.GetResourceProperty("Plant.Line1", "mode")).Prop1.FieldValue);
+            // A user may not pick the inherited mode, nor leave it on a child.
+            Assert.Equal(Error.InvalidResourceOperatingMode, Run(_scheduler.SetResourceProperty("Plant.Line1", "mode", "1")).Prop1.Result);
+            Assert.Equal(Error.ResourceInManualInheritedMode, Run(_scheduler.SetResourceProperty("Plant.Line1", "mode", "0")).Prop1.Result);
+            Assert.Equal(Error.UnknownResource, Run(_scheduler.SetResourceProperty("Plant.Line9", "mode", "2")).Prop1.Result);
+
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant", "mode", "0")).Prop1.Result);
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant.Line1", "mode", "2")).Prop1.Result);
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant.Line1", "state", "Clean")).Prop1.Result);
+            Assert.Equal(Error.UnknownState, Run(_scheduler.SetResourceProperty("Plant.Line1", "state", "Dance")).Prop1.Result);
+            Assert.Equal("Clean", Model.ResourceTree.FindByFullName("Plant.Line1").ManualState.Name);
+            // The live state comes from switching, or from the peer; a lone stopped scheduler has neither.
+            Assert.Equal(Error.InvalidResourceProperty, Run(_scheduler.GetResourceProperty("Plant.Line1", "state")).Prop1.Result);
+        }
+
+        [Fact]
+        public void SpecialDaysAndCategoriesAreAddedRenamedAndDeleted()
+        {
+            var category = Run(_scheduler.AddCategory("Holidays")).Prop1;
+            Assert.Equal(Error.NoError, category.Result);
+            var day = Run(_scheduler.AddSpecialDay(category.CategoryId, "Founders day", At(new DateTime(2030, 5, 1, 13, 0, 0)))).Prop1;
+            Assert.Equal(Error.NoError, day.Result);
+            Assert.Equal(Error.UnknownKey, Run(_scheduler.AddSpecialDay(999, "Nowhere day", At(Day))).Prop1.Result);
+
+            Assert.Equal(Error.NoError, Run(_scheduler.ModifySpecialDay(day.SpecialDayId, "Founders")).Prop1.Result);
+            Assert.Equal(Error.NoError, Run(_scheduler.ModifyCategory(category.CategoryId, "Public holidays")).Prop1.Result);
+            IFields listed = Assert.Single(Run(_scheduler.GetSpecialDays(true)).Prop1.SpecialDays);
+            Assert.Equal("Founders", listed.GetfieldData("name"));
+            Assert.Equal("Public holidays", listed.GetfieldData("groupname"));
+            Assert.Equal(new DateTime(2030, 5, 1).ToFileTimeUtc().ToString(), listed.GetfieldData("day"));
+
+            Assert.Equal(Error.NoError, Run(_scheduler.DeleteSpecialDay(day.SpecialDayId)).Prop1.Result);
+            Assert.Empty(Run(_scheduler.GetSpecialDays(true)).Prop1.SpecialDays);
+            Assert.Single(Run(_scheduler.GetSpecialDays(false)).Prop1.SpecialDays);
+            Assert.Equal(Error.NoError, Run(_scheduler.DeleteCategory(category.CategoryId)).Prop1.Result);
+            Assert.Empty(Run(_scheduler.GetCategories(true)).Prop1.Categories);
+            Assert.Equal(Error.UnknownKey, Run(_scheduler.ModifyCategory(category.CategoryId + 1, "Other")).Prop1.Result);
+        }
+    }
+}
