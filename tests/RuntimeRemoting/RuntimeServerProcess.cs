@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Runtime.Remoting;
 using Xunit;
 
@@ -70,6 +72,21 @@ namespace RuntimeRemoting.Tests
 			Connection.Dispose();
 			try { Kill(); } catch (InvalidOperationException) { }
 			File.Delete(ProjectFile);
+		}
+
+		/// <summary>
+		/// Adds an item, with its properties, to the project data of the server.
+		/// </summary>
+		public Guid AddItem(string name, Guid parentID, PersistenceMode persistenceMode, params string[] propertyNames)
+		{
+			ProjectDataSet data = Connection.RemoteServerProjectData.Read();
+			Guid id = Guid.NewGuid();
+			List<RowChange> changes = new List<RowChange>();
+			changes.Add(new RowChange(data.Tables["Item"].Rows.Add(id, parentID, name)));
+			foreach (string propertyName in propertyNames)
+				changes.Add(new RowChange(data.Tables["Property"].Rows.Add(id, propertyName, null, null)));
+			Connection.RemoteServerProjectData.Update(Guid.NewGuid(), changes.ToArray(), persistenceMode, UpdateMode.NotifyAll);
+			return id;
 		}
 
 		/// <summary>

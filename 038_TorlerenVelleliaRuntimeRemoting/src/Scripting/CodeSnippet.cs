@@ -108,7 +108,7 @@ namespace Torleren.Vellelia.Runtime.Remoting.Scripting
 				if (index >= 0)
 				{
 					lineCount++;
-					lastIndex = index + 2;
+					lastIndex = index + Environment.NewLine.Length;
 				}
 			}
 			
@@ -140,7 +140,7 @@ namespace Torleren.Vellelia.Runtime.Remoting.Scripting
 					else
 					{
 						lineCount++;
-						lastIndex = index + 2;
+						lastIndex = index + Environment.NewLine.Length;
 					}
 				}
 			}
