@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Torleren.Platform.PSI;
 using Torleren.Platform.Scheduling;
 using Torleren.Platform.Scheduling.Interfaces;
 using Torleren.Platform.Tasks;
+
+// One scheduler per process in the product: the special-day id generator is static.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Scheduling.Tests
 {
@@ -57,25 +62,39 @@ namespace Scheduling.Tests
         }
     }
 
-    /// <summary>Counts its runs, as a state's entry or continuous command.</summary>
+    /// <summary>Notes the local time of each run, as a state's entry or continuous command.</summary>
     public sealed class CountingCommand : IScheduleCommand
     {
         readonly ITaskQueue _queue;
-        public int Runs;
-        public DateTime LastRun;
+        readonly List<DateTime> _runs = new List<DateTime>();
 
         public CountingCommand(ITaskQueue queue)
         {
             _queue = queue;
         }
 
+        public DateTime[] Runs
+        {
+            get { lock (_runs) { return _runs.ToArray(); } }
+        }
+
         public ITask Run()
         {
             return new Task(_queue, t =>
             {
-                LastRun = DateTime.UtcNow;
-                System.Threading.Interlocked.Increment(ref Runs);
+                lock (_runs) { _runs.Add(DateTime.Now); }
             });
+        }
+
+        /// <summary>Waits up to the timeout for the given number of runs.</summary>
+        public DateTime[] WaitForRuns(int count, int timeoutSeconds = 10)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+            while (Runs.Length < count && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(50);
+            }
+            return Runs;
         }
     }
 }

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Torleren.Platform.Scheduling;
+using Torleren.Platform.Scheduling.Definitions;
+using Torleren.Platform.Scheduling.Interfaces;
+using Xunit;
+using static Scheduling.Tests.SchedulerHost;
+
+namespace Scheduling.Tests
+{
+    public class PersistTests : IDisposable
+    {
+        static readonly DateTime Day = new DateTime(2030, 3, 4);
+        readonly SchedulerHost _host = new SchedulerHost();
+
+        public void Dispose()
+        {
+            _host.Dispose();
+        }
+
+        IScheduler Configured()
+        {
+            IScheduler scheduler = _host.Create("plant.sch");
+            Run(scheduler.AddResource("Plant.Line1", "line one", "Idle"));
+            foreach (string state in new[] { "Idle", "Run", "Clean" })
+            {
+                Run(scheduler.AddState("Plant.Line1", state, "", state, 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
+            }
+            Run(scheduler.Initialise());
+            return scheduler;
+        }
+
+        [Fact]
+        public void WhatIsPersistedReloadsIntoANewScheduler()
+        {
+            IScheduler first = Configured();
+            var category = Run(first.AddCategory("Holidays")).Prop1;
+            Run(first.AddSpecialDay(category.CategoryId, "Founders day", At(Day.AddDays(1))));
+            int id = Run(first.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "shift")).Prop1.ScheduleId;
+            Run(first.SetRecurrence(id, 4, 1, 0, 127, 5, -1, 0, 0, 0, 0, ""));
+            Run(first.SetResourceProperty("Plant.Line1", "mode", "2"));
+            Run(first.SetResourceProperty("Plant.Line1", "state", "Clean"));
+            Assert.Equal(Error.NoError, Run(first.PersistXml()).Prop1.Result);
+            Run(first.Deinitialise());
+
+            string file = _host.File("plant.sch");
+            XDocument written = XDocument.Load(file);
+            Assert.Equal(XName.Get("Scheduler", Ns), written.Root.Name);
+            Assert.Equal(new FileInfo(file).LastWriteTimeUtc.ToFileTimeUtc(), Run(first.GetSchedulingFileDiskTime()).Prop1.DiskFileTime);
+
+            IScheduler second = Configured();
+            Assert.True(((Scheduler)second).ScheduleLoaded);
+            var entries = Run(second.GetSchedules(ScheduleEntryType.Config, true, "Plant.Line1", At(Day), At(Day.AddDays(3)))).Prop1.ScheduleEntries;
+            // Daily, with the special day left out.
+            Assert.Equal(new[] { At(Day.AddHours(8)).ToString(), At(Day.AddDays(2).AddHours(8)).ToString() }, entries.Select(e => e.GetfieldData("occurrencestart")));
+            Assert.All(entries, e => Assert.Equal(id.ToString(), e.GetfieldData("id")));
+            Assert.All(entries, e => Assert.Equal("5", e.GetfieldData("maxrec")));
+            IFields day = Assert.Single(Run(second.GetSpecialDays(true)).Prop1.SpecialDays);
+            Assert.Equal("Holidays", day.GetfieldData("groupname"));
+            Assert.Equal("2", Run(second.GetResourceProperty("Plant.Line1", "mode")).Prop1.FieldValue);
+            Assert.Equal("Clean", ((Scheduler)second).ResourceTree.FindByFullName("Plant.Line1").ManualState.Name);
+        }
+    }
+}
