@@ -9,7 +9,7 @@ namespace System.Workflow.ComponentModel.Compiler
 {
     public enum ValidationOption { None, Optional, Required }
 
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class ValidationOptionAttribute : Attribute
     {
         public ValidationOptionAttribute(ValidationOption validationOption) { ValidationOption = validationOption; }

@@ -127,7 +127,7 @@ namespace System.Workflow.ComponentModel.Design
         protected virtual void OnActivityChanged(ActivityChangedEventArgs e) { }
         protected virtual void OnPaint(ActivityDesignerPaintEventArgs e) { }
         protected virtual Size OnLayoutSize(ActivityDesignerLayoutEventArgs e) { return Size.Empty; }
-        public virtual bool IsSupportedActivityType(Type activityType) { return true; }
+        protected virtual bool IsSupportedActivityType(Type activityType) { return true; }
     }
 
     public abstract class CompositeActivityDesigner : ActivityDesigner
@@ -154,6 +154,11 @@ namespace System.Workflow.ComponentModel.Design
     }
 
     public class SequenceDesigner : SequentialActivityDesigner { }
+
+    public class SequentialWorkflowRootDesigner : SequentialActivityDesigner
+    {
+        protected virtual string Header { get; set; }
+    }
 
     [Serializable]
     public class ActivityToolboxItem : ToolboxItem
