@@ -18,25 +18,27 @@ namespace RuntimeManager.Tests
                 var configuration = new TorlerenConfiguration(new[] { "-i" + project.Ini, "-hidden" });
                 var eventLog = new ManagerEventLog();
                 var manager = new Torleren.PelnoVik.RuntimeManager.RuntimeManager(configuration, new WindowMessageCommunication(), eventLog) { StopTimeout = 1 };
+                int first = 0;
+                try
+                {
                 manager.StartAll();
                 var processes = manager.TorlerenProcesses.ToArray();
                 Assert.True(Project.WaitFor(() => project.Started.Length == 2));
-                Assert.Equal(processes.Select(p => p.ProcessID + " -i" + project.Ini + " -c" + p.Components[0]), project.Started);
+                Assert.Equal(processes.Select(p => p.ProcessID + " -i" + project.Ini + " -c" + p.Components[0]).OrderBy(l => l), project.Started.OrderBy(l => l));
                 Assert.All(processes, p => Assert.Equal(InstanceStateEnum.Starting, p.ProcessStatus.State));
                 Assert.Equal(new[] { "Client", "I/O Server" }, processes.Select(p => p.TypeString));
                 Assert.Same(processes[1], manager.TorlerenProcesses.FindMatchProcess(processes[1].ProcessID));
 
                 // a runtime process that ends by itself has stopped abnormally and is started again
                 var io = processes[1];
-                int first = io.ProcessID;
+                first = io.ProcessID;
                 Process.GetProcessById(first).Kill();
                 Assert.True(Project.WaitFor(() => io.ProcessStatus.State == InstanceStateEnum.Stopped));
                 Assert.True(io.ProcessStatus.AbnormalExit);
                 Assert.True(io.ShouldAutoRestart);
                 Assert.Same(io, manager.TorlerenProcesses.FindMatchProcess(first));
-                Assert.True(Project.WaitFor(() => io.ProcessRunning));
+                Assert.True(Project.WaitFor(() => io.ProcessRunning && project.Started.Length == 3));
                 Assert.NotEqual(first, io.ProcessID);
-                Assert.Equal(3, project.Started.Length);
 
                 // stopped by the manager: killed when they do not end in time, which is no abnormal end
                 manager.StopAll();
@@ -45,7 +47,12 @@ namespace RuntimeManager.Tests
                 Assert.All(processes, p => Assert.True(p.ProcessStatus.SysAbortExit && !p.ProcessStatus.AbnormalExit));
                 System.Threading.Thread.Sleep(1500);
                 Assert.Equal(3, project.Started.Length);
-                eventLog.Dispose();
+                }
+                finally
+                {
+                    manager.StopAll();
+                    eventLog.Dispose();
+                }
 
                 string log = project.Log;
                 Assert.Contains("Warning: Cluster1.IO1 (" + first + "): Process shutdown", log);

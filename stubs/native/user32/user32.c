@@ -5,7 +5,8 @@
  * messages of the kind Mono's own PostMessage queues (_SWF_PostMessageAtom: handle, message, wParam,
  * lParam), which Mono's message loop hands to the window's WndProc.
  *  - RegisterWindowMessage: the same number for the same name in every process (0xC000-0xFFFF).
- *  - PostMessage: sends the client message to the window (HWND_BROADCAST: to every top-level window).
+ *  - PostMessage: sends the client message to the window (HWND_BROADCAST: to every top-level window);
+ *    the X server carries wParam and lParam as 32-bit values.
  *  - SendMessage: WM_COPYDATA copies the COPYDATASTRUCT and its data into a slot of a shared memory
  *    region that every process loading this library maps at the same address, and posts the message
  *    with lParam pointing at that slot.
@@ -38,7 +39,8 @@ extern void *XSetErrorHandler(int (*handler)(Display *, void *));
 #define ClientMessage 33
 #define WM_COPYDATA 0x004A
 #define HWND_BROADCAST ((Window)0xffff)
-#define SHARED_ADDRESS ((void *)0x5400000000UL)
+/* below 2 GB: an X client message carries 32-bit values */
+#define SHARED_ADDRESS ((void *)0x6F000000UL)
 #define SLOT_SIZE 4096
 #define SLOTS 16
 
