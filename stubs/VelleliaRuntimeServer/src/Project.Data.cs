@@ -60,7 +60,7 @@ namespace VelleliaRuntimeServer
 					else
 						row.ItemArray = change.Values;
 
-					if (table.TableName == "Property" && change.RowState != DataRowState.Deleted)
+					if (table.TableName == "Property" && change.RowState != DataRowState.Deleted && !(row["Value"] is DBNull))
 						record(row);
 				}
 				data.AcceptChanges();
@@ -142,7 +142,7 @@ namespace VelleliaRuntimeServer
 			DateTime now = DateTime.UtcNow;
 			if (samples.Count > 0 && now <= samples[samples.Count - 1].Time)
 				now = samples[samples.Count - 1].Time.AddTicks(1);
-			samples.Add(new Sample(now, property["Value"] is DBNull ? null : property["Value"]));
+			samples.Add(new Sample(now, property["Value"]));
 		}
 	}
 }
