@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using Torleren.Vellelia.Runtime.Remoting;
 using Xunit;
 
@@ -26,6 +28,22 @@ namespace RuntimeRemoting.Tests
 				Assert.Equal("Stopped", connection.RemoteServerProject.GetProperty("State"));
 				lock (states)
 					Assert.Equal(new[] { ServerConnectionState.Broken, ServerConnectionState.Open }, states.ToArray());
+			}
+		}
+
+		[Fact]
+		public void OpenFailsWhenNoServerListens()
+		{
+			using (ServerConnection connection = new ServerConnection())
+			{
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				listener.Stop();
+
+				Assert.Throws<ConnectionFailedException>(() => connection.Open(new Uri("http://127.0.0.1:" + port + "/")));
+				Assert.Equal(ServerConnectionState.Closed, connection.State);
+				Assert.Throws<InvalidOperationException>(() => connection.RemoteServerProject);
 			}
 		}
 	}

@@ -32,5 +32,24 @@ namespace RuntimeRemoting.Tests
 				Directory.Delete(dir, true);
 			}
 		}
+
+		[Fact]
+		public void CompileErrorsMapToTheirSnippetsAndWarningsAreNoErrors()
+		{
+			SourceFile file = new SourceFile("Tank.cs");
+			file.CodeSnippets.Add("Plant.Tank", null, "class Tank {\n\n");
+			CodeSnippet level = file.CodeSnippets.Add("Plant.Tank", "Level", "int Level;\n}");
+			int relativeLine;
+
+			Assert.Same(level, file.FindCodeSnippet(5, out relativeLine));
+			Assert.Equal(2, relativeLine);
+			Assert.Throws<ArgumentOutOfRangeException>(() => file.FindCodeSnippet(6, out relativeLine));
+
+			CodeCompileErrorCollection errors = new CodeCompileErrorCollection();
+			errors.Add(new CodeCompileError("Plant.Tank", "Level", 1, 5, 1, 5, "The field is never used", "CS0169", true));
+			Assert.False(errors.ContainsErrors);
+			errors.Add(new CodeCompileError("Plant.Tank", "Level", 2, 1, 2, 1, "Type expected", "CS1031", false));
+			Assert.True(errors.ContainsErrors);
+		}
 	}
 }
