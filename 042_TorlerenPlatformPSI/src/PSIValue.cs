@@ -362,7 +362,7 @@ namespace Torleren.Platform.PSI
                     bytesPackaged = 4;
                     break;
                 case TypeCode.Char:
-                    bw.Write(valueData.ToChar(null));
+                    bw.Write((ushort)valueData.ToChar(null));
                     bytesPackaged = 2;
                     break;
                 case TypeCode.Int64:
@@ -708,7 +708,7 @@ namespace Torleren.Platform.PSI
                     bytesUnpacked = 4;
                     break;
                 case TypeCode.Char:
-                    chardata = br.ReadChar();
+                    chardata = (char)br.ReadUInt16();
                     value = new PSIValue<char>(chardata);
                     bytesUnpacked = 2;
                     break;

@@ -392,7 +392,7 @@ namespace Torleren.Platform.PSI
                     break;
                 case TypeCode.Char:
                     for (Int32 i = 0; i < Length; i++) {
-                        bw.Write(valueData[i].ToChar(null));
+                        bw.Write((ushort)valueData[i].ToChar(null));
                     }
                     byteCount = Length * sizeof(Char);
                     break;
@@ -845,7 +845,7 @@ namespace Torleren.Platform.PSI
                     {
                         Char[] valueData = new Char[len];
                         for (Int32 i = 0; i < len; i++) {
-                            valueData[i] = br.ReadChar(); 
+                            valueData[i] = (char)br.ReadUInt16(); 
                         }
                         value = new PSIValueArray<Char>(valueData);
                         size = size + (len * sizeof(Char));

@@ -11,6 +11,8 @@ namespace Torleren.Platform.PSI
     {
         None = 0,
         Override = 1,
-        ControlInhibit = 2
+        ControlInhibit = 2,
+        OverrideActive = Override,
+        ControlInhibited = ControlInhibit
     }
 }

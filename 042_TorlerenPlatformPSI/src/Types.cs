@@ -406,6 +406,16 @@ namespace Torleren.Platform.PSI
     public enum PeerDataSourceState : int
     {
         /// <summary>
+        /// Not a usable state; it loses to every other state.
+        /// </summary>
+        Invalid = -2,
+
+        /// <summary>
+        /// The state is not known; it loses to every known state.
+        /// </summary>
+        Unknown = -1,
+
+        /// <summary>
         /// The ITorlerenConnector.Start() method has not yet been called.
         /// Operations will return failed results.
         /// </summary>
@@ -415,12 +425,29 @@ namespace Torleren.Platform.PSI
         /// Initialized but the datasource is not syncronized with any peer server.
         /// Operations will return failed results.
         /// </summary>
-        Disconnected,
-        
+        Disconnected = 1,
+
+        /// <summary>
+        /// No peer server is available: the same state as Disconnected.
+        /// </summary>
+        Unavailable = Disconnected,
+
+        /// <summary>
+        /// The datasource is synchronizing its cache with a peer server.
+        /// </summary>
+        Synchronising = 2,
+
         /// <summary>
         /// The peer datasource is synchronized with a peer server and it is providing data.
         /// </summary>
-        Synchronized,
+        Synchronized = 3,
+
+        Synchronised = Synchronized,
+
+        /// <summary>
+        /// Synchronized, and a peer server is connected, so writes and values are replicated.
+        /// </summary>
+        PeerConnected = 4,
     };
 
     /// <summary>
@@ -465,6 +492,7 @@ namespace Torleren.Platform.PSI
     public enum QualityLimit : ushort
     {
         NotLimited = 0,
+        None = NotLimited,
         BelowLow,
         AboveHigh,
         Constant,
@@ -495,5 +523,9 @@ namespace Torleren.Platform.PSI
         Stale,
         WaitingForInitialData,
         InvalidArgument,
+        OutOfService,
+        CommunicationNotInitialised = CommNotInit,
+        CommunicationBad = CommBad,
+        ResolveTagTimeout = TagResolveTimeout,
     }
 }
