@@ -164,4 +164,12 @@ namespace System.Workflow.Activities
             return e.Result;
         }
     }
+
+    // Compile-only shells: state machines and event handlers are not run by this runtime; the product
+    // names them only to keep them out of its sequential workflows.
+    public class StateActivity : CompositeActivity { }
+    public sealed class SetStateActivity : Activity { }
+    public sealed class StateInitializationActivity : SequenceActivity { }
+    public sealed class StateFinalizationActivity : SequenceActivity { }
+    public sealed class EventHandlersActivity : CompositeActivity { }
 }

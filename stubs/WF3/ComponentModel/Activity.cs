@@ -1,6 +1,7 @@
 // Stand-in for Windows Workflow Foundation 3 (System.Workflow.ComponentModel): Mono ships only an empty
 // shell of this assembly. Activities, composites, execution contexts and events, run by WorkflowExecutor.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -59,6 +60,8 @@ namespace System.Workflow.ComponentModel
         public ActivityExecutionStatus ExecutionStatus { get; internal set; }
         public ActivityExecutionResult ExecutionResult { get; internal set; }
         public bool IsDynamicActivity { get { return false; } }
+        public IDictionary UserData { get { return userData; } }
+        readonly IDictionary userData = new Hashtable();
         public Guid WorkflowInstanceId { get { return Executor != null ? Executor.InstanceId : Guid.Empty; } }
 
         internal WorkflowExecutor Executor
@@ -181,6 +184,13 @@ namespace System.Workflow.ComponentModel
             return Cancel(executionContext);
         }
 
+        /// <summary>The child while it runs in an execution context made by CreateExecutionContext (this runtime reuses the child rather than cloning it).</summary>
+        public Activity[] GetDynamicActivities(Activity activity)
+        {
+            WorkflowExecutor x = Executor;
+            return x != null && x.IsDynamic(activity) ? new[] { activity } : new Activity[0];
+        }
+
         protected virtual void OnActivityChangeAdd(ActivityExecutionContext executionContext, Activity addedActivity) { }
         protected virtual void OnActivityChangeRemove(ActivityExecutionContext rootExecutionContext, Activity removedActivity) { }
     }
@@ -191,6 +201,9 @@ namespace System.Workflow.ComponentModel
         public FaultHandlersActivity() { }
         public FaultHandlersActivity(string name) : base(name) { }
     }
+
+    /// <summary>Compile-only shell: compensation is not run by this runtime.</summary>
+    public sealed class CompensationHandlerActivity : CompositeActivity { }
 
     public sealed class CancellationHandlerActivity : CompositeActivity
     {
@@ -286,10 +299,11 @@ namespace System.Workflow.ComponentModel
                 a.RemoveProperty(ActivityExecutionContext.CurrentExceptionProperty);
             }
             executor.NewContextGuid(activity);
+            executor.SetDynamic(activity, true);
             return new ActivityExecutionContext(executor, activity);
         }
         public ActivityExecutionContext GetExecutionContext(Activity activity) { return new ActivityExecutionContext(executor, activity); }
-        public void CompleteExecutionContext(ActivityExecutionContext childContext) { }
-        public void CompleteExecutionContext(ActivityExecutionContext childContext, bool forcePersist) { }
+        public void CompleteExecutionContext(ActivityExecutionContext childContext) { executor.SetDynamic(childContext.Activity, false); }
+        public void CompleteExecutionContext(ActivityExecutionContext childContext, bool forcePersist) { CompleteExecutionContext(childContext); }
     }
 }

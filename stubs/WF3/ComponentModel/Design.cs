@@ -80,6 +80,7 @@ namespace System.Workflow.ComponentModel.Design
     public class AmbientTheme : DesignerTheme
     {
         public AmbientTheme(WorkflowTheme theme) : base(theme) { }
+        public virtual Size Margin { get { return new Size(10, 10); } }
     }
 
     public class ActivityDesignerTheme : DesignerTheme
@@ -100,6 +101,7 @@ namespace System.Workflow.ComponentModel.Design
     {
         public CompositeDesignerTheme(WorkflowTheme theme) : base(theme) { }
         public virtual bool ShowDropShadow { get; set; }
+        public virtual Size ConnectorSize { get { return new Size(20, 20); } }
         public virtual LineAnchor ConnectorStartCap { get; set; }
         public virtual LineAnchor ConnectorEndCap { get; set; }
         public virtual string WatermarkImagePath { get; set; }
@@ -157,7 +159,13 @@ namespace System.Workflow.ComponentModel.Design
 
     public class SequentialWorkflowRootDesigner : SequentialActivityDesigner
     {
-        protected virtual string Header { get; set; }
+        readonly SequentialWorkflowHeaderFooter header = new SequentialWorkflowHeaderFooter();
+        protected SequentialWorkflowHeaderFooter Header { get { return header; } }
+    }
+
+    public class SequentialWorkflowHeaderFooter
+    {
+        public virtual string Text { get; set; }
     }
 
     [Serializable]

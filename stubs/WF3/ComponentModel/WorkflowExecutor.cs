@@ -41,6 +41,9 @@ namespace System.Workflow.ComponentModel
             lock (contexts) if (!contexts.TryGetValue(activity, out g)) contexts[activity] = g = Guid.NewGuid();
             return g;
         }
+        readonly HashSet<Activity> dynamic = new HashSet<Activity>();
+        public bool IsDynamic(Activity activity) { lock (dynamic) return dynamic.Contains(activity); }
+        public void SetDynamic(Activity activity, bool running) { lock (dynamic) { if (running) dynamic.Add(activity); else dynamic.Remove(activity); } }
         public void NewContextGuid(Activity activity) { lock (contexts) contexts[activity] = Guid.NewGuid(); }
 
         ActivityExecutionContext Context(Activity a) { return new ActivityExecutionContext(this, a); }
