@@ -40,9 +40,9 @@ namespace Scheduling.Tests
             return Scheduler.Create(Queue, isPrimary, 0, Manager.CreateQueue("xml"), File(file));
         }
 
-        public static T Run<T>(T task) where T : BaseTask
+        public static T Run<T>(T task) where T : ITask
         {
-            if (!task.EnqueueAndWait(20000))
+            if (!((BaseTask)(ITask)task).EnqueueAndWait(20000))
             {
                 throw new TimeoutException("The scheduler task did not complete.");
             }
