@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Specialized;
+using System.Data;
 using System.IO;
+using Torleren.Common.UpgradeServices;
 using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Runtime.Remoting;
 using Torleren.Vellelia.Runtime.Remoting.Scripting;
@@ -41,6 +44,31 @@ namespace RuntimeRemoting.Tests
 				Assert.Equal(CodeCompileResult.Success, succeeded.Result);
 				Assert.False(succeeded.Errors.ContainsErrors);
 				Assert.True(File.Exists(succeeded.AssemblyFullFileName));
+			}
+		}
+
+		[Fact]
+		public void ProjectIsBackedUpRestoredAndSecured()
+		{
+			using (RuntimeServerProcess server = new RuntimeServerProcess())
+			{
+				RemoteServerProject project = server.Connection.RemoteServerProject;
+				Guid tank = server.AddItem("Tank", Guid.Empty, PersistenceMode.Transient);
+				DataSet data = server.Connection.RemoteServerProjectData.Read();
+				server.Connection.RemoteServerProjectData.Update(Guid.NewGuid(), new[] { new RowChange(data.Tables["Permission"].Rows.Add(tank, "Fill")) },
+					PersistenceMode.Transient, UpdateMode.None);
+
+				MemoryStream backup = new MemoryStream();
+				project.Backup(backup);
+				server.AddItem("Pump", Guid.Empty, PersistenceMode.Transient);
+				UpgradeResults restored = project.Restore(new MemoryStream(backup.ToArray()), true, new StringDictionary());
+
+				Assert.True(restored.Result == UpgradeResult.NotRequired, restored.Messages.Count > 0 ? restored.Messages[0].ToString() : "");
+				Assert.Equal(new[] { "Tank" }, server.Connection.RemoteServerItemData.GetItemNames(server.Connection.RemoteServerItemData.GetChildItemIDs(Guid.Empty)));
+				ISecurity security = project.GetSecurity();
+				Assert.True(security.Authorize("Tank", "Fill"));
+				Assert.False(security.Authorize("Tank", "Drain"));
+				Assert.Equal(new[] { "Fill" }, server.Connection.RemoteServerItem.GetPermissions(tank).Operations);
 			}
 		}
 	}

@@ -181,12 +181,19 @@ namespace VelleliaRuntimeServer
 		/// </summary>
 		UpgradeResults readData(Stream stream, bool preservePersistedRuntimeProperties)
 		{
-			MemoryStream buffer = new MemoryStream();
-			byte[] bytes = new byte[65536];
-			int count;
-			while ((count = stream.Read(bytes, 0, bytes.Length)) > 0)
-				buffer.Write(bytes, 0, count);
-			buffer.Position = 0;
+			// Mono's remoting does not bring back what a client's stream reads into a buffer, so
+			// the stream is taken whole when it is a MemoryStream, else byte by byte.
+			MemoryStream memory = stream as MemoryStream;
+			MemoryStream buffer;
+			if (memory != null)
+				buffer = new MemoryStream(memory.ToArray());
+			else
+			{
+				buffer = new MemoryStream();
+				for (int b = stream.ReadByte(); b >= 0; b = stream.ReadByte())
+					buffer.WriteByte((byte)b);
+				buffer.Position = 0;
+			}
 
 			ProjectDataSet read = createData();
 			try
