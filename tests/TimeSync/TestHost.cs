@@ -29,6 +29,9 @@ namespace TimeSync.Tests
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "eventlog"));
+            EventHandler removeFolder = delegate { Directory.Delete(Folder, true); };
+            AppDomain.CurrentDomain.ProcessExit += removeFolder;
+            AppDomain.CurrentDomain.DomainUnload += removeFolder;
         }
 
         public static int FreePort()

@@ -47,7 +47,7 @@ namespace TimeSync.Tests
                 Task<SystemTime?> request = client.RequestRemoteTime();
                 Assert.True(request.EnqueueAndWait(2000));
                 Assert.Null(request.Prop1);
-                Assert.False(client.Connected);
+                Assert.True(TestHost.WaitFor(() => !client.Connected, 2000));
             }
         }
     }
