@@ -30,6 +30,7 @@ namespace Scheduling.Tests
             public readonly ISession Session;
             public readonly CountingCommand Idle, Running;
             readonly bool _primary;
+            bool _listening = true;
 
             public Peer(bool primary, int ownPort, int peerPort)
             {
@@ -63,13 +64,22 @@ namespace Scheduling.Tests
                 Session.Start().Enqueue();
             }
 
+            public void StopListening()
+            {
+                Run(Server.StopListening());
+                _listening = false;
+            }
+
             public RedundancyManager Redundancy => ((Scheduler)Scheduler).RedundancyManager;
 
             public void Dispose()
             {
                 Run(Scheduler.StopSynchronisation());
                 Run(Session.Stop());
-                Run(Server.StopListening());
+                if (_listening)
+                {
+                    Run(Server.StopListening());
+                }
                 Host.Dispose();
             }
         }
@@ -142,6 +152,17 @@ namespace Scheduling.Tests
             Eventually(() => Schedules(_primary).Length == 2, "the evening schedule on the primary");
             Assert.Equal(new[] { "Idle evening", "Run day shift" }, Schedules(_primary));
             Eventually(() => Run(_standby.Scheduler.GetResourceProperty("Plant.Line1", "mode")).Prop1.FieldValue == "2", "manual mode on the standby");
+        }
+
+        [Fact]
+        public void AStandbyThatCannotReachItsPeerSwitchesOnItsOwn()
+        {
+            _primary.StopListening();
+            _standby.Start();
+
+            Assert.Single(_standby.Idle.WaitForRuns(1));
+            Assert.Equal("Idle", Run(_standby.Scheduler.GetResourceProperty("Plant.Line1", "state")).Prop1.FieldValue);
+            Assert.Equal(RedundancyManager.SynchronisationStages.SyncPending, _standby.Redundancy.SynchronisationStatus);
         }
     }
 }

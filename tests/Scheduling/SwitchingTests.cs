@@ -79,5 +79,21 @@ namespace Scheduling.Tests
             Assert.Equal(2, _idle.WaitForRuns(2).Length);
             Assert.Equal("Idle", State());
         }
+
+        [Fact]
+        public void SwitchingBeginsOnlyAfterTheStartDelay()
+        {
+            var idle = new CountingCommand(_host.Queue);
+            DateTime created = DateTime.Now;
+            IScheduler delayed = Scheduler.Create(_host.Queue, true, 2, _host.Manager.CreateQueue("xml"), _host.File("delayed.sch"));
+            Run(delayed.AddResource("Plant.Line1", "line one", "Idle"));
+            Run(delayed.AddState("Plant.Line1", "Idle", "", "stopped", 0, idle, null, 0, 0, 0));
+            Run(delayed.Initialise());
+
+            Run(delayed.StartSynchronisation(null, null, true));
+            DateTime ran = Assert.Single(idle.WaitForRuns(1));
+            Assert.True(ran >= created.AddSeconds(2), "switching began at " + ran.ToString("HH:mm:ss.fff") + ", created at " + created.ToString("HH:mm:ss.fff"));
+            Run(delayed.StopSynchronisation());
+        }
     }
 }
