@@ -18,6 +18,11 @@ namespace Torleren.Platform.PSI
         /// Little-endian UTF-16 without a byte order mark, throwing on invalid bytes: the text of
         /// a string value held as raw bytes.
         /// </summary>
+        /// <summary>
+        /// The culture for text that is stored rather than shown, such as numbers in definitions.
+        /// </summary>
+        public static readonly CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
+
         internal static readonly UnicodeEncoding unicodeEncoder = new UnicodeEncoding(false, true);
 
         #region Instance members
@@ -204,6 +209,19 @@ namespace Torleren.Platform.PSI
         public static bool operator !=(IPSIValue left, IPSIValue right)
         {
             return !(left == right);
+        }
+
+        public static explicit operator int(IPSIValue value)
+        {
+            return value.ToInt32(null);
+        }
+
+        /// <summary>
+        /// The text of the value (the elements separated by commas for an array); null for null.
+        /// </summary>
+        public static explicit operator string(IPSIValue value)
+        {
+            return ReferenceEquals(value, null) ? null : value.ToString();
         }
 
         public override bool Equals(object obj)

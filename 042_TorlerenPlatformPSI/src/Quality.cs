@@ -46,6 +46,17 @@ namespace Torleren.Platform.PSI
 		/// <summary>
 		/// A constructor based on the generic quality bits and the nonGeneric quality bits.
 		/// </summary>
+		public Quality(QualityGeneral general, ushort substatus)
+			: this(general, substatus, QualityLimit.NotLimited)
+		{
+		}
+
+		public Quality(QualityGeneral general, ushort substatus, QualityLimit limit, uint datasourceErrorCode)
+			: this(general, substatus, limit)
+		{
+			_datasourceErrorCode = datasourceErrorCode;
+		}
+
 		public Quality(QualityGeneral general, ushort substatus, QualityExtendedSubstatus extendedSubstatus)
 		{
 			_generic = GeneralQualityAsValue(general);
@@ -282,6 +293,18 @@ namespace Torleren.Platform.PSI
 		/// Means Bad Quality General with extended substatus waiting for initial data.
 		/// </summary>
 		public static readonly Quality BadWaitingForInitialData = new Quality(QualityGeneral.Bad, 8, QualityExtendedSubstatus.WaitingForInitialData);
+
+		/// <summary>
+		/// The same quality as BadWaitingForInitialData, under the name some callers use.
+		/// </summary>
+		public static readonly Quality BadWaitingForInitalData = BadWaitingForInitialData;
+
+		// Substatus numbers (QualitySubstatusBad, QualitySubstatusUncertain) by the names that
+		// clients use.
+		public const ushort BadSubstatusNonspecific = (ushort)QualitySubstatusBad.NonSpecific;
+		public const ushort BadSubstatusLastUsableValue = (ushort)QualitySubstatusBad.LastKnownValue;
+		public const ushort BadSubstatusInitialValue = (ushort)QualitySubstatusBad.WaitingForInitialData;
+		public const ushort UncertainSubstatusLastUsableValue = (ushort)QualitySubstatusUncertain.LastUsableValue;
 
 		/// <summary>
 		/// Means Bad Quality General with substatus out of service.

@@ -21,7 +21,15 @@ namespace Torleren.Platform.PSI
         /// <summary>
         /// Scale the raw value from RawZero to RawFull to the range 0 to 100 (percent).
         /// </summary>
-        Percent  // leave last
+        Percent,  // leave last
+
+        // Other callers' names: engineering units scaling, and the raw value.
+        Engineering = Scaled,
+        PSI_SCALING_USE_ENG_UNITS = Scaled,
+        None = Scaled,
+        PSI_SCALING_USE_RAW = Raw,
+        PSIValue = Raw,
+        PSI_SCALING_USE_PERCENTAGE = Percent,
     }
 
     #region Sub-Status Definitions
@@ -58,6 +66,7 @@ namespace Torleren.Platform.PSI
         Subscribing,
         Subscribed,
         Error, // Error means Bad Quality.
+        Bad = Error,
         /// <summary>
         /// Invalid is pinned at 128, apart from the implicit 0 to 2 of the other states.
         /// </summary>

@@ -28,6 +28,9 @@ namespace Torleren.Platform.PSI
         /// <summary>
         /// A write has failed. Further writes can occur.
         /// </summary>
-        WriteFailed     = 1 << 3
+        WriteFailed     = 1 << 3,
+        ReadInProgress  = ReadPending,
+        WriteInProgress = WritePending,
+        WriteSucceeded  = WriteSuccessful
     }
 }

@@ -10,6 +10,7 @@ namespace Torleren.Platform.PSI
         /// </summary>
         Unsubscribed = 0,
         Inactive = 1,
-        Active = 2
+        Active = 2,
+        Deleted = 3
     }
 }

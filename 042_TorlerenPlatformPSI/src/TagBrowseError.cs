@@ -197,6 +197,35 @@ namespace Torleren.Platform.PSI
         /// <lang></lang>
         /// <lang await="no"></lang>
         /// </languages>
-        LastBatch = 3000
+        LastBatch = 3000,
+
+        // Other callers' names for success and for the errors above.
+        None = NoError,
+        NONE = NoError,
+        OK = NoError,
+        TB_ERR_OK = NoError,
+        TagBrowsingOK = NoError,
+        TBE_SUCCESS = NoError,
+        TB_ERR_FIELDS = InvalidBrowsingField,
+        TB_ERR_FILTER = InvalidBrowsingFilter,
+        TB_ERR_SORT = InvalidSortOrder,
+
+        // Errors of the browse client and server sessions.
+        ConnectionClosed = 2013,
+        ConnectionLost,
+        Internal,
+        InvalidOperationState,
+        NoMoreRecord,
+        NoRecord,
+        OperationFailedNone,
+        OperationFailedSessionNotConnected,
+        ServersNotAvailable,
+        SessionStateErrorPending,
+        TagBrowseProxyError,
+        TBE_ERROR_END_RECORD,
+        TBE_ERROR_NORECORD,
+        TagBrowsingErrExecuteTaskException,
+        TagBrowsingErrNextBatchNotAvailable,
+        TagBrowsingWrnNoSessionFurtherToProcess
     }
 }

@@ -50,6 +50,49 @@ namespace Torleren.Platform.PSI
         Custom7,
         Custom8,
         BitWidth,
+
+        // The server's (044) names of the fields above.
+        TBBF_NAME = TagName,
+        TBBF_UNIT = EngUnits,
+        TBBF_ENG_HIGH = EngFull,
+        TBBF_ENG_LOW = EngZero,
+        TBBF_RAW_HIGH = RawFull,
+        TBBF_RAW_LOW = RawZero,
+        TBBF_IODEVICE = Iodev,
+        TBBF_DEADBAND = Deadband,
+        TBBF_ADDRESS = Address,
+        TBBF_OVERRIDE_MODE = OvrMode,
+        TBBF_CONTROL_MODE = CtrlMode,
+        TBBF_SUBSCRIPTIONS = NumSubs,
+        TBBF_VALUE = Value,
+        TBBF_OVERRIDE_VALUE = Override,
+        TBBF_VALID = Valid,
+        TBBF_ARRAY_SIZE = ArrSize,
+        TBBF_BIT_WIDTH = BitWidth,
+        TBBF_DATATYPE = Type,
+        TBBF_CLUSTER_PATH = Cluster,
+
+        // Fields only the server names.
+        TBBF_DATASERVER = BitWidth + 1,
+        TBBF_COMM,
+        TBBF_DESC,
+        TBBF_MAX,
+        TBBF_ACCESSNAME,
+        TBBF_SCALING,
+        TBBF_EXTENSION,
+        TBBF_SERVER_1,
+        TBBF_SERVER_2,
+        TBBF_CALC,
+        TBBF_ERR_STATE,
+        TBBF_CLUSTER_PATH_UNIQUE,
+        TBBF_TRIGGER_RESET_GREATER,
+        TBBF_TRIGGER_RESET_LESS,
+        TBBF_TRIGGER_SET_GREATER,
+        TBBF_TRIGGER_SET_LESS,
+        TBBF_TRIGGER_PERIOD,
+        TBBF_TRIGGER_SET_VALUE,
+        TBBF_TRIGGER_RESET_VALUE,
+        TBBF_TRIGGER_COUNT_LIMIT,
         /// <summary>
         /// DefaultSort is fixed at 100, away from the sequential field ids, so adding fields after
         /// BitWidth does not change it. It stays clear as long as there are fewer than 100 fields.
@@ -78,6 +121,22 @@ namespace Torleren.Platform.PSI
         /// A system error has occurred.
         /// Remove and advise client to repeat search.
         /// </summary>
-        Abort
+        Abort,
+
+        // The states of the browse client (041) and server (044) sessions.
+        None,
+        Open,
+        Opened,
+        OpenFailed,
+        Closed,
+        Error,
+        Failed,
+        InTransition,
+        Ready,
+        Wait,
+        BUSY,
+        IDLE,
+        FINISHED,
+        READY,
     }
 }

@@ -13,6 +13,9 @@ namespace Torleren.Platform.PSI
         Override = 1,
         ControlInhibit = 2,
         OverrideActive = Override,
-        ControlInhibited = ControlInhibit
+        ControlInhibited = ControlInhibit,
+        ReadingOrReady = None,
+        TagUnderOverride = Override,
+        TagUnderControl = ControlInhibit
     }
 }

@@ -90,6 +90,13 @@ namespace Torleren.Platform.PSI
         /// <param name="value">The value for this tag value</param>
         /// <param name="quality">The quality for this tag value</param>
         /// <param name="timestamp">The time that the value and quality was refreshed from data source</param>
+        /// <summary>
+        /// A value with no timestamp (0).
+        /// </summary>
+        public TagValue(IPSIValue value, Quality quality) : this(value, quality, 0)
+        {
+        }
+
         public TagValue(IPSIValue value, Quality quality, Timestamp timestamp) : this(value, quality, timestamp, timestamp, timestamp)
         {
         }

@@ -105,6 +105,11 @@ namespace Torleren.Platform.PSI
 		/// This feature provides a dynamic permanent override until the <see cref="ITag"/> is disposed.
 		/// </p>
 		/// </remarks>
-		DynamicOverrideValidElementMode = 4
+		DynamicOverrideValidElementMode = 4,
+		DataFromField = 5,
+		AlwaysOverride = 6,
+		ManualOverride = 7,
+		OverrideInvalidOnly = 8,
+		OverrideUncertainOnly = 9
 	}
 }

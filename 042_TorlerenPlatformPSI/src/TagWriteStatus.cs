@@ -50,6 +50,14 @@ namespace Torleren.Platform.PSI
 		/// <param name="GeneralStatus">The general status for the write operation.</param>
 		/// <param name="DeviceStatus">The device-specific status value returned during the write submission process.</param>
 		/// <param name="LogWrite">Whether the write is to be logged.</param>
+        /// <summary>
+        /// A status with no device status, not logged.
+        /// </summary>
+        public TagWriteStatus(OperationStatus GeneralStatus)
+            : this(GeneralStatus, null, false)
+        {
+        }
+
         public TagWriteStatus(OperationStatus GeneralStatus, IPSIValue DeviceStatus, bool LogWrite)
 		{
 			this.GeneralStatus = GeneralStatus;

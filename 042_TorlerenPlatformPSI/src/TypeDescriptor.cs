@@ -164,6 +164,18 @@ namespace Torleren.Platform.PSI
 				return _typeInformation;
 			}
 		}
+
+		/// <summary>
+		/// The width in bits of one value (of one element, for arrays): a DateTime counts its 64
+		/// binary bits, a string, whose width is unbounded, 0.
+		/// </summary>
+		public int BitWidth
+		{
+			get
+			{
+				return _valueType == TypeCode.DateTime ? 64 : _typeInformation.Width * 8;
+			}
+		}
 		#endregion
 
 		#region Methods

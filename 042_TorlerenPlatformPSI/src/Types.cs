@@ -145,6 +145,70 @@ namespace Torleren.Platform.PSI
         /// The percent range low value for gauge display
         /// </summary>
         PercentRangeLow = 5009,
+
+        // Other callers' names for the properties above.
+        DataType = Type,
+        EngineeringUnits = Units,
+        TagUnit = Units,
+        EngineeringFull = EngUnitsHigh,
+        EngineeringZero = EngUnitsLow,
+        TagEngHigh = EngUnitsHigh,
+        TagEngLow = EngUnitsLow,
+        EngRangeHigh = EngUnitsHigh,
+        EngRangeLow = EngUnitsLow,
+        PSI_PROP_SCALING_ENG_HIGH = EngUnitsHigh,
+        PSI_PROP_SCALING_ENG_LOW = EngUnitsLow,
+        PSI_PROP_SCALING_PERCENT_HIGH = PercentRangeHigh,
+        PSI_PROP_SCALING_PERCENT_LOW = PercentRangeLow,
+        EngineeringDeadband = Deadband,
+        TagDeadband = Deadband,
+        PSI_PROP_VALUE_DEADBAND = Deadband,
+        PSI_PROP_PRECISION = FormatDecPlaces,
+        PSI_PROP_FORMAT_STRING = Format,
+        TagDescription = Description,
+        TagAddress = Address,
+
+        // Properties of tag definitions and tag browsing.
+        RawZero = 5010,
+        RawFull = 5011,
+        TagRawLow = RawZero,
+        TagRawHigh = RawFull,
+        PSI_PROP_SCALING_RAW_LOW = RawZero,
+        PSI_PROP_SCALING_RAW_HIGH = RawFull,
+        PermanentRangeHigh = 5012,
+        PermanentRangeLow,
+        SCALHigh,
+        SCALLow,
+        DeviceSpecificDeadbandValue,
+        Comment,
+        Equipment,
+        Historian,
+        Item,
+        LogUnit,
+        NetUnit,
+        TagAccessName,
+        TagExtension,
+        TagIODevice,
+        TagMax,
+        TagScaling,
+        TagServer1,
+        TagServer2,
+        TagTrigResetGreater,
+        TagTrigResetLess,
+        TagTrigSetGreater,
+        TagTrigSetLess,
+        TagTrigPeriod,
+        TagTrigSetValue,
+        TagTrigResetValue,
+        TagTrigCountLimit,
+        Custom1,
+        Custom2,
+        Custom3,
+        Custom4,
+        Custom5,
+        Custom6,
+        Custom7,
+        Custom8,
     }
 
     /// <summary>
@@ -164,6 +228,15 @@ namespace Torleren.Platform.PSI
         LightSubscriptionMode = 9,
         ItemName = 10,
         ClientSubscriptionMode = 11,
+        PSI_ATTR_DEADBAND = Deadband,
+        PSI_ATTR_SCALING_MODE = ScalingMode,
+        PSI_ATTR_VALUECONTEXT_RAW = 12,
+        PSI_ATTR_VALUE_BLOCKING,
+        DoLookupName,
+        PeerId,
+        ReportChangesOnly,
+        UpdatePeriod,
+        ValueImportance,
     }
 
 
@@ -331,6 +404,55 @@ namespace Torleren.Platform.PSI
         /// The operation/transaction failed because the specified tag was local to this LAN, and could not be modified.
         /// </summary>
         FailedInvalidOperationForLocalTags,
+
+        // The names below come from other callers. Those that mean one of the statuses above
+        // share its value; the others are statuses of their own.
+        Success = Succeeded,
+        Successful = Succeeded,
+        Good = Succeeded,
+        Failure = Failed,
+        Error = Failed,
+        UnknownError = Unknown,
+        CommsBad = FailedCommBad,
+        CommsNotInit = FailedCommNotInit,
+        ClusterDisabled = FailedClusterDisabled,
+        ClusterNotFound = FailedClusterNotFound,
+        NoClusterSpecified = FailedNoClusterSpecified,
+        InvalidTag = FailedInvalidTag,
+        OutOfService = FailedOutOfService,
+        IndexOutOfRange = FailedArrayIndexOutOfRange,
+        ConversionError = FailedInvalidDataConversion,
+        SessionDisconnected = FailedNotConnected,
+        NoPermission = FailedUnauthorizedOperation,
+        TagNotFound = FailedInvalidOperationForLocalTags + 1,
+        TypeMismatch,
+        InvalidValueType,
+        AddressOutOfRange,
+        NoArraySupport,
+        PSIElementNotSupported,
+        PSIParameterOutOfRange,
+        WarningGeneralWriteProblem,
+        WriteRejected,
+        ObjectOffLine,
+        InvalidProperty,
+        InvalidParameter,
+        TagNameTooLong,
+        InvalidTableName,
+        ObjectDoesNotExist,
+        ExceedLimit,
+        OutOfRange,
+        UserDoesNotExist,
+        DuplicateName,
+        IOAddressTooLong,
+        LocationNameTooLong,
+        RangeExceedLimit,
+        DescTooLong,
+        ExpressionTooLong,
+        QuotaExceeded,
+        BadArray,
+        OperatorUnacknowledged,
+        CommentTooLong,
+        Timeout,
     }
 
     /// <summary>
@@ -368,6 +490,8 @@ namespace Torleren.Platform.PSI
         CancelDatasourceAsynchronousReads = 256,
         CancelDatasourceSynchronousWrites = 512,
         CancelDatasourceAsynchronousWrites = 1024,
+        Graceful = 2048,
+        DisconnectOnly = 4096,
     }
 
     /// <summary>
@@ -380,6 +504,10 @@ namespace Torleren.Platform.PSI
         /// Wait until internal Async activities have completed
         /// </summary>
         WaitForCompletion = 1,
+        /// <summary>
+        /// Keep the tags and their last values, but take no more updates.
+        /// </summary>
+        Freeze = 2,
     }
 
     /// <summary>
@@ -458,6 +586,7 @@ namespace Torleren.Platform.PSI
         Bad = 0,
         Uncertain = 0x1,
         Good = 0x3,
+        GoodNonSpecific = Good,
         Invalid = 0x2
     }
 
@@ -493,9 +622,15 @@ namespace Torleren.Platform.PSI
     {
         NotLimited = 0,
         None = NotLimited,
+        OK = NotLimited,
+        LimitOk = NotLimited,
         BelowLow,
         AboveHigh,
         Constant,
+        Low = BelowLow,
+        LowerLimit = BelowLow,
+        High = AboveHigh,
+        UpperLimit = AboveHigh,
     }
 
     /// <summary>
@@ -504,6 +639,7 @@ namespace Torleren.Platform.PSI
     public enum QualityExtendedSubstatus : ushort
     {
         NonSpecific = 0,
+        None = NonSpecific,
         ScheduledOffline,
         InvalidTag,
         InvalidData,

@@ -19,7 +19,16 @@ namespace Torleren.Platform.PSI
 		/// <summary>Value is published and PSIM re-published only if peer state is not duty.</summary>
 		Write = 4,
 		/// <summary>Standby server: value is published and PSIM re-published.</summary>
-		StandbyWrite = 5
+		StandbyWrite = 5,
+		IfChanged = Normal,
+		AlwaysOnUpdate = Unconditional,
+		Peer = PeerUpdate,
+		Internal = 6,
+		SkipValidation = 7,
+		TimestampOnUpdate = 8,
+		WriteLightweightSubscriptionState = 9,
+		WriteUpdateImmediately = 10,
+		WriteUpdateLocalAndPersist = 11
 	}
 
 	/// <summary>
@@ -33,6 +42,11 @@ namespace Torleren.Platform.PSI
 		/// <summary>Value is published on server only.</summary>
 		Server = 1,
 		/// <summary>Value is published on client only.</summary>
-		Client = 2
+		Client = 2,
+		ClientOtherUpdate = 3,
+		Invalid = 4,
+		LazyValue = 5,
+		TagElement = 6,
+		Value = 7
 	}
 }
