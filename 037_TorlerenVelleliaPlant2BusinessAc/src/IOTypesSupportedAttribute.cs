@@ -20,7 +20,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities
 		/// designer.
 		/// </summary>
 		/// <param name="supportedTypes">List of IOTypes.</param>
-		public IOTypesSupportedAttribute(IOType[] supportedTypes)
+		public IOTypesSupportedAttribute(params IOType[] supportedTypes)
 		{
 			// The array is copied into a new list, so changing the array the attribute was built
 			// from does not change SupportedTypes.

@@ -8,7 +8,6 @@ namespace Torleren.Vellelia.Plant2Business.Activities {
     using System.Workflow.Activities;
     using System.Workflow.ComponentModel;
     using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.ComponentModel.Design;
     using System.Linq;
 
@@ -20,7 +19,6 @@ namespace Torleren.Vellelia.Plant2Business.Activities {
     using Torleren.Vellelia.Plant2Business.Activities.Mapping;
     using Torleren.Vellelia.Plant2Business.Mapping;
 
-    using Torleren.Vellelia.Modules.Common;
     using Torleren.Vellelia.Workflow.Common.Helpers;
 
     using Torleren.Common;

@@ -7,13 +7,9 @@ namespace Torleren.Vellelia.Plant2Business.Activities {
     using System.Workflow.ComponentModel;
     using System.Workflow.ComponentModel.Compiler;
     using System.Workflow.ComponentModel.Design;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.Runtime;
-    using System.Workflow.Runtime.DebugEngine;
-    using System.Workflow.Runtime.Hosting;
 
     using System.ComponentModel.Design;
-    using Torleren.Vellelia.Modules.Common;
     using Torleren.Vellelia.Workflow.Common;
     using Torleren.Vellelia.Workflow.Diagnostics;
     using Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities;

@@ -1,5 +1,4 @@
 namespace Torleren.Vellelia.Plant2Business.Activities {
-    using Torleren.Vellelia.Modules.Common;
     using Torleren.Common.Globalization;
     using System.IO.IsolatedStorage;
     using System.Workflow.Activities;

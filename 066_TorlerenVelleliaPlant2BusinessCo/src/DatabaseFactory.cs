@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.Common;
 
 namespace Torleren.Vellelia.Plant2Business.Common
@@ -12,8 +13,8 @@ namespace Torleren.Vellelia.Plant2Business.Common
 
     /// <summary>
     /// Creates connections, commands, adapters and parameters for a database type, through the ADO.NET
-    /// provider registered for it (System.Data.SqlClient, System.Data.OracleClient; the application's
-    /// configuration may register another provider under those names).
+    /// provider of that type: System.Data.SqlClient, System.Data.OracleClient, or the provider that the
+    /// appSettings value "Torleren.Vellelia.Plant2Business.DatabaseProvider.&lt;type&gt;" names.
     /// </summary>
     public class DatabaseFactory
     {
@@ -29,6 +30,8 @@ namespace Torleren.Vellelia.Plant2Business.Common
 
         public static string GetProviderName(DatabaseType databaseType)
         {
+            string configured = ConfigurationManager.AppSettings["Torleren.Vellelia.Plant2Business.DatabaseProvider." + databaseType];
+            if (!string.IsNullOrEmpty(configured)) return configured;
             switch (databaseType)
             {
                 case DatabaseType.MsSql:

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Workflow.ComponentModel;
+using System.Workflow.ComponentModel.Compiler;
 using System.Data;
 
 using Torleren.Vellelia.Workflow.Common;

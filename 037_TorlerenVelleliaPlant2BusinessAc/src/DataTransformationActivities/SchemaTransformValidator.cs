@@ -5,7 +5,6 @@ using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Vellelia.Plant2Business.Activities.Mapping;
 using System.Workflow.ComponentModel.Compiler;
 using System.Data;
-using Torleren.Vellelia.Plant2Business.Common.Adapter;
 using Torleren.Vellelia.Plant2Business.Mapping;
 using Torleren.Vellelia.Plant2Business.Common.Interfaces;
 using Torleren.Common;

@@ -5,12 +5,9 @@ using System.Data.Common;
 using System.Drawing;
 using System.Text;
 using System.Workflow.ComponentModel;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel.Compiler;
 using System.Resources;
 
-using Torleren.Vellelia.General.Common;
-using Torleren.Vellelia.Modules.Common;
 using Torleren.Vellelia.Plant2Business.Common;
 using Torleren.Vellelia.Plant2Business.Mapping;
 using Torleren.Vellelia.Workflow.Common.Resources;

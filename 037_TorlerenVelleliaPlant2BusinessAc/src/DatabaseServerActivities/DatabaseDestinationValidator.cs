@@ -13,8 +13,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DatabaseServerActivities
     {
         public override ValidationErrorCollection Validate(ValidationManager manager, object obj)
         {
-            Common.ArgumentCheck.IsNotNull(manager, "manager");
-            Common.ArgumentCheck.IsInstanceOfType(typeof(DatabaseDestinationActivity), obj, "obj");
+            Torleren.Common.ArgumentCheck.IsNotNull(manager, "manager");
+            Torleren.Common.ArgumentCheck.IsInstanceOfType(typeof(DatabaseDestinationActivity), obj, "obj");
 
             ValidationErrorCollection validationErrors = new ValidationErrorCollection(base.Validate(manager, obj));
             DatabaseDestinationActivity activity = obj as DatabaseDestinationActivity;

@@ -1,7 +1,6 @@
 using System.Workflow.ComponentModel.Design;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel;
 using System.ComponentModel.Design;
 using Torleren.Vellelia.Workflow.Common.Resources;

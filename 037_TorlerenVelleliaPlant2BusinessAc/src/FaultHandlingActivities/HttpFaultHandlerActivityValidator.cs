@@ -1,8 +1,6 @@
 using System.Workflow.Activities;
-using System.Workflow.Activities.Rules;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.Runtime;
 
 using Torleren.Vellelia.Plant2Business.Common;

@@ -12,7 +12,6 @@ using Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Vellelia.Workflow.Common.Exceptions;
 using Torleren.Vellelia.Workflow.Common.Resources;
-using Torleren.Common.Extensions;
 using Torleren.Common.Globalization;
 
 namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
@@ -195,7 +194,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         {
             // Called on each failure; the count it raises is what TryNextIteration compares with
             // MaxNumberOfAttempts.
-            Common.ArgumentCheck.IsNotNull(exception, "exception");
+            Torleren.Common.ArgumentCheck.IsNotNull(exception, "exception");
 
             // Count attempt
             attemptCount++;
@@ -214,8 +213,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         /// </summary>
         public void OnEvent(object sender, ActivityExecutionStatusChangedEventArgs e)
         {
-            Common.ArgumentCheck.IsNotNull(e, "e");
-            Common.ArgumentCheck.IsInstanceOfType(typeof(ActivityExecutionContext), sender, "sender");
+            Torleren.Common.ArgumentCheck.IsNotNull(e, "e");
+            Torleren.Common.ArgumentCheck.IsInstanceOfType(typeof(ActivityExecutionContext), sender, "sender");
 
             ActivityExecutionContext context = sender as ActivityExecutionContext;
 
@@ -244,8 +243,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         /// </summary>
         public void OnEvent(object sender, QueueEventArgs e)
         {
-            Common.ArgumentCheck.IsNotNull(e, "e");
-            Common.ArgumentCheck.IsInstanceOfType(typeof(ActivityExecutionContext), sender, "sender");
+            Torleren.Common.ArgumentCheck.IsNotNull(e, "e");
+            Torleren.Common.ArgumentCheck.IsInstanceOfType(typeof(ActivityExecutionContext), sender, "sender");
 
             ActivityExecutionContext context = sender as ActivityExecutionContext;
 
@@ -271,8 +270,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         /// <param name="parentEventHandler">IActivityEventListener<QueueEventArgs></param>
         public void Subscribe(ActivityExecutionContext parentContext, IActivityEventListener<QueueEventArgs> parentEventHandler)
         {
-            Common.ArgumentCheck.IsNotNull(parentContext, "parentContext");
-            Common.ArgumentCheck.IsNotNull(parentEventHandler, "parentEventHandler");
+            Torleren.Common.ArgumentCheck.IsNotNull(parentContext, "parentContext");
+            Torleren.Common.ArgumentCheck.IsNotNull(parentEventHandler, "parentEventHandler");
 
             // Time at which we expire
             DateTime expiresAt = DateTime.UtcNow + FailedAttemptDelay;
@@ -313,8 +312,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         /// <param name="parentEventHandler">IActivityEventListener<QueueEventArgs></param>
         public void Unsubscribe(ActivityExecutionContext parentContext, IActivityEventListener<QueueEventArgs> parentEventHandler)
         {
-            Common.ArgumentCheck.IsNotNull(parentContext, "parentContext");
-            Common.ArgumentCheck.IsNotNull(parentEventHandler, "parentEventHandler");
+            Torleren.Common.ArgumentCheck.IsNotNull(parentContext, "parentContext");
+            Torleren.Common.ArgumentCheck.IsNotNull(parentEventHandler, "parentEventHandler");
 
             WorkflowQueuingService qs = parentContext.GetService<WorkflowQueuingService>();
 
@@ -368,7 +367,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
 
         protected override ActivityExecutionStatus Cancel(ActivityExecutionContext executionContext)
         {
-            Common.ArgumentCheck.IsNotNull(executionContext, "executionContext");
+            Torleren.Common.ArgumentCheck.IsNotNull(executionContext, "executionContext");
 
             //We need to ensure that queue subscription is removed for when activity is cancelled.
             //We are not dequeuing the queue item as there will be orphan Service (Ymd queue) and TimerService subscription. 
@@ -396,7 +395,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
 
         protected override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
         {
-            Common.ArgumentCheck.IsNotNull(executionContext, "executionContext");
+            Torleren.Common.ArgumentCheck.IsNotNull(executionContext, "executionContext");
 
             // If no first attempt starts, for example with a failed check or a limit of zero, the
             // activity closes right away.

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Resources;
 using System.Workflow.ComponentModel.Design;
 using Torleren.Common.Globalization;
-using System.Workflow.Runtime.Design;
 using System.Workflow.Activities;
 using Torleren.Common;
 using Torleren.Vellelia.Workflow.Common.Activities;

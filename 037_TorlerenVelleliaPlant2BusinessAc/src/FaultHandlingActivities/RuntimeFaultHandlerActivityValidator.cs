@@ -1,7 +1,6 @@
 using System.Workflow.ComponentModel.Compiler;
 using Torleren.Common;
 using System.Workflow.Runtime;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Workflow.Common.Activities;

@@ -13,7 +13,6 @@ using System.Resources;
 using Torleren.Vellelia.Plant2Business.Activities.Properties;
 using Torleren.Common.Globalization;
 using ampLog = Torleren.Vellelia.Workflow.Diagnostics.VelleliaLogger;
-using amp = Torleren.Vellelia.General.Common;
 using System.Workflow.Runtime;
 using Torleren.Vellelia.Workflow.Diagnostics;
 using Torleren.Vellelia.Workflow.Common.Activities;

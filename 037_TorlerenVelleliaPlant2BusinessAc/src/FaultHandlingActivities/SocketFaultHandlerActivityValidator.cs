@@ -14,9 +14,9 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         public override ValidationErrorCollection Validate(ValidationManager manager, object obj)
         {
             /* Ensure the correct activity type is being validated */
-            Common.ArgumentCheck.IsNotNull(manager, "manager");
-            Common.ArgumentCheck.IsNotNull(obj, "obj");
-            Common.ArgumentCheck.IsInstanceOfType(typeof(SocketFaultHandlerActivity), obj, "obj");
+            Torleren.Common.ArgumentCheck.IsNotNull(manager, "manager");
+            Torleren.Common.ArgumentCheck.IsNotNull(obj, "obj");
+            Torleren.Common.ArgumentCheck.IsInstanceOfType(typeof(SocketFaultHandlerActivity), obj, "obj");
 
             SocketFaultHandlerActivity activity = obj as SocketFaultHandlerActivity;
             ValidationErrorCollection validationErrors = new ValidationErrorCollection(base.Validate(manager, obj));
@@ -43,8 +43,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities
         public override ValidationErrorCollection ValidateRuntime(ActivityExecutionContext executionContext, object obj)
         {
             /* Ensure the correct activity type is being validated */
-            Common.ArgumentCheck.IsNotNull(obj, "obj");
-            Common.ArgumentCheck.IsInstanceOfType(typeof(SocketFaultHandlerActivity), obj, "obj");
+            Torleren.Common.ArgumentCheck.IsNotNull(obj, "obj");
+            Torleren.Common.ArgumentCheck.IsInstanceOfType(typeof(SocketFaultHandlerActivity), obj, "obj");
 
             SocketFaultHandlerActivity activity = obj as SocketFaultHandlerActivity;
             // At run time bindings are resolved, so only actual values are checked; both fields

@@ -6,7 +6,6 @@ using System.Resources;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
 using System.Workflow.ComponentModel.Design;
-using System.Workflow.ComponentModel.Serialization;
 
 using Torleren.Vellelia.Plant2Business.Common.UserInterface;
 using Torleren.Vellelia.Workflow.Common.Activities;
@@ -14,7 +13,6 @@ using Torleren.Vellelia.Workflow.Common.Resources;
 
 using Torleren.Common;
 using Torleren.Common.Globalization;
-using logging = Torleren.Logging;
 using System.Web;
 using System.Web.Services.Protocols;
 

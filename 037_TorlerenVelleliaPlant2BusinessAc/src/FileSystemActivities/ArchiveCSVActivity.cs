@@ -4,34 +4,24 @@ using Torleren.Vellelia.Workflow.Common.Activities;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
 using System.Workflow.ComponentModel.Design;
-using System.Workflow.ComponentModel.Serialization;
 using System.Diagnostics;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using Torleren.Common.ListDictionary;
 using Torleren.Vellelia.Workflow.Diagnostics;
 using Torleren.Vellelia.Workflow.Common.Exceptions;
 using System.Data;
 using System.Drawing;
 using System.Text;
-using Torleren.Options;
 using System.Collections.Generic;
-using Torleren.Vellelia.Workflow.Common.ComponentModel;
 using Torleren.Vellelia.Plant2Business.Common.UserInterface;
 using Torleren.Vellelia.Workflow.Common.Resources;
 using Torleren.Vellelia.Common;
 using System.Windows.Forms.Design;
 using Torleren.Vellelia.Plant2Business.Mapping;
-using Activities;
 using Torleren.Vellelia.Plant2Business.Common;
 using System.Data.Common;
-using Torleren.Vellelia.Workflow.Common.FunctionBlock.Attributes;
-using Torleren.Vellelia.Workflow.Common.FunctionBlock;
-using Torleren.Vellelia.Workflow.Common.Types;
 using Torleren.Vellelia.Workflow.Common;
 using System.Drawing.Design;
-using Torleren.Vellelia.Workflow.Common.Activities.Constants;
-using Torleren.Vellelia.Workflow.Common.Adapters.Converters.SourceConverters;
 
 namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
 {

@@ -7,13 +7,11 @@ using System.Workflow.ComponentModel.Design;
 using System.IO;
 using System.Data;
 using System.Xml.Schema;
-using Torleren.Vellelia.Plant2Business.Adapters;
 using Torleren.Vellelia.Plant2Business.Mapping;
 using Torleren.Vellelia.Plant2Business.Activities.Adapters;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Vellelia.Workflow.Common.Resources;
 using Torleren.Common;
-using Torleren.Vellelia.Plant2Business.Activities.RetrievalActivities;
 using Torleren.Common.Globalization;
 
 namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities

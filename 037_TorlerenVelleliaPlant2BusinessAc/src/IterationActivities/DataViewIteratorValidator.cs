@@ -6,7 +6,6 @@ using System.Resources;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Common.Globalization;
 using Torleren.Common;
-using System.Workflow.Runtime.Design;
 using System.Workflow.ComponentModel.Design;
 using System.Workflow.Runtime;
 

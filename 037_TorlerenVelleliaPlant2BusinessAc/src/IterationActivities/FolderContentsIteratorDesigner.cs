@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Design;
 using System.Drawing;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel.Compiler;
 using System.Drawing.Drawing2D;
 using System.Diagnostics;

@@ -1,16 +1,13 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using Torleren.Vellelia.Plant2Business.Activities.Adapters;
-using Torleren.Vellelia.Workflow.Common.Activities.Builders;
 using System.Workflow.ComponentModel;
 using Torleren.Vellelia.Workflow.Common.Resources;
-using System.Workflow.ComponentModel.Serialization;
-using Torleren.Vellelia.Plant2Business.Common.Adapter;
 using Torleren.Vellelia.Plant2Business.Mapping;
 using Torleren.Common;
 using Torleren.Vellelia.Workflow.Diagnostics;
 using Torleren.Vellelia.Workflow.Common.Activities;
-using Torleren.Vellelia.Workflow.Common.Activities.Capabilities;
 using System.Workflow.ComponentModel.Compiler;
 
 namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities

@@ -1,10 +1,7 @@
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel.Design;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
-using Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities.WebServiceClients;
-using Torleren.Vellelia.Plant2Business.Activities.DataAccessService;
 using Torleren.Vellelia.Plant2Business.Activities.GeneralLegacyWebService;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Vellelia.Workflow.Diagnostics;

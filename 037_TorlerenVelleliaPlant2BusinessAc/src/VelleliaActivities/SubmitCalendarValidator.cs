@@ -1,7 +1,6 @@
 using System.Workflow.ComponentModel.Compiler;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Common;
-using Torleren.Common.Diagnostics;
 
 namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 {

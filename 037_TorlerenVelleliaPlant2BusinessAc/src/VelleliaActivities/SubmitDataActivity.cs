@@ -18,7 +18,6 @@ using Torleren.Vellelia.WebServiceClients;
 using Torleren.Vellelia.Workflow.Common.Resources;
 using Torleren.Vellelia.Workflow.Common.Exceptions;
 using System.Globalization;
-using Torleren.Common.WindowsIdentity;
 using Torleren.Common;
 using Torleren.Common.Globalization;
 

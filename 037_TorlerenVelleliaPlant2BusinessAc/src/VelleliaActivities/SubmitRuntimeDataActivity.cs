@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Torleren.Vellelia.Plant2Business.Activities.Adapters;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Workflow.ComponentModel;
-using Torleren.Vellelia.Workflow.Common.Activities.Builders;
 using Torleren.Vellelia.Workflow.Common.Resources;
 using System.Data;
 using Torleren.Vellelia.Plant2Business.Common.Interfaces;
@@ -11,8 +11,6 @@ using Torleren.Vellelia.Plant2Business.Mapping;
 using Torleren.Vellelia.WebServiceClients.RuntimeData;
 using Torleren.Vellelia.Workflow.Common.Activities;
 using Torleren.Common;
-using Torleren.Vellelia.Workflow.Common.Activities.Capabilities;
-using System.Workflow.ComponentModel.Serialization;
 using System.Drawing;
 using System.Workflow.ComponentModel.Compiler;
 

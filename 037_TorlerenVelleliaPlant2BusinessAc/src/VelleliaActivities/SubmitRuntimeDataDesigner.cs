@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Workflow.ComponentModel.Design;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.Runtime.Design;
 using System.Workflow.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms;
