@@ -15,6 +15,8 @@ namespace Torleren.PelnoVik.TimeSynchronization.Networking
     /// </summary>
     internal class TcpSession : ISession
     {
+        private const int MaxMessageLength = 1024;
+
         private readonly IPAddress _address;
         private readonly int _port;
         private readonly object _stateLock = new object();
@@ -184,17 +186,19 @@ namespace Torleren.PelnoVik.TimeSynchronization.Networking
             {
                 while (true)
                 {
-                    int messageId = reader.ReadInt32();
-                    byte[] body = reader.ReadBytes(reader.ReadInt32());
-                    IMessage message = CreateMessage(messageId);
-                    if (message != null)
+                    IMessage message = CreateMessage(reader.ReadInt32());
+                    int length = reader.ReadInt32();
+                    // The protocol has two small messages; anything else ends the session.
+                    if (message == null || length < 0 || length > MaxMessageLength)
                     {
-                        message.Deserialize(new BinaryReader(new MemoryStream(body)));
-                        var handler = ReceivedEventHandler;
-                        if (handler != null)
-                        {
-                            handler(this, new SessionEventArgs(message));
-                        }
+                        break;
+                    }
+
+                    message.Deserialize(new BinaryReader(new MemoryStream(reader.ReadBytes(length))));
+                    var handler = ReceivedEventHandler;
+                    if (handler != null)
+                    {
+                        handler(this, new SessionEventArgs(message));
                     }
                 }
             }

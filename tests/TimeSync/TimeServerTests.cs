@@ -1,4 +1,6 @@
 using System;
+using System.Net.Sockets;
+using System.Text;
 using Torleren.PelnoVik.TimeSynchronization.Networking;
 using Torleren.Platform.Tasks;
 using Xunit;
@@ -48,6 +50,30 @@ namespace TimeSync.Tests
                 Assert.True(request.EnqueueAndWait(2000));
                 Assert.Null(request.Prop1);
                 Assert.True(TestHost.WaitFor(() => !client.Connected, 2000));
+            }
+        }
+
+        [Fact]
+        public void A_time_server_drops_a_connection_that_sends_no_time_message_and_answers_others()
+        {
+            int port = TestHost.FreePort();
+            ITaskQueue queue = TaskManager.Default.CreateQueue("TimeServerTests");
+
+            using (var server = new TimeServer(TaskManager.Default, queue, port))
+            using (var stranger = new TcpClient())
+            using (var client = new TimeClient(TaskManager.Default, queue, "127.0.0.1", port))
+            {
+                server.Start();
+                stranger.Connect("127.0.0.1", port);
+                byte[] request = Encoding.ASCII.GetBytes("GET / HTTP/1.0\r\n\r\n");
+                stranger.GetStream().Write(request, 0, request.Length);
+                stranger.ReceiveTimeout = 5000;
+                Assert.Equal(0, stranger.GetStream().Read(new byte[64], 0, 64));
+
+                ((Task)client.Connect()).EnqueueAndWait(5000);
+                Task<SystemTime?> timeRequest = client.RequestRemoteTime();
+                Assert.True(timeRequest.EnqueueAndWait(5000));
+                Assert.NotNull(timeRequest.Prop1);
             }
         }
     }
