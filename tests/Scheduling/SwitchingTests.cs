@@ -89,11 +89,16 @@ namespace Scheduling.Tests
             Run(delayed.AddResource("Plant.Line1", "line one", "Idle"));
             Run(delayed.AddState("Plant.Line1", "Idle", "", "stopped", 0, idle, null, 0, 0, 0));
             Run(delayed.Initialise());
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            delayed.LogMessageReceived += message => log.Enqueue(message);
 
             Run(delayed.StartSynchronisation(null, null, true));
             DateTime ran = Assert.Single(idle.WaitForRuns(1));
             Assert.True(ran >= created.AddSeconds(2), "switching began at " + ran.ToString("HH:mm:ss.fff") + ", created at " + created.ToString("HH:mm:ss.fff"));
             Run(delayed.StopSynchronisation());
+            // The host hears of the delay and of the start.
+            Assert.Contains(log, m => m.StartsWith(Scheduler.ComponentNameRTM + " Start delayed for"));
+            Assert.Contains(log, m => m.StartsWith(Scheduler.ComponentNameRTM + " Started at"));
         }
     }
 }
