@@ -40,12 +40,32 @@ namespace NetSession
             AppDomain domain = AppDomain.CreateDomain("host", null, setup);
             try
             {
-                domain.DoCallBack(job);
+                domain.SetData("job", job);
+                domain.DoCallBack(RunJob);
+                string error = (string)domain.GetData("error");
+                if (error != null)
+                    throw new Xunit.Sdk.XunitException(error);
             }
             finally
             {
                 AppDomain.Unload(domain);
                 File.Delete(config);
+            }
+        }
+
+        /// <summary>
+        /// Runs the job in the domain and keeps its failure as text, since not every exception
+        /// can cross domains.
+        /// </summary>
+        private static void RunJob()
+        {
+            try
+            {
+                ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("job"))();
+            }
+            catch (Exception e)
+            {
+                AppDomain.CurrentDomain.SetData("error", e.ToString());
             }
         }
 

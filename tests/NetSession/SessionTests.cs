@@ -105,6 +105,50 @@ namespace NetSession
         }
 
         [Fact]
+        public void HostSessionResendsOnTheNextEndpointWhenTheFirstDropsMidSession()
+        {
+            Host.Run(DropMidSession);
+        }
+
+        private static void DropMidSession()
+        {
+            ISessionManager manager = Host.SessionManager(Host.Tree(
+                Host.Endpoint("Tcp1", "tcpip", Host.FreePort()), Host.Endpoint("Tcp2", "tcpip", Host.FreePort())));
+            ISession listener = manager.CreateListener(Host.HostName);
+            Journal listenerSide = new Journal().Accept(listener);
+            listener.Listen();
+
+            ISession client = manager.CreateClient(Host.HostName);
+            Journal clientSide = new Journal().Watch(client);
+            client.Connect();
+            Torleren.Platform.Net.IReadOnlyCollection<ICacheItem> endpoints = ((ICacheItem)client).Children;
+            Assert.Equal(SessionStates.Connected, ((ISession)endpoints[1]).State);
+            Assert.True(client.Send(new TextMessage(1, "m1")));
+            Host.WaitFor(() => clientSide.AckCount == 1);
+
+            // The listener's first endpoint goes down with the connection it accepted.
+            SessionBase first = (SessionBase)((ICacheItem)listener).Children[0];
+            ISession accepted = (ISession)first.Services[0];
+            first.Disconnect();
+            accepted.Disconnect();
+
+            for (int i = 2; i <= 200; i++)
+                Assert.True(client.Send(new TextMessage(i, "m" + i)));
+            // A message whose send fails on the dropped endpoint is sent again on the next one; the
+            // formatter may report one failure twice, so a message can be confirmed twice.
+            Host.WaitFor(() => AckedIds(clientSide).Count() == 200 && ((ISession)endpoints[0]).State == SessionStates.Disconnected);
+            Assert.Equal(Enumerable.Range(1, 200), AckedIds(clientSide));
+            Host.WaitFor(() => listenerSide.Received.Distinct().Count() == 200);
+            manager.FinaliseService();
+        }
+
+        private static IEnumerable<int> AckedIds(Journal journal)
+        {
+            lock (journal.Acked)
+                return journal.Acked.Distinct().OrderBy(i => i).ToArray();
+        }
+
+        [Fact]
         public void NullSessionClientAndListenerExchangeMessagesInProcess()
         {
             Host.Run(NullExchange);
@@ -128,6 +172,28 @@ namespace NetSession
             client.Disconnect();
             Assert.False(client.Send(new TextMessage(4, "late")));
             Assert.Equal(SessionStates.Disconnected, listenerSide.Peer.State);
+        }
+
+        [Fact]
+        public void NullSessionClientConnectsAgainOnceItsListenerListens()
+        {
+            Host.Run(NullReconnect);
+        }
+
+        private static void NullReconnect()
+        {
+            ISessionManager manager = Host.SessionManager(Host.Tree(Host.Endpoint("Default", "null")));
+            ISession listener = manager.CreateListener(Host.HostName);
+            Journal listenerSide = new Journal().Accept(listener);
+
+            ISession client = manager.CreateClient(Host.HostName);
+            client.Connect();
+            Assert.NotEqual(SessionStates.Connected, client.State);
+
+            listener.Listen();
+            Host.WaitFor(() => client.State == SessionStates.Connected);
+            Assert.True(client.Send(new TextMessage(1, "m1")));
+            Assert.Equal(new[] { "m1" }, listenerSide.Received);
         }
 
         [Fact]
