@@ -72,6 +72,10 @@ namespace Tasks.Tests
             var manager = new TaskManager();
             try
             {
+                // Each worker makes its counters when it first goes idle, and on Mono that clears
+                // the value shared by all instances, so a worker starting late would wipe the count.
+                Assert.True(SpinWait.SpinUntil(() => manager.TaskThreadNames.All(name => BaseCounters<TaskThreadCounters>.GetAllCounters().Any(c => c.Key.InstanceName.EndsWith(" " + name))), 5000));
+                long executed = Read("Torleren.Platform.Tasks.TaskThread", "TasksExecuted", BaseCounters<TaskThreadCounters>.TotalsName);
                 var queue = manager.CreateQueue("counted");
                 for (int i = 0; i < 5; i++)
                     new Task(queue, t => { }).Enqueue();
@@ -80,7 +84,7 @@ namespace Tasks.Tests
                 // On Mono the queue's own counter also shows the totals.
                 var enqueued = BaseCounters<TaskQueueCounters>.GetAllCounters().Select(c => c.Key).Single(c => c.InstanceName.EndsWith("counted]"));
                 Assert.True(enqueued.RawValue >= 6);
-                Assert.True(SpinWait.SpinUntil(() => Read("Torleren.Platform.Tasks.TaskThread", "TasksExecuted", BaseCounters<TaskThreadCounters>.TotalsName) >= 6, 5000));
+                Assert.True(SpinWait.SpinUntil(() => Read("Torleren.Platform.Tasks.TaskThread", "TasksExecuted", BaseCounters<TaskThreadCounters>.TotalsName) >= executed + 6, 5000));
             }
             finally
             {
