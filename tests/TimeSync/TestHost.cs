@@ -22,16 +22,18 @@ namespace TimeSync.Tests
     /// </summary>
     internal static class TestHost
     {
-        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "TimeSync.Tests." + Process.GetCurrentProcess().Id);
+        public static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TimeSyncScratch");
 
         static TestHost()
         {
+            if (Directory.Exists(Folder))
+            {
+                Directory.Delete(Folder, true);
+            }
+
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "eventlog"));
-            EventHandler removeFolder = delegate { Directory.Delete(Folder, true); };
-            AppDomain.CurrentDomain.ProcessExit += removeFolder;
-            AppDomain.CurrentDomain.DomainUnload += removeFolder;
         }
 
         public static int FreePort()
