@@ -43,7 +43,7 @@ namespace Scheduling.Tests
         [Fact]
         public void AScheduledStateIsSwitchedInAndOutAndItsCommandsRunOnTime()
         {
-            DateTime start = DateTime.Now.AddSeconds(2), end = start.AddSeconds(4);
+            DateTime start = DateTime.Now.AddSeconds(3), end = start.AddSeconds(4);
             Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(start), At(end), "short run")).Prop1.Result);
 
             // With no peer the scheduler switches on its own.
