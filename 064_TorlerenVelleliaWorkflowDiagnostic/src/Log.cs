@@ -5,21 +5,25 @@ using System.Globalization;
 namespace Torleren.Vellelia.Workflow.Diagnostics
 {
     /// <summary>
-    /// The log of workflow activities: a trace source named after this assembly. IsEnabled says whether
+    /// The log of workflow activities: a trace source named "Torleren.Vellelia.Workflow". IsEnabled says whether
     /// it writes anything at all.
     /// </summary>
     public static class Log
     {
         private static readonly TraceSource source = new TraceSource("Torleren.Vellelia.Workflow", SourceLevels.Information);
 
-        public static TraceSource Source
-        {
-            get { return source; }
-        }
-
+        /// <summary>Whether the log writes anywhere: its switch is on and a listener is configured for it.</summary>
         public static bool IsEnabled
         {
-            get { return source.Switch.Level != SourceLevels.Off && source.Listeners.Count > 0; }
+            get
+            {
+                if (source.Switch.Level == SourceLevels.Off) return false;
+                foreach (TraceListener listener in source.Listeners)
+                {
+                    if (!(listener is DefaultTraceListener)) return true;
+                }
+                return false;
+            }
         }
 
         public static void Verbose(string format, params object[] args)

@@ -120,6 +120,10 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
 		/// <param name="validationErrorCollection">The collection of validation errors</param>
 		private static void checkForInvalidCharacters(string value, string propertyName, string valueType, ValidationErrorCollection validationErrorCollection)
 		{
+			// A bound property has no value to check yet.
+			if (String.IsNullOrEmpty(value))
+				return;
+
 			Char[] invalidChars = System.IO.Path.GetInvalidPathChars();
 			foreach (Char invalidChar in invalidChars)
 			{

@@ -122,7 +122,9 @@ namespace System.Workflow.ComponentModel
         protected internal void RaiseEvent(DependencyProperty dependencyEvent, object sender, EventArgs e)
         {
             Delegate d = GetValueBase(dependencyEvent) as Delegate;
-            if (d != null) d.DynamicInvoke(sender, e);
+            if (d == null) return;
+            try { d.DynamicInvoke(sender, e); }
+            catch (System.Reflection.TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
         }
         protected internal void RaiseGenericEvent<T>(DependencyProperty dependencyEvent, object sender, T e) where T : EventArgs
         {
@@ -296,7 +298,7 @@ namespace System.Workflow.ComponentModel
             {
                 a.ExecutionStatus = ActivityExecutionStatus.Initialized;
                 a.ExecutionResult = ActivityExecutionResult.None;
-                a.RemoveProperty(ActivityExecutionContext.CurrentExceptionProperty);
+                executor.RestoreTemplate(a);
             }
             executor.NewContextGuid(activity);
             executor.SetDynamic(activity, true);

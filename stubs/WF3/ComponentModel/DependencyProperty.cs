@@ -126,8 +126,11 @@ namespace System.Workflow.ComponentModel
         {
             object value = GetValueBase(dependencyProperty);
             ActivityBind bind = value as ActivityBind;
-            if (bind != null) return bind.GetRuntimeValue(BindOwner);
-            return value;
+            if (bind == null) return value;
+            // A binding is resolved only while the workflow runs; before that (validation, design)
+            // the property reads as its default.
+            Activity owner = BindOwner;
+            return owner != null && owner.Executor != null ? bind.GetRuntimeValue(owner) : dependencyProperty.DefaultMetadata.DefaultValue;
         }
 
         public object GetValueBase(DependencyProperty dependencyProperty)

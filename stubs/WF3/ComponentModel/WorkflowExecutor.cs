@@ -41,6 +41,22 @@ namespace System.Workflow.ComponentModel
             lock (contexts) if (!contexts.TryGetValue(activity, out g)) contexts[activity] = g = Guid.NewGuid();
             return g;
         }
+        readonly Dictionary<Activity, Dictionary<DependencyProperty, object>> templates = new Dictionary<Activity, Dictionary<DependencyProperty, object>>();
+
+        /// <summary>Gives the activity the property values it had when its first execution context was made, as a fresh copy of the template would have.</summary>
+        public void RestoreTemplate(Activity activity)
+        {
+            Dictionary<DependencyProperty, object> template;
+            if (!templates.TryGetValue(activity, out template))
+            {
+                activity.RemoveProperty(ActivityExecutionContext.CurrentExceptionProperty);
+                templates[activity] = new Dictionary<DependencyProperty, object>(activity.Values);
+                return;
+            }
+            activity.Values.Clear();
+            foreach (var pair in template) activity.Values[pair.Key] = pair.Value;
+        }
+
         readonly HashSet<Activity> dynamic = new HashSet<Activity>();
         public bool IsDynamic(Activity activity) { lock (dynamic) return dynamic.Contains(activity); }
         public void SetDynamic(Activity activity, bool running) { lock (dynamic) { if (running) dynamic.Add(activity); else dynamic.Remove(activity); } }
