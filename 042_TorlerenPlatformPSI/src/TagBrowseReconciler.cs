@@ -254,7 +254,7 @@ namespace Torleren.Platform.PSI
         ///     The length of the list returned will be less than 'count' if the end of list was reached.</param>
         /// <returns>TagBrowseError.NoError, TagBrowseError.ReadPastTheLast, TagBrowseError.Pending or
         /// TagBrowseError.LastBatch if the end of list was reached.</returns>
-        public TagBrowseError GetNextBatch(Int32 count, out IList<TagBrowseEntry> tagBrowseEntries)
+        public TagBrowseError GetNextBatch(Int32 count, ref IList<TagBrowseEntry> tagBrowseEntries)
         {
             TagBrowseError err = TagBrowseError.NoError;
             tagBrowseEntries = new List<TagBrowseEntry>();
@@ -312,7 +312,7 @@ namespace Torleren.Platform.PSI
         /// <param name="fieldValue">The value of the field</param>
         /// <returns>TagBrowseError.NoError, TagBrowseError.ReadBeforeTheFirst, TagBrowseError.ReadPastTheLast or
         /// TagBrowseError.InvalidBrowsingField</returns>
-        public TagBrowseError GetField(TagBrowseFieldId fieldName, out IPSIValue fieldValue)
+        public TagBrowseError GetField(TagBrowseFieldId fieldName, ref IPSIValue fieldValue)
         {
             // Unless the lookup succeeds, the output is an empty string value, so callers must
             // check the returned error before using it.

@@ -50,17 +50,17 @@ namespace Torleren.Platform.PSI.Tests
             Assert.Equal(4, reconciler.ExpectedTotal);
 
             reconciler.AddEntries(new[] { Entry("Pump", "IO1", "from 1"), Entry("Valve", "IO1", "from 1") }, string.Empty, true);
-            IList<TagBrowseEntry> batch;
-            Assert.Equal(TagBrowseError.Pending, reconciler.GetNextBatch(10, out batch));
+            IList<TagBrowseEntry> batch = null;
+            Assert.Equal(TagBrowseError.Pending, reconciler.GetNextBatch(10, ref batch));
 
             Assert.Equal(TagBrowseError.InconsistentIOServerConfiguration,
                 reconciler.AddEntries(new[] { Entry("pump", "IO2", "from 2"), Entry("Fan", "IO2", "from 2") }, string.Empty, true));
             reconciler.NextBatchComplete(10);
 
-            Assert.Equal(TagBrowseError.LastBatch, reconciler.GetNextBatch(10, out batch));
+            Assert.Equal(TagBrowseError.LastBatch, reconciler.GetNextBatch(10, ref batch));
             Assert.Equal(new[] { "fan", "pump", "valve" }, batch.Select(e => e.TagName));
             Assert.Equal("from 2", batch[1].TagFields[TagBrowseFieldId.Comment].ToString());
-            Assert.Equal(TagBrowseError.ReadPastTheLast, reconciler.GetNextBatch(10, out batch));
+            Assert.Equal(TagBrowseError.ReadPastTheLast, reconciler.GetNextBatch(10, ref batch));
         }
 
         [Fact]
