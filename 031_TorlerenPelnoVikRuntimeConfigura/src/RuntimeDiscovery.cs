@@ -272,7 +272,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
                         };
 
                         // Find the type dictionary appropriate for this component and create if not found.
-                        DiscoveryComponentTypeWrapper componentTypeWrapper = serverComponent.GetType();
+                        DiscoveryComponentTypeWrapper componentTypeWrapper = (DiscoveryComponentTypeWrapper)serverComponent.GetType();
                         string componentTypeEntryName = string.Format("{0}:{1}", clusterName, componentTypeWrapper.ToString());
 
                         ComponentType componentType = cluster.ComponentTypes[componentTypeEntryName];
