@@ -126,11 +126,6 @@ namespace System.Workflow.ComponentModel
             try { d.DynamicInvoke(sender, e); }
             catch (System.Reflection.TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
         }
-        protected internal void RaiseGenericEvent<T>(DependencyProperty dependencyEvent, object sender, T e) where T : EventArgs
-        {
-            EventHandler<T> d = GetValueBase(dependencyEvent) as EventHandler<T>;
-            if (d != null) d(sender, e);
-        }
 
         protected void TrackData(object userData) { TrackData(null, userData); }
         protected void TrackData(string userDataKey, object userData)
@@ -193,8 +188,6 @@ namespace System.Workflow.ComponentModel
             return x != null && x.IsDynamic(activity) ? new[] { activity } : new Activity[0];
         }
 
-        protected virtual void OnActivityChangeAdd(ActivityExecutionContext executionContext, Activity addedActivity) { }
-        protected virtual void OnActivityChangeRemove(ActivityExecutionContext rootExecutionContext, Activity removedActivity) { }
     }
 
     /// <summary>Holds the fault handlers of its parent; the executor picks one by exception type.</summary>

@@ -26,7 +26,6 @@ namespace System.Workflow.ComponentModel
 
     public sealed class DependencyProperty
     {
-        static readonly Dictionary<string, DependencyProperty> all = new Dictionary<string, DependencyProperty>();
         DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
         {
             Name = name; PropertyType = propertyType; OwnerType = ownerType; DefaultMetadata = metadata ?? new PropertyMetadata(); IsAttached = attached;
@@ -35,24 +34,10 @@ namespace System.Workflow.ComponentModel
         }
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType) { return Register(name, propertyType, ownerType, null); }
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
-        {
-            var p = new DependencyProperty(name, propertyType, ownerType, defaultMetadata, false);
-            lock (all) all[ownerType.FullName + "." + name] = p;
-            return p;
-        }
+        { return new DependencyProperty(name, propertyType, ownerType, defaultMetadata, false); }
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType) { return RegisterAttached(name, propertyType, ownerType, null); }
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         { return new DependencyProperty(name, propertyType, ownerType, defaultMetadata, true); }
-        public static DependencyProperty FromName(string propertyName, Type ownerType)
-        {
-            lock (all)
-                for (Type t = ownerType; t != null; t = t.BaseType)
-                {
-                    DependencyProperty p;
-                    if (all.TryGetValue(t.FullName + "." + propertyName, out p)) return p;
-                }
-            return null;
-        }
         public string Name { get; private set; }
         public Type PropertyType { get; private set; }
         public Type OwnerType { get; private set; }
@@ -151,10 +136,8 @@ namespace System.Workflow.ComponentModel
                 values[dependencyProperty] = value;
         }
 
-        public void SetValueBase(DependencyProperty dependencyProperty, object value) { values[dependencyProperty] = value; }
         public void SetBinding(DependencyProperty dependencyProperty, ActivityBind bind) { values[dependencyProperty] = bind; }
         public ActivityBind GetBinding(DependencyProperty dependencyProperty) { return GetValueBase(dependencyProperty) as ActivityBind; }
-        public bool IsBindingSet(DependencyProperty dependencyProperty) { return GetBinding(dependencyProperty) != null; }
         public bool RemoveProperty(DependencyProperty dependencyProperty) { return values.Remove(dependencyProperty); }
 
         public void AddHandler(DependencyProperty dependencyEvent, object value)

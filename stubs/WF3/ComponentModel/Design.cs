@@ -155,8 +155,6 @@ namespace System.Workflow.ComponentModel.Design
         public virtual string HelpText { get; set; }
     }
 
-    public class SequenceDesigner : SequentialActivityDesigner { }
-
     public class SequentialWorkflowRootDesigner : SequentialActivityDesigner
     {
         readonly SequentialWorkflowHeaderFooter header = new SequentialWorkflowHeaderFooter();

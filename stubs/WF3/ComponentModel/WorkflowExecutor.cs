@@ -27,7 +27,6 @@ namespace System.Workflow.ComponentModel
         public Activity Root { get; private set; }
         public Guid InstanceId { get; private set; }
         public Exception TerminationException { get; private set; }
-        public Action<Activity, string, object> Tracker;
 
         public object GetService(Type serviceType)
         {
@@ -67,7 +66,6 @@ namespace System.Workflow.ComponentModel
         public void Track(Activity activity, string key, object data)
         {
             Trace.WriteLine(string.Format("{0}: {1}{2}", activity.QualifiedName, key == null ? "" : key + " = ", data));
-            if (Tracker != null) Tracker(activity, key, data);
         }
 
         /// <summary>Initializes the tree, runs the root and everything it schedules, waiting for timers; returns when the root closes.</summary>

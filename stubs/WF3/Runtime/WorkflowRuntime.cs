@@ -44,7 +44,6 @@ namespace System.Workflow.Runtime
         {
             this.runtime = runtime;
             executor = new WorkflowExecutor(root, id, runtime);
-            executor.Tracker = (a, k, d) => runtime.OnTracked(this, a, k, d);
         }
         public Guid InstanceId { get { return executor.InstanceId; } }
         public WorkflowRuntime WorkflowRuntime { get { return runtime; } }
@@ -89,17 +88,12 @@ namespace System.Workflow.Runtime
 
         public event EventHandler<WorkflowCompletedEventArgs> WorkflowCompleted;
         public event EventHandler<WorkflowTerminatedEventArgs> WorkflowTerminated;
-        public event EventHandler<WorkflowEventArgs> WorkflowCreated;
-        /// <summary>Raised for each TrackData call of an activity (the tracking service of the real runtime).</summary>
-        public event EventHandler<UserTrackEventArgs> UserTracked;
 
         public bool IsStarted { get; private set; }
         public void StartRuntime() { IsStarted = true; }
-        public void StopRuntime() { IsStarted = false; }
-        public void Dispose() { StopRuntime(); }
+        public void Dispose() { IsStarted = false; }
 
         public void AddService(object service) { lock (services) services.Add(service); }
-        public void RemoveService(object service) { lock (services) services.Remove(service); }
         public T GetService<T>() { return (T)GetService(typeof(T)); }
         public object GetService(Type serviceType)
         {
@@ -131,22 +125,11 @@ namespace System.Workflow.Runtime
             ValidationErrorCollection errors = ValidationManager.ValidateTree(root, this);
             if (errors.HasErrors) throw new WorkflowValidationFailedException("The workflow failed validation: " + string.Join("; ", Array.ConvertAll(errors.ToArray(), e => e.ToString())), errors);
             var instance = new WorkflowInstance(this, root, instanceId);
-            var created = WorkflowCreated;
-            if (created != null) created(this, new WorkflowEventArgs(instance));
             return instance;
         }
 
         internal void OnCompleted(WorkflowCompletedEventArgs e) { var h = WorkflowCompleted; if (h != null) h(this, e); }
         internal void OnTerminated(WorkflowTerminatedEventArgs e) { var h = WorkflowTerminated; if (h != null) h(this, e); }
-        internal void OnTracked(WorkflowInstance instance, Activity activity, string key, object data)
-        { var h = UserTracked; if (h != null) h(this, new UserTrackEventArgs(instance, activity, key, data)); }
-    }
 
-    public class UserTrackEventArgs : WorkflowEventArgs
-    {
-        internal UserTrackEventArgs(WorkflowInstance instance, Activity activity, string key, object data) : base(instance) { Activity = activity; UserDataKey = key; UserData = data; }
-        public Activity Activity { get; private set; }
-        public string UserDataKey { get; private set; }
-        public object UserData { get; private set; }
     }
 }
