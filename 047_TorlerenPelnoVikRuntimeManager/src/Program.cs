@@ -138,7 +138,8 @@ namespace Torleren.PelnoVik.RuntimeManager
                 asking = true;
                 if (MessageBox.Show(this, UIResources.strTorlerenConfigurationChanged.Replace("(%s)", "(" + configuration.INIPath + ")"), UIResources.strTitleText, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    manager.StopAll();
+                    foreach (var process in processes)
+                        process.Stop();
                     configuration.ResetConfiguration(configuration.CommandLineArgs);
                     manager.LoadProcesses();
                     manager.StartAll();
