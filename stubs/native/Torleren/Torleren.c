@@ -268,7 +268,7 @@ char *_RdbGet(short handle, const char *field)
     {
         unsigned char *descriptor = rdb->data + 32 + 32 * i;
         int length = descriptor[16];
-        if (strncasecmp((char *)descriptor, field, 11) == 0 && strlen(field) <= 11 && descriptor[strlen(field)] == 0)
+        if (strlen(field) <= 11 && strncasecmp((char *)descriptor, field, 11) == 0 && (strlen(field) == 11 || descriptor[strlen(field)] == 0))
         {
             memcpy(value, Record(rdb, rdb->current) + offset, length);
             value[length] = '\0';
