@@ -36,11 +36,10 @@ namespace Torleren.Vellelia.Plant2Business.Mapping
         public object DefaultValue { get; set; }
         public FieldSchemaUsage SchemaUsage { get; set; }
 
-        /// <summary>A new column for this field: its name, type, nullability and default.</summary>
+        /// <summary>A new column for this field: its name, type and default. Nulls are let in, for ValidateSourceData to report.</summary>
         public DataColumn GetDataColumn()
         {
             DataColumn column = new DataColumn(Name, DataType);
-            column.AllowDBNull = AllowNulls;
             if (DefaultValue != null && DefaultValue != DBNull.Value)
             {
                 column.DefaultValue = DefaultValue;

@@ -8,6 +8,7 @@ using System.Workflow.Activities;
 using System.Workflow.ComponentModel.Compiler;
 using Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities;
 using Torleren.Vellelia.Plant2Business.Activities.IterationActivities;
+using Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities;
 using System.Workflow.ComponentModel;
 using System.Workflow.Runtime;
 using Torleren.Vellelia.Plant2Business.Activities;
@@ -269,6 +270,64 @@ namespace Plant2Business.Tests
             Assert.Contains("MaxNumberOfAttempts: The maximum number of attempts must be greater than zero.", texts);
             Assert.Contains("ConnectionString: Property 'ConnectionString' is not set.", texts);
             Assert.Contains("Command: A parameter of a database source cannot take its value from the rows.", texts);
+        }
+
+        [Fact]
+        public void DatabaseSourceFillsTheTableWithTheCommandsParameterAndChecksTheFields()
+        {
+            string connection = "Data Source=" + Path.Combine(folder, "source.db");
+            Execute(connection, "CREATE TABLE readings (tag TEXT, value REAL)");
+            Execute(connection, "INSERT INTO readings VALUES ('M1', 1.5)");
+            Execute(connection, "INSERT INTO readings VALUES ('M2', 2.5)");
+            Execute(connection, "INSERT INTO readings VALUES ('M3', NULL)");
+
+            DatabaseSourceActivity source = Source(connection, 2.0);
+            var root = Root(Fields("source", new AdapterField("tag", typeof(string)), new AdapterField("value", typeof(double)) { AllowNulls = false }));
+            root.Activities.Add(source);
+            Assert.Null(Host.Run(new WorkflowRuntime(), root));
+            DataTable table = source.OutputDataSet.Tables["Readings"];
+            Assert.Equal(1, table.Rows.Count);
+            Assert.Equal("M2", table.Rows[0]["tag"]);
+            Assert.Equal(2.5, table.Rows[0]["value"]);
+
+            DatabaseSourceActivity nulls = Source(connection, -1.0);
+            var root2 = Root(Fields("source", new AdapterField("tag", typeof(string)), new AdapterField("value", typeof(double)) { AllowNulls = false }));
+            root2.Activities.Add(nulls);
+            var error = Host.Run(new WorkflowRuntime(), root2);
+            Assert.IsType<Torleren.Vellelia.Workflow.Common.Exceptions.ActivityConfigurationException>(error);
+            Assert.Contains("value", error.Message);
+        }
+
+        static DatabaseSourceActivity Source(string connection, double minimum)
+        {
+            var command = new DatabaseCommand("SELECT tag, value FROM readings WHERE value > @minimum OR (@minimum < 0 AND value IS NULL)");
+            command.Parameters.Add(new DatabaseParameter("@minimum", DatabaseParameter.ParameterSource.Value, minimum));
+            return new DatabaseSourceActivity { Name = "source", ConnectionString = connection, Command = command, DatabaseType = DatabaseType.MsSql, OutputTableName = "Readings", ServerCulture = "en-US" };
+        }
+
+        [Fact]
+        public void AggregateEnergyForecastSumsEachHourThroughTheHostsService()
+        {
+            var forecast = new DataTable();
+            forecast.Columns.Add("time", typeof(DateTime));
+            forecast.Columns.Add("value", typeof(double));
+            forecast.Rows.Add(new DateTime(2024, 3, 1, 10, 15, 0), 2.0);
+            forecast.Rows.Add(new DateTime(2024, 3, 1, 10, 45, 0), 3.0);
+            forecast.Rows.Add(new DateTime(2024, 3, 1, 11, 30, 0), 5.0);
+            forecast.Rows.Add(new DateTime(2024, 3, 1, 12, 30, 0), 7.0);
+            var root = Root(Fields("forecast"));
+            var aggregate = new AggregateEnergyForecastActivity { Name = "forecast", ForecastDataTable = forecast };
+            root.Activities.Add(aggregate);
+            var runtime = new WorkflowRuntime();
+            runtime.AddService(new AggregateEnergyForecastDataService());
+
+            Assert.Null(Host.Run(runtime, root));
+
+            DataTable hours = aggregate.AggregatedDataTable;
+            Assert.Equal(2, hours.Rows.Count);
+            Assert.Equal(new DateTime(2024, 3, 1, 10, 0, 0).ToUniversalTime(), hours.Rows[0]["TimeStamp"]);
+            Assert.Equal(5, hours.Rows[0]["Value"]);
+            Assert.Equal(7, hours.Rows[1]["Value"]);
         }
 
         internal static void Execute(string connectionString, string sql)
