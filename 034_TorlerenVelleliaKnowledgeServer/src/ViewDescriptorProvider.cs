@@ -133,11 +133,11 @@ namespace Torleren.Vellelia.Knowledge.Server
         {
             // Only the direct children of the location are searched, in sorted order, so the
             // document views keep a steady order.
-            foreach (Item foundItem in Helper.ItemSorter.Sort(item.Items))
+            foreach (Item foundItem in General.Server.Helper.ItemSorter.Sort(item.Items))
             {
                 if (foundItem is KnowledgeReportingPoint && (foundItem.Items["Library"] is Library))
                 {
-                    foreach (Item doc in Helper.ItemSorter.Sort((foundItem.Items["Library"]).Items))
+                    foreach (Item doc in General.Server.Helper.ItemSorter.Sort((foundItem.Items["Library"]).Items))
                     {
                         // The direct cast throws if a library child is not a Document, so a
                         // non-null result here is always a Document.

@@ -41,6 +41,14 @@ namespace Torleren.Common.Globalization
         }
 
         /// <summary>
+        /// Gets the assembly's string for the key in the current UI culture.
+        /// </summary>
+        public static string GetString(Assembly assembly, string key)
+        {
+            return getString(assembly, key, Culture.Instance.CurrentUICulture);
+        }
+
+        /// <summary>
         /// Gets the calling assembly's string for the key in each of the languages.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

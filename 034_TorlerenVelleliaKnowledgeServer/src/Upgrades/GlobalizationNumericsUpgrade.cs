@@ -2,7 +2,6 @@ using System.Data.Common;
 
 using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.Data;
-using Torleren.Vellelia.General.Server.EntityMapper;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Server.Upgrade.Globalization;
 using Torleren.Vellelia.General.Server.Upgrade;

@@ -1,0 +1,187 @@
+using System;
+using System.Data;
+using System.Globalization;
+using Torleren.Common;
+using Torleren.Common.Globalization;
+using Torleren.Vellelia.General.Common;
+using Torleren.Vellelia.General.Server.DataDelivery;
+using Torleren.Vellelia.General.Server.Helper.DataManager;
+
+namespace Torleren.Vellelia.General.Server
+{
+	/// <summary>
+	/// Stores and reads a module's records through the repository's stored procedures; each
+	/// module derives its own, named after the module ("KnowledgeDataManager").
+	/// </summary>
+	public abstract class DataManager
+	{
+		/// <summary>
+		/// The set id of a call that creates no set.
+		/// </summary>
+		public const int NoSetId = -1;
+
+		/// <summary>
+		/// How often a submission is tried when the store reports a conflict.
+		/// </summary>
+		const int tries = 3;
+
+		protected DataManager(DataRepository dataRepository)
+		{
+			ArgumentCheck.IsNotNull(dataRepository, "dataRepository");
+			DataRepository = dataRepository;
+		}
+
+		public DataRepository DataRepository { get; private set; }
+
+		/// <summary>
+		/// Gets the name of the manager in messages.
+		/// </summary>
+		public string ProcessorName { get { return GetType().Name; } }
+
+		/// <summary>
+		/// Gets the module name that prefixes the module's stored procedures.
+		/// </summary>
+		protected string ModuleName
+		{
+			get
+			{
+				string name = GetType().Name;
+				return name.EndsWith("DataManager", StringComparison.Ordinal) ? name.Substring(0, name.Length - "DataManager".Length) : name;
+			}
+		}
+
+		/// <summary>
+		/// Stores a submission.
+		/// </summary>
+		public void ProcessDataSubmission(DataSubmission data)
+		{
+			OnProcessDataSubmission(data);
+		}
+
+		/// <summary>
+		/// Reads the module's records: the sample and field tables, with the module's data added.
+		/// </summary>
+		public DataSet GetData(FieldDescriptorCollection descriptors)
+		{
+			DataSet dataSet = DataRepository.ExecuteDataSet(null, GetCodeName(ProcedureCall.GetData));
+			AddModuleData(dataSet, descriptors);
+			return dataSet;
+		}
+
+		/// <summary>
+		/// Makes a record of a captured submission.
+		/// </summary>
+		public virtual VelleliaRecord ConvertToVelleliaRecord(ReportingPoint reportingPoint, ReportingPointDataSubmission dataSubmission)
+		{
+			VelleliaRecord record = new VelleliaRecord();
+			foreach (DataSubmissionValue value in dataSubmission.Values.Values)
+			{
+				record[value.Name].Actual.RawValue = value.Value;
+			}
+			return record;
+		}
+
+		/// <summary>
+		/// Makes a record of edited data.
+		/// </summary>
+		public virtual VelleliaRecord ConvertToVelleliaRecord(ReportingPoint reportingPoint, EditedDataDescriptorCollection editedData, int setId)
+		{
+			VelleliaRecord record = new VelleliaRecord();
+			foreach (System.Collections.DictionaryEntry entry in editedData)
+			{
+				EditedDataDescriptor descriptor = (EditedDataDescriptor)entry.Value;
+				record[descriptor.Name].Actual.RawValue = descriptor.EditedValue;
+			}
+			return record;
+		}
+
+		/// <summary>
+		/// Stores a submission of a type the module knows.
+		/// </summary>
+		protected abstract void OnProcessDataSubmission(DataSubmission data);
+
+		/// <summary>
+		/// Adds the module's own columns or tables to data that was read.
+		/// </summary>
+		protected virtual void AddModuleData(DataSet dataset, FieldDescriptorCollection descriptors)
+		{
+		}
+
+		/// <summary>
+		/// Runs the handler in a transaction, committed when it returns and rolled back when it
+		/// throws; a conflict in the store is tried again.
+		/// </summary>
+		protected void ProcessDataSubmissionWithRetry(DataSubmissionHandler handler, IDataSubmission data)
+		{
+			for (int attempt = 1; ; attempt++)
+			{
+				IDbTransaction transaction = DataRepository.BeginTransaction();
+				try
+				{
+					handler(transaction, data);
+					transaction.Commit();
+					return;
+				}
+				catch (DBConcurrencyException)
+				{
+					transaction.Rollback();
+					if (attempt == tries)
+					{
+						throw;
+					}
+				}
+				catch
+				{
+					transaction.Rollback();
+					throw;
+				}
+				finally
+				{
+					transaction.Dispose();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets the module's name of a stored procedure.
+		/// </summary>
+		protected string GetCodeName(ProcedureCall procedureCall)
+		{
+			return ModuleName + "_" + procedureCall;
+		}
+
+		/// <summary>
+		/// Creates the audit set of an edit; returns its handle.
+		/// </summary>
+		protected int CreateAuditSet(IDbTransaction transaction, string userName, string comment)
+		{
+			return Convert.ToInt32(DataRepository.ExecuteNonQuery(transaction, GetCodeName(ProcedureCall.CreateAuditSet), userName, comment),
+				CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// Updates a value of a sample; false when the name is not one of the sample's.
+		/// </summary>
+		protected bool UpdateSample(IDbTransaction transaction, EditedDataDescriptor data, object auditLogHandle)
+		{
+			return Convert.ToInt32(DataRepository.ExecuteNonQuery(transaction, GetCodeName(ProcedureCall.UpdateSample),
+				data.SetId, data.Name, data.EditedValue, auditLogHandle), CultureInfo.InvariantCulture) != 0;
+		}
+
+		/// <summary>
+		/// Gives the text a value is stored as: invariant, dates in ISO 8601 form.
+		/// </summary>
+		protected static object FormatValueForStorage(object value)
+		{
+			if (value == null || value == DBNull.Value)
+			{
+				return null;
+			}
+			if (value is DateTime)
+			{
+				return ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
+			}
+			return Convert.ToString(value, DisplayFormatInfo.InvariantDisplayFormat);
+		}
+	}
+}
