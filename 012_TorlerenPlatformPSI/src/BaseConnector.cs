@@ -313,6 +313,10 @@ namespace Torleren.Platform.PSI
 
         protected ISession _listener;
 
+        public abstract void UpdateStaticTags(IDatasource datasource, IList<string> tagNames);
+
+        public abstract void UpdateDataSourceStatus(object sender);
+
 
         #endregion
     }

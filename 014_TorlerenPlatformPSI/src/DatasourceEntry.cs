@@ -81,7 +81,7 @@ namespace Torleren.Platform.PSI
 		private void DatasourceOnStatusChanged(object sender, StatusChangedEventArgs e)
 		{
 			// One message is built and shared by every session in the broadcast.
-			DatasourceStatusMessage msg = new DatasourceStatusMessage(_datasourceName, _datasourceHash, e.Online, e.Priority);
+			DatasourceStatusMessage msg = new DatasourceStatusMessage(_datasourceName, _datasourceHash, e.Online, e.Priority, PeerDataSourceState.Uninitialized);
 			lock (_outerSync)
 			{
 				foreach (ISession session in _sessions)

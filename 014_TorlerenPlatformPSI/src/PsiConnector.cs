@@ -103,7 +103,7 @@ namespace Torleren.Platform.PSI
 				// A null tag entry attaches the session to datasource status changes only.
 				this._messageHandlerBuilder.DataAccessFacadeObject.AttachSession(datasourceObject, datasourceObject.Priority, datasourceHash, null, session);
 
-				DatasourceStatusMessage msg = new DatasourceStatusMessage(datasourceObject.Name, datasourceHash, datasourceObject.OnlineStatus, datasourceObject.Priority);
+				DatasourceStatusMessage msg = new DatasourceStatusMessage(datasourceObject.Name, datasourceHash, datasourceObject.OnlineStatus, datasourceObject.Priority, PeerDataSourceState.Uninitialized);
 
 				// The current status is sent right away, since the datasource event only reports
 				// later changes.
@@ -149,7 +149,7 @@ namespace Torleren.Platform.PSI
 				}
 
 				// The handler is attached before Listen so no early connection is missed.
-				_listener.ConnectedEventHandler += ListenerConnectedEventHandler;
+				_listener.AcceptingEventHandler += ListenerConnectedEventHandler;
 				_listener.Listen();
 			}
 		}

@@ -41,8 +41,11 @@ namespace Torleren.Platform.PSI
 													priority,
 													datasourceHash,
 													tagObjectFromTagTable.Datasource.OnlineStatus,
+													PeerDataSourceState.Uninitialized,
+													datasourceName,
 													tagObjectFromTagTable.TagObject.DataType,
-                          tagObjectFromTagTable.TagObject.Properties);
+                          tagObjectFromTagTable.TagObject.Properties,
+                          -1);
 					return reply;
 			}
 
@@ -81,8 +84,11 @@ namespace Torleren.Platform.PSI
                                                     priority,
                                                     datasourceHash,
                                                     datasourceObject.OnlineStatus, 
+                                                    PeerDataSourceState.Uninitialized,
+                                                    datasourceObject.Name,
                                                     tag.DataType,
-                                                    tag.Properties);
+                                                    tag.Properties,
+                                                    -1);
             }
             else
 			{

@@ -57,9 +57,8 @@ namespace Torleren.Platform.PSI
 
 				if (null != subscriptionEntry)
 				{
-					subscribeReplyMessage.SubscriptionQuality = subscription.Quality;
 					subscription.ReadValue(ref tagValue);
-					subscribeReplyMessage.TagValue = tagValue;
+					subscribeReplyMessage = new SubscribeReplyMessage(subscribeMessage.SubscriptionHash, tagValue, subscription.Quality);
 				}
 			}
 			else

@@ -9,7 +9,7 @@ namespace Torleren.Platform.PSI
     /// a task.
     /// </summary>
     [Serializable]
-    public abstract class BasePsiReplyMessage : BaseRequestReplyMessage
+    public abstract partial class BasePsiReplyMessage : BaseRequestReplyMessage
     {
         public BasePsiReplyMessage()
         {
