@@ -83,5 +83,101 @@ namespace OldPSI
             Assert.Equal(resolved.TagHash, client.Request<ResolveTagReplyMessage>(new ResolveTagRequestMessage(Speed)).TagHash);
             PluginHost.Instance.GetServiceByName<ISessionManager>("SessionManager").FinaliseService();
         }
+
+        [Fact]
+        public void ConnectorRunsSubscriptionsReadsAndWritesAndPushesChanges()
+        {
+            Host.Run(SubscribeReadWrite);
+        }
+
+        private static void SubscribeReadWrite()
+        {
+            new ConnectorLoader().Load();
+            Client client = new Client();
+            PlantTag tag = PlantDatasource.Instance.Tags["Pump1.Speed"];
+            List<PSIAttribute> none = new List<PSIAttribute>();
+            long tagHash = client.Request<ResolveTagReplyMessage>(new ResolveTagRequestMessage(Speed)).TagHash;
+
+            SubscribeReplyMessage subscribed = client.Request<SubscribeReplyMessage>(new SubscribeRequestMessage(77, tagHash, TagElementName.FIELD_VQT, none, true));
+            Assert.Equal(77, subscribed.SubscriptionHash);
+            Assert.Equal(12.5, subscribed.TagValue.Value.GetAsDouble(0));
+            Assert.Equal(SubscriptionQuality.Subscribed, subscribed.SubscriptionQuality);
+
+            tag.Set(20);
+            Host.WaitFor(() => client.Count<SubscriptionNotifyMessage>() == 1);
+            Assert.Equal(20, client.Received<SubscriptionNotifyMessage>()[0].TagValue.Value.GetAsDouble(0));
+
+            TagWriteRequestMessage write = new TagWriteRequestMessage(5, TagElementName.FIELD_VQT, new PSIValue<double>(30), new int[0], none);
+            write.TagHash = tagHash;
+            TagWriteReplyMessage written = client.Request<TagWriteReplyMessage>(write);
+            Assert.Equal(5, written.TaskId);
+            Assert.Equal(OperationStatus.Succeeded, written.TagWriteStatus.GeneralStatus);
+            Host.WaitFor(() => client.Count<SubscriptionNotifyMessage>() == 2);
+
+            client.Session.Send(new DeactivateSubscriptionMessage(77, tagHash));
+            TagReadReplyMessage read = client.Request<TagReadReplyMessage>(Read(6, tagHash));
+            Assert.Equal(6, read.TaskId);
+            Assert.Equal(30, read.TagValue.Value.GetAsDouble(0));
+            tag.Set(40);
+            client.Session.Send(new ActivateSubscriptionMessage(77, tagHash));
+            client.Request<TagReadReplyMessage>(Read(7, tagHash));
+            Assert.Equal(2, client.Count<SubscriptionNotifyMessage>());
+            tag.Set(50);
+            Host.WaitFor(() => client.Count<SubscriptionNotifyMessage>() == 3);
+
+            client.Session.Send(new UnsubscribeMessage(77, tagHash));
+            client.Request<TagReadReplyMessage>(Read(8, tagHash));
+            Assert.Empty(tag.Subscriptions);
+
+            // Unknown tags are answered at once with a bad value or a failed write.
+            Assert.Equal(Quality.BadGeneral, client.Request<TagReadReplyMessage>(Read(9, tagHash + 100)).TagValue.Quality);
+            write = new TagWriteRequestMessage(10, TagElementName.FIELD_VQT, new PSIValue<double>(1), new int[0], none);
+            write.TagHash = tagHash + 100;
+            Assert.Equal(OperationStatus.FailedInvalidTag, client.Request<TagWriteReplyMessage>(write).TagWriteStatus.GeneralStatus);
+
+            // Clients that asked hear of the datasource going off line.
+            PlantDatasource.Instance.GoOffline();
+            Host.WaitFor(() => client.Count<DatasourceStatusMessage>() == 2);
+            Assert.False(client.Received<DatasourceStatusMessage>()[1].DatasourceOnlineStatus);
+            PluginHost.Instance.GetServiceByName<ISessionManager>("SessionManager").FinaliseService();
+        }
+
+        private static TagReadRequestMessage Read(long taskId, long tagHash)
+        {
+            TagReadRequestMessage read = new TagReadRequestMessage(taskId, TagElementName.FIELD_VQT, new List<PSIAttribute>());
+            read.TagHash = tagHash;
+            return read;
+        }
+
+        [Fact]
+        public void LoaderShutdownUnregistersTheDatasourcesWhichTheConnectorThenFreezes()
+        {
+            Host.Run(LoaderShutdown);
+        }
+
+        private static void LoaderShutdown()
+        {
+            ConnectorLoader loader = new ConnectorLoader();
+            loader.Load();
+            BaseConnector connector = (BaseConnector)loader.Connector;
+            Assert.Equal(0, connector.GetHashCodeForDatasource("Plant"));
+            loader.Shutdown();
+
+            IDatasource source;
+            int hash;
+            short priority;
+            Assert.False(connector.TagExists(Speed, out source, out hash, out priority));
+            Assert.Equal(-1, hash);
+            Assert.Empty(PlantDatasource.Instance.Shutdowns);
+            connector.Shutdown(ConnectorShutdownMode.Graceful);
+            connector.Shutdown(ConnectorShutdownMode.Graceful);
+            Assert.Equal(DatasourceShutdownMode.Freeze, Assert.Single(PlantDatasource.Instance.Shutdowns));
+
+            // Registered again, the datasource gets a new id.
+            loader.Load();
+            Assert.Equal(1, connector.GetHashCodeForDatasource("Plant"));
+            Assert.True(connector.TagExists(Speed, out source, out hash, out priority));
+            Assert.Equal(1, hash);
+        }
     }
 }
