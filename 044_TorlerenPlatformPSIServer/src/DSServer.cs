@@ -83,6 +83,12 @@ namespace Torleren.Platform.PSI.Server
         // The reported replication suspension
         private Boolean _reportedReplicationSuspension;
 
+        // Routes the tag browse messages of every client session
+        private TagBrowseDispatcher _tagBrowseDispatcher;
+
+        // Unique handle generator for tag browse sessions
+        private long _tagBrowseHandleGen;
+
         #endregion // Private Fields
 
         #region Public Constructors
@@ -123,6 +129,26 @@ namespace Torleren.Platform.PSI.Server
             // unique Id and Name. The name map is case sensitive, unlike the tag name map.
             _dataSourceIDMap.Add(dataSource.Id, dataSource);
             _dataSourceNameMap.Add(dataSource.Name, dataSource);
+            if (dataSource is DataSource)
+                ((DataSource)dataSource).Cluster = Cluster;
+        }
+
+        /// <summary>
+        /// Creates a browse session for a client connection, with one data source browse for each
+        /// data source of this server, in the order they were added.
+        /// </summary>
+        internal Task<SessionProxy, TagBrowseClientSession> CreateTagBrowseClientSession(SessionProxy sender)
+        {
+            return new Task<SessionProxy, TagBrowseClientSession>(sender, _taskQueue, task =>
+                {
+                    task.Prop2 = new TagBrowseClientSession(_taskQueue, ++_tagBrowseHandleGen, task.Prop1);
+                    foreach (IDataSource dataSource in _dataSourceIDMap.Values)
+                    {
+                        DataSource source = dataSource as DataSource;
+                        if (source != null)
+                            task.Prop2.AddTagBrowse(new TagBrowse(source.TaskQueue, task.Prop2.Handle, source));
+                    }
+                });
         }
 
         /// <summary>
@@ -196,6 +222,9 @@ namespace Torleren.Platform.PSI.Server
             // handlers.
             sessionProxy.RegisterMessageFilter(PeerMessageFilter);
             sessionProxy.RegisterMessageDispatcher(this, _dispatcher);
+            if (_tagBrowseDispatcher == null)
+                _tagBrowseDispatcher = new TagBrowseDispatcher(_taskQueue, this);
+            _tagBrowseDispatcher.HookupSession(sessionProxy);
             // Attach comes after all registrations so that no message arrives before a filter or
             // dispatcher is in place.
             sessionProxy.Attach();
@@ -235,6 +264,7 @@ namespace Torleren.Platform.PSI.Server
             sessionProxy.Connected -= HandleSesionClientConnectedEvent;
             sessionProxy.Disconnected -= HandleSesionClientDisconnectedEvent;
 
+            _tagBrowseDispatcher.UnhookSession(sessionProxy);
             sessionProxy.Detach();
             _sessionList.Remove(sessionProxy);
             sessionProxy.Clear();
@@ -322,8 +352,7 @@ namespace Torleren.Platform.PSI.Server
                 if (!data.MarkedForRemoval)
                 {
                     Task<String, ResolveTagData> resolveTask = data.DataSource.ResolveTag(tagRef.TagName);
-                    resolveTask.CallbackQueue = _taskQueue;
-                    resolveTask.Completed += itask =>
+                    resolveTask.Completed.Register(_taskQueue, itask =>
                         {
                             // The reply would go to a closed session, so it is dropped. Every
                             // async reply in this class checks this.
@@ -342,7 +371,7 @@ namespace Torleren.Platform.PSI.Server
                             {
                                 sender.Send(new ResolveTagReplyMessage(tagRef, data.Id, task.Prop2.DataSourcePriority, task.Prop2.DataSourceHash, task.Prop2.DataSourceOnline, task.Prop2.DataSourcePeerState, task.Prop2.DataSource.Name, task.Prop2.DataType, task.Prop2.Properties, task.Prop2.DataSource.StalenessPeriod));
                             }
-                        };
+                        });
                     resolveTask.Enqueue();
                     return;
                 }
@@ -356,8 +385,7 @@ namespace Torleren.Platform.PSI.Server
                 // returns data. Prop2 stays null if no source knows the tag.
                 var iterTask = new IterativeTask<String, ResolveTagData>(tagRef.TagName, _taskQueue, DynamicResolveTag);
 
-                iterTask.CallbackQueue = _taskQueue;
-                iterTask.Completed += itask =>
+                iterTask.Completed.Register(_taskQueue, itask =>
                     {
                         if (sender.State != ConnectionState.ESTABLISHED)
                             return;
@@ -393,7 +421,7 @@ namespace Torleren.Platform.PSI.Server
                             if (sender.MessageVersion >= ProductVersion.VERSION_V720_REV_0)
                                 sender.Send(new TagNotExistReplyMessage(tagRef));
                         }
-                    };
+                    });
                 iterTask.Execute();
             }
         }
@@ -407,8 +435,7 @@ namespace Torleren.Platform.PSI.Server
                 if (iterTask.Prop2 == null)
                 {
                     var resolveTask = dataSource.ResolveTag(iterTask.Prop1);
-                    resolveTask.CallbackQueue = _taskQueue;
-                    resolveTask.Completed += completedTask => iterTask.Prop2 = resolveTask.Prop2;
+                    resolveTask.Completed.Register(_taskQueue, completedTask => iterTask.Prop2 = resolveTask.Prop2);
 
                     yield return resolveTask;
                 }
@@ -442,16 +469,15 @@ namespace Torleren.Platform.PSI.Server
              if (_tagIdMap.TryGetValue(tagWriteRequest.TagHash, out data))
              {
                  Task<WriteTagData, TagWriteStatus> writeTask = data.DataSource.WriteTag(data.Name, tagWriteRequest.ElementName, tagWriteRequest.Value, tagWriteRequest.Indices, tagWriteRequest.Attributes, sender.Session);
-                 writeTask.Completed += itask =>
+                 writeTask.Completed.Register(_taskQueue, itask =>
                      {
                          if (sender.State != ConnectionState.ESTABLISHED)
                              return;
 
                          var task = (Task<WriteTagData, TagWriteStatus>)itask;
                          sender.Send(new TagWriteReplyMessage(tagWriteRequest.TaskId, task.Prop2));
-                     };
+                     });
 
-                 writeTask.CallbackQueue = _taskQueue;
                  writeTask.Enqueue();
              }
              else
@@ -469,16 +495,15 @@ namespace Torleren.Platform.PSI.Server
              if (_tagIdMap.TryGetValue(request.TagHash, out data))
              {
                 Task<ReadTagData, TagValue> readTask = data.DataSource.ReadTag(data.Name, request.ElementName, request.Attributes);
-                 readTask.Completed += itask =>
+                 readTask.Completed.Register(_taskQueue, itask =>
                      {
                          if (sender.State != ConnectionState.ESTABLISHED)
                              return;
 
                          var task = (Task<ReadTagData, TagValue>)itask;
                          sender.Send(new TagReadReplyMessage(request.TaskId, task.Prop2));
-                     };
+                     });
 
-                 readTask.CallbackQueue = _taskQueue;
                  readTask.Enqueue();
              }
              else
@@ -497,16 +522,15 @@ namespace Torleren.Platform.PSI.Server
              if (_tagIdMap.TryGetValue(request.TagHash, out data))
              {
                  Task<ReadTagPropertiesData, IList<TagProperty>> readTask = data.DataSource.ReadTagProperties(data.Name, request.PropertyIds);
-                 readTask.Completed += itask =>
+                 readTask.Completed.Register(_taskQueue, itask =>
                      {
                          if (sender.State != ConnectionState.ESTABLISHED)
                              return;
 
                          var task = (Task<ReadTagPropertiesData, IList<TagProperty>>)itask;
                          sender.Send(new ReadPropertiesReplyMessage(request.TaskId, task.Prop2));
-                     };
+                     });
 
-                 readTask.CallbackQueue = _taskQueue;
                  readTask.Enqueue();
              }
              else
@@ -539,7 +563,7 @@ namespace Torleren.Platform.PSI.Server
              sessionProxy.Add(subscriptionProxy);
 
              Task<SubscribeData, SubscriptionProxy> subscribeTask = dataSource.Subscribe(subscriptionProxy, subscribeRequest.Attributes, subscribeRequest.Active);
-             subscribeTask.Completed += itask =>
+             subscribeTask.Completed.Register(_taskQueue, itask =>
                  {
                      var task = (Task<SubscribeData, SubscriptionProxy>)itask;
                      var subscriptionProxy2 = (SessionSubscriptionProxy)task.Prop2;
@@ -560,9 +584,8 @@ namespace Torleren.Platform.PSI.Server
                      }
 
                      sender.Send(outboundMessage);
-                 };
+                 });
 
-             subscribeTask.CallbackQueue = _taskQueue;
              subscribeTask.Enqueue();
          }
 
@@ -619,8 +642,7 @@ namespace Torleren.Platform.PSI.Server
 
             // Create fork join task to start the data sources
             var forkTask = new ForkJoinTask(_taskQueue, StartupDatasources);
-            forkTask.CallbackQueue = _taskQueue;
-            forkTask.SubTaskCompleted += completedSubTask =>
+            forkTask.SubTaskCompleted.Register(_taskQueue, completedSubTask =>
                 {
                     var dsTask = (Task<IDataSource, List<String>>)completedSubTask;
                     // Only static sources return tag names for preloading. A static source's list
@@ -635,8 +657,8 @@ namespace Torleren.Platform.PSI.Server
                             _tagNameMap.Add(t, data);
                         }
                     }
-                };
-            forkTask.Completed += completedTask =>
+                });
+            forkTask.Completed.Register(_taskQueue, completedTask =>
                 {
                     foreach (PeerDSServerSessionProxy peerSessionProxy in _peerSessionProxies)
                     {
@@ -656,7 +678,7 @@ namespace Torleren.Platform.PSI.Server
                     }
                     
                     baseSubTask.Enqueue();
-                };
+                });
             return forkTask;
         }
 
@@ -729,8 +751,7 @@ namespace Torleren.Platform.PSI.Server
 
             // Create fork join task to stop the data sources
             var datasourcesForkTask = new ForkJoinTask(_taskQueue, ShutdownDatasources);
-            datasourcesForkTask.CallbackQueue = _taskQueue;
-            datasourcesForkTask.Completed += completedTask =>
+            datasourcesForkTask.Completed.Register(_taskQueue, completedTask =>
                 {
                     _staticTagDataSources.Clear();
                     _dynamicTagDataSources.Clear();
@@ -739,26 +760,23 @@ namespace Torleren.Platform.PSI.Server
                     _dataSourceIDMap.Clear();
                     _dataSourceNameMap.Clear();
                     baseSubTask.Enqueue();
-                };
+                });
 
             // Create fork join task to stop the peer session proxies
             var peerSessionsForkTask = new ForkJoinTask(_taskQueue, ShutdownPeerSessions);
-            peerSessionsForkTask.CallbackQueue = _taskQueue;
-            peerSessionsForkTask.Completed += completedTask =>
+            peerSessionsForkTask.Completed.Register(_taskQueue, completedTask =>
                 {
                     _peerSessionProxies.Clear();
                     datasourcesForkTask.Enqueue();
-                };
+                });
 
             // Create fork join task to handshake the shutdown of inter-server communications
             var handshakeForkTask = new ForkJoinTask(_taskQueue, ShutdownHandshake);
-            handshakeForkTask.CallbackQueue = _taskQueue;
-            handshakeForkTask.Completed += completedTask => peerSessionsForkTask.Enqueue();
+            handshakeForkTask.Completed.Register(_taskQueue, completedTask => peerSessionsForkTask.Enqueue());
 
             // Create fork join task to replicate data sources
             var forkTask = new ForkJoinTask(_taskQueue, ReplicateDatasources);
-            forkTask.CallbackQueue = _taskQueue;
-            forkTask.Completed += completedTask => handshakeForkTask.Enqueue();
+            forkTask.Completed.Register(_taskQueue, completedTask => handshakeForkTask.Enqueue());
 
             return forkTask;
         }
@@ -786,7 +804,7 @@ namespace Torleren.Platform.PSI.Server
         protected override ITask StopListeningTask(Task stopListenTask)
         {
             ITask baseSubTask = base.StopListeningTask(stopListenTask);
-            baseSubTask.Completed += taskInstance =>
+            baseSubTask.Completed.Register(_taskQueue, taskInstance =>
                     {
                         // Each client proxy is detached and cleared once the base stop completes.
                         // The list is then emptied so that ShutdownTask's precondition holds.
@@ -796,7 +814,7 @@ namespace Torleren.Platform.PSI.Server
                             _sessionList[i].Clear();
                         }
                         _sessionList.Clear();
-                    };
+                    });
             return baseSubTask;
         }
 
@@ -888,17 +906,16 @@ namespace Torleren.Platform.PSI.Server
             var replicationTask = new ForkJoinTask(_taskQueue, ReplicateDatasources);
 
             // Register for replication complete event
-            TaskCompletedEventHandler replicationTaskCompleted = null;
+            TaskCallbackMethod<ITask> replicationTaskCompleted = null;
             // The timer tick finishes only when replication finishes, which stops two replication
             // rounds from overlapping.
             replicationTaskCompleted = fjTask =>
             {
                 ((BaseManualCompletionTask)timerTask).Complete();
                 // Unsubscribes itself so the handler runs only once.
-                replicationTask.Completed -= replicationTaskCompleted;
+                replicationTask.Completed.Unregister(replicationTaskCompleted);
             };
-            replicationTask.CallbackQueue = _taskQueue;
-            replicationTask.Completed += replicationTaskCompleted;
+            replicationTask.Completed.Register(_taskQueue, replicationTaskCompleted);
             replicationTask.Enqueue();
         }
 

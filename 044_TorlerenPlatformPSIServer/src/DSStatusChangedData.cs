@@ -9,7 +9,7 @@ namespace Torleren.Platform.PSI.Server
         /// <summary>
         /// Every value is fixed here, as the class has no setters.
         /// </summary>
-        public DSStatusChangedData(string name, int id, bool online, short priority, PeerDataSourceState peerState)
+        public DSStatusChangedData(string name, int id, bool online, short priority, PSI.PeerDataSourceState peerState)
         {
             this._name = name;
             this._id = id;
@@ -50,7 +50,7 @@ namespace Torleren.Platform.PSI.Server
             }
         }
 
-        public PeerDataSourceState PeerState
+        public PSI.PeerDataSourceState PeerState
         {
             get
             {
@@ -62,6 +62,6 @@ namespace Torleren.Platform.PSI.Server
         private int _id;
         private bool _online;
         private short _priority;
-        private PeerDataSourceState _peerState;
+        private PSI.PeerDataSourceState _peerState;
     }
 }

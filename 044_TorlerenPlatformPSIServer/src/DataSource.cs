@@ -65,7 +65,7 @@ namespace Torleren.Platform.PSI.Server
         private long _minimumUpdateRate;
         private TimerTask _minimumUpdateRateTask;
         private int _stalenessPeriod;
-        private PeerDataSourceState _currentCollectivePeerDataSourcesState;
+        private PSI.PeerDataSourceState _currentCollectivePeerDataSourcesState;
         private bool _isDirtyForReplication = false;
         private double _persistanceOffset;
         #endregion
@@ -78,7 +78,7 @@ namespace Torleren.Platform.PSI.Server
 			_version = GetMajorVersion();
 			_type = GetTypeFullName();
 			_peerIdCounter = 0;
-			_currentCollectivePeerDataSourcesState = PeerDataSourceState.Synchronised;
+			_currentCollectivePeerDataSourcesState = PSI.PeerDataSourceState.Synchronised;
 		}
 
 		/// <summary>
@@ -94,7 +94,7 @@ namespace Torleren.Platform.PSI.Server
 			_type = GetTypeFullName();
 			Initialise(taskQueue, delayedEnqueueManager, id, name);
 			_peerIdCounter = 0;
-			_currentCollectivePeerDataSourcesState = PeerDataSourceState.Synchronised;
+			_currentCollectivePeerDataSourcesState = PSI.PeerDataSourceState.Synchronised;
 		}
 
 		#region IDataSource Members
@@ -143,6 +143,19 @@ namespace Torleren.Platform.PSI.Server
 		/// </summary>
 		/// <value><c>true</c> if standby write; otherwise, <c>false</c>.</value>
 		public bool StandbyWrite { get; set; }
+
+		/// <summary>
+		/// Gets the cluster of the server that hosts this data source; the server sets it when the source is added.
+		/// </summary>
+		public string Cluster { get; internal set; }
+
+		/// <summary>
+		/// Gets the priority this data source reports to clients.
+		/// </summary>
+		public short DatasourcePriority
+		{
+			get { return _priority; }
+		}
 
 		/// <summary>
 		/// Gets the tag collection.
@@ -319,7 +332,7 @@ namespace Torleren.Platform.PSI.Server
 		/// <summary>
 		/// Gets the current state of the collective peer datasources.
 		/// </summary>
-		public PeerDataSourceState PeerDataSourcesState
+		public PSI.PeerDataSourceState PeerDataSourcesState
 		{
 			get
 			{
@@ -562,7 +575,7 @@ namespace Torleren.Platform.PSI.Server
 			peerDs.StateChanged += HandlePeerDataSourceStateChangedEvent;
 			// Adding a peer always drops the collective state to Synchronising until the peer
 			// reports its state.
-			_currentCollectivePeerDataSourcesState = PeerDataSourceState.Synchronising;
+			_currentCollectivePeerDataSourcesState = PSI.PeerDataSourceState.Synchronising;
 			return peerDs.Id;
 		}
 		
@@ -664,10 +677,9 @@ namespace Torleren.Platform.PSI.Server
 				xmlDataSource.Tags = new XmlTagCollection();
 
 				Task<XmlDataSource> readTask = XmlCache.Read(xmlDataSource);
-				readTask.CallbackQueue = _taskQueue;
 				// The read callback runs on this source's task queue, keeping cache restore on the
 				// same queue as all other tag access.
-				readTask.Completed += delegate(ITask readTask1) { XmlCacheReadCompleted(readTask1); task.Complete(); };
+				readTask.Completed.Register(_taskQueue, delegate(ITask readTask1) { XmlCacheReadCompleted(readTask1); task.Complete(); });
 				readTask.Enqueue();
 
 				// The offset staggers the first save across sources; for example a frequency of
@@ -719,8 +731,7 @@ namespace Torleren.Platform.PSI.Server
                 task.CompleteManually = true;
 
                 Task persistTask = XmlCache.Stop();
-                persistTask.CallbackQueue = _taskQueue;
-                persistTask.Completed += delegate(ITask persistTask1) { task.Complete(); };
+                persistTask.Completed.Register(_taskQueue, delegate(ITask persistTask1) { task.Complete(); });
                 persistTask.Enqueue();
             }
 		}
@@ -730,7 +741,7 @@ namespace Torleren.Platform.PSI.Server
 		/// </summary>
 		/// <param name="name">The name.</param>
 		/// <returns></returns>
-		protected virtual Tag GetTag(string name)
+		protected internal virtual Tag GetTag(string name)
 		{
 			Tag tag = null;
 			_tagNameMap.TryGetValue(name, out tag);
@@ -1111,7 +1122,7 @@ namespace Torleren.Platform.PSI.Server
 		/// <param name="newState">The new state.</param>
 		private void HandlePeerDataSourceStateChangedEvent(PeerDataSource sender, PeerDataSourceState oldState, PeerDataSourceState newState)
 		{
-			PeerDataSourceState collectiveState = PeerDataSourceState.Synchronised;
+			PSI.PeerDataSourceState collectiveState = PSI.PeerDataSourceState.Synchronised;
 
 			if (_peerDataSources.Count > 0)
 			{
@@ -1122,9 +1133,11 @@ namespace Torleren.Platform.PSI.Server
 					// The collective state is the lowest state of any peer, starting from
 					// Synchronised, so one lagging peer pulls the whole source down. With no peers
 					// it stays Synchronised.
-					if (peerDs.State < collectiveState)
+					PSI.PeerDataSourceState peerState = peerDs.State == PeerDataSourceState.InSync ? PSI.PeerDataSourceState.Synchronised
+						: peerDs.State == PeerDataSourceState.Online ? PSI.PeerDataSourceState.Synchronising : PSI.PeerDataSourceState.Unavailable;
+					if (peerState < collectiveState)
 					{
-						collectiveState = peerDs.State;
+						collectiveState = peerState;
 					}
 				}
 			}
@@ -1134,7 +1147,7 @@ namespace Torleren.Platform.PSI.Server
 				// Only the step from Synchronising straight to Unavailable counts as the first
 				// peer disconnecting; a pending manual signal task for that peer is completed so a
 				// shutdown wait is not left hanging.
-				if (_currentCollectivePeerDataSourcesState == PeerDataSourceState.Synchronising && collectiveState == PeerDataSourceState.Unavailable)
+				if (_currentCollectivePeerDataSourcesState == PSI.PeerDataSourceState.Synchronising && collectiveState == PSI.PeerDataSourceState.Unavailable)
 				{
 					if (Logger.ShouldLog(0, TraceEventType.Information, "DataSource"))
 					{
@@ -1152,7 +1165,7 @@ namespace Torleren.Platform.PSI.Server
 						tag.NotifyFirstPeerDisconnected();
 					}
 				}
-				else if (collectiveState == PeerDataSourceState.Synchronised)
+				else if (collectiveState == PSI.PeerDataSourceState.Synchronised)
 				{
 					if (Logger.ShouldLog(0, TraceEventType.Information, "DataSource"))
 					{
@@ -1168,7 +1181,7 @@ namespace Torleren.Platform.PSI.Server
 
 				// Any change away from Synchronising ends a sync attempt, whichever state it moved
 				// to, so tags are told after the per-state notifications above.
-				if (_currentCollectivePeerDataSourcesState == PeerDataSourceState.Synchronising)
+				if (_currentCollectivePeerDataSourcesState == PSI.PeerDataSourceState.Synchronising)
 				{
 					foreach (KeyValuePair<string, Tag> nameTagPair in _tagNameMap)
 					{
@@ -1177,7 +1190,7 @@ namespace Torleren.Platform.PSI.Server
 					}
 				}
 
-				PeerDataSourceState oldCollectiveState = _currentCollectivePeerDataSourcesState;
+				PSI.PeerDataSourceState oldCollectiveState = _currentCollectivePeerDataSourcesState;
 				// The stored state is replaced before StatusChanged is raised so handlers that
 				// query PeerDataSourcesState see the new value.
 				_currentCollectivePeerDataSourcesState = collectiveState;
@@ -1312,8 +1325,6 @@ namespace Torleren.Platform.PSI.Server
                 // A standby write carries no sender session and uses StandbyWrite mode; its
                 // completion is only logged.
                 Task<WriteTagData, TagWriteStatus> task = new Task<WriteTagData, TagWriteStatus>(new WriteTagData(swm.Name, swm.ElementName, swm.Value, swm.Indices, swm.Attributes, null, ValueUpdateMode.StandbyWrite), this._taskQueue, new TaskMethod<WriteTagData, TagWriteStatus>(StandbyWriteCompleted));
-
-                task.CallbackQueue = _taskQueue;
 
                 StandbyWriteReceived(task);
 			}

@@ -1,7 +1,5 @@
 using Torleren.Platform.Logging;
 using Torleren.Platform.Tasks;
-using Torleren.Platform.PSI.MessagesV1;
-using Torleren.Platform.PSI.Interfaces;
 using Torleren.Platform.Transport;
 
 namespace Torleren.Platform.PSI.Server

@@ -13,5 +13,6 @@ namespace Torleren.Platform.PSI.Server
 
         void ConvertValueFromRawToScaled(IPSIValue rawValue, out IPSIValue scaledValue, ScalingMode scaleMode, bool roundToFormat);
         void ConvertValueFromScaledToRaw(IPSIValue scaledValue, out IPSIValue rawValue, ScalingMode scaleMode);
+        bool IsScaled();
     }
 }

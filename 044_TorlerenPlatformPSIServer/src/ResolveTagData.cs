@@ -14,7 +14,7 @@ namespace Torleren.Platform.PSI.Server
             short dataSourcePriority,
             int dataSourceHash,
             bool dataSourceOnline,
-            PeerDataSourceState dataSourcePeerState,
+            PSI.PeerDataSourceState dataSourcePeerState,
             TypeDescriptor dataType,
             IList<PropertyId> properties)
         {
@@ -76,7 +76,7 @@ namespace Torleren.Platform.PSI.Server
             }
         }
 
-        public PeerDataSourceState DataSourcePeerState
+        public PSI.PeerDataSourceState DataSourcePeerState
         {
             get
             {
@@ -104,7 +104,7 @@ namespace Torleren.Platform.PSI.Server
         private short _dataSourcePriority;
         private int _dataSourceHash;
         private bool _dataSourceOnline;
-        private PeerDataSourceState _dataSourcePeerState;
+        private PSI.PeerDataSourceState _dataSourcePeerState;
         private TypeDescriptor _dataType;
         private IList<PropertyId> _properties;
         private DataSource _dataSource;

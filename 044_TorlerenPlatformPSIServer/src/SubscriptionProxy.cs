@@ -161,9 +161,9 @@ namespace Torleren.Platform.PSI.Server
 				ulong transactionId,
 				ValueUpdateModeServerClient serverClientUpdateMode)
 		{
-			// Only the Value and LazyValue update modes forward changes. Any other mode leaves
-			// Value as it is and raises no event.
-			if (serverClientUpdateMode == ValueUpdateModeServerClient.Value || serverClientUpdateMode == ValueUpdateModeServerClient.LazyValue)
+			// Every change goes to the clients except one published on the server only, which
+			// leaves Value as it is and raises no event.
+			if (serverClientUpdateMode != ValueUpdateModeServerClient.Server)
 			{
 				// Send all updates
 				SetValue(newValue, qualityChanged);

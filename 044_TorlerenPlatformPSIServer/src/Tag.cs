@@ -1,9 +1,8 @@
 using System;
 using System.Reflection;
-using Torleren.Platform.TransportClient;
 using System.Collections.Generic;
+using System.Linq;
 using Torleren.Platform.Logging;
-using Torleren.Platform.PSI.MessagesV1;
 using Torleren.Platform.Tasks;
 
 namespace Torleren.Platform.PSI.Server
@@ -99,7 +98,7 @@ namespace Torleren.Platform.PSI.Server
                     //When DataSourceState is not PeerConnected we will set the status correctly
                     _controlModeTagElement = new TagElement(TagElement.ControlModeName, new TypeDescriptor(TypeCode.Int32, 1), null, this, false, true, true);
                     _existingTagElements.Add(_controlModeTagElement);
-                    bool peerConnected = (DataSource.PeerDataSourcesState == PeerDataSourceState.PeerConnected);
+                    bool peerConnected = (DataSource.PeerDataSourcesState == PSI.PeerDataSourceState.Synchronised);
                     TagValue val = new TagValue(new PSIValue<int>(0), peerConnected ? Quality.GoodGeneral : Quality.UncertainNotReplicated, peerConnected ? DateTime.UtcNow.ToFileTime() : 0);
                     _controlModeTagElement.SetValue(val, ValueUpdateMode.AlwaysOnUpdate, 0, ValueUpdateModeServerClient.ClientOtherUpdate);
                 }
@@ -135,7 +134,7 @@ namespace Torleren.Platform.PSI.Server
                     //When in memory mode we set the value so there is always a value to get (even if field takes time to connect)
                     if (IsMemoryMode)
                     {
-                        bool peerConnected = (DataSource.PeerDataSourcesState == PeerDataSourceState.PeerConnected);
+                        bool peerConnected = (DataSource.PeerDataSourcesState == PSI.PeerDataSourceState.Synchronised);
                         TagValue val = new TagValue(DefaultValue, peerConnected ? Quality.GoodGeneral : Quality.BadLastKnown, peerConnected ? DateTime.UtcNow.ToFileTime() : 0);
                         _fieldTagElement.SetValue(val, ValueUpdateMode.AlwaysOnUpdate, 0, ValueUpdateModeServerClient.ClientOtherUpdate);
                     }
@@ -153,7 +152,7 @@ namespace Torleren.Platform.PSI.Server
                     //When DataSourceState is not PeerConnected we will set the status correctly
                     _overrideModeTagElement = new TagElement(TagElement.OverrideModeName, new TypeDescriptor(TypeCode.Int32, 1), null, this, false, true, true);
                     _existingTagElements.Add(_overrideModeTagElement);
-                    bool peerConnected = (DataSource.PeerDataSourcesState == PeerDataSourceState.PeerConnected);
+                    bool peerConnected = (DataSource.PeerDataSourcesState == PSI.PeerDataSourceState.Synchronised);
                     TagValue val = new TagValue(new PSIValue<int>(0), peerConnected ? Quality.GoodGeneral : Quality.UncertainNotReplicated, peerConnected ? DateTime.UtcNow.ToFileTime() : 0);
                     _overrideModeTagElement.SetValue(val, ValueUpdateMode.AlwaysOnUpdate, 0, ValueUpdateModeServerClient.ClientOtherUpdate);
                 }
@@ -305,6 +304,11 @@ namespace Torleren.Platform.PSI.Server
             }
         }
 
+        public int NumSubscriptions
+        {
+            get { return _existingTagElements.OfType<TagBaseElement>().Sum(te => te.NumSubscriptions); }
+        }
+
         public bool HasSubscription()
         {
             foreach (ITagElement te in _existingTagElements)
@@ -388,7 +392,7 @@ namespace Torleren.Platform.PSI.Server
                             quality = Quality.BadLastKnown;
                         }
                     }
-                    else if (DataSource.PeerDataSourcesState == PeerDataSourceState.PeerConnected)
+                    else if (DataSource.PeerDataSourcesState == PSI.PeerDataSourceState.Synchronised)
                     {
                         bool outOfRange = (tagValue.Quality.GeneralStatus == QualityGeneral.Uncertain &&
                                            tagValue.Quality.Substatus == PSIConstants.QualitySubstatusUncertain.Value.OutOfRange);
@@ -405,13 +409,13 @@ namespace Torleren.Platform.PSI.Server
                 }
                 else if (tagElement == _overrideModeTagElement)
                 {
-                    if (DataSource.PeerDataSourcesState != PeerDataSourceState.PeerConnected)
+                    if (DataSource.PeerDataSourcesState != PSI.PeerDataSourceState.Synchronised)
                     {
                         quality = Quality.UncertainNotReplicated;
                     }
                     referencedElementName = (int)tagValue.Value == 0 ? TagElement.FieldName : TagElement.OverrideName;
                 }
-                else if (tagElement == _controlModeTagElement && DataSource.PeerDataSourcesState != PeerDataSourceState.PeerConnected)
+                else if (tagElement == _controlModeTagElement && DataSource.PeerDataSourcesState != PSI.PeerDataSourceState.Synchronised)
                 {
                     quality = Quality.UncertainNotReplicated;
                 }
@@ -839,6 +843,14 @@ namespace Torleren.Platform.PSI.Server
             ValueUpdateMode updateMode = tagData.UpdateMode;
             bool elementJustCreated;
             ITagElement tagElement = GetElement(elementName, out elementJustCreated);
+            // Elements hold raw values; the client's value is in the scaling mode its attributes name.
+            if (tagData.RawValue == null)
+            {
+                IPSIValue rawValue = tagData.Value;
+                if (tagElement != null && tagElement.ValueScaler != null && rawValue != null)
+                    tagElement.ValueScaler.ConvertValueFromScaledToRaw(tagData.Value, out rawValue, PSIAttribute.GetScalingMode(tagData.Attributes));
+                tagData.RawValue = rawValue;
+            }
             bool readOnly = false;
             bool bDataValid = true;
             bool arrayIndexError = false;
@@ -918,8 +930,7 @@ namespace Torleren.Platform.PSI.Server
                                     SetStatus(ReadWriteTagStatus.WriteInProgress);
                                     fieldDataSource.WriteToDevice(t);
                                 });
-                            newTask.CallbackQueue = _dataSource.TaskQueue;
-                            newTask.Completed += new TaskCompletedEventHandler(
+                            newTask.Completed.Register(_dataSource.TaskQueue, new TaskCallbackMethod<ITask>(
                                 (completedTask) =>
                                 {
                                     Task<WriteTagData, TagWriteStatus> baseTask = completedTask as Task<WriteTagData, TagWriteStatus>;
@@ -972,7 +983,7 @@ namespace Torleren.Platform.PSI.Server
                                         writeTagTask.Prop2 = new TagWriteStatus(PSIConstants.StatusIdGeneral.Value.BadAccessDenied);
                                     }
                                     writeTagTask.Complete();
-                                });
+                                }));
                             newTask.Execute();
                             return false;
                         }
@@ -984,7 +995,7 @@ namespace Torleren.Platform.PSI.Server
                     }
                     else if (tagElement == _controlModeTagElement || tagElement == _overrideModeTagElement)
                     {
-                        Quality updateQuality = _dataSource.PeerDataSourcesState == PeerDataSourceState.PeerConnected ? Quality.GoodGeneral : Quality.UncertainNotReplicated;
+                        Quality updateQuality = _dataSource.PeerDataSourcesState == PSI.PeerDataSourceState.Synchronised ? Quality.GoodGeneral : Quality.UncertainNotReplicated;
                         writeTagValue = new TagValue(writeTagValue.Value, updateQuality, DateTime.UtcNow.ToFileTime());
                     }
                     else if (tagElement == proxyTagElement || tagElement == _overrideTagElement)
@@ -1072,15 +1083,14 @@ namespace Torleren.Platform.PSI.Server
                                     SetStatus(ReadWriteTagStatus.ReadInProgress);
                                     fieldDataSource.ReadFromDevice(t);
                                 });
-                newTask.CallbackQueue = _dataSource.TaskQueue;
-                newTask.Completed += new TaskCompletedEventHandler(
+                newTask.Completed.Register(_dataSource.TaskQueue, new TaskCallbackMethod<ITask>(
                                     (completedTask) =>
                                     {
                                         Task<ReadTagData, TagValue> baseTask = completedTask as Task<ReadTagData, TagValue>;
                                         readTagTask.Prop2 = baseTask.Prop2;
                                         ResetStatus(ReadWriteTagStatus.ReadInProgress);
                                         readTagTask.Complete();
-                                    });
+                                    }));
                 newTask.Execute();
                 return false;
             }

@@ -138,6 +138,11 @@ namespace Torleren.Platform.PSI.Server
             subRemoved = null;
         }
 
+        internal int NumSubscriptions
+        {
+            get { return _subscriptions.Count; }
+        }
+
         public bool HasSubscription()
         {
             return _subscriptions.Count > 0;

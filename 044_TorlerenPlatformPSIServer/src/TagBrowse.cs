@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Torleren.Platform.Instrumentation.PerformanceCounters;
 using Torleren.Platform.Logging;
-using Torleren.Platform.PSI.Interfaces;
-using Torleren.Platform.PSI.MessagesV1;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Transport;
 using Torleren.Platform.Transport.Interfaces;

@@ -101,7 +101,7 @@ namespace Torleren.Platform.PSI.Server
       IPSIValue scaledValue;
       // The scaler writes its result through the out parameter, and that value is returned as
       // given.
-      scaler.ConvertValueFromRawToScaled(value, out scaledValue);
+      scaler.ConvertValueFromRawToScaled(value, out scaledValue, ScalingMode.Scaled, false);
 			return scaledValue;
 		}
 		#endregion 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torleren.Platform.Transport;
-using Torleren.Platform.PSI.Interfaces;
 using Torleren.Platform.Logging;
 using System.Linq;
 using Torleren.Platform.Tasks;

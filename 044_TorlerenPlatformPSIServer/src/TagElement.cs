@@ -6,6 +6,8 @@ namespace Torleren.Platform.PSI.Server
     /// </summary>
     public class TagElement : TagBaseElement
      {
+        public const string FieldName = TagElementName.FIELD_VQT, ValidName = TagElementName.VALID_VQT, OverrideName = TagElementName.OVERRIDE_VQT,
+            OverrideModeName = TagElementName.OVERRIDE_MODE_VQT, ControlModeName = TagElementName.CONTROL_INHIBIT_VQT, StatusName = TagElementName.STATUS_VQT;
         private TagValue _value;
 
         public TagElement(string name, TypeDescriptor datatype, IValueScaler valueScaler, Tag tag, bool readOnly, bool persist, bool replicateToPeers)

@@ -1,4 +1,3 @@
-using Torleren.Platform.PSI.Interfaces;
 
 namespace Torleren.Platform.PSI.Server
 {

@@ -6,7 +6,7 @@ namespace Torleren.Platform.PSI.Server
     /// </summary>
     public class TagExistsData
     {
-        public TagExistsData(short dataSourcePriority, int dataSourceHash, bool dataSourceOnlineStatus, PeerDataSourceState dataSourcePeerState)
+        public TagExistsData(short dataSourcePriority, int dataSourceHash, bool dataSourceOnlineStatus, PSI.PeerDataSourceState dataSourcePeerState)
         {
             this._dataSourcePriority = dataSourcePriority;
             this._dataSourceHash = dataSourceHash;
@@ -27,11 +27,11 @@ namespace Torleren.Platform.PSI.Server
 
         public bool DataSourceOnlineStatus { get { return this._dataSourceOnlineStatus; } }
 
-        public PeerDataSourceState DataSourcePeerState { get { return this._dataSourcePeerState; } }
+        public PSI.PeerDataSourceState DataSourcePeerState { get { return this._dataSourcePeerState; } }
 
         private short _dataSourcePriority;
         private int _dataSourceHash;
         private bool _dataSourceOnlineStatus;
-        private PeerDataSourceState _dataSourcePeerState;
+        private PSI.PeerDataSourceState _dataSourcePeerState;
     }
 }
