@@ -28,8 +28,8 @@ namespace Torleren.Platform.PSI
     /// </summary>
     public static class SliderScalePropertyIds
     {
-        public const PropertyId SCADALowScaleProperty = PropertyId.RangeLow;
-        public const PropertyId SCADAHighScaleProperty = PropertyId.RangeHigh;
+        public const PropertyId SCADALowScaleProperty = PropertyId.SCALLow;
+        public const PropertyId SCADAHighScaleProperty = PropertyId.SCALHigh;
     }
 
     /// <summary>
