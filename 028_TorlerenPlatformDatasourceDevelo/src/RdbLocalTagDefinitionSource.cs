@@ -108,7 +108,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 		protected override List<TagProperty> GetSpecialProperties(RuntimeDatabaseWrapper w)
 		{	
 			List<TagProperty> specialProperties = new List<TagProperty>();
-			string typeString = w.GetFieldValue("TYPE");
+			string typeString = w.GetFieldValue("TYPE").Trim();
 			// The numbers are parsed with the invariant culture, so a decimal comma in the
 			// database fails and the tag is skipped.
 			double zero = Convert.ToDouble (w.GetFieldValue("ZERO").Trim (), IPSIValue.InvariantCulture);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Torleren.PelnoVik.RuntimeConfiguration;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -57,6 +58,8 @@ namespace Datasources
             {
                 AppDomain.Unload(domain);
                 Directory.Delete(Folder, true);
+                // The runtime configuration lives in the native stand-in, once for the process.
+                RuntimeConfigurationWrapper.Terminate();
             }
         }
 
