@@ -102,6 +102,9 @@ namespace OldPSI
             Assert.Equal(77, subscribed.SubscriptionHash);
             Assert.Equal(12.5, subscribed.TagValue.Value.GetAsDouble(0));
             Assert.Equal(SubscriptionQuality.Subscribed, subscribed.SubscriptionQuality);
+            // The same subscription hash again reuses the datasource subscription.
+            client.Request<SubscribeReplyMessage>(new SubscribeRequestMessage(77, tagHash, TagElementName.FIELD_VQT, none, true));
+            Assert.Single(tag.Subscriptions);
 
             tag.Set(20);
             Host.WaitFor(() => client.Count<SubscriptionNotifyMessage>() == 1);
@@ -160,18 +163,23 @@ namespace OldPSI
             ConnectorLoader loader = new ConnectorLoader();
             loader.Load();
             BaseConnector connector = (BaseConnector)loader.Connector;
+            PlantDatasource plant = PlantDatasource.Instance;
             Assert.Equal(0, connector.GetHashCodeForDatasource("Plant"));
-            loader.Shutdown();
-
+            // A name already registered keeps its datasource and priority.
+            connector.RegisterDatasource("Plant", 9, new PlantDatasource());
             IDatasource source;
             int hash;
             short priority;
+            Assert.True(connector.TagExists(Speed, out source, out hash, out priority));
+            Assert.Equal(3, priority);
+            Assert.Equal(0, hash);
+            loader.Shutdown();
             Assert.False(connector.TagExists(Speed, out source, out hash, out priority));
             Assert.Equal(-1, hash);
-            Assert.Empty(PlantDatasource.Instance.Shutdowns);
+            Assert.Empty(plant.Shutdowns);
             connector.Shutdown(ConnectorShutdownMode.Graceful);
             connector.Shutdown(ConnectorShutdownMode.Graceful);
-            Assert.Equal(DatasourceShutdownMode.Freeze, Assert.Single(PlantDatasource.Instance.Shutdowns));
+            Assert.Equal(DatasourceShutdownMode.Freeze, Assert.Single(plant.Shutdowns));
 
             // Registered again, the datasource gets a new id.
             loader.Load();
