@@ -124,5 +124,42 @@ namespace Datasources
             Assert.Equal(QualityGeneral.Bad, scaled.Last().Quality.GeneralStatus);
             Assert.Equal(SubscriptionQualityGeneral.Bad, subscription.Quality.General);
         }
+    
+
+        [Fact]
+        public void ConfiguredStorerAndDefinitionSourcesDriveTheTags()
+        {
+            Host.Run(Configure, Entries(Memory, "DatasourceName=\"Plain\" TagExistsCheckers=\"Defs\" TagResolvers=\"Defs,2:Missing,1\" TagValueStorer=\"Store,N\""));
+        }
+
+        private static void Configure()
+        {
+            DefinitionSource.DefineLevel();
+            DefinitionSource.Define("Name", TypeCode.String);
+            ValueStore.Values["Mem/Level"] = new TagValue(new PSIValue<double>(4095), Quality.GoodGeneral, 1);
+
+            // Persisted: the stored value comes back; not persisted: the default, and nothing is stored.
+            IDatasource memory = PluginHost.Instance.GetServiceByName<IDatasource>("Mem");
+            Assert.Equal(100, Read(memory.ResolveTag(new TagReference("Level"))).Value.ToDouble(null), 6);
+            IDatasource plain = PluginHost.Instance.GetServiceByName<IDatasource>("Plain");
+            ITag level = plain.ResolveTag(new TagReference("Level"));
+            Assert.Equal(0, Read(level).Value.ToDouble(null));
+            Write(level, 10);
+            Assert.DoesNotContain("Plain/Level", ValueStore.Values.Keys);
+
+            // A checker named without a priority is not taken; the resolver still is.
+            Assert.False(plain.TagExists(new TagReference("Name")));
+            ITag name = plain.ResolveTag(new TagReference("Name"));
+            Assert.NotNull(name);
+
+            // A definition that goes takes the tag with it; its subscribers hear of it.
+            List<TagValue> values = new List<TagValue>();
+            ISubscription subscription = name.Subscribe(null, true);
+            subscription.OnValueChanged += (s, e) => values.Add(e.Value);
+            DefinitionSource.Definitions.Remove("Name");
+            ((DefinitionSource)PluginHost.Instance.GetServiceByName<ITagExistsCheckerAndResolver>("Defs")).Change("Name", true);
+            Assert.Equal(QualityGeneral.Bad, values.Single().Quality.GeneralStatus);
+            Assert.Null(plain.ResolveTag(new TagReference("Name")));
+        }
     }
 }
