@@ -57,8 +57,9 @@ namespace Torleren.Platform.PSI
 
 				if (null != subscriptionEntry)
 				{
+					subscribeReplyMessage.SubscriptionQuality = subscription.Quality;
 					subscription.ReadValue(ref tagValue);
-					subscribeReplyMessage = new SubscribeReplyMessage(subscribeMessage.SubscriptionHash, tagValue, subscription.Quality);
+					subscribeReplyMessage = new SubscribeReplyMessage(subscribeMessage.SubscriptionHash, tagValue, subscribeReplyMessage.SubscriptionQuality);
 				}
 			}
 			else
