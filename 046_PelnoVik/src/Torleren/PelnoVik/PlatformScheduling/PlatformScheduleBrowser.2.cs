@@ -6,7 +6,7 @@ using Torleren.Platform.Scheduling.Definitions;
 
 namespace Torleren.PelnoVik.PlatformScheduling
 { 
-	public class PlatformScheduleConfigBrowser : PlatformScheduleBrowser
+	public partial class PlatformScheduleConfigBrowser : PlatformScheduleBrowser
         { 
 	    void OnOpen(ITask task)
 	    {
@@ -40,7 +40,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
 	}
 	
 	
-	public class PlatformScheduleRuntimeBrowser : PlatformScheduleBrowser
+	public partial class PlatformScheduleRuntimeBrowser : PlatformScheduleBrowser
         { 
 	    void OnOpen(ITask task)
 	    {
@@ -67,7 +67,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
 	    }
 	}
 	
-	public class PlatformScheduleSpecialGroupBrowser : PlatformSchedulerBrowser
+	public partial class PlatformScheduleSpecialGroupBrowser : PlatformSchedulerBrowser
 	{
 	    void OnOpen(ITask task)
 	    {
@@ -95,7 +95,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
 	    }
 	}
 	
-	public class PlatformScheduleSpecialItemBrowser : PlatformSchedulerBrowser
+	public partial class PlatformScheduleSpecialItemBrowser : PlatformSchedulerBrowser
 	{
 	    void OnOpen(ITask task)
 	    {

@@ -6,7 +6,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
     /// <summary>
     /// Browser for schedules, limited to a start and end range.
     /// </summary>
-    public unsafe class PlatformScheduleBrowser : PlatformSchedulerBrowser
+    public unsafe partial class PlatformScheduleBrowser : PlatformSchedulerBrowser
     {
         // Attributes
         protected long m_startRange;

@@ -9,7 +9,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
     /// <summary>
     /// Holds native name/value field records for a browse. The records are freed on dispose.
     /// </summary>
-    public unsafe class PlatformSchedulerBrowser : IDisposable
+    public unsafe partial class PlatformSchedulerBrowser : IDisposable
     {
         // Attributes
         protected PlatformSchedulerProxy m_scheduler;
@@ -25,30 +25,27 @@ namespace Torleren.PelnoVik.PlatformScheduling
             if (m_pAllFields != null)
             {
 
-                // Each record takes 12 bytes, with a 4-byte name pointer at offset 0 and a value
-                // pointer at offset 4; record 2 starts at byte 24.
+                // Each record holds a name pointer and a value pointer.
                 uint index = 0;
                 if (index < m_fieldCount)
                 {
-                    int offset = 0;
                     do
                     {
-                        int* pNameSlot = (int*)((byte*)m_pAllFields + offset);
+                        sbyte** pNameSlot = &m_pAllFields[index].name;
                         // Each slot is zeroed after it is freed, so running this again does not
                         // free it twice.
-                        if (*pNameSlot != 0)
+                        if (*pNameSlot != null)
                         {
-                            PlatformSchedulingUtility.Delete((void*)*pNameSlot);
-                            *pNameSlot = 0;
+                            PlatformSchedulingUtility.Delete(*pNameSlot);
+                            *pNameSlot = null;
                         }
-                        int* pValueSlot = (int*)((byte*)m_pAllFields + offset + 4);
-                        if (*pValueSlot != 0)
+                        sbyte** pValueSlot = &m_pAllFields[index].value;
+                        if (*pValueSlot != null)
                         {
-                            PlatformSchedulingUtility.Delete((void*)*pValueSlot);
-                            *pValueSlot = 0;
+                            PlatformSchedulingUtility.Delete(*pValueSlot);
+                            *pValueSlot = null;
                         }
                         index++;
-                        offset += 12;
                     }
                     while (index < m_fieldCount);
                 }

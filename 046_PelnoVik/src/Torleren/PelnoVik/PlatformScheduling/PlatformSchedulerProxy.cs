@@ -110,8 +110,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
         public virtual void GetSchedules(ScheduleEntryType type, bool ignoreDeleted, string resourceName, Torleren.Platform.PSI.Timestamp start, Torleren.Platform.PSI.Timestamp end, TaskCompletedEventHandler callback)
         {
             Task<GetScheduleData> getSchedulesTask = m_scheduler.GetSchedules(type, ignoreDeleted, resourceName, start, end);
-            getSchedulesTask.CallbackQueue = this.m_taskQueue;
-            getSchedulesTask.Completed += callback;
+            getSchedulesTask.Completed.Register(this.m_taskQueue, callback.Invoke);
             getSchedulesTask.Enqueue();
         }
 
@@ -123,8 +122,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
         public virtual void GetCategories(bool ignoreDeleted, TaskCompletedEventHandler callback)
         {
             Task<GetCategoryData> getCategoriesTask = m_scheduler.GetCategories(ignoreDeleted);
-            getCategoriesTask.CallbackQueue = this.m_taskQueue;
-            getCategoriesTask.Completed += callback;
+            getCategoriesTask.Completed.Register(this.m_taskQueue, callback.Invoke);
             getCategoriesTask.Enqueue();
         }
 
@@ -137,8 +135,7 @@ namespace Torleren.PelnoVik.PlatformScheduling
         {
             // Deleted special days are always ignored, whatever ignoreDeleted says.
             Task<GetSpecialDayData> getSpecialDaysTask = m_scheduler.GetSpecialDays(true);
-            getSpecialDaysTask.CallbackQueue = this.m_taskQueue;
-            getSpecialDaysTask.Completed += callback;
+            getSpecialDaysTask.Completed.Register(this.m_taskQueue, callback.Invoke);
             getSpecialDaysTask.Enqueue();
         }
 
@@ -188,48 +185,15 @@ namespace Torleren.PelnoVik.PlatformScheduling
         }
 
         /// <summary>
-        /// Maps scheduler errors onto native codes: 0 is success, and other errors become 256, 274,
-        /// 281 or 289. Any value not listed asserts in debug builds and returns 256.
+        /// Maps scheduler errors onto native codes: 0 is success, and every other error asserts in
+        /// debug builds and becomes 256.
         /// </summary>
         private short ConvertSchedulerErroToTorlerenError(Error schedulerError)
         {
             switch (schedulerError)
             {
-                case Error.Ok:
+                case Error.NoError:
                     return 0;
-                case Error.AddDataFactoryNotInitialisedAction:
-                    return 256;
-                case Error.AddResourceCannotAddDataAction:
-                    return 274;
-                case Error.AddResourceDataFactoryNotInitalisedAction:
-                    return 256;
-                case Error.AddResourceDupKeyAction:
-                    return 289;
-                case Error.AddResourceResourceInvalidAction:
-                    return 274;
-                case Error.AddScheduleAlreadyContainsScheduleAction:
-                    return 274;
-                case Error.AddScheduleCurrentScheduleSynchroniseFailedAction:
-                    return 274;
-                case Error.AddScheduleInvalidResourceAction:
-                    return 274;
-                case Error.AddScheduleNewScheduleSynchroniseFailedAction:
-                    return 274;
-                case Error.AddScheduleParseResourceScheduleFailedAction:
-                    return 274;
-                case Error.AddScheduleResourceNotInitialisedAction:
-                    return 289;
-                case Error.AddScheduleResultNotSetAction:
-                    return 289;
-                case Error.AddScheduleToIgoreEmptyScheduleAction:
-                    return 274;
-                case Error.AddScheduleUnspecifiedError:
-                case Error.AddScheduleXmlException:
-                    return 274;
-                case Error.AddStateActionNull:
-                    return 256;
-                case Error.AddStateCommandIsRunningAction:
-                    return 281;
                 default:
                     System.Diagnostics.Debug.Assert(false, "Potentially need to give error code " + schedulerError + " a little more thought as it is being converted in a default case of a switch");
                     return 256;

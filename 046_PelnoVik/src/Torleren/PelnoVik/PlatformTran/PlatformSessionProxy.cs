@@ -59,20 +59,19 @@ namespace Torleren.PelnoVik.PlatformTran
 
         public bool Authenticated()
         {
-            return AuthenticationLevel >= TransportAuthenticationLevel.Authenticated;
+            return AuthenticationLevel >= SessionAuthenticationLevel.Authenticated;
         }
 
         #endregion
 
         #region Registration
         /// <summary>
-        /// Tran messages are registered both with and without a user, so both kinds of delivery
-        /// reach HandleTranMessage; water-mark events feed flow control.
+        /// The session hands each Tran message on with the user it was sent for (null without
+        /// one), so one registration reaches HandleTranMessage; water-mark events feed flow control.
         /// </summary>
         public override void Attach()
         {
-            this.RegisterReceivedMessageHandler(typeof(TranEncapsulationMessage), new ReceivedMessageHandler(this.HandleTranMessage));
-            this.RegisterReceivedUserMessageHandler(typeof(TranEncapsulationMessage), new ReceivedUserMessageHandler(this.HandleTranMessage));
+            ((SessionProxy)this).RegisterReceivedUserMessageHandler(typeof(TranEncapsulationMessage), new ReceivedUserMessageHandler(this.HandleTranMessage));
             this.HighWaterMark += new SessionClientEventHandler(this.HandleHighWaterMarkReachedEvent);
             this.LowWaterMark += new SessionClientEventHandler(this.HandleLowWaterMarkReachedEvent);
             base.Attach();
@@ -100,7 +99,7 @@ namespace Torleren.PelnoVik.PlatformTran
         {
             if (_msgRecFunc != null)
             {
-                this.HandleTranMessage(sender, message, (IUser)null, originatingTask);
+                this.HandleTranMessage(sender, message, originatingTask, (IUser)null);
             }
         }
         #endregion

@@ -51,8 +51,7 @@ namespace Torleren.PelnoVik.PlatformTran
             ITask stopTask = _server.StopListening();
             // The completion callback runs on this manager's queue, so the proxy list is changed
             // on a single queue.
-            stopTask.CallbackQueue = this._taskQueue;
-            stopTask.Completed += new TaskCompletedEventHandler(this.ShutdownSessionProxies);
+            stopTask.Completed.Register(this._taskQueue, this.ShutdownSessionProxies);
             stopTask.Enqueue();
         }
 

@@ -9,7 +9,7 @@ namespace Torleren.PelnoVik.User
     /// Wraps a user name and handle; a Windows user also carries its own native copy of the user
     /// info block, released on dispose.
     /// </summary>
-    public unsafe class TorlerenUser : IUser, IDisposable
+    public unsafe partial class TorlerenUser : IUser, IDisposable
     {
         private string _userName;
         private bool _isWinUser;
