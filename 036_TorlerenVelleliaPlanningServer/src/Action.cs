@@ -1,3 +1,4 @@
+using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server;

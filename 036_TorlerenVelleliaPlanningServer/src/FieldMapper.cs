@@ -1,9 +1,9 @@
+using Torleren.Vellelia.Data;
 using System.ComponentModel;
 using System.Drawing.Design;
 using Torleren.Common;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Framework;
-using Torleren.Vellelia.Framework.Design;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.Server;

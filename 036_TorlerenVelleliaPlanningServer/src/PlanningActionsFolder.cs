@@ -1,4 +1,6 @@
+using Torleren.Vellelia.Data;
 using System.Collections;
+using Torleren.Common.Globalization;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.Framework.ItemSpecializations;
 using Torleren.Vellelia.General.Server;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Torleren.Vellelia.Framework;
-using Torleren.Vellelia.Framework.Resources;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.General.Server.RecordStates;

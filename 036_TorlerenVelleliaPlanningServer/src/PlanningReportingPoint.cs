@@ -32,6 +32,7 @@ using Torleren.Vellelia.UIElements;
 
 using Torleren.Vellelia.General.Common.Data;
 using Torleren.Vellelia.General.Server.RecordStates;
+using Torleren.PelnoVik.RuntimeConfiguration;
 
 namespace Torleren.Vellelia.Planning.Server
 {
@@ -455,13 +456,13 @@ namespace Torleren.Vellelia.Planning.Server
         public RecipeSchema GetRecipeSchema()
         {
             string schemaName = RecipeSchema;
-            return RecipeSchema.GetRecipeSchema(this.Project, schemaName);
+            return Torleren.Vellelia.Planning.Recipe.Server.RecipeSchema.GetRecipeSchema(this.Project, schemaName);
         }
 
         public RecipeSchema GetMachineRecipeSchema()
         {
             string schemaName = MachineRecipeSchema;
-            return RecipeSchema.GetRecipeSchema(this.Project, schemaName);
+            return Torleren.Vellelia.Planning.Recipe.Server.RecipeSchema.GetRecipeSchema(this.Project, schemaName);
         }
 
         public string[] GetValidManualStates(int setId)
@@ -758,7 +759,7 @@ namespace Torleren.Vellelia.Planning.Server
 
             if (recipeSchemaName.Length > 0)
             {
-                RecipeSchema schema = RecipeSchema.GetRecipeSchema(Project, recipeSchemaName);
+                RecipeSchema schema = Torleren.Vellelia.Planning.Recipe.Server.RecipeSchema.GetRecipeSchema(Project, recipeSchemaName);
 
                 if (schema == null)
                 {
@@ -774,7 +775,7 @@ namespace Torleren.Vellelia.Planning.Server
 
             if (recipeSchemaName.Length > 0)
             {
-                RecipeSchema schema = RecipeSchema.GetRecipeSchema(Project, recipeSchemaName);
+                RecipeSchema schema = Torleren.Vellelia.Planning.Recipe.Server.RecipeSchema.GetRecipeSchema(Project, recipeSchemaName);
 
                 if (schema == null)
                 {

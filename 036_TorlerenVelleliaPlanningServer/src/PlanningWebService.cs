@@ -9,15 +9,14 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using Torleren.Common;
-using Torleren.Common.Logging;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.Data;
 using Torleren.Vellelia.General;
 using Torleren.Vellelia.General.Common;
+using Torleren.Vellelia.General.Common.Data;
 using Torleren.Vellelia.Server;
 using Torleren.Vellelia.General.Server;
-using Torleren.Vellelia.General.Server.Data;
 using Torleren.Vellelia.General.Server.Sessions;
 using Torleren.Vellelia.Runtime.Data;
 using Torleren.Vellelia.Runtime.Data.Streams;

@@ -1,3 +1,4 @@
+using Torleren.Vellelia.Data;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
@@ -15,7 +16,6 @@ using Torleren.Common.Globalization;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.Planning.Recipe.Server;
 using Torleren.Vellelia.General.Common.Constants;
-using Torleren.Vellelia.General.Common.Constants.Formats;
 using System.Text;
 
 namespace Torleren.Vellelia.Planning.Server

@@ -1,3 +1,4 @@
+using Torleren.Vellelia.Data;
 using System;
 using System.ComponentModel;
 using System.Collections;
@@ -7,7 +8,6 @@ using System.Text;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.Runtime.Data;
-using Torleren.Vellelia.Runtime.Data.Samples;
 using Torleren.Vellelia.Framework.ItemSpecializations;
 using Torleren.Vellelia.General.Server.Helper;
 using Torleren.Vellelia.General.Server;

@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Xml.Serialization;
 
 using Torleren.Vellelia.Data;
-using Torleren.Vellelia.Framework.Design;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.Runtime.Data;

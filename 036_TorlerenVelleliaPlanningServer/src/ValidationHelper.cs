@@ -1,5 +1,4 @@
 using Torleren.Vellelia.General.Common;
-using Torleren.Vellelia.General.Common.Interfaces;
 using Torleren.Vellelia.General.Common.Helper;
 using Torleren.Vellelia.Framework.ItemSpecializations;
 

@@ -7,6 +7,7 @@ namespace Torleren.Vellelia.Framework
 	{
 		User,
 		System,
-		SystemUpdate
+		SystemUpdate,
+		Internal
 	}
 }

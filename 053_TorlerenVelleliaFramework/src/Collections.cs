@@ -5,15 +5,42 @@ using System.Collections.Generic;
 namespace Torleren.Vellelia.Framework
 {
 	/// <summary>
-	/// The children of an item, in order, found by index or by name (null when absent).
+	/// A list of items.
 	/// </summary>
-	public class ChildItemsCollection : IEnumerable
+	public abstract class ItemCollectionBase : ICollection
 	{
-		readonly List<Item> items = new List<Item>();
+		protected readonly List<Item> items;
+
+		protected ItemCollectionBase(List<Item> items)
+		{
+			this.items = items;
+		}
 
 		public int Count { get { return items.Count; } }
 
 		public Item this[int index] { get { return items[index]; } }
+
+		public IEnumerator GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+
+		public void CopyTo(Array array, int index)
+		{
+			((ICollection)items).CopyTo(array, index);
+		}
+
+		public bool IsSynchronized { get { return false; } }
+
+		public object SyncRoot { get { return ((ICollection)items).SyncRoot; } }
+	}
+
+	/// <summary>
+	/// The children of an item, in order, found by index or by name (null when absent).
+	/// </summary>
+	public class ChildItemsCollection : ItemCollectionBase
+	{
+		public ChildItemsCollection() : base(new List<Item>()) { }
 
 		public Item this[string name]
 		{
@@ -41,33 +68,14 @@ namespace Torleren.Vellelia.Framework
 		{
 			items.Add(item);
 		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
 	}
 
 	/// <summary>
 	/// The items of a project of one type, wherever they stand.
 	/// </summary>
-	public class AllItemsByTypeCollection : IEnumerable
+	public class AllItemsByTypeCollection : ItemCollectionBase
 	{
-		readonly List<Item> items;
-
-		internal AllItemsByTypeCollection(List<Item> items)
-		{
-			this.items = items;
-		}
-
-		public int Count { get { return items.Count; } }
-
-		public Item this[int index] { get { return items[index]; } }
-
-		public IEnumerator GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
+		internal AllItemsByTypeCollection(List<Item> items) : base(items) { }
 	}
 
 	/// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Data;
@@ -18,6 +20,7 @@ namespace Torleren.Vellelia.Framework
 		readonly ItemRow itemRow;
 		readonly ChildItemsCollection items;
 		readonly ConfigPropertyCollection configProperties;
+		readonly RuntimePropertyCollection properties;
 		StringSet displayName;
 
 		protected Item(Project project, ItemRow itemDataRow)
@@ -25,7 +28,8 @@ namespace Torleren.Vellelia.Framework
 			this.project = project;
 			itemRow = itemDataRow;
 			items = new ChildItemsCollection();
-			configProperties = new ConfigPropertyCollection(GetType());
+			configProperties = new ConfigPropertyCollection(this);
+			properties = new RuntimePropertyCollection(GetType());
 		}
 
 		[Browsable(false)]
@@ -80,6 +84,18 @@ namespace Torleren.Vellelia.Framework
 		/// </summary>
 		[Browsable(false)]
 		public virtual bool IsRunning { get { return project.IsRunning; } }
+
+		/// <summary>
+		/// Gets the run state: running while the project runs.
+		/// </summary>
+		[Browsable(false)]
+		public RunState RunState { get { return IsRunning ? RunState.Running : RunState.Stopped; } }
+
+		/// <summary>
+		/// Gets the item's runtime values, such as its historical sample streams.
+		/// </summary>
+		[Browsable(false)]
+		public RuntimePropertyCollection Properties { get { return properties; } }
 
 		/// <summary>
 		/// Gets or sets the place of the item among its siblings.
@@ -163,6 +179,77 @@ namespace Torleren.Vellelia.Framework
 		}
 
 		/// <summary>
+		/// Writes a trace message of this item at the level.
+		/// </summary>
+		public void WriteTraceMessage(TraceLevel level, string format, params object[] args)
+		{
+			Trace.WriteLineIf(level <= TraceLevel.Info, FullName + ": " + string.Format(CultureInfo.InvariantCulture, format, args));
+		}
+
+		/// <summary>
+		/// Writes an error of this item.
+		/// </summary>
+		public void WriteTraceMessage(Exception exception, string message)
+		{
+			Trace.TraceError("{0}: {1}: {2}", FullName, message, exception);
+		}
+
+		/// <summary>
+		/// Writes a verbose log line of this item.
+		/// </summary>
+		public void LogVerbose(int category, string format, params object[] args)
+		{
+			WriteTraceMessage(TraceLevel.Verbose, format, args);
+		}
+
+		/// <summary>
+		/// Renames the item; items that are sensitive to renames hear of every rename in the
+		/// project.
+		/// </summary>
+		public void Rename(string newName)
+		{
+			string oldName = FullName;
+			itemRow.Name = newName;
+			foreach (Item item in project.AllItems)
+			{
+				if (item.IsSensitiveToRename())
+				{
+					item.OnItemRenamed(oldName, item == this ? FullName : newName);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets whether the item hears of the renames of other items.
+		/// </summary>
+		protected virtual bool IsSensitiveToRename()
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Called when an item of the project was renamed.
+		/// </summary>
+		protected virtual void OnItemRenamed(string oldName, string newName)
+		{
+		}
+
+		/// <summary>
+		/// Called when a configuration value changed.
+		/// </summary>
+		protected virtual void OnPropertyChanged(ItemPropertyChangedEventArgs e)
+		{
+		}
+
+		internal void RaisePropertyChanged(string name, object value)
+		{
+			if (!Initializing)
+			{
+				OnPropertyChanged(new ItemPropertyChangedEventArgs(name, value));
+			}
+		}
+
+		/// <summary>
 		/// Runs the validators of the item's type.
 		/// </summary>
 		protected virtual bool OnValidate()
@@ -233,12 +320,14 @@ namespace Torleren.Vellelia.Framework
 	/// </summary>
 	public class ConfigPropertyCollection
 	{
+		readonly Item owner;
 		readonly Type itemType;
 		readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-		internal ConfigPropertyCollection(Type itemType)
+		internal ConfigPropertyCollection(Item owner)
 		{
-			this.itemType = itemType;
+			this.owner = owner;
+			itemType = owner.GetType();
 		}
 
 		public object this[string name]
@@ -255,12 +344,86 @@ namespace Torleren.Vellelia.Framework
 					: (DefaultValueAttribute)Attribute.GetCustomAttribute(property, typeof(DefaultValueAttribute));
 				return defaultValue == null ? null : defaultValue.Value;
 			}
-			set { values[name] = value; }
+			set
+			{
+				values[name] = value;
+				owner.RaisePropertyChanged(name, value);
+			}
 		}
 
 		public bool Contains(string name)
 		{
 			return values.ContainsKey(name);
+		}
+	}
+}
+
+namespace Torleren.Vellelia.Framework
+{
+	/// <summary>
+	/// Whether an item runs.
+	/// </summary>
+	public enum RunState
+	{
+		Stopped,
+		Running
+	}
+
+	/// <summary>
+	/// A configuration value of an item changed.
+	/// </summary>
+	public class ItemPropertyChangedEventArgs : EventArgs
+	{
+		public ItemPropertyChangedEventArgs(string propertyName, object value)
+		{
+			PropertyName = propertyName;
+			Value = value;
+		}
+
+		public string PropertyName { get; private set; }
+		public object Value { get; private set; }
+	}
+
+	/// <summary>
+	/// The runtime values of an item; a value never set of a property marked
+	/// <see cref="HistoricalPropertyAttribute"/> is created empty on first use.
+	/// </summary>
+	public class RuntimePropertyCollection
+	{
+		readonly Type itemType;
+		readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+		internal RuntimePropertyCollection(Type itemType)
+		{
+			this.itemType = itemType;
+		}
+
+		public object this[string name]
+		{
+			get
+			{
+				lock (values)
+				{
+					object value;
+					if (!values.TryGetValue(name, out value))
+					{
+						PropertyInfo property = itemType.GetProperty(name);
+						if (property != null && Attribute.IsDefined(property, typeof(HistoricalPropertyAttribute)))
+						{
+							value = Activator.CreateInstance(property.PropertyType);
+							values.Add(name, value);
+						}
+					}
+					return value;
+				}
+			}
+			set
+			{
+				lock (values)
+				{
+					values[name] = value;
+				}
+			}
 		}
 	}
 }

@@ -47,6 +47,14 @@ namespace Torleren.Vellelia.Framework
 			}
 		}
 
+		/// <summary>
+		/// Gets the module of a reporting point.
+		/// </summary>
+		public static ModuleDescriptor GetModuleDescriptor(Item reportingPoint)
+		{
+			return GetModuleDescriptor(reportingPoint.GetType());
+		}
+
 		public bool IsModuleReportingPointType(Type type)
 		{
 			return reportingPointTypes.Contains(type);

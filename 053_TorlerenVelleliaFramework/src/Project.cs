@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Data;
-using Torleren.Vellelia.Framework.Validation;
 
 namespace Torleren.Vellelia.Framework
 {
@@ -13,6 +12,7 @@ namespace Torleren.Vellelia.Framework
 	public class Project
 	{
 		readonly ChildItemsCollection items = new ChildItemsCollection();
+		readonly ConfirmWritesManager confirmWritesManager = new ConfirmWritesManager();
 		readonly List<ValidateDiagnosticMessage> diagnostics = new List<ValidateDiagnosticMessage>();
 
 		public Project(string name, params DisplayLanguageInfo[] languages)
@@ -31,6 +31,27 @@ namespace Torleren.Vellelia.Framework
 		public ChildItemsCollection Items { get { return items; } }
 
 		public AllItemsCollection AllItems { get { return new AllItemsCollection(items); } }
+
+		/// <summary>
+		/// Gets an item by full name, or null.
+		/// </summary>
+		public Item this[string fullName] { get { return AllItems[fullName]; } }
+
+		/// <summary>
+		/// Gets or sets the project the server runs.
+		/// </summary>
+		public static Project Current { get; set; }
+
+		/// <summary>
+		/// Gets whether this is a client's copy of the project, where configuration is edited;
+		/// the server's copy runs it.
+		/// </summary>
+		public bool IsClient { get; set; }
+
+		/// <summary>
+		/// Gets the manager of confirmed variable writes.
+		/// </summary>
+		public ConfirmWritesManager ConfirmWritesManager { get { return confirmWritesManager; } }
 
 		/// <summary>
 		/// Gets or sets whether the project runs.

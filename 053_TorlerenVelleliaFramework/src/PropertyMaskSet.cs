@@ -15,7 +15,12 @@ namespace Torleren.Vellelia.Framework
 		ReadOnlyDefinition,
 		ReadOnlyVelleliaObjectId,
 		Server,
-		Client
+		Client,
+		CoreSystemProperty,
+		StandardSystemReadOnlyProperty,
+		StandardSystemProperty,
+		RequiredProperty,
+		IgnoredProperty
 	}
 
 	/// <summary>

@@ -20,6 +20,21 @@ namespace Torleren.Vellelia.General.Common
 	[Serializable]
 	public class EditedDataDescriptor
 	{
+		public EditedDataDescriptor(int setId, string name, object editedValue, TableType baseTable)
+			: this(setId, -1, name, editedValue, baseTable, false)
+		{
+		}
+
+		public EditedDataDescriptor(int setId, string name, object editedValue, TableType baseTable, bool isNewData)
+			: this(setId, -1, name, editedValue, baseTable, isNewData)
+		{
+		}
+
+		public EditedDataDescriptor(int setId, int dataId, string name, object editedValue, TableType baseTable)
+			: this(setId, dataId, name, editedValue, baseTable, false)
+		{
+		}
+
 		public EditedDataDescriptor(int setId, int dataId, string name, object editedValue, TableType baseTable, bool isNewData)
 		{
 			SetId = setId;
@@ -47,6 +62,8 @@ namespace Torleren.Vellelia.General.Common
 	[Serializable]
 	public class EditedDataDescriptorCollection : DictionaryBase, IDataSubmission
 	{
+		public EditedDataDescriptorCollection() : this(-1, null, DateTime.UtcNow) { }
+
 		public EditedDataDescriptorCollection(int setId, string userName, DateTime sampleTimeUTC)
 		{
 			SetId = setId;
@@ -54,10 +71,33 @@ namespace Torleren.Vellelia.General.Common
 			SampleTimeUTC = sampleTimeUTC;
 		}
 
-		public int SetId { get; set; }
-		public string UserName { get; private set; }
+		/// <summary>
+		/// Gets or sets the set id; a collection without one takes that of its first value.
+		/// </summary>
+		public int SetId
+		{
+			get
+			{
+				if (setId == -1)
+				{
+					foreach (EditedDataDescriptor descriptor in Dictionary.Values)
+					{
+						return descriptor.SetId;
+					}
+				}
+				return setId;
+			}
+			set { setId = value; }
+		}
+
+		int setId;
+
+		public string UserName { get; set; }
 		public string Comment { get; set; }
+		public string Location { get; set; }
 		public DateTime SampleTimeUTC { get; private set; }
+
+		public ICollection Values { get { return Dictionary.Values; } }
 
 		public EditedDataDescriptor this[string name]
 		{
@@ -67,6 +107,16 @@ namespace Torleren.Vellelia.General.Common
 		public void Add(EditedDataDescriptor descriptor)
 		{
 			Dictionary.Add(descriptor.Name, descriptor);
+		}
+
+		public bool ContainsKey(string name)
+		{
+			return Dictionary.Contains(name);
+		}
+
+		public void Remove(string name)
+		{
+			Dictionary.Remove(name);
 		}
 
 		public string GetEditedString(string name)

@@ -15,7 +15,8 @@ namespace Torleren.Vellelia.General.Common
 	public enum StringType
 	{
 		String,
-		Html
+		Html,
+		NotString
 	}
 
 	/// <summary>The table a value is stored in.</summary>
@@ -26,7 +27,17 @@ namespace Torleren.Vellelia.General.Common
 		ConversionFactor,
 		NormalData,
 		DowntimeData,
-		Equipment
+		Equipment,
+		Event,
+
+		/// <summary>The field table under its other name.</summary>
+		Data = Field,
+
+		/// <summary>A planning record's own values, kept in its sample row.</summary>
+		PlanningItem = Sample,
+
+		/// <summary>A planning record's other values, kept as fields.</summary>
+		PlanningPeriod = Field
 	}
 
 	/// <summary>What a field's capture does with its value.</summary>
@@ -40,8 +51,27 @@ namespace Torleren.Vellelia.General.Common
 	public enum PropertyVisibility
 	{
 		Visible,
+		Normal = Visible,
 		ReadOnly,
 		Hidden
+	}
+
+	/// <summary>Which value of a field a descriptor describes.</summary>
+	public enum ValueType
+	{
+		Value,
+		PlannedValue,
+		ActualValue
+	}
+
+	/// <summary>What a query includes.</summary>
+	[Flags]
+	public enum QueryFlags
+	{
+		None = 0,
+		IncludeDeletedSets = 1,
+		IncludeLastChangedDateTime = 2,
+		NoData = 4
 	}
 
 	/// <summary>

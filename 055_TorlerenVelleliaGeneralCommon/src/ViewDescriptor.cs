@@ -1,4 +1,5 @@
 using System;
+using Torleren.Common.Globalization;
 using Torleren.Vellelia.Framework;
 
 namespace Torleren.Vellelia.General.Common
@@ -13,7 +14,7 @@ namespace Torleren.Vellelia.General.Common
 		[NonSerialized]
 		readonly ModuleDescriptor module;
 
-		public ViewDescriptor(ModuleDescriptor module, string name, string displayName, string viewType, int displayOrder)
+		public ViewDescriptor(ModuleDescriptor module, string name, StringSet displayName, string viewType, int displayOrder)
 		{
 			this.module = module;
 			ModuleName = module == null ? null : module.Name;
@@ -26,11 +27,12 @@ namespace Torleren.Vellelia.General.Common
 		public ModuleDescriptor Module { get { return module; } }
 		public string ModuleName { get; private set; }
 		public string Name { get; private set; }
-		public string DisplayName { get; private set; }
+		public StringSet DisplayName { get; set; }
 		public string ViewType { get; private set; }
 		public int DisplayOrder { get; private set; }
 		public bool DisplayActivator { get; set; }
 		public string QueryEngine { get; set; }
 		public FieldDescriptorCollection FieldDescriptors { get; set; }
+		public FilterDescriptorCollection FilterDescriptors { get; set; }
 	}
 }

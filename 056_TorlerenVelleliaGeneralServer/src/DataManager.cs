@@ -3,9 +3,11 @@ using System.Data;
 using System.Globalization;
 using Torleren.Common;
 using Torleren.Common.Globalization;
+using Torleren.Vellelia.Framework;
+using Torleren.Vellelia.General.Common.Constants;
+using Torleren.Vellelia.General.Common.Data;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server.DataDelivery;
-using Torleren.Vellelia.General.Server.Helper.DataManager;
 
 namespace Torleren.Vellelia.General.Server
 {
@@ -15,6 +17,22 @@ namespace Torleren.Vellelia.General.Server
 	/// </summary>
 	public abstract class DataManager
 	{
+		/// <summary>
+		/// The stored procedures of a module's data tables; <see cref="GetCodeName"/> gives the
+		/// module's name of each.
+		/// </summary>
+		protected internal enum ProcedureCall
+		{
+			InsertSample,
+			InsertDataField,
+			InsertDataFieldWithComment,
+			UpdateDataFieldByName,
+			GetDataFieldId,
+			UpdateSample,
+			CreateAuditSet,
+			GetData
+		}
+
 		/// <summary>
 		/// The set id of a call that creates no set.
 		/// </summary>
@@ -66,6 +84,95 @@ namespace Torleren.Vellelia.General.Server
 			DataSet dataSet = DataRepository.ExecuteDataSet(null, GetCodeName(ProcedureCall.GetData));
 			AddModuleData(dataSet, descriptors);
 			return dataSet;
+		}
+
+		/// <summary>
+		/// Reads the records of the module that match the filter: a "Data" table with a row a
+		/// record, its sample's columns (the set id also as "Id") and a column a field. Deleted
+		/// records are left out unless the flags include them.
+		/// </summary>
+		public DataSet GetSamplesByFilter(ModuleDescriptor module, FilterValues filterValues, QueryFlags queryFlags)
+		{
+			DataSet stored = DataRepository.ExecuteDataSet(null, GetCodeName(ProcedureCall.GetData));
+			DataTable samples = stored.Tables[TableName.Sample];
+			DataTable fields = stored.Tables[TableName.Field];
+			DataTable result = samples.Clone();
+			result.TableName = TableName.Data;
+			result.PrimaryKey = null;
+			result.Columns["SetId"].AutoIncrement = false;
+			result.Columns.Add(FieldConstants.Name.Id, typeof(int));
+			foreach (DataRow field in fields.Rows)
+			{
+				string name = (string)field["Field"];
+				if (!result.Columns.Contains(name))
+				{
+					result.Columns.Add(name, typeof(string));
+				}
+			}
+			foreach (DataRow sample in samples.Rows)
+			{
+				DataRow row = result.NewRow();
+				foreach (DataColumn column in samples.Columns)
+				{
+					row[column.ColumnName] = sample[column];
+				}
+				row[FieldConstants.Name.Id] = sample["SetId"];
+				foreach (DataRow field in fields.Rows)
+				{
+					if (Equals(field["SetId"], sample["SetId"]))
+					{
+						row[(string)field["Field"]] = field["DataValue"];
+					}
+				}
+				if (matches(row, filterValues, queryFlags))
+				{
+					result.Rows.Add(row);
+				}
+			}
+			DataSet dataSet = new DataSet();
+			dataSet.Tables.Add(result);
+			return dataSet;
+		}
+
+		static bool matches(DataRow row, FilterValues filterValues, QueryFlags queryFlags)
+		{
+			DataColumnCollection columns = row.Table.Columns;
+			bool isDeleted = columns.Contains("IsDeleted") && Equals(row["IsDeleted"], true);
+			if ((queryFlags & QueryFlags.IncludeDeletedSets) == 0 && isDeleted)
+			{
+				return false;
+			}
+			foreach (string name in filterValues.Names)
+			{
+				if (name == FieldConstants.InvariantDisplayName.Deleted)
+				{
+					if (bool.Parse(filterValues[name]) != isDeleted)
+					{
+						return false;
+					}
+					continue;
+				}
+				string column = name == FieldConstants.InvariantDisplayName.Location ? "ObjectId" : name;
+				if (!columns.Contains(column) || row[column] == DBNull.Value
+					|| Convert.ToString(row[column], CultureInfo.InvariantCulture) != filterValues[name])
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Gets the query engine of the module's views.
+		/// </summary>
+		public QueryEngine GetModuleQueryEngine(ModuleDescriptor module)
+		{
+			return GetQueryEngine(module);
+		}
+
+		protected virtual QueryEngine GetQueryEngine(ModuleDescriptor module)
+		{
+			return new StandardQueryEngine(module);
 		}
 
 		/// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.ComponentModel;
 using Torleren.Common;
 using Torleren.Common.Globalization;
@@ -51,8 +53,6 @@ namespace Torleren.Vellelia.General.Server
 		[Browsable(false)]
 		public Item Definition { get; set; }
 
-		[ConfigProperty]
-		public string PropertyMaskSets { get { return (string)get("PropertyMaskSets"); } set { set("PropertyMaskSets", value); } }
 
 		[ConfigProperty, DefaultValue(typeof(string))]
 		public Type DataType { get { return (Type)get("DataType"); } set { set("DataType", value); } }
@@ -102,11 +102,7 @@ namespace Torleren.Vellelia.General.Server
 		[ConfigProperty]
 		public StringSet SubCategory { get { return (StringSet)get("SubCategory"); } set { set("SubCategory", value); } }
 
-		[ConfigProperty, DefaultValue(0)]
-		public int DisplayOrderGroup { get { return (int)get("DisplayOrderGroup"); } set { set("DisplayOrderGroup", value); } }
 
-		[ConfigProperty, DefaultValue(0)]
-		public int DisplayOrderIndex { get { return (int)get("DisplayOrderIndex"); } set { set("DisplayOrderIndex", value); } }
 
 		[ConfigProperty, DefaultValue(0)]
 		public int MaximumEditLength { get { return (int)get("MaximumEditLength"); } set { set("MaximumEditLength", value); } }
@@ -137,6 +133,73 @@ namespace Torleren.Vellelia.General.Server
 
 		[Browsable(false)]
 		public virtual bool CalculationTypeBrowsable { get { return true; } }
+
+		[ConfigProperty]
+		public object Minimum { get { return get("Minimum"); } set { set("Minimum", value); } }
+
+		[ConfigProperty, DefaultValue(false)]
+		public bool IsTariffLookup { get { return (bool)get("IsTariffLookup"); } set { set("IsTariffLookup", value); } }
+
+		[Browsable(false)]
+		public virtual bool AssociatedModelBrowsable { get { return StringType == StringType.NotString; } }
+
+		[Browsable(false)]
+		public virtual bool DataAvailabilityTypeReadOnly { get { return false; } }
+
+		/// <summary>
+		/// Adds the descriptors of the field's values that are not there yet.
+		/// </summary>
+		public virtual void FillFieldDescriptors(FieldDescriptorCollection descriptors)
+		{
+			if (!descriptors.Contains(Name))
+			{
+				descriptors.Add(GetFieldValueFieldDescriptor(this));
+			}
+		}
+
+		/// <summary>
+		/// Adds, per value name, the objects that show it.
+		/// </summary>
+		public virtual void FillMaskDetails(Dictionary<string, List<string>> maskSet)
+		{
+			Item point = GetParentReportingPoint();
+			if (point != null)
+			{
+				if (!maskSet.ContainsKey(Name))
+				{
+					maskSet.Add(Name, new List<string>());
+				}
+				maskSet[Name].Add(point.FullName);
+			}
+		}
+
+		/// <summary>
+		/// Fills the field's default in a new manual record.
+		/// </summary>
+		public virtual void FillManualRecord(DataSet defaultData, QueryFlags queryFlags, DateTime sampleUtc)
+		{
+		}
+
+		/// <summary>
+		/// Gets the values a user may pick, or null for any.
+		/// </summary>
+		protected virtual DataSet GetAllowedValues()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Gets the reporting point the field belongs to, or null.
+		/// </summary>
+		public ReportingPoint GetParentReportingPoint()
+		{
+			Item item = Parent;
+			while (item != null && !(item is ReportingPoint))
+			{
+				item = item.Parent;
+			}
+			return (ReportingPoint)item;
+		}
 
 		/// <summary>
 		/// Gets whether the field's values can be accumulated: it holds numbers.
@@ -170,7 +233,13 @@ namespace Torleren.Vellelia.General.Server
 		{
 			FieldDescriptor descriptor = new FieldDescriptor(fdValue.Name, fdValue.DataType);
 			descriptor.DisplayName = DisplayName[Culture.Instance.CurrentUICulture];
+			descriptor.DisplayNames = DisplayName;
 			descriptor.TableType = fdValue.TableType;
+			descriptor.CanShow = ShowInGrid;
+			descriptor.DisplayFormat = DisplayFormat;
+			descriptor.SummaryMethod = SummaryType;
+			descriptor.Units = Units;
+			descriptor.DisplayOrder = DisplayOrderGroup * 1000 + DisplayOrderIndex;
 			return descriptor;
 		}
 

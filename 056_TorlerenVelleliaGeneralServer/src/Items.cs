@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Linq;
+using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Framework;
 
@@ -10,6 +13,29 @@ namespace Torleren.Vellelia.General.Server
 	public abstract class ApplicationsItem : Item
 	{
 		protected ApplicationsItem(Project project, ItemRow itemDataRow) : base(project, itemDataRow) { }
+
+		[ConfigProperty]
+		public string PropertyMaskSets { get { return (string)ConfigProperties["PropertyMaskSets"]; } set { ConfigProperties["PropertyMaskSets"] = value; } }
+
+		[ConfigProperty, DefaultValue(0)]
+		public int DisplayOrderGroup { get { return (int)ConfigProperties["DisplayOrderGroup"]; } set { ConfigProperties["DisplayOrderGroup"] = value; } }
+
+		[ConfigProperty, DefaultValue(0)]
+		public int DisplayOrderIndex { get { return (int)ConfigProperties["DisplayOrderIndex"]; } set { ConfigProperties["DisplayOrderIndex"] = value; } }
+
+		/// <summary>
+		/// Gets or sets the id of the plant equipment the item stands for.
+		/// </summary>
+		[ConfigProperty]
+		public string EquipmentId { get { return (string)ConfigProperties["EquipmentId"]; } set { ConfigProperties["EquipmentId"] = value; } }
+
+		/// <summary>
+		/// Gets the name of the item's module, such as "Planning".
+		/// </summary>
+		public string ModuleName()
+		{
+			return ModuleDescriptor.GetModuleDescriptor(GetType()).Name;
+		}
 
 		/// <summary>
 		/// Gets whether the item runs.
@@ -92,6 +118,43 @@ namespace Torleren.Vellelia.General.Server
 			base.OnCreated();
 			AddNew<FieldsFolder>(StandardFieldsName, ChangeContext.System);
 		}
+
+		/// <summary>
+		/// Gets the configuration values clients are sent.
+		/// </summary>
+		public ConfigurationDescriptor GetConfigurationDescriptor()
+		{
+			ConfigurationDescriptor descriptor = new ConfigurationDescriptor();
+			FillConfigurationDescriptor(descriptor);
+			return descriptor;
+		}
+
+		protected virtual void FillConfigurationDescriptor(ConfigurationDescriptor configurationDescriptor)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Links the reporting points of a folder: their records join on the fields.
+	/// </summary>
+	[ItemDisplay("Module Links", "Items", "Resources.Icons.ModuleLinks.ico")]
+	public class ModuleLinks : ApplicationsItem
+	{
+		protected ModuleLinks(Project project, ItemRow itemDataRow) : base(project, itemDataRow) { }
+
+		[ConfigProperty]
+		public ReportingPoint[] ReportingPoints
+		{
+			get { return (ReportingPoint[])ConfigProperties["ReportingPoints"] ?? new ReportingPoint[0]; }
+			set { ConfigProperties["ReportingPoints"] = value; }
+		}
+
+		[ConfigProperty]
+		public string[] Fields
+		{
+			get { return (string[])ConfigProperties["Fields"] ?? new string[0]; }
+			set { ConfigProperties["Fields"] = value; }
+		}
 	}
 
 	/// <summary>
@@ -101,6 +164,34 @@ namespace Torleren.Vellelia.General.Server
 	public class Product : ApplicationsItem
 	{
 		protected Product(Project project, ItemRow itemDataRow) : base(project, itemDataRow) { }
+
+		/// <summary>
+		/// Gets or sets the product's id in the business systems.
+		/// </summary>
+		[ConfigProperty]
+		public string ProductId { get { return (string)ConfigProperties["ProductId"]; } set { ConfigProperties["ProductId"] = value; } }
+
+		public static AllItemsByTypeCollection GetAll(Project project)
+		{
+			return project.GetItemsByType(typeof(Product));
+		}
+
+		/// <summary>
+		/// Gets the product of the id, or null.
+		/// </summary>
+		public static Product FindProduct(Project project, string productId)
+		{
+			return GetAll(project).Cast<Product>().FirstOrDefault(p => p.ProductId == productId);
+		}
+
+		/// <summary>
+		/// Gets the running product of the full name, or null.
+		/// </summary>
+		public static Product FindRunningProduct(Project project, string fullName)
+		{
+			Product product = project[fullName] as Product;
+			return product != null && product.IsRunning ? product : null;
+		}
 	}
 
 	/// <summary>
@@ -134,7 +225,7 @@ namespace Torleren.Vellelia.General.Server
 		/// Gets or sets whether the client appends its session id to the URL.
 		/// </summary>
 		[ConfigProperty]
-		[System.ComponentModel.DefaultValue(false)]
+		[DefaultValue(false)]
 		public bool AppendSessionId
 		{
 			get { return (bool)ConfigProperties["AppendSessionId"]; }

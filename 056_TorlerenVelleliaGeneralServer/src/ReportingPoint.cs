@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
+using Torleren.Vellelia.General.Common.Data;
 using Torleren.Common.Globalization;
 using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Framework;
@@ -96,6 +98,101 @@ namespace Torleren.Vellelia.General.Server
 			return OnUpdateSampleData(data);
 		}
 
+		/// <summary>
+		/// Updates the records of the data set's first table, one a row.
+		/// </summary>
+		public int UpdateSampleData(DataSet dataSet)
+		{
+			return OnUpdateSampleData(dataSet);
+		}
+
+		protected virtual int OnUpdateSampleData(DataSet dataSet)
+		{
+			throw new NotSupportedException(GetType().Name + " does not update records");
+		}
+
+		/// <summary>
+		/// Raised when a record of the point changed.
+		/// </summary>
+		public event EventHandler<RecordChangedEventArgs> RecordChanged;
+
+		/// <summary>
+		/// Gets whether anyone listens to record changes.
+		/// </summary>
+		protected bool RecordChangedRequired { get { return RecordChanged != null; } }
+
+		protected virtual void OnRecordChanged(RecordChangedEventArgs e)
+		{
+			EventHandler<RecordChangedEventArgs> handler = RecordChanged;
+			if (handler != null)
+			{
+				handler(this, e);
+			}
+		}
+
+		/// <summary>
+		/// Gets the data manager of the point's module.
+		/// </summary>
+		protected DataManager ModuleDataManager
+		{
+			get { return DataRepository.GetDataRepository(Project).GetDataManager(GetType().Assembly); }
+		}
+
+		/// <summary>
+		/// Gets the descriptors of the point's fields.
+		/// </summary>
+		public FieldDescriptorCollection GetFieldDescriptors()
+		{
+			FieldDescriptorCollection descriptors = new FieldDescriptorCollection();
+			FillFieldDescriptors(descriptors);
+			return descriptors;
+		}
+
+		/// <summary>
+		/// Adds the descriptors of the point's fields.
+		/// </summary>
+		public virtual void FillFieldDescriptors(FieldDescriptorCollection descriptors)
+		{
+			if (FieldsFolder != null)
+			{
+				foreach (Item item in FieldsFolder.Items)
+				{
+					FieldDefinition field = item as FieldDefinition;
+					if (field != null)
+					{
+						field.FillFieldDescriptors(descriptors);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets a data set of one new record, a column a field, with the fields' defaults.
+		/// </summary>
+		public virtual DataSet GetNewSampleDataSet(QueryFlags queryFlags)
+		{
+			DataSet dataSet = new DataSet();
+			DataTable table = dataSet.Tables.Add(TableName.Data);
+			foreach (FieldDescriptor descriptor in GetFieldDescriptors().Values)
+			{
+				table.Columns.Add(descriptor.Name, descriptor.DataType ?? typeof(string));
+			}
+			table.Rows.Add(table.NewRow());
+			DateTime now = DateTime.UtcNow;
+			if (FieldsFolder != null)
+			{
+				foreach (Item item in FieldsFolder.Items)
+				{
+					FieldDefinition field = item as FieldDefinition;
+					if (field != null)
+					{
+						field.FillManualRecord(dataSet, queryFlags, now);
+					}
+				}
+			}
+			return dataSet;
+		}
+
 		protected virtual int OnInsertSampleData(EditedDataDescriptorCollection data)
 		{
 			throw new NotSupportedException(GetType().Name + " does not insert records");
@@ -146,20 +243,50 @@ namespace Torleren.Vellelia.General.Server
 		}
 
 		/// <summary>
-		/// Adds the folder of the point's late-bound data.
+		/// Adds the folder of the point's late-bound data; a point has none by default.
 		/// </summary>
-		protected abstract void AddLateBoundDataFolder(Project project);
+		protected virtual void AddLateBoundDataFolder(Project project)
+		{
+		}
 
 		/// <summary>
-		/// Gets whether the point's late-bound data folder is valid.
+		/// Gets whether the point's late-bound data folder is valid; true without one.
 		/// </summary>
-		protected abstract bool HasValidLateBoundDataFolder();
+		protected virtual bool HasValidLateBoundDataFolder()
+		{
+			return true;
+		}
 
 		protected override bool OnValidate()
 		{
 			bool isValid = base.OnValidate();
 			return HasValidLateBoundDataFolder() && isValid;
 		}
+	}
+
+	/// <summary>
+	/// How a record changed.
+	/// </summary>
+	public enum RecordChangeAction
+	{
+		Inserted,
+		Updated,
+		Deleted
+	}
+
+	/// <summary>
+	/// A record of a reporting point changed.
+	/// </summary>
+	public class RecordChangedEventArgs : EventArgs
+	{
+		public RecordChangedEventArgs(VelleliaRecord record, RecordChangeAction action)
+		{
+			Record = record;
+			Action = action;
+		}
+
+		public VelleliaRecord Record { get; private set; }
+		public RecordChangeAction Action { get; private set; }
 	}
 
 	/// <summary>

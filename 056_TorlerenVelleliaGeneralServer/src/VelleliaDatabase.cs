@@ -68,14 +68,22 @@ namespace Torleren.Vellelia.General.Server
 			int split = procedureName.IndexOf('_');
 			string module = procedureName.Substring(0, split);
 			string operation = procedureName.Substring(split + 1);
-			DataTable samples = table(module + "Sample", sampleColumns, "SetId");
+			object[] moduleSampleColumns = module == "Planning" ? planningSampleColumns : sampleColumns;
+			DataTable samples = table(module + "Sample", moduleSampleColumns, "SetId");
+			string timeColumn = module == "Planning" ? "PlannedStartDateTime" : "SampleDateTime";
 			DataTable fields = table(module + "Field", fieldColumns, "DataId");
 			DataTable audits = table(module + "AuditSet", auditColumns, "AuditLogHandle");
 			switch (operation)
 			{
 				case "InsertSample":
-					return add(samples, "ObjectId", arg(args, 0), "SampleDateTime", arg(args, 1), "Manual", arg(args, 2),
-						"CreatedBy", arg(args, 3), "CreatedDateTime", arg(args, 4), "Duration", arg(args, 5))["SetId"];
+					// The arguments are the sample's columns after the set id, in order.
+					object[] values = new object[(moduleSampleColumns.Length / 2 - 2) * 2];
+					for (int i = 0; i < values.Length / 2; i++)
+					{
+						values[2 * i] = moduleSampleColumns[2 * (i + 1)];
+						values[2 * i + 1] = arg(args, i);
+					}
+					return add(samples, values)["SetId"];
 				case "InsertDataField":
 					return add(fields, "SetId", existingSet(samples, arg(args, 0)), "Field", arg(args, 1), "DataValue", arg(args, 2),
 						"Status", arg(args, 3), "RawValue", arg(args, 4))["DataId"];
@@ -89,8 +97,9 @@ namespace Torleren.Vellelia.General.Server
 						row["DataValue"] = arg(args, 2) ?? DBNull.Value;
 						row["Status"] = arg(args, 3) ?? DBNull.Value;
 						row["Comment"] = arg(args, 4) ?? DBNull.Value;
-						row["RawValue"] = arg(args, 5) ?? DBNull.Value;
-						row["AuditLogHandle"] = arg(args, 6) ?? DBNull.Value;
+						// Six arguments carry no raw value: the audit handle comes last.
+						row["RawValue"] = (args.Length > 6 ? arg(args, 5) : null) ?? DBNull.Value;
+						row["AuditLogHandle"] = arg(args, args.Length - 1) ?? DBNull.Value;
 						updated++;
 					}
 					return updated;
@@ -100,7 +109,7 @@ namespace Torleren.Vellelia.General.Server
 					found.Columns.Add("DataId", typeof(int));
 					foreach (DataRow sample in samples.Rows)
 					{
-						if (Equals(sample["ObjectId"], arg(args, 0)) && Equals(sample["SampleDateTime"], arg(args, 1)))
+						if (Equals(sample["ObjectId"], arg(args, 0)) && Equals(sample[timeColumn], arg(args, 1)))
 						{
 							List<DataRow> field = fieldRows(fields, sample["SetId"], arg(args, 2));
 							found.Rows.Add(sample["SetId"], field.Count > 0 ? field[0]["DataId"] : DBNull.Value);
@@ -137,6 +146,10 @@ namespace Torleren.Vellelia.General.Server
 
 		static readonly object[] sampleColumns = { "SetId", typeof(int), "ObjectId", typeof(string), "SampleDateTime", typeof(DateTime),
 			"Manual", typeof(bool), "CreatedBy", typeof(string), "CreatedDateTime", typeof(DateTime), "Duration", typeof(int), "AuditLogHandle", typeof(int) };
+		static readonly object[] planningSampleColumns = { "SetId", typeof(int), "ObjectId", typeof(string), "ActivityId", typeof(string),
+			"PlannedStartDateTime", typeof(DateTime), "PlannedEndDateTime", typeof(DateTime), "ActualStartDateTime", typeof(DateTime),
+			"ActualEndDateTime", typeof(DateTime), "State", typeof(string), "StateChangedBy", typeof(string), "StateChangedDateTime", typeof(DateTime),
+			"IsManual", typeof(bool), "IsDeleted", typeof(bool), "CreatedBy", typeof(string), "CreatedDateTime", typeof(DateTime), "AuditLogHandle", typeof(int) };
 		static readonly object[] fieldColumns = { "DataId", typeof(int), "SetId", typeof(int), "Field", typeof(string), "DataValue", typeof(string),
 			"Status", typeof(int), "Comment", typeof(string), "RawValue", typeof(object), "AuditLogHandle", typeof(int) };
 		static readonly object[] auditColumns = { "AuditLogHandle", typeof(int), "UserName", typeof(string), "Comment", typeof(string), "Created", typeof(DateTime) };

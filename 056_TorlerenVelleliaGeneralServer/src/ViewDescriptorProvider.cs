@@ -3,6 +3,7 @@ using System.Globalization;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server.Helper;
+using Torleren.Vellelia.General.Server.ViewDescriptors;
 
 namespace Torleren.Vellelia.General.Server
 {
@@ -75,6 +76,23 @@ namespace Torleren.Vellelia.General.Server
 		public virtual void FillViewDescriptors(string navigatorTree, string navigatorField, Item item, List<ViewDescriptor> descriptors)
 		{
 			FillViewDescriptors(new ViewDescriptorProviderContext(item, ViewDescriptorProviderMode.Live), descriptors);
+		}
+
+		/// <summary>
+		/// Adds a view of each running document under the item that shows for the module.
+		/// </summary>
+		protected void AddDocumentViewDescriptors(Item item, List<ViewDescriptor> descriptors)
+		{
+			foreach (Item child in ItemSorter.Sort(item.Items))
+			{
+				Document document = child as Document;
+				if (document != null && document.IsRunning && document.Authorize("View Item") && document.DisplayableForModule(Module))
+				{
+					descriptors.Add(new DocumentViewDescriptor(Module, document.FullName, document.DisplayName, document.URL,
+						"Torleren.Vellelia." + Module.Name + ".Client.DocumentView", document.DisplayOrderPersistenceValue, document.AppendSessionId)
+						{ DisplayActivator = true });
+				}
+			}
 		}
 
 		/// <summary>

@@ -10,7 +10,6 @@ using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.General.Server.DataDelivery;
 using Torleren.Vellelia.General.Server.Exceptions;
 using Torleren.Vellelia.General.Server.Helper;
-using Torleren.Vellelia.General.Server.Helper.DataManager;
 using Torleren.Vellelia.Knowledge.Server.DataDelivery;
 using Torleren.Common;
 using Torleren.Common.Globalization;

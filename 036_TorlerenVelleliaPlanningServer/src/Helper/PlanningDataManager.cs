@@ -6,18 +6,15 @@ using System.Text;
 
 using Torleren.Vellelia;
 using Torleren.Vellelia.Framework;
-using Torleren.Vellelia.Modules.Common;
 using Torleren.Vellelia.Planning.Server.DataDelivery;
 using Torleren.Vellelia.General.Server;
 using Torleren.Vellelia.General.Server.Helper;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Common.Data;
-using Torleren.Vellelia.General.Common.Expressions;
 using Torleren.Vellelia.General.Server.DataDelivery;
 using Torleren.Vellelia.General.Server.Exceptions;
 using Torleren.Common;
 using Torleren.Vellelia.Server;
-using Torleren.Common.Log;
 using Torleren.Common.Globalization;
 
 namespace Torleren.Vellelia.Planning.Server.Helper

@@ -1,12 +1,9 @@
 using System.Data.Common;
 
-using Torleren.Common.Resources;
 using Torleren.Vellelia.Data;
 using Torleren.Vellelia.Framework;
-using Torleren.Vellelia.Framework.Resources;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server;
-using Torleren.Vellelia.General.Server.DataRepository;
 using Torleren.Vellelia.General.Server.Upgrade.Globalization;
 
 namespace Torleren.Vellelia.Planning.Server.Upgrades
@@ -14,7 +11,7 @@ namespace Torleren.Vellelia.Planning.Server.Upgrades
    /// <summary>
    /// Converts stored numeric values of planning reporting points from the legacy culture format.
    /// </summary>
-   public class GlobalizationNumericsUpgrade : DataRepositoryContentsUpgrader
+   public class GlobalizationNumericsUpgrade : DataRepository.DataRepositoryContentsUpgrader
    {
       public override void Update(Torleren.Vellelia.General.Server.DataRepository dataRepository, DbConnection connection)
       {

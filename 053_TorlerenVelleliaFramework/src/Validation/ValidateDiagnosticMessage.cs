@@ -1,6 +1,4 @@
-using Torleren.Common;
-
-namespace Torleren.Vellelia.Framework.Validation
+namespace Torleren.Vellelia.Framework
 {
 	/// <summary>
 	/// The outcome of one validation check of an item.
@@ -24,6 +22,10 @@ namespace Torleren.Vellelia.Framework.Validation
 		}
 	}
 
+}
+
+namespace Torleren.Vellelia.Framework.Validation
+{
 	/// <summary>
 	/// Validates items of one type.
 	/// </summary>

@@ -7,5 +7,6 @@ namespace Torleren.Vellelia.General.Common.Data
 	{
 		public const string Sample = "Sample";
 		public const string Field = "Field";
+		public const string Data = "Data";
 	}
 }

@@ -109,5 +109,10 @@ namespace Torleren.Vellelia.General.Server.DataDelivery
 		public string Comment { get; set; }
 		public int Status { get; set; }
 		public StringType StringType { get; set; }
+
+		public string ToString(IFormatProvider formatProvider)
+		{
+			return string.Format(formatProvider, "{0}={1}", Name, Value);
+		}
 	}
 }

@@ -1,4 +1,5 @@
-using System.Collections.Generic;
+using System;
+using System.Collections;
 using System.Linq;
 using Torleren.Vellelia.Framework;
 
@@ -9,9 +10,15 @@ namespace Torleren.Vellelia.General.Server.Helper
 	/// </summary>
 	public static class ItemSorter
 	{
-		public static IEnumerable<Item> Sort(ChildItemsCollection items)
+		public static Item[] Sort(IEnumerable items)
 		{
-			return items.Cast<Item>().OrderBy(item => item.DisplayOrderPersistenceValue).ThenBy(item => item.Name).ToList();
+			return items.Cast<Item>().OrderBy(item => item.DisplayOrderPersistenceValue).ThenBy(order).ThenBy(item => item.Name, StringComparer.Ordinal).ToArray();
+		}
+
+		static int order(Item item)
+		{
+			ApplicationsItem applicationsItem = item as ApplicationsItem;
+			return applicationsItem == null ? 0 : applicationsItem.DisplayOrderGroup * 1000 + applicationsItem.DisplayOrderIndex;
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Torleren.Vellelia.General.Server.ViewDescriptors
 	[Serializable]
 	public class DocumentViewDescriptor : ViewDescriptor
 	{
-		public DocumentViewDescriptor(ModuleDescriptor module, string name, string displayName, string url, string viewType,
+		public DocumentViewDescriptor(ModuleDescriptor module, string name, Torleren.Common.Globalization.StringSet displayName, string url, string viewType,
 			int displayOrder, bool appendSessionId)
 			: base(module, name, displayName, viewType, displayOrder)
 		{

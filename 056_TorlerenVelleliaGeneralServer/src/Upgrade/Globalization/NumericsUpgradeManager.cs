@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Globalization;
 using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Common.Data;
-using Torleren.Vellelia.General.Server.Helper.DataManager;
 
 namespace Torleren.Vellelia.General.Server.Upgrade.Globalization
 {
@@ -28,7 +27,7 @@ namespace Torleren.Vellelia.General.Server.Upgrade.Globalization
 		/// </summary>
 		public void PerformUpgrade(ModuleDescriptor module, AllItemsByTypeCollection reportingPoints)
 		{
-			DataSet data = dataRepository.ExecuteDataSet(null, module.Name + "_" + ProcedureCall.GetData);
+			DataSet data = dataRepository.ExecuteDataSet(null, module.Name + "_" + DataManager.ProcedureCall.GetData);
 			foreach (ReportingPoint point in reportingPoints)
 			{
 				foreach (DataRow sample in data.Tables[TableName.Sample].Select())
@@ -45,7 +44,7 @@ namespace Torleren.Vellelia.General.Server.Upgrade.Globalization
 							&& field["DataValue"] is string
 							&& double.TryParse((string)field["DataValue"], NumberStyles.Float | NumberStyles.AllowThousands, legacyCulture, out number))
 						{
-							dataRepository.ExecuteNonQuery(null, module.Name + "_" + ProcedureCall.UpdateDataFieldByName, field["SetId"], field["Field"],
+							dataRepository.ExecuteNonQuery(null, module.Name + "_" + DataManager.ProcedureCall.UpdateDataFieldByName, field["SetId"], field["Field"],
 								number.ToString("R", CultureInfo.InvariantCulture), field["Status"], nullable(field["Comment"]), nullable(field["RawValue"]), null);
 						}
 					}
