@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Design;
 using System.Workflow.Runtime;
@@ -12,7 +11,7 @@ using System.Workflow.Activities.Rules;
 using Torleren.Vellelia.MasterData.Activities;
 using Torleren.Vellelia.MasterData.Activities.FaultHandlingActivities;
 using Torleren.Vellelia.MasterData.Common;
-using Torleren.Vellelia.Workflow.Common.FaultHandlingActivities;
+using Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities;
 
 
 namespace Torleren.Vellelia.MasterData.Workflows
@@ -28,7 +27,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
         private SmtpFaultHandlerActivity smtpFaultHandlerActivitySendMail;
         private FaultHandlerActivity faultHandlerSmtp;
         private ThrowActivity RethrowRunTimeExceptionVelleliaActivity;
-        private Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerVelleliaActivity;
+        private Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerVelleliaActivity;
         private ThrowActivity RethrowXsltExceptionVelleliaActivity;
         private XsltFaultHandlerActivity xsltFaultHandlerVelleliaActivity;
         private ThrowActivity RethrowSoapExceptionP2Bwebservice;
@@ -38,7 +37,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
         private ThrowActivity RethrowHttpException;
         private HttpFaultHandlerActivity httpFaultHandlerVelleliaB2MML;
         private ThrowActivity RethrowRunTimeExceptionHostActivity;
-        private Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerHostActivity;
+        private Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerHostActivity;
         private ThrowActivity RethrowXsltExceptionHostActivity;
         private XsltFaultHandlerActivity xsltFaultHandlerHostActivity;
         private ThrowActivity RethrowXmlExceptionG2MMLFile;
@@ -49,8 +48,8 @@ namespace Torleren.Vellelia.MasterData.Workflows
         /// </summary>
         private FileFaultHandlerActivity fileFaultHandlerHostFile;
         private ThrowActivity RethrowGeneralException;
-        private Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerGeneral;
-        private Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeValidationFaultHandler;
+        private Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeFaultHandlerGeneral;
+        private Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity runtimeValidationFaultHandler;
         private ThrowActivity RethrowSoapExceptionMasterDataWebService;
         private SoapFaultHandlerActivity soapFaultHandlerMasterDataWebService;
         private ThrowActivity RethrowHttpExceptionMasterDataWebService;
@@ -903,7 +902,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.smtpFaultHandlerActivitySendMail = new SmtpFaultHandlerActivity();
             this.faultHandlerSmtp = new FaultHandlerActivity();
             this.RethrowRunTimeExceptionVelleliaActivity = new ThrowActivity();
-            this.runtimeFaultHandlerVelleliaActivity = new Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity();
+            this.runtimeFaultHandlerVelleliaActivity = new Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity();
             this.RethrowXsltExceptionVelleliaActivity = new ThrowActivity();
             this.xsltFaultHandlerVelleliaActivity = new XsltFaultHandlerActivity();
             this.RethrowSoapExceptionP2Bwebservice = new ThrowActivity();
@@ -913,7 +912,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.RethrowHttpException = new ThrowActivity();
             this.httpFaultHandlerVelleliaB2MML = new HttpFaultHandlerActivity();
             this.RethrowRunTimeExceptionHostActivity = new ThrowActivity();
-            this.runtimeFaultHandlerHostActivity = new Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity();
+            this.runtimeFaultHandlerHostActivity = new Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity();
             this.RethrowXsltExceptionHostActivity = new ThrowActivity();
             this.xsltFaultHandlerHostActivity = new XsltFaultHandlerActivity();
             this.RethrowXmlExceptionG2MMLFile = new ThrowActivity();
@@ -921,8 +920,8 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.RethrowFilenotFoundException = new ThrowActivity();
             this.fileFaultHandlerHostFile = new FileFaultHandlerActivity();
             this.RethrowGeneralException = new ThrowActivity();
-            this.runtimeFaultHandlerGeneral = new Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity();
-            this.runtimeValidationFaultHandler = new Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity();
+            this.runtimeFaultHandlerGeneral = new Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity();
+            this.runtimeValidationFaultHandler = new Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity();
             this.RethrowSoapExceptionMasterDataWebService = new ThrowActivity();
             this.soapFaultHandlerMasterDataWebService = new SoapFaultHandlerActivity();
             this.RethrowHttpExceptionMasterDataWebService = new ThrowActivity();
@@ -981,7 +980,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.RethrowRunTimeExceptionVelleliaActivity.SetBinding(ThrowActivity.FaultProperty, new ActivityBind("faultHandlerRunTimeVelleliaActivity", "Fault"));
             this.RethrowRunTimeExceptionVelleliaActivity.SetBinding(ThrowActivity.FaultTypeProperty, new ActivityBind("faultHandlerRunTimeVelleliaActivity", "FaultType"));
             this.runtimeFaultHandlerVelleliaActivity.Name = "runtimeFaultHandlerVelleliaActivity";
-            this.runtimeFaultHandlerVelleliaActivity.SetBinding(Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRunTimeVelleliaActivity", "Fault"));
+            this.runtimeFaultHandlerVelleliaActivity.SetBinding(Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRunTimeVelleliaActivity", "Fault"));
 
             // XSLT fault of the Vellelia branch
             this.RethrowXsltExceptionVelleliaActivity.Name = "RethrowXsltExceptionVelleliaActivity";
@@ -1019,7 +1018,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.RethrowRunTimeExceptionHostActivity.SetBinding(ThrowActivity.FaultProperty, new ActivityBind("faultHandlerRunTimeHostActivity", "Fault"));
             this.RethrowRunTimeExceptionHostActivity.SetBinding(ThrowActivity.FaultTypeProperty, new ActivityBind("faultHandlerRunTimeHostActivity", "FaultType"));
             this.runtimeFaultHandlerHostActivity.Name = "runtimeFaultHandlerHostActivity";
-            this.runtimeFaultHandlerHostActivity.SetBinding(Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRunTimeHostActivity", "Fault"));
+            this.runtimeFaultHandlerHostActivity.SetBinding(Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRunTimeHostActivity", "Fault"));
 
             // XSLT fault of the host branch
             this.RethrowXsltExceptionHostActivity.Name = "RethrowXsltExceptionHostActivity";
@@ -1048,11 +1047,11 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.RethrowGeneralException.SetBinding(ThrowActivity.FaultProperty, new ActivityBind("faultHandlerGeneral", "Fault"));
             this.RethrowGeneralException.SetBinding(ThrowActivity.FaultTypeProperty, new ActivityBind("faultHandlerGeneral", "FaultType"));
             this.runtimeFaultHandlerGeneral.Name = "runtimeFaultHandlerGeneral";
-            this.runtimeFaultHandlerGeneral.SetBinding(Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerGeneral", "Fault"));
+            this.runtimeFaultHandlerGeneral.SetBinding(Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerGeneral", "Fault"));
 
             // Runtime validation fault
             this.runtimeValidationFaultHandler.Name = "runtimeValidationFaultHandler";
-            this.runtimeValidationFaultHandler.SetBinding(Torleren.Vellelia.Workflow.Common.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRuntimeValidation", "Fault"));
+            this.runtimeValidationFaultHandler.SetBinding(Torleren.Vellelia.Plant2Business.Activities.FaultHandlingActivities.RuntimeFaultHandlerActivity.RuntimeExceptionProperty, new ActivityBind("faultHandlerRuntimeValidation", "Fault"));
 
             // SOAP fault of the master data web service
             this.RethrowSoapExceptionMasterDataWebService.Name = "RethrowSoapExceptionMasterDataWebService";

@@ -52,6 +52,84 @@ namespace System.Workflow.Activities
         }
     }
 
+    /// <summary>Starts all its enabled branches at once and closes when the last one closes.</summary>
+    public class ParallelActivity : CompositeActivity, IActivityEventListener<ActivityExecutionStatusChangedEventArgs>
+    {
+        public ParallelActivity() { }
+        public ParallelActivity(string name) : base(name) { }
+        protected internal override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
+        {
+            if (EnabledActivities.Count == 0) return ActivityExecutionStatus.Closed;
+            foreach (Activity branch in EnabledActivities)
+            {
+                branch.RegisterForStatusChange(ClosedEvent, this);
+                executionContext.ExecuteActivity(branch);
+            }
+            return ActivityExecutionStatus.Executing;
+        }
+        void IActivityEventListener<ActivityExecutionStatusChangedEventArgs>.OnEvent(object sender, ActivityExecutionStatusChangedEventArgs e)
+        {
+            e.Activity.UnregisterForStatusChange(ClosedEvent, this);
+            if (ExecutionStatus == ActivityExecutionStatus.Faulting || ExecutionStatus == ActivityExecutionStatus.Closed) return;
+            foreach (Activity branch in EnabledActivities)
+                if (branch.ExecutionStatus != ActivityExecutionStatus.Closed && branch.ExecutionStatus != ActivityExecutionStatus.Initialized) return;
+            ((ActivityExecutionContext)sender).CloseActivity();
+        }
+    }
+
+    /// <summary>Runs the first branch whose Condition holds (a branch without one always holds).</summary>
+    public class IfElseActivity : CompositeActivity, IActivityEventListener<ActivityExecutionStatusChangedEventArgs>
+    {
+        public IfElseActivity() { }
+        public IfElseActivity(string name) : base(name) { }
+        protected internal override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
+        {
+            foreach (Activity a in EnabledActivities)
+            {
+                IfElseBranchActivity branch = a as IfElseBranchActivity;
+                if (branch == null) continue;
+                if (branch.Condition == null || branch.Condition.Evaluate(branch, executionContext))
+                {
+                    branch.RegisterForStatusChange(ClosedEvent, this);
+                    executionContext.ExecuteActivity(branch);
+                    return ActivityExecutionStatus.Executing;
+                }
+            }
+            return ActivityExecutionStatus.Closed;
+        }
+        void IActivityEventListener<ActivityExecutionStatusChangedEventArgs>.OnEvent(object sender, ActivityExecutionStatusChangedEventArgs e)
+        {
+            e.Activity.UnregisterForStatusChange(ClosedEvent, this);
+            if (ExecutionStatus == ActivityExecutionStatus.Executing || ExecutionStatus == ActivityExecutionStatus.Canceling)
+                ((ActivityExecutionContext)sender).CloseActivity();
+        }
+    }
+
+    public sealed class IfElseBranchActivity : SequenceActivity
+    {
+        public static readonly DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ActivityCondition), typeof(IfElseBranchActivity));
+        public IfElseBranchActivity() { }
+        public IfElseBranchActivity(string name) : base(name) { }
+        public ActivityCondition Condition { get { return (ActivityCondition)GetValue(ConditionProperty); } set { SetValue(ConditionProperty, value); } }
+    }
+
+    /// <summary>Throws Fault, or a new exception of FaultType.</summary>
+    public sealed class ThrowActivity : Activity
+    {
+        public static readonly DependencyProperty FaultProperty = DependencyProperty.Register("Fault", typeof(Exception), typeof(ThrowActivity));
+        public static readonly DependencyProperty FaultTypeProperty = DependencyProperty.Register("FaultType", typeof(Type), typeof(ThrowActivity));
+        public ThrowActivity() { }
+        public ThrowActivity(string name) : base(name) { }
+        public Exception Fault { get { return (Exception)GetValue(FaultProperty); } set { SetValue(FaultProperty, value); } }
+        public Type FaultType { get { return (Type)GetValue(FaultTypeProperty); } set { SetValue(FaultTypeProperty, value); } }
+        protected internal override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
+        {
+            Exception fault = Fault;
+            if (fault == null && FaultType != null) fault = (Exception)Activator.CreateInstance(FaultType);
+            throw fault ?? new InvalidOperationException("ThrowActivity " + Name + " has no fault.");
+        }
+    }
+
     /// <summary>Raises ExecuteCode.</summary>
     public sealed class CodeActivity : Activity
     {
