@@ -20,7 +20,7 @@ namespace Torleren.Platform.PSI.Server
       /// </summary>
       private readonly Int64 _handle;
       private ITaskQueue _taskQueue;
-      private TagBrowseSessionState _sessionState;
+      private TagBrowseSessionState _sessionState = TagBrowseSessionState.IDLE;
       private DataSource _dataSource;
       private TagBrowseSelector _selector;
 
@@ -94,8 +94,8 @@ namespace Torleren.Platform.PSI.Server
 
       private void Open(Task<TagBrowseOpenInputData, TagBrowseOpenOutputData> task)
       {
-         // Only an IDLE session may open; a second Open without Close throws. Since the field
-         // starts at the enum default, a new session is IDLE only if that default is IDLE.
+         // Only an IDLE session may open; a second Open without Close throws. A new session
+         // starts IDLE.
          if (_sessionState == TagBrowseSessionState.IDLE)
          {
             // Change the session state to busy.

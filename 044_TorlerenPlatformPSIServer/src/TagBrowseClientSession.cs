@@ -32,7 +32,7 @@ namespace Torleren.Platform.PSI.Server
         /// means an operation is in flight, and the only request accepted then is a Close while the
         /// connection is down.
         /// </summary>
-        private TagBrowseSessionState _sessionState;
+        private TagBrowseSessionState _sessionState = TagBrowseSessionState.Closed;
         /// <summary>
         /// This holds the current operation only. Each new open, close or data source batch
         /// replaces it, so callbacks carrying an older server task ID are rejected.
@@ -311,12 +311,12 @@ namespace Torleren.Platform.PSI.Server
                 {
                     if (_taskStatus.Error == TagBrowseError.TagBrowsingOK)
                     {
-                        // Only sources whose own state is Open are counted. The reconciler uses
+                        // Only sources whose own state is READY are counted. The reconciler uses
                         // this count to know how many sources feed the merge.
                         int activeDSCount = 0;
                         foreach (var DSSession in _DSSessions)
                         {
-                            if (DSSession.State == TagBrowseSessionState.Open)
+                            if (DSSession.State == TagBrowseSessionState.READY)
                                 activeDSCount++;
                         }
 
@@ -494,7 +494,7 @@ namespace Torleren.Platform.PSI.Server
                     if (_taskStatus.Error != TagBrowseError.TagBrowsingOK)
                         break;
 
-                    if (DSSession.State == TagBrowseSessionState.Closed)
+                    if (DSSession.State == TagBrowseSessionState.IDLE)
                         continue;
 
                     Task<TagBrowseCloseInputData, TagBrowseCloseOutputData> closeTask = DSSession.Close(iterTask.Prop1);
@@ -709,7 +709,7 @@ namespace Torleren.Platform.PSI.Server
 
         /// <summary>
         /// Serves a page from the reconciler's merged buffer when it can. When the reconciler
-        /// reports TagBrowsingErrNextBatchNotAvailable, it pulls more entries from the data sources
+        /// reports Pending, it pulls more entries from the data sources
         /// first. Accepted only in Open.
         /// </summary>
         private void NextBatch(Task<TagBrowseSessionNextBatchRequestMessage> task)
@@ -734,10 +734,10 @@ namespace Torleren.Platform.PSI.Server
 
                     IList<TagBrowseEntry> batch = null;
                     // For example, with 10 entries buffered and a Count of 25, the result can be
-                    // NextBatchNotAvailable, and the sources are then queried.
+                    // Pending, and the sources are then queried.
                     TagBrowseError getBatchResult = _reconciler.GetNextBatch(request.Count, ref batch);
 
-                    if (getBatchResult == TagBrowseError.TagBrowsingErrNextBatchNotAvailable)
+                    if (getBatchResult == TagBrowseError.Pending)
                     {
                         Task<TagBrowseSessionNextBatchRequestMessage> nextBatchTask = DataSourceNextBatch(request);
 
@@ -871,7 +871,7 @@ namespace Torleren.Platform.PSI.Server
                     if (_taskStatus.Error != TagBrowseError.TagBrowsingOK)
                         break;
 
-                    if (DSSession.State != TagBrowseSessionState.Open)
+                    if (DSSession.State != TagBrowseSessionState.READY)
                         continue;
 
                     Task<TagBrowseNextBatchInputData, TagBrowseNextBatchOutputData> nextBatchTask = DSSession.NextBatch(iterTask.Prop1);
@@ -905,11 +905,11 @@ namespace Torleren.Platform.PSI.Server
                         if (TagBrowseSession.TagBrowsingErrorNonCritical(task.Prop2.Error))
                         {
                             // The last argument is true only for
-                            // TagBrowsingWrnNoSessionFurtherToProcess, which tells the reconciler
+                            // LastBatch, which tells the reconciler
                             // this source has no more entries.
                             TagBrowseError reconcileResult = _reconciler.AddEntries(task.Prop2.TagBrowseEntries,
                                                                                     string.Empty,
-                                                                                    task.Prop2.Error == TagBrowseError.TagBrowsingWrnNoSessionFurtherToProcess);
+                                                                                    task.Prop2.Error == TagBrowseError.LastBatch);
                             // A reconciler failure is only logged. It does not change
                             // _taskStatus.Error, so the batch still succeeds.
                             if (reconcileResult != TagBrowseError.TagBrowsingOK)

@@ -69,7 +69,7 @@ namespace Torleren.Platform.PSI.Server
 
         /// <summary>
         /// Hands out up to batchSize full records after the cursor and removes each pulled entry
-        /// from Snapshot, so the snapshot shrinks as the client reads. Returns TBE_ERROR_NORECORD
+        /// from Snapshot, so the snapshot shrinks as the client reads. Returns ReadPastTheLast
         /// without advancing when the cursor is already at or past the end.
         /// </summary>
         public TagBrowseError GetNextRecords(int batchSize, out List<TagBrowseEntry> tagBrowseEntries)
@@ -78,7 +78,7 @@ namespace Torleren.Platform.PSI.Server
             tagBrowseEntries = new List<TagBrowseEntry>();
 
             if(_curIndex >= Snapshot.Count)
-                return TagBrowseError.TBE_ERROR_NORECORD;
+                return TagBrowseError.ReadPastTheLast;
 
             // to pull out records we need to remember where we started
             int toClearfrom = _curIndex + 1;
@@ -103,7 +103,7 @@ namespace Torleren.Platform.PSI.Server
                 {
                     // The end code can come together with a non-empty batch, when fewer than
                     // batchSize records were left.
-                    err = TagBrowseError.TBE_ERROR_END_RECORD;
+                    err = TagBrowseError.LastBatch;
                     break;
                 }
             }
@@ -268,6 +268,7 @@ namespace Torleren.Platform.PSI.Server
                 
                 case TagBrowseFieldId.TBBF_CLUSTER_PATH:
                 case TagBrowseFieldId.TBBF_CLUSTER_PATH_UNIQUE:
+                case TagBrowseFieldId.DefaultSort:
                     // Both the plain and the unique cluster path take the form cluster plus "."
                     // plus tag name. For cluster A and tag T1 the result is "A.T1".
                     return (t => new PSIValue<string>(t.DataSource.Cluster + "." + t.Name));

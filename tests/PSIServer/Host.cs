@@ -69,7 +69,7 @@ namespace Torleren.Platform.PSI.Server.Tests
             {
                 foreach (string tag in tags)
                 {
-                    var properties = new[] { new TagProperty(PropertyId.Units, new PSIValue<string>("bar")), new TagProperty(PropertyId.Comment, new PSIValue<string>(tag + " comment")) };
+                    var properties = new[] { new TagProperty(PropertyId.Units, new PSIValue<string>("bar")), new TagProperty(PropertyId.TagIODevice, new PSIValue<string>(name)) };
                     AddTagInstance(new MockTag(tag, this, "Double", properties, null));
                 }
             }
