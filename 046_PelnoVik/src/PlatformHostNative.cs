@@ -1,3 +1,5 @@
+// The native half of the bridge that the decompiled files lean on: the kernel's structures as the
+// bridge sees them, and its memory and string helpers (native memory through Marshal).
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

@@ -119,6 +119,10 @@ namespace Torleren.PelnoVik.PlatformTran
             _lowWaterMarkFn = lowWaterMarkFn;
         }
 
+        /// <summary>
+        /// Nothing to do: the session keeps the user's token, and the kernel is given the user with
+        /// each message.
+        /// </summary>
         private void HandleUserAddedMessage(SessionProxy sender, IMessage message, ITask originatingTask, IUser user)
         {
         }
