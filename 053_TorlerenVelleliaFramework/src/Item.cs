@@ -103,6 +103,14 @@ namespace Torleren.Vellelia.Framework
 		public int DisplayOrderPersistenceValue { get; set; }
 
 		/// <summary>
+		/// Gives the item's full name.
+		/// </summary>
+		public override string ToString()
+		{
+			return FullName;
+		}
+
+		/// <summary>
 		/// Gets whether the current user holds the right on this item.
 		/// </summary>
 		public virtual bool Authorize(string right)

@@ -75,7 +75,7 @@ namespace Torleren.Vellelia.General.Common
 
 		public void WriteLine(string module, string format, params object[] args)
 		{
-			WriteLine(module, string.Format(CultureInfo.InvariantCulture, format, args));
+			WriteLine(module, (object)string.Format(CultureInfo.InvariantCulture, format, args));
 		}
 	}
 

@@ -57,7 +57,7 @@ namespace Torleren.Vellelia.Servers.Tests
 
 			// A second configuration under another name is refused.
 			Assert.Null(SystemConfiguration.GetSystemConfiguration(project).AddNew<KnowledgeConfiguration>("Other", ChangeContext.User));
-			Assert.Equal(1, SystemConfiguration.GetSystemConfiguration(project).Items.Count);
+			Assert.Single(SystemConfiguration.GetSystemConfiguration(project).Items);
 		}
 
 		[Fact]
@@ -85,9 +85,9 @@ namespace Torleren.Vellelia.Servers.Tests
 			Library library = (Library)point.Items["Library"];
 			Assert.IsType<Diary>(library.Items["Diary"]);
 			library.AddDiary();
-			Assert.Equal(1, library.GetItemsByType(typeof(Diary)).Count);
+			Assert.Single(library.GetItemsByType(typeof(Diary)));
 			point.AddCaptureCondition();
-			Assert.Equal(1, point.Items["Conditions"].Items.Count);
+			Assert.Single(point.Items["Conditions"].Items);
 			Assert.True(point.Validate());
 
 			point.AddNew<Library>("Library2");
