@@ -71,7 +71,6 @@ namespace Torleren.Platform.PSI.Client
             // With CompleteManually set, the task is not done when the lambda returns. The
             // resolver receives t, and the caller stays blocked in EnqueueAndWait until t is
             // completed.
-            shutdownTask.CallbackQueue = _taskQueue;
 
             shutdownTask.CompleteManually = true;
             shutdownTask.EnqueueAndWait();
@@ -161,6 +160,59 @@ namespace Torleren.Platform.PSI.Client
         }
 
         /// <summary>
+        /// Raised on the client queue when a datasource (IO server) of a cluster reports its status.
+        /// </summary>
+        internal event ClientIOStateChangedHandler IOStateChanged;
+
+        internal void OnIOStateChanged(string ioServerName, IOServerStateChange stateChange)
+        {
+            ClientIOStateChangedHandler handler = IOStateChanged;
+            if (handler != null)
+            {
+                handler(ioServerName, stateChange);
+            }
+        }
+
+        /// <summary>
+        /// The clusters added to this client.
+        /// </summary>
+        internal IEnumerable<ICluster> Clusters
+        {
+            get { return _remoteResolver.Clusters; }
+        }
+
+        private long _tagBrowseClientSessionHandle;
+
+        /// <summary>
+        /// Gives each tag browse proxy of this client its own session handle.
+        /// </summary>
+        internal long NextTagBrowseClientSessionHandle()
+        {
+            return System.Threading.Interlocked.Increment(ref _tagBrowseClientSessionHandle);
+        }
+
+        /// <summary>
+        /// Creates a tag browse over one server session per session of each cluster whose
+        /// lower-cased name is in the filter (every cluster when the filter is empty).
+        /// </summary>
+        internal TagBrowse CreateTagBrowse(long handle, IList<string> clusterFilter)
+        {
+            TagBrowse tagBrowse = new TagBrowse(_taskQueue, handle);
+            foreach (ICluster cluster in _remoteResolver.Clusters)
+            {
+                if (clusterFilter.Count == 0 || clusterFilter.Contains(cluster.Name.ToLower()))
+                {
+                    foreach (SessionProxy sessionProxy in cluster.Sessions)
+                    {
+                        TagBrowseDispatcher.Instance.HookupSession(sessionProxy);
+                        tagBrowse.AddServerSession(new TagBrowseServerSession(_taskQueue, handle, cluster.Name, sessionProxy));
+                    }
+                }
+            }
+            return tagBrowse;
+        }
+
+        /// <summary>
         /// Resolves a tag read operation that was requested by a subscription.
         /// </summary>
         /// <param name="reference">The PSI tag reference.</param>
@@ -184,7 +236,7 @@ namespace Torleren.Platform.PSI.Client
             });
             // The callback is declared as null first so the lambda can refer to itself and
             // unsubscribe after it has run once.
-            TaskCompletedEventHandler callback = null;
+            TaskCallbackMethod<ITask> callback = null;
             callback = (ITask completedTask) =>
             {
                 Task<TagValue> virtualTask = (Task<TagValue>)completedTask;
@@ -202,7 +254,7 @@ namespace Torleren.Platform.PSI.Client
                     Logger.Write(string.Format("Cannot perform TagRead operation on tag {0} due to exception: {1} ", tag.Reference, virtualTask.Exception), 0, TraceEventType.Error, PSIClientLoggingCategories.PSIClient);
                 }
                 // the user's task will now be signalled that this has completed
-                completedTask.Completed -= callback;
+                completedTask.Completed.Unregister(callback);
                 // The result is set before Complete so that whoever waits on the user task sees
                 // it.
                 userTask.Complete();
@@ -211,8 +263,7 @@ namespace Torleren.Platform.PSI.Client
                 // task is complete.
                 tag.Unresolve();
             };
-            task.CallbackQueue = _taskQueue;
-            task.Completed += callback;
+            task.Completed.Register(_taskQueue, callback);
             // Completion is left to the reply handler below, which calls Complete after filling in
             // the result.
             task.CompleteManually = true;
@@ -229,7 +280,7 @@ namespace Torleren.Platform.PSI.Client
             {
                 tag.TagWrite(elementName, value, indices, attributes, t);
             });
-            TaskCompletedEventHandler callback = null;
+            TaskCallbackMethod<ITask> callback = null;
             callback = (ITask completedTask) =>
             {
                 Task<TagWriteStatus, IList<PSIAttribute>> virtualTask = (Task<TagWriteStatus, IList<PSIAttribute>>)completedTask;
@@ -246,13 +297,12 @@ namespace Torleren.Platform.PSI.Client
                     Logger.Write(string.Format("Cannot perform TagWrite operation on tag {0} due to exception: {1} ", tag.Reference, virtualTask.Exception), 0, TraceEventType.Error, PSIClientLoggingCategories.PSIClient);
                 }
                 // the user's task will now be signalled that this has completed
-                completedTask.Completed -= callback;
+                completedTask.Completed.Unregister(callback);
                 userTask.Complete();
 
                 tag.Unresolve();
             };
-            task.CallbackQueue = _taskQueue;
-            task.Completed += callback;
+            task.Completed.Register(_taskQueue, callback);
             task.CompleteManually = true;
             task.Execute();
         }
@@ -267,7 +317,7 @@ namespace Torleren.Platform.PSI.Client
             {
                 tag.TagReadProperty(propertyIds, t);
             });
-            TaskCompletedEventHandler callback = null;
+            TaskCallbackMethod<ITask> callback = null;
             callback = (ITask completedTask) =>
             {
                 Task<IList<TagProperty>, Quality> virtualTask = (Task<IList<TagProperty>, Quality>)completedTask;
@@ -284,13 +334,12 @@ namespace Torleren.Platform.PSI.Client
                     userTask.Prop2 = Quality.BadGeneral;
                 }
                 // the user's task will now be signalled that this has completed
-                completedTask.Completed -= callback;
+                completedTask.Completed.Unregister(callback);
                 userTask.Complete();
 
                 tag.Unresolve();
             };
-            task.CallbackQueue = _taskQueue;
-            task.Completed += callback;
+            task.Completed.Register(_taskQueue, callback);
             task.CompleteManually = true;
             task.Execute();
         }
@@ -315,7 +364,7 @@ namespace Torleren.Platform.PSI.Client
             ((Task<TagValue>)originatingTask).Prop1 = ((TagReadReplyMessage)(message)).TagValue;
             // The value is stored before Complete so the completion callback in TagRead can copy
             // it into the user task.
-            originatingTask.Complete();
+            ((BaseManualCompletionTask)originatingTask).Complete();
         }
 
         /// <summary>
@@ -335,7 +384,7 @@ namespace Torleren.Platform.PSI.Client
             }
             ((Task<TagWriteStatus, IList<PSIAttribute>>)originatingTask).Prop1 = ((TagWriteReplyMessage)(message)).TagWriteStatus;
             // The cast assumes the originating task is the one created in TagWrite.
-            originatingTask.Complete();
+            ((BaseManualCompletionTask)originatingTask).Complete();
         }
 
         /// <summary>
@@ -355,7 +404,7 @@ namespace Torleren.Platform.PSI.Client
             }
             ((Task<IList<TagProperty>, Quality>)originatingTask).Prop1 = ((ReadPropertiesReplyMessage)(message)).TagProperties;
             // Only the property list comes from the message; the task's quality is not set here.
-            originatingTask.Complete();
+            ((BaseManualCompletionTask)originatingTask).Complete();
         }
     }
 }

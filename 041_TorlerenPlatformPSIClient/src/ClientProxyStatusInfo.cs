@@ -1,9 +1,7 @@
 using PerformanceLogger = Torleren.Platform.Instrumentation.PerformanceCounters.PerformanceLogger;
 
-using Server = Torleren.Platform.PSI.Interfaces.Server;
 
-using Torleren.Platform.PSI.MessagesV1;
-using TaskResult = Torleren.Platform.Tasks.TaskResult;
+using Torleren.Platform.PSI.Messages.V1;
 
 using Torleren.Platform.Transport.Interfaces;
 using Torleren.Platform.Transport;

@@ -12,6 +12,18 @@ namespace Torleren.Platform.PSI.Client {
             get { return 200; }
         }
         
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("100")]
+        public int TagBrowsingBatchSize {
+            get {
+                return ((int)(this["TagBrowsingBatchSize"]));
+            }
+            set {
+                this["TagBrowsingBatchSize"] = value;
+            }
+        }
+        
         public static ClientSettings Default {
             get {
                 return defaultInstance;

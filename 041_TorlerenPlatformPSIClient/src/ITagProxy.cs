@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.PSI.Interfaces;
-using Torleren.Platform.PSI.MessagesV1;
+using Torleren.Platform.PSI.Messages.V1;
 
 namespace Torleren.Platform.PSI.Client
 {

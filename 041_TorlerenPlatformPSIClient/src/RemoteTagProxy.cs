@@ -91,8 +91,7 @@ namespace Torleren.Platform.PSI.Client
             // receives the task to complete it.
             taskTagWrite.CompleteManually = true;
             // Completed handlers run on this proxy's queue, not on the client's.
-            taskTagWrite.CallbackQueue = _taskQueue;
-            taskTagWrite.Completed += HandleWriteCompletedEvent;
+            taskTagWrite.Completed.Register(_taskQueue, HandleWriteCompletedEvent);
 
             return taskTagWrite;
         }
@@ -108,8 +107,7 @@ namespace Torleren.Platform.PSI.Client
                     _client.TagReadProperty(myTask, tag, propertyIds);
                 });
             taskTagReadProperty.CompleteManually = true;
-            taskTagReadProperty.CallbackQueue = _taskQueue;
-            taskTagReadProperty.Completed += HandleReadPropertyCompletedEvent;
+            taskTagReadProperty.Completed.Register(_taskQueue, HandleReadPropertyCompletedEvent);
 
             return taskTagReadProperty;
         }
@@ -125,7 +123,6 @@ namespace Torleren.Platform.PSI.Client
             // No Completed handler is attached, so the result is available only from the task
             // itself.
             readTask.CompleteManually = true;
-            readTask.CallbackQueue = _taskQueue;
 
             return readTask;
         }
@@ -275,7 +272,7 @@ namespace Torleren.Platform.PSI.Client
             }
 
             // deregister, to allow garbage collection
-            taskTagWrite.Completed -= HandleWriteCompletedEvent;
+            taskTagWrite.Completed.Unregister(HandleWriteCompletedEvent);
         }
 
         private void HandleReadPropertyCompletedEvent(ITask completedTask)
@@ -292,7 +289,7 @@ namespace Torleren.Platform.PSI.Client
             }
 
             // deregister, to allow garbage collection
-            readPropertyTask.Completed -= HandleReadPropertyCompletedEvent;
+            readPropertyTask.Completed.Unregister(HandleReadPropertyCompletedEvent);
         }
 
         private void HookupClientTag(RemoteTag tag)

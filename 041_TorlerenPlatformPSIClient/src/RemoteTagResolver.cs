@@ -129,10 +129,9 @@ namespace Torleren.Platform.PSI.Client
 
             // stop clusters and sessions
             ITask subtask = new ForkJoinTask(_client.TaskQueue, StopClusters);
-            subtask.CallbackQueue = _client.TaskQueue;
             // All tags are marked disposed only after every session removal task has completed,
             // and the caller's task is completed last.
-            subtask.Completed += delegate(ITask sCTask)
+            subtask.Completed.Register(_client.TaskQueue, delegate(ITask sCTask)
             {
                 #region Complete tags
                 foreach (RemoteTag tag in _resolvedTags.Values)
@@ -151,7 +150,7 @@ namespace Torleren.Platform.PSI.Client
                 Logger.Write("RemoteTagResolver - Resolver stopped.", 0, TraceEventType.Information, "PSIClient");
                 ((BaseManualCompletionTask)task).Complete();
 
-            };
+            });
             subtask.Enqueue();
         }
         #endregion
@@ -214,6 +213,11 @@ namespace Torleren.Platform.PSI.Client
         private TimerTask _processingTask;
 
         private IDictionary<string, Cluster> _clusters = new Dictionary<string, Cluster>(StringComparer.InvariantCultureIgnoreCase);
+
+        internal IEnumerable<ICluster> Clusters
+        {
+            get { return _clusters.Values; }
+        }
 
         private SubscriptionDispatcher _defaultSubscriptionDispatcher;
 
@@ -423,7 +427,7 @@ namespace Torleren.Platform.PSI.Client
                     remoteTag.UpdateRemoteTagDetails(RemoteTagStatus.Initialising, Quality.BadWaitingForInitialData, null, null, null);
                     // The count of sessions sent to becomes the number of replies the tag waits
                     // for before it can be marked invalid.
-                    remoteTag.PendingTagExistsRequests = (int)numberSent;
+                    remoteTag.PendingTagExistsRequests = (short)numberSent;
                 }
                 else
                 {
@@ -759,6 +763,7 @@ namespace Torleren.Platform.PSI.Client
         {
             List<RemoteTag> unresolveTags = new List<RemoteTag>();
             MessagesV1.DatasourceStatusMessage eventMessage = (MessagesV1.DatasourceStatusMessage)message;
+            _client.OnIOStateChanged(eventMessage.DatasourceName, eventMessage.DatasourceOnlineStatus ? IOServerStateChange.Connected : IOServerStateChange.Disconnected);
             if (Logger.ShouldLog(30, TraceEventType.Verbose, "PSIClient"))
             {
                 Logger.Write("", "client received DATASOURCE-STATUS reply (dsName, online, priority, peerState, server)", 30, TraceEventType.Verbose, "PSIClient",

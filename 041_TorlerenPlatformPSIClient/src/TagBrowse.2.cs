@@ -3,7 +3,7 @@ namespace Torleren.Platform.PSI.Client
     using System;
 
     using Torleren.Platform.PSI.Interfaces;
-    using Torleren.Platform.PSI.MessagesV1;
+    using Torleren.Platform.PSI.Messages.V1;
     using Torleren.Platform.Tasks;
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torleren.Platform.PSI.MessagesV1;
+using Torleren.Platform.PSI.Messages.V1;
 using Torleren.Platform.Logging;
 using Torleren.Platform.PSI.Interfaces;
 using Torleren.Platform.Tasks;

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using Torleren.Platform.Tasks;
-using Torleren.Platform.PSI.MessagesV1;
+using Torleren.Platform.PSI.Messages.V1;
 
 namespace Torleren.Platform.PSI.Client.Interfaces
 {

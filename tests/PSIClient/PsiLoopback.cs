@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using Torleren.Platform.PSI.Messages.V1;
+using Torleren.Platform.Tasks;
+using Torleren.Platform.Tasks.Diagnostics;
+using Torleren.Platform.Transport;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Torleren.Platform.PSI.Client.Tests
+{
+    /// <summary>
+    /// Plays the host's part (022 builds the client, 044 answers it): a client with one cluster
+    /// session over loopback to a server whose session proxy answers with the V1 messages.
+    /// </summary>
+    internal sealed class PsiLoopback : IDisposable
+    {
+        public const MessageVersion Version = ProductVersion.VERSION_V830_REV_0;
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+        public readonly ITaskQueue ClientQueue = TaskManager.Default.CreateQueue("psi-client");
+        public readonly ITaskQueue UserQueue = TaskManager.Default.CreateQueue("psi-user");
+        public readonly FakeDataSource DataSource = new FakeDataSource();
+        public readonly ClientBase Client;
+        private readonly Server _server;
+
+        static PsiLoopback()
+        {
+            // The product's installer step makes the client's counter category first.
+            new Torleren.Platform.Instrumentation.PerfCounterInstaller().Install(new System.Collections.Hashtable());
+            TcpipTransportSettings.Default.ClientRetryTime = 300;
+        }
+
+        public PsiLoopback()
+        {
+            int port = FreePort();
+            ITaskQueue serverQueue = TaskManager.Default.CreateQueue("psi-server");
+            var diagnostics = new DiagnosticsHub(serverQueue);
+            _server = new Server(serverQueue, "server", "plant");
+            var listener = new SessionHostListener("tcp", serverQueue, TaskManager.Default, Version, diagnostics);
+            listener.AddTransportListener(new TcpipListener(serverQueue, TaskManager.Default, "127.0.0.1", port, diagnostics, null));
+            _server.AddListener(listener);
+            _server.SessionAdded += session =>
+            {
+                var proxy = new SessionProxy(session, serverQueue);
+                proxy.RegisterMessageDispatcher(DataSource, new MessageDispatcher<FakeDataSource>());
+                proxy.Attach();
+            };
+            Run(_server.Startup());
+            Run(_server.StartListening());
+
+            Client = new ClientBase(ClientQueue, new DelayedEnqueueManager());
+            var clientSession = new SessionHost("client", ClientQueue, Version, new DiagnosticsHub(ClientQueue));
+            clientSession.AddTransport(new TcpipTransport(ClientQueue, "localhost", "127.0.0.1", port, new DiagnosticsHub(ClientQueue), null));
+            Client.AddCluster("plant");
+            Client.AddSession("plant", clientSession);
+            Client.ClusterEnable("plant");
+        }
+
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static void Run(ITask task)
+        {
+            Assert.True(((BaseTask)task).EnqueueAndWait((int)Timeout.TotalMilliseconds), "task timed out");
+        }
+
+        public static T Take<T>(BlockingCollection<T> items)
+        {
+            T item;
+            Assert.True(items.TryTake(out item, Timeout), "nothing arrived in time");
+            return item;
+        }
+
+        public void Dispose()
+        {
+            Client.Shutdown(ClientShutdownMode.DiscardAllNotifications);
+            Run(_server.StopListening());
+        }
+    }
+
+    /// <summary>
+    /// The server's side of one datasource: tags by name, answered as a PSI server does.
+    /// </summary>
+    internal sealed class FakeDataSource
+    {
+        public readonly List<string> Names = new List<string>();
+        public readonly Dictionary<string, TagValue> Values = new Dictionary<string, TagValue>();
+        public readonly Dictionary<string, IList<TagProperty>> Properties = new Dictionary<string, IList<TagProperty>>();
+        private readonly List<Tuple<SessionProxy, long, long>> _subscriptions = new List<Tuple<SessionProxy, long, long>>();
+
+        public void Add(string name, double value, params TagProperty[] properties)
+        {
+            lock (this)
+            {
+                Names.Add(name);
+                Values[name] = new TagValue(new PSIValue<double>(value), Quality.GoodGeneral, DateTime.UtcNow.ToFileTime());
+                Properties[name] = properties;
+            }
+        }
+
+        /// <summary>
+        /// Sets a tag's value and notifies its subscribers, as a datasource does on a change.
+        /// </summary>
+        public void Update(string name, double value)
+        {
+            lock (this)
+            {
+                Values[name] = new TagValue(new PSIValue<double>(value), Quality.GoodGeneral, DateTime.UtcNow.ToFileTime());
+                foreach (var s in _subscriptions.FindAll(s => s.Item3 == Hash(name)))
+                {
+                    s.Item1.Send(new SubscriptionNotifyMessage(s.Item2, Values[name]));
+                }
+            }
+        }
+
+        private long Hash(string name) { return Names.IndexOf(name) + 1; }
+        private string Name(long hash) { return Names[(int)hash - 1]; }
+
+        [MessageHandler(typeof(TagExistsRequestMessage))]
+        private void OnExists(SessionProxy sender, IMessage message, ITask task)
+        {
+            var reference = ((TagExistsRequestMessage)message).Reference;
+            lock (this)
+            {
+                if (Names.Contains(reference.TagName))
+                    sender.Send(new TagExistsReplyMessage(reference, 1, 7, true, PeerDataSourceState.Synchronized));
+                else
+                    sender.Send(new TagNotExistReplyMessage(reference));
+            }
+        }
+
+        [MessageHandler(typeof(ResolveTagRequestMessage))]
+        private void OnResolve(SessionProxy sender, IMessage message, ITask task)
+        {
+            var reference = ((ResolveTagRequestMessage)message).Reference;
+            lock (this)
+            {
+                sender.Send(new ResolveTagReplyMessage(reference, Hash(reference.TagName), 1, 7, true, PeerDataSourceState.Synchronized, "ds",
+                    new TypeDescriptor(TypeCode.Double, 1), new List<PropertyId>(), -1));
+            }
+        }
+
+        [MessageHandler(typeof(TagReadRequestMessage))]
+        private void OnRead(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (TagReadRequestMessage)message;
+            lock (this) sender.Send(new TagReadReplyMessage(request.TaskId, Values[Name(request.TagHash)]));
+        }
+
+        [MessageHandler(typeof(TagWriteRequestMessage))]
+        private void OnWrite(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (TagWriteRequestMessage)message;
+            lock (this) Values[Name(request.TagHash)] = new TagValue(request.Value, Quality.GoodGeneral, DateTime.UtcNow.ToFileTime());
+            sender.Send(new TagWriteReplyMessage(request.TaskId, new TagWriteStatus(OperationStatus.Succeeded)));
+        }
+
+        [MessageHandler(typeof(ReadPropertiesRequestMessage))]
+        private void OnReadProperties(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (ReadPropertiesRequestMessage)message;
+            lock (this)
+            {
+                var all = Properties[Name(request.TagHash)];
+                sender.Send(new ReadPropertiesReplyMessage(request.TaskId, new List<TagProperty>(all).FindAll(p => request.PropertyIds.Contains(p.Id))));
+            }
+        }
+
+        [MessageHandler(typeof(SubscribeRequestMessage))]
+        private void OnSubscribe(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (SubscribeRequestMessage)message;
+            lock (this)
+            {
+                _subscriptions.Add(Tuple.Create(sender, request.SubscriptionHash, request.TagHash));
+                sender.Send(new SubscribeReplyMessage(request.SubscriptionHash, Values[Name(request.TagHash)],
+                    new SubscriptionQuality(SubscriptionQualityGeneral.Subscribed, 0)));
+            }
+        }
+    }
+}
