@@ -122,11 +122,13 @@ namespace Torleren.Platform.PSI.Server.Tests
         }
 
         /// <summary>
-        /// A data source server as the host starts it; its sessions count as authenticated, as the
-        /// host's sign-in would leave them.
+        /// A data source server as the host starts it; its sessions are signed in at the level
+        /// the host's sign-in would give them (peer servers of a redundant pair sign in as such).
         /// </summary>
         public sealed class TestServer : DSServer, IDisposable
         {
+            public SessionAuthenticationLevel SignInLevel = SessionAuthenticationLevel.Authenticated;
+
             public TestServer(string name, int port, int replicationPeriod = 0)
                 : base(TaskManager.Default.CreateQueue(name), name, "Cluster1", replicationPeriod)
             {
@@ -139,7 +141,7 @@ namespace Torleren.Platform.PSI.Server.Tests
 
             protected override void HandleSessionAddedEvent(ISession session)
             {
-                session.AuthenticationLevel = SessionAuthenticationLevel.Authenticated;
+                session.AuthenticationLevel = SignInLevel;
                 base.HandleSessionAddedEvent(session);
             }
 
