@@ -52,6 +52,13 @@ namespace Torleren.Platform.Net.Session
         Listening,        
         Connecting,
         Accepting,
-        Connected
+        Connected,
+
+        // The names the in-process session gives the same states: Null is the default,
+        // disconnected state, Closed the state while it shuts down, Opening a listener taking in
+        // a connection.
+        Null = Disconnected,
+        Closed = Disconnecting,
+        Opening = Accepting
     }
 }
