@@ -40,6 +40,7 @@ namespace Torleren.Platform.PSI.Server.Tests
         public static void Run(ITask task)
         {
             Assert.True(((BaseTask)task).EnqueueAndWait((int)Timeout.TotalMilliseconds), "task timed out");
+            Assert.Null(task.Exception);
         }
 
         public static T Take<T>(BlockingCollection<T> items)

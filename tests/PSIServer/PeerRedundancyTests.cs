@@ -26,7 +26,7 @@ namespace Torleren.Platform.PSI.Server.Tests
         public void PeerServersSynchroniseAndReplicateWrites()
         {
             int portA = FreePort(), portB = FreePort();
-            using (var a = PairMember("A", portA, "B", portB).Start())
+            var a = PairMember("A", portA, "B", portB).Start();
             using (var b = PairMember("B", portB, "A", portA).Start())
             {
                 var clientA = new Client(portA).Start();
@@ -44,6 +44,10 @@ namespace Torleren.Platform.PSI.Server.Tests
                 Eventually(() => clientB.Ask<TagReadReplyMessage>(new TagReadRequestMessage(2, "Field", null) { TagHash = onB }).TagValue.Value.GetAsDouble(0) == 12.5);
                 clientA.Stop();
                 clientB.Stop();
+
+                // A shuts down only once B has acknowledged the shutdown of its peer data source.
+                a.Dispose();
+                Run(a.Shutdown());
             }
         }
     }
