@@ -255,6 +255,12 @@ namespace Torleren.Platform.PSI.Client
         /// </summary>
         override protected void OnValueChanged(ISubscription subscription)
         {
+            // SetValue reports this proxy's own change: that goes to its listeners, not back here.
+            if (subscription == this)
+            {
+                base.OnValueChanged(this);
+                return;
+            }
             TagValue tagValue = subscription.Value;
 
             Task task = new Task(TaskQueue, delegate(Task t)

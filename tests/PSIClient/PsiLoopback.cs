@@ -147,7 +147,7 @@ namespace Torleren.Platform.PSI.Client.Tests
             lock (this)
             {
                 sender.Send(new ResolveTagReplyMessage(reference, Hash(reference.TagName), 1, 7, true, PeerDataSourceState.Synchronized, "ds",
-                    new TypeDescriptor(TypeCode.Double, 1), new List<PropertyId>(), -1));
+                    new TypeDescriptor(TypeCode.Double, 1), new List<TagProperty>(Properties[reference.TagName]).ConvertAll(p => p.Id), -1));
             }
         }
 

@@ -31,5 +31,81 @@ namespace Torleren.Platform.PSI.Client.Tests
                 Assert.Equal(Quality.BadInvalidTag, read.Prop1.Quality);
             }
         }
+
+        [Fact]
+        public void ReadsWritesAndReadsPropertiesOfARemoteTag()
+        {
+            using (var loop = new PsiLoopback())
+            {
+                loop.DataSource.Add("Pump1.Speed", 12.5, new TagProperty(PropertyId.Units, new PSIValue<string>("rpm")));
+                var tag = Resolved(loop, "Pump1.Speed");
+                var none = new List<PSIAttribute>();
+
+                var read = tag.TagRead(TagElementName.FIELD_VQT, none);
+                Run(read);
+                Assert.Equal(12.5, read.Prop1.Value.GetAsDouble(0));
+                Assert.Equal(Quality.GoodGeneral, read.Prop1.Quality);
+
+                TagWriteStatus local;
+                var write = tag.TagWrite(TagElementName.FIELD_VQT, new PSIValue<double>(40.0), null, none, out local);
+                Run(write);
+                Assert.Equal(OperationStatus.Succeeded, write.Prop1.GeneralStatus);
+                var again = tag.TagRead(TagElementName.FIELD_VQT, none);
+                Run(again);
+                Assert.Equal(40.0, again.Prop1.Value.GetAsDouble(0));
+
+                var properties = tag.TagReadProperty(new List<PropertyId> { PropertyId.Units });
+                Run(properties);
+                Assert.Equal("rpm", Assert.Single(properties.Prop1).Value.GetAsString(0));
+                // The proxy keeps what it read, on its own queue.
+                var kept = new Task<bool>(loop.UserQueue, t => t.Prop1 = tag.Properties.ContainsKey(PropertyId.Units));
+                Run(kept);
+                Assert.True(kept.Prop1);
+            }
+        }
+
+        [Fact]
+        public void ASubscriptionGetsTheInitialValueAndEachUpdate()
+        {
+            using (var loop = new PsiLoopback())
+            {
+                loop.DataSource.Add("Tank.Level", 3.0);
+                var reference = new TagReference("plant", "Tank.Level");
+                var tag = new RemoteTagProxy(loop.UserQueue, reference, loop.Client);
+                var subscription = new RemoteSubscriptionProxy(loop.UserQueue, tag, reference, TagElementName.FIELD_VQT, new List<PSIAttribute>());
+                var values = new BlockingCollection<TagValue>();
+                subscription.ValueChanged += s => values.Add(((BaseSubscription)s).Value);
+                tag.AddSubscription(subscription);
+
+                Next(values, 3.0);
+                loop.DataSource.Update("Tank.Level", 4.5);
+                Next(values, 4.5);
+                loop.DataSource.Update("Tank.Level", 6.0);
+                Next(values, 6.0);
+            }
+        }
+
+        /// <summary>
+        /// A proxy of a cluster tag, once the client has resolved it, as the host waits for it.
+        /// </summary>
+        private static RemoteTagProxy Resolved(PsiLoopback loop, string name)
+        {
+            var statuses = new BlockingCollection<RemoteTagStatus>();
+            var tag = new RemoteTagProxy(loop.UserQueue, new TagReference("plant", name), loop.Client);
+            tag.StatusChanged += t => statuses.Add(t.Status);
+            tag.Resolve();
+            while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
+            return tag;
+        }
+
+        /// <summary>
+        /// Skips values still waiting for data; the next good one must be the expected value.
+        /// </summary>
+        private static void Next(BlockingCollection<TagValue> values, double expected)
+        {
+            TagValue value;
+            do { value = Take(values); } while (value.Value == null || value.Quality != Quality.GoodGeneral);
+            Assert.Equal(expected, value.Value.GetAsDouble(0));
+        }
     }
 }
