@@ -44,5 +44,28 @@ namespace Torleren.Platform.PSI.Server.Tests
                 client.Stop();
             }
         }
+
+
+        [Fact]
+        public void WritesTheTagRulesRefuseAreAnsweredWithTheirStatus()
+        {
+            int port = FreePort();
+            using (var server = new TestServer("server", port))
+            {
+                server.AddDatasource(new MemoryDataSource(1, "IO1", "Pump1"));
+                server.Start();
+                var client = new Client(port).Start();
+                long hash = client.Resolve("Pump1");
+                System.Func<long, string, IPSIValue, OperationStatus> write = (tag, element, value) =>
+                    client.Ask<TagWriteReplyMessage>(new TagWriteRequestMessage(1, element, value, null, null) { TagHash = tag }).TagWriteStatus.GeneralStatus;
+
+                Assert.Equal(OperationStatus.TagNotFound, write(hash + 100, "", new PSIValue<double>(1)));
+                Assert.Equal((OperationStatus)PSIConstants.StatusIdGeneral.Value.BadAccessDenied, write(hash, "Valid", new PSIValue<double>(1)));
+                Assert.Equal((OperationStatus)PSIConstants.StatusIdGeneral.Value.BadValueType, write(hash, "OverrideMode", new PSIValue<int>(99)));
+                // The refused writes left the field value alone.
+                Assert.Equal(0.0, client.Ask<TagReadReplyMessage>(new TagReadRequestMessage(2, "Field", null) { TagHash = hash }).TagValue.Value.GetAsDouble(0));
+                client.Stop();
+            }
+        }
     }
 }
