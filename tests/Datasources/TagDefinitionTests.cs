@@ -20,9 +20,8 @@ namespace Datasources
         {
             string project = Path.Combine(Host.Folder, "project");
             Directory.CreateDirectory(project);
-            // Named as the source asks for the table: the stand-in of Torleren.dll matches names
-            // with their case.
-            WriteLocvar(Path.Combine(project, "_locvar.DBF"),
+            // The source asks for "_locvar"; the table file is found whatever the case of its name.
+            WriteLocvar(Path.Combine(project, "_LOCVAR.DBF"),
                 new[] { "Level", "REAL", "", "Tank level", "0", "100", "m", "2563" },
                 new[] { "Count", "LONG", "", "Counter", "0", "0", "", "0" },
                 new[] { "Table", "INT", "3,4", "", "0", "10", "", "0" },

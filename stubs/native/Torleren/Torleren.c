@@ -4,7 +4,8 @@
  *  - ini parameters: the Torleren.ini file named at TorlerenConfigInitialise is read and written;
  *    sections and keys are matched without regard to case.
  *  - runtime database: an RDB named NAME is the dBASE III file NAME.DBF in the project folder (the
- *    project path given at initialisation, else [CTEDIT] RUN of the ini).
+ *    project path given at initialisation, else [CTEDIT] RUN of the ini), its name matched without
+ *    regard to case.
  *  - system configuration: built from the ini. Each section [Type.Cluster.Name] with Type one of
  *    Report, Alarm, Trend, IOServer, DataSource (servers) or Connector is a component, and [Client]
  *    is the client component. Keys: Cpu, Port, Computer (the host name the component runs on; absent
@@ -14,6 +15,7 @@
  * The structures match those declared in 027's Torleren.Runtime.Configuration namespace.
  */
 #include <ctype.h>
+#include <dirent.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -206,21 +208,35 @@ void TorlerenConfigCleanup(void) { initialised = 0; }
 typedef struct { unsigned char *data; long size; int records, headerSize, recordSize, fieldCount, current; } Rdb;
 static Rdb rdbs[MAX_RDB];
 
+/* Opens NAME.DBF in folder; the file name is matched without regard to case. */
+static FILE *OpenTable(const char *folder, const char *name)
+{
+    char wanted[4096], path[8192];
+    DIR *dir = opendir(folder);
+    struct dirent *entry;
+    FILE *file = NULL;
+    if (dir == NULL) return NULL;
+    snprintf(wanted, sizeof wanted, "%s.DBF", name);
+    while (file == NULL && (entry = readdir(dir)) != NULL)
+        if (strcasecmp(entry->d_name, wanted) == 0)
+        {
+            snprintf(path, sizeof path, "%s/%s", folder, entry->d_name);
+            file = fopen(path, "rb");
+        }
+    closedir(dir);
+    return file;
+}
+
 short _RdbOpen(const char *name)
 {
-    char path[4096], folder[4096];
+    char folder[4096];
     Lookup lookup;
     FILE *file;
     short handle;
     Rdb *rdb;
     if (!initialised) return -1;
     snprintf(folder, sizeof folder, "%s", projectPath[0] ? projectPath : (ReadValue("CTEDIT", "RUN", &lookup) ? lookup.value : "."));
-    snprintf(path, sizeof path, "%s/%s.DBF", folder, name);
-    if ((file = fopen(path, "rb")) == NULL)
-    {
-        snprintf(path, sizeof path, "%s/%s.dbf", folder, name);
-        if ((file = fopen(path, "rb")) == NULL) return -1;
-    }
+    if ((file = OpenTable(folder, name)) == NULL) return -1;
     for (handle = 0; handle < MAX_RDB && rdbs[handle].data != NULL; ++handle) ;
     if (handle == MAX_RDB) { fclose(file); return -1; }
     rdb = &rdbs[handle];
