@@ -39,6 +39,12 @@ namespace Torleren.Platform.PSI.Server.Tests
                 Assert.Equal(7, update.SubscriptionHash);
                 Assert.Equal(6.0, update.TagValue.Value.GetAsDouble(0));
 
+                // After unsubscribing, writes are no longer pushed.
+                client.Proxy.Send(new UnsubscribeMessage(7, hash));
+                client.Ask<TagWriteReplyMessage>(new TagWriteRequestMessage(4, "", new PSIValue<double>(8), null, null) { TagHash = hash });
+                Assert.Equal(8.0, client.Ask<TagReadReplyMessage>(new TagReadRequestMessage(5, "Field", null) { TagHash = hash }).TagValue.Value.GetAsDouble(0));
+                Assert.Equal(0, updates.Count);
+
                 // A name no data source holds gets a not-exist reply.
                 client.Ask<TagNotExistReplyMessage>(new ResolveTagRequestMessage(new TagReference("Valve9")));
                 client.Stop();
