@@ -15,7 +15,7 @@ namespace Torleren.Platform.PSI.Client
     {
         private ITaskQueue _taskQueue; // Client tag browse session task queue
         private readonly long _handle; // Client tag browse session handle
-        private TagBrowseSessionState _sessionState; // Client tag browse session state
+        private TagBrowseSessionState _sessionState = TagBrowseSessionState.None; // Client tag browse session state
         private TagBrowseTaskStatus _taskStatus; // Tag browse task status
         private TagBrowseReconciler _reconciler; // Tag browse result reconciler
         private IList<TagBrowseServerSession> _serverSessions = new List<TagBrowseServerSession>(); // Tag browse server sessions
@@ -466,7 +466,7 @@ namespace Torleren.Platform.PSI.Client
                         // in other states are excluded.
                         foreach (var session in _serverSessions)
                         {
-                            if (session.State == TagBrowseSessionState.Open)
+                            if (session.State == TagBrowseSessionState.Ready)
                             {
                                 activeSessions++;
                             }
@@ -598,7 +598,7 @@ namespace Torleren.Platform.PSI.Client
             {
                 // Only server sessions in Open or Error are asked to close. Other server sessions
                 // are skipped with a verbose log and produce no subtask.
-                if (serverSession.State == TagBrowseSessionState.Open || serverSession.State == TagBrowseSessionState.Error)
+                if (serverSession.State == TagBrowseSessionState.Ready || serverSession.State == TagBrowseSessionState.Failed)
                 {
                     var sessionCloseTask = serverSession.Close(forkTask.Prop1);
                     yield return sessionCloseTask;
@@ -737,12 +737,12 @@ namespace Torleren.Platform.PSI.Client
                 // session state is Busy during first
                 _sessionState = TagBrowseSessionState.Busy;
 
-                // NoMoreRecord here means the merged records buffered so far have run out, not
+                // Pending here means the merged records buffered so far have run out, not
                 // that every server is finished. A batch fetch decides which case applies.
                 TagBrowseError error = _reconciler.First();
 
                 // get next batch if End
-                if (error == TagBrowseError.NoMoreRecord)
+                if (error == TagBrowseError.Pending)
                 {
                     // fetch next batch to see if there exists some more records
                     var batchTask = this.NextBatch();
@@ -820,10 +820,10 @@ namespace Torleren.Platform.PSI.Client
                 _sessionState = TagBrowseSessionState.Busy;
 
                 // Next fetches another batch only when the buffered records run out. A
-                // NoMoreRecord returned by the retry after the fetch is passed to the caller as
+                // Pending returned by the retry after the fetch is passed to the caller as
                 // the final answer.
                 TagBrowseError error = _reconciler.Next();
-                if (error == TagBrowseError.NoMoreRecord)
+                if (error == TagBrowseError.Pending)
                 {
                     var batchTask = this.NextBatch();
                     TaskCallbackMethod<ITask> callback = null;
@@ -983,7 +983,7 @@ namespace Torleren.Platform.PSI.Client
             {
                 // Only server sessions in Open are asked for more entries. Sessions that were
                 // closed after their last batch, or that are in Error, are skipped.
-                if (serverSession.State == TagBrowseSessionState.Open)
+                if (serverSession.State == TagBrowseSessionState.Ready)
                 {
                     var sessionNextBatchTask = serverSession.NextBatch(forkTask.Prop1);
                     yield return sessionNextBatchTask;

@@ -24,7 +24,7 @@ namespace Torleren.Platform.PSI.Client
 
         private readonly long _handle;
 
-        private TagBrowseSessionState _sessionState;
+        private TagBrowseSessionState _sessionState = TagBrowseSessionState.Closed;
 
         #endregion
 

@@ -283,10 +283,10 @@ namespace Torleren.Platform.PSI.Client
                         Logger.Write(ModuleName, String.Format("Server session #{0} completed open operation #{1} due to {2} disconnected", _clientHandle, task.Prop1.ClientTaskID, _sessionProxy.Session.Name), LogCategory, TraceEventType.Warning, ModuleName);
                     }
 
-                    // This completes with BadHandle but OperationFailedNone, so OnOpenCompleted
+                    // This completes with BadHandle but no error, so OnOpenCompleted
                     // takes its success branch. There BadHandle stores _serverHandle = BadHandle
                     // and leaves the state Closed rather than Ready.
-                    task.Prop2 = new TagBrowseServerSessionOpenOutputData(TagBrowseHandle.BadHandle, _clusterName, new List<Tuple<DataSourceInfo, int>>(), TagBrowseError.OperationFailedNone);
+                    task.Prop2 = new TagBrowseServerSessionOpenOutputData(TagBrowseHandle.BadHandle, _clusterName, new List<Tuple<DataSourceInfo, int>>(), TagBrowseError.None);
                     task.Complete();
                 }
             }
@@ -304,7 +304,7 @@ namespace Torleren.Platform.PSI.Client
 
             if (task.Exception == null)
             {
-                if (task.Prop2.Error == TagBrowseError.OperationFailedNone)
+                if (task.Prop2.Error == TagBrowseError.None)
                 {
                     // BadHandle from the server with no error means no browse was created. The
                     // session then stays Closed so NextBatch reports not connected instead of
@@ -386,10 +386,10 @@ namespace Torleren.Platform.PSI.Client
                     {
                         if (Logger.ShouldLog(LogCategory, TraceEventType.Verbose, ModuleName))
                         {
-                            Logger.Write(ModuleName, String.Format("Server session #{0} completed close operation #{1} with {2} due to the server session is {3}", _clientHandle, task.Prop1.ClientTaskID, TagBrowseError.OperationFailedNone, _sessionState), LogCategory, TraceEventType.Verbose, ModuleName);
+                            Logger.Write(ModuleName, String.Format("Server session #{0} completed close operation #{1} with {2} due to the server session is {3}", _clientHandle, task.Prop1.ClientTaskID, TagBrowseError.None, _sessionState), LogCategory, TraceEventType.Verbose, ModuleName);
                         }
 
-                        task.Prop2 = new TagBrowseServerSessionCloseOutputData(TagBrowseError.OperationFailedNone);
+                        task.Prop2 = new TagBrowseServerSessionCloseOutputData(TagBrowseError.None);
                         task.Complete();
                     }
                     break;
@@ -406,7 +406,7 @@ namespace Torleren.Platform.PSI.Client
 
             if (task.Exception == null)
             {
-                if (task.Prop2.Error == TagBrowseError.OperationFailedNone)
+                if (task.Prop2.Error == TagBrowseError.None)
                 {
                     _sessionState = TagBrowseSessionState.Closed;
 
@@ -562,7 +562,7 @@ namespace Torleren.Platform.PSI.Client
         /// <summary>
         /// This starts at the default enum value; Open requires it to be Closed.
         /// </summary>
-        private TagBrowseSessionState _sessionState;
+        private TagBrowseSessionState _sessionState = TagBrowseSessionState.Closed;
 
         private ITaskQueue _taskQueue;
 

@@ -82,6 +82,19 @@ namespace Torleren.Platform.PSI.Client.Tests
             return item;
         }
 
+        /// <summary>
+        /// A proxy of a cluster tag, once the client has resolved it, as the host waits for it.
+        /// </summary>
+        public RemoteTagProxy Resolved(string name)
+        {
+            var statuses = new BlockingCollection<RemoteTagStatus>();
+            var tag = new RemoteTagProxy(UserQueue, new TagReference("plant", name), Client);
+            tag.StatusChanged += t => statuses.Add(t.Status);
+            tag.Resolve();
+            while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
+            return tag;
+        }
+
         public void Dispose()
         {
             Client.Shutdown(ClientShutdownMode.DiscardAllNotifications);
@@ -187,6 +200,41 @@ namespace Torleren.Platform.PSI.Client.Tests
                 sender.Send(new SubscribeReplyMessage(request.SubscriptionHash, Values[Name(request.TagHash)],
                     new SubscriptionQuality(SubscriptionQualityGeneral.Subscribed, 0)));
             }
+        }
+
+        [MessageHandler(typeof(TagBrowseSessionOpenRequestMessage))]
+        private void OnBrowseOpen(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (TagBrowseSessionOpenRequestMessage)message;
+            lock (this)
+            {
+                var data = new List<Tuple<DataSourceInfo, int>> { Tuple.Create(new DataSourceInfo("ds", 7, true, PeerDataSourceState.Synchronized, 1), Names.Count) };
+                sender.Send(new TagBrowseSessionOpenReplyMessage(request.TaskId, request.ClientHandle, 1, request.ClientTaskID, data, TagBrowseError.None));
+                _browseHandle = request.ClientHandle;
+            }
+        }
+
+        private long _browseHandle;
+
+        /// <summary>
+        /// Hands out every tag in one batch, marked as the last.
+        /// </summary>
+        [MessageHandler(typeof(TagBrowseSessionNextBatchRequestMessage))]
+        private void OnBrowseNextBatch(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (TagBrowseSessionNextBatchRequestMessage)message;
+            lock (this)
+            {
+                var entries = Names.ConvertAll(name => new TagBrowseEntry(name, "ds", 7, new Dictionary<TagBrowseFieldId, IPSIValue> { { TagBrowseFieldId.TagName, new PSIValue<string>(name) } }));
+                sender.Send(new TagBrowseSessionNextBatchReplyMessage(request.TaskId, _browseHandle, request.ClientTaskID, entries, TagBrowseError.LastBatch));
+            }
+        }
+
+        [MessageHandler(typeof(TagBrowseSessionCloseRequestMessage))]
+        private void OnBrowseClose(SessionProxy sender, IMessage message, ITask task)
+        {
+            var request = (TagBrowseSessionCloseRequestMessage)message;
+            sender.Send(new TagBrowseSessionCloseReplyMessage(request.TaskId, _browseHandle, request.ClientTaskID, TagBrowseError.None));
         }
     }
 }

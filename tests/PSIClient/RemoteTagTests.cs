@@ -38,7 +38,7 @@ namespace Torleren.Platform.PSI.Client.Tests
             using (var loop = new PsiLoopback())
             {
                 loop.DataSource.Add("Pump1.Speed", 12.5, new TagProperty(PropertyId.Units, new PSIValue<string>("rpm")));
-                var tag = Resolved(loop, "Pump1.Speed");
+                var tag = loop.Resolved("Pump1.Speed");
                 var none = new List<PSIAttribute>();
 
                 var read = tag.TagRead(TagElementName.FIELD_VQT, none);
@@ -83,19 +83,6 @@ namespace Torleren.Platform.PSI.Client.Tests
                 loop.DataSource.Update("Tank.Level", 6.0);
                 Next(values, 6.0);
             }
-        }
-
-        /// <summary>
-        /// A proxy of a cluster tag, once the client has resolved it, as the host waits for it.
-        /// </summary>
-        private static RemoteTagProxy Resolved(PsiLoopback loop, string name)
-        {
-            var statuses = new BlockingCollection<RemoteTagStatus>();
-            var tag = new RemoteTagProxy(loop.UserQueue, new TagReference("plant", name), loop.Client);
-            tag.StatusChanged += t => statuses.Add(t.Status);
-            tag.Resolve();
-            while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
-            return tag;
         }
 
         /// <summary>
