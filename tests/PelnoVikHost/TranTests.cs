@@ -112,7 +112,6 @@ namespace PelnoVikHost.Tests
             client.Enabled = true;
             Assert.Equal(7, Take(connected));
             var serverProxy = (PlatformSessionProxyServer)GCHandle.FromIntPtr(Take(kernel.Opened)).Target;
-            Assert.Equal(42, serverProxy.Tran);
 
             USERINFO_VAR* info = (USERINFO_VAR*)Bytes(12, 0, 0, 0, 9, 8, 7, 6, 5, 4, 3, 2);
             using (var alice = new TorlerenUser("alice", 2, info))
@@ -126,6 +125,7 @@ namespace PelnoVikHost.Tests
                 Assert.Equal(Read(info, 12), message.UserInfo);
             }
 
+            Assert.Equal(42, serverProxy.Tran);
             Assert.Equal(1, serverProxy.SendTranMessage(6, data + 1, 3));
             var reply = Take(clientReceived);
             Assert.Equal(7, reply.Tran);
