@@ -9,8 +9,6 @@ using Torleren.Platform.Tasks.Diagnostics;
 using Torleren.Platform.Transport;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Torleren.Platform.PSI.Client.Tests
 {
     /// <summary>
@@ -26,7 +24,7 @@ namespace Torleren.Platform.PSI.Client.Tests
         public readonly ITaskQueue UserQueue = TaskManager.Default.CreateQueue("psi-user");
         public readonly FakeDataSource DataSource = new FakeDataSource();
         public readonly ClientBase Client;
-        private readonly Server _server;
+        private readonly Transport.Server _server;
 
         static PsiLoopback()
         {
@@ -40,7 +38,7 @@ namespace Torleren.Platform.PSI.Client.Tests
             int port = FreePort();
             ITaskQueue serverQueue = TaskManager.Default.CreateQueue("psi-server");
             var diagnostics = new DiagnosticsHub(serverQueue);
-            _server = new Server(serverQueue, "server", "plant");
+            _server = new Transport.Server(serverQueue, "server", "plant");
             var listener = new SessionHostListener("tcp", serverQueue, TaskManager.Default, Version, diagnostics);
             listener.AddTransportListener(new TcpipListener(serverQueue, TaskManager.Default, "127.0.0.1", port, diagnostics, null));
             _server.AddListener(listener);
