@@ -43,5 +43,25 @@ namespace Torleren.Platform.Scheduling.Definitions
         /// A peer server is not available
         /// </summary>
         PeerServerNotAvailable = 17,
+        /// <summary>No error (the name the platform host uses)</summary>
+        Ok = NoError,
+        /// <summary>Errors of adding data, as the platform host (046) names and converts them</summary>
+        AddDataFactoryNotInitialisedAction = 18,
+        AddResourceCannotAddDataAction = 19,
+        AddResourceDataFactoryNotInitalisedAction = 20,
+        AddResourceDupKeyAction = 21,
+        AddResourceResourceInvalidAction = 22,
+        AddScheduleAlreadyContainsScheduleAction = 23,
+        AddScheduleCurrentScheduleSynchroniseFailedAction = 24,
+        AddScheduleInvalidResourceAction = 25,
+        AddScheduleNewScheduleSynchroniseFailedAction = 26,
+        AddScheduleParseResourceScheduleFailedAction = 27,
+        AddScheduleResourceNotInitialisedAction = 28,
+        AddScheduleResultNotSetAction = 29,
+        AddScheduleToIgoreEmptyScheduleAction = 30,
+        AddScheduleUnspecifiedError = 31,
+        AddScheduleXmlException = 32,
+        AddStateActionNull = 33,
+        AddStateCommandIsRunningAction = 34,
     }
 }

@@ -185,15 +185,48 @@ namespace Torleren.PelnoVik.PlatformScheduling
         }
 
         /// <summary>
-        /// Maps scheduler errors onto native codes: 0 is success, and every other error asserts in
-        /// debug builds and becomes 256.
+        /// Maps scheduler errors onto native codes: 0 is success, and other errors become 256, 274,
+        /// 281 or 289. Any value not listed asserts in debug builds and returns 256.
         /// </summary>
         private short ConvertSchedulerErroToTorlerenError(Error schedulerError)
         {
             switch (schedulerError)
             {
-                case Error.NoError:
+                case Error.Ok:
                     return 0;
+                case Error.AddDataFactoryNotInitialisedAction:
+                    return 256;
+                case Error.AddResourceCannotAddDataAction:
+                    return 274;
+                case Error.AddResourceDataFactoryNotInitalisedAction:
+                    return 256;
+                case Error.AddResourceDupKeyAction:
+                    return 289;
+                case Error.AddResourceResourceInvalidAction:
+                    return 274;
+                case Error.AddScheduleAlreadyContainsScheduleAction:
+                    return 274;
+                case Error.AddScheduleCurrentScheduleSynchroniseFailedAction:
+                    return 274;
+                case Error.AddScheduleInvalidResourceAction:
+                    return 274;
+                case Error.AddScheduleNewScheduleSynchroniseFailedAction:
+                    return 274;
+                case Error.AddScheduleParseResourceScheduleFailedAction:
+                    return 274;
+                case Error.AddScheduleResourceNotInitialisedAction:
+                    return 289;
+                case Error.AddScheduleResultNotSetAction:
+                    return 289;
+                case Error.AddScheduleToIgoreEmptyScheduleAction:
+                    return 274;
+                case Error.AddScheduleUnspecifiedError:
+                case Error.AddScheduleXmlException:
+                    return 274;
+                case Error.AddStateActionNull:
+                    return 256;
+                case Error.AddStateCommandIsRunningAction:
+                    return 281;
                 default:
                     System.Diagnostics.Debug.Assert(false, "Potentially need to give error code " + schedulerError + " a little more thought as it is being converted in a default case of a switch");
                     return 256;
