@@ -93,10 +93,19 @@ namespace Torleren.Platform.PSI.Client.Tests
             return tag;
         }
 
+        private bool _serverStopped;
+
+        public void StopServer()
+        {
+            if (!_serverStopped)
+                Run(_server.StopListening());
+            _serverStopped = true;
+        }
+
         public void Dispose()
         {
             Client.Shutdown(ClientShutdownMode.DiscardAllNotifications);
-            Run(_server.StopListening());
+            StopServer();
         }
     }
 
@@ -162,10 +171,20 @@ namespace Torleren.Platform.PSI.Client.Tests
             }
         }
 
+        /// <summary>
+        /// While set, reads are taken in here and not answered.
+        /// </summary>
+        public BlockingCollection<TagReadRequestMessage> UnansweredReads;
+
         [MessageHandler(typeof(TagReadRequestMessage))]
         private void OnRead(SessionProxy sender, IMessage message, ITask task)
         {
             var request = (TagReadRequestMessage)message;
+            if (UnansweredReads != null)
+            {
+                UnansweredReads.Add(request);
+                return;
+            }
             lock (this) sender.Send(new TagReadReplyMessage(request.TaskId, Values[Name(request.TagHash)]));
         }
 

@@ -85,6 +85,26 @@ namespace Torleren.Platform.PSI.Client.Tests
             }
         }
 
+        [Fact]
+        public void AReadLeftUnansweredWhenTheServerGoesAwayEndsNotConnected()
+        {
+            using (var loop = new PsiLoopback())
+            {
+                loop.DataSource.Add("Pump1.Speed", 12.5);
+                var tag = loop.Resolved("Pump1.Speed");
+                loop.DataSource.UnansweredReads = new BlockingCollection<Messages.V1.TagReadRequestMessage>();
+                var done = new BlockingCollection<ITask>();
+                var read = tag.TagRead(TagElementName.FIELD_VQT, new List<PSIAttribute>());
+                read.Completed.Register(loop.UserQueue, done.Add);
+                read.Enqueue();
+                Take(loop.DataSource.UnansweredReads);
+
+                loop.StopServer();
+                Assert.Same(read, Take(done));
+                Assert.Equal(Quality.SessionNotConnected, read.Prop1.Quality);
+            }
+        }
+
         /// <summary>
         /// Skips values still waiting for data; the next good one must be the expected value.
         /// </summary>
