@@ -144,6 +144,11 @@ namespace Torleren.Platform.PSI.Client.Tests
             }
         }
 
+        /// <summary>
+        /// The server's end of the session that last asked for a tag.
+        /// </summary>
+        public SessionProxy LastSession;
+
         private long Hash(string name) { return Names.IndexOf(name) + 1; }
         private string Name(long hash) { return Names[(int)hash - 1]; }
 
@@ -153,6 +158,7 @@ namespace Torleren.Platform.PSI.Client.Tests
             var reference = ((TagExistsRequestMessage)message).Reference;
             lock (this)
             {
+                LastSession = sender;
                 if (Names.Contains(reference.TagName))
                     sender.Send(new TagExistsReplyMessage(reference, 1, 7, true, PeerDataSourceState.Synchronized));
                 else
