@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Globalization;
 using System.ServiceModel;
+using Torleren.Vellelia.WebServiceClients.DataV200806;
 using Torleren.Vellelia.WebServiceClients.RuntimeData;
 using Torleren.Vellelia.WebServiceClients.Security;
 
@@ -14,6 +15,11 @@ namespace Torleren.Vellelia.WebServiceClients
     /// </summary>
     public static class WebServiceClientFactory
     {
+        public static DataV200806Client GetDataClient(string server)
+        {
+            return new DataV200806Client(new BasicHttpBinding(), address(server, "DataV200806"));
+        }
+
         public static RuntimeDataClient GetRuntimeDataClient(string server)
         {
             return new RuntimeDataClient(new BasicHttpBinding(), address(server, "RuntimeData"));
