@@ -21,9 +21,10 @@ namespace Torleren.Platform.Tasks
         public TimerTask(int dueTime, int period, ITaskQueue taskQueue, TaskMethod method)
             : base(taskQueue, method)
         {
-            _timer = new Timer(TimerElapsed, null, dueTime, period);
-            // Reopens enqueuing after each run so the next tick can enqueue again.
+            // Reopens enqueuing after each run so the next tick can enqueue again. Set before the
+            // timer starts: a due time of 0 can run the first tick before the next line.
             this.FinalActionAfterCompletion = () => SetReadyToEnqueue();
+            _timer = new Timer(TimerElapsed, null, dueTime, period);
         }
 
         /// <summary>
