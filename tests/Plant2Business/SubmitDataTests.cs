@@ -139,7 +139,7 @@ namespace Plant2Business.Tests
             service.AddView(VelleliaModules.Planning, "Site.Line1", "Batches", new ViewField { displayName = "Batch" }, new ViewField { displayName = "Operator", readOnly = true });
             var host = new ServiceHost(service, new Uri("http://localhost:18734/Vellelia/DataV200806"));
             host.AddServiceEndpoint(typeof(IDataV200806), new BasicHttpBinding(), "");
-            host.Open();
+            OwnThread.Run(host.Open);
             try
             {
                 var start = new DateTime(2024, 3, 1, 6, 0, 0, DateTimeKind.Utc);
@@ -170,7 +170,7 @@ namespace Plant2Business.Tests
             }
             finally
             {
-                host.Close();
+                OwnThread.Run(host.Close);
             }
         }
 

@@ -50,6 +50,22 @@ namespace Plant2Business.Tests
         public string SampleTypeCode { get { return "Forecast"; } }
     }
 
+    /// <summary>
+    /// Runs a service host's Open or Close on a thread of its own: Mono's WCF leaves a completed TransactionScope
+    /// on the thread that opens and closes its channels, which fails the next transaction-aware call there.
+    /// </summary>
+    public static class OwnThread
+    {
+        public static void Run(Action action)
+        {
+            Exception error = null;
+            var thread = new System.Threading.Thread(() => { try { action(); } catch (Exception e) { error = e; } });
+            thread.Start();
+            thread.Join();
+            if (error != null) throw error;
+        }
+    }
+
     public class VelleliaServiceTests
     {
         [Fact]
@@ -58,7 +74,7 @@ namespace Plant2Business.Tests
             var service = new RuntimeDataService();
             var host = new ServiceHost(service, new Uri("http://localhost:18732/Vellelia/RuntimeData"));
             host.AddServiceEndpoint(typeof(IRuntimeData), new BasicHttpBinding(), "");
-            host.Open();
+            OwnThread.Run(host.Open);
             try
             {
                 var data = new DataSet();
@@ -87,7 +103,7 @@ namespace Plant2Business.Tests
             }
             finally
             {
-                host.Close();
+                OwnThread.Run(host.Close);
             }
         }
 
@@ -97,7 +113,7 @@ namespace Plant2Business.Tests
             var service = new SecurityService();
             var host = new ServiceHost(service, new Uri("http://localhost:18731/Vellelia/Security"));
             host.AddServiceEndpoint(typeof(ISecurity), new BasicHttpBinding(), "");
-            host.Open();
+            OwnThread.Run(host.Open);
             try
             {
                 // The validator wants the password bound (as a workflow parameter would be), not typed in.
@@ -117,7 +133,7 @@ namespace Plant2Business.Tests
             }
             finally
             {
-                host.Close();
+                OwnThread.Run(host.Close);
             }
         }
     }
