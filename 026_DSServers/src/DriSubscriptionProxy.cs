@@ -4,6 +4,8 @@ using System.Runtime.InteropServices;
 using Torleren.PelnoVik.DSServers;
 using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Server;
+using ITag = Torleren.Platform.PSI.Server.ITag;
+using ISubscription = Torleren.Platform.PSI.Server.ISubscription;
 using Torleren.Platform.Tasks;
 
 /// <summary>

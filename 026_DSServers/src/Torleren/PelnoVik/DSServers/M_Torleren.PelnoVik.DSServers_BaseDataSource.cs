@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using Torleren.Platform.Logging;
 using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Server;
+using ITag = Torleren.Platform.PSI.Server.ITag;
+using ISubscription = Torleren.Platform.PSI.Server.ISubscription;
 using Torleren.Platform.PSI.Server.Interfaces;
 using Torleren.Platform.Tasks;
 
@@ -13,7 +15,7 @@ namespace Torleren.PelnoVik.DSServers
     using Torleren.PelnoVik.PlatformTran;
     using System.Runtime.InteropServices;
     using NativeInterop;
-    using Torleren.Platform.XmlUtils;
+    using Torleren.Platform.Xml;
     using Torleren.Platform.Transport;
     using Torleren.Platform.Transport.Interfaces;
 

@@ -3,6 +3,8 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Server;
+using ITag = Torleren.Platform.PSI.Server.ITag;
+using ISubscription = Torleren.Platform.PSI.Server.ISubscription;
 
 namespace Torleren.PelnoVik.DSServers
 {

@@ -8,7 +8,7 @@ namespace Torleren.PelnoVik.DSServers
         /// Registers the peer message callback with the shared peer driver communications, which
         /// must already be assigned.
         /// </summary>
-        public unsafe override void ExecuteTask()
+        protected unsafe override void ExecuteTask()
         {
             IODataSource.IOPeerDriverComms.RegisterMessageHandler(m_userData, m_peerMsgCallback);
         }

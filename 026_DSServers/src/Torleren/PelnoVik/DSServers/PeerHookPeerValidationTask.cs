@@ -8,7 +8,7 @@ namespace Torleren.PelnoVik.DSServers
         /// Registers the peer validation and acknowledgement callbacks with the shared peer driver
         /// communications, which must already be set.
         /// </summary>
-        public unsafe override void ExecuteTask()
+        protected unsafe override void ExecuteTask()
         {
             IODataSource.IOPeerDriverComms.RegisterPeerValidatorHandler(m_userData, m_peerValidationCallback, m_peerValidationAckCallback);
         }

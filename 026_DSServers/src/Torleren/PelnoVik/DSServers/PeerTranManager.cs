@@ -1,6 +1,6 @@
 namespace Torleren.PelnoVik.DSServers
 {
-    using Torleren.PelnoVik.Kernel.KernelTaskQueue;
+    using Torleren.PelnoVik.Kernel;
     using Torleren.Platform.Transport;
     using System;
     using System.Collections.Generic;

@@ -14,7 +14,7 @@ namespace Torleren.PelnoVik.DSServers
 	/// Holds writes per session until that session authenticates, keeping them in arrival order so
 	/// a later write never runs ahead of an earlier one.
 	/// </summary>
-	public class SecureWriteManager : IDisposable
+	public class SecureWriteManager : Torleren.Platform.PSI.Server.Interfaces.ISecureWriteManager, IDisposable
 	{
 		private struct SessionWrites
 		{

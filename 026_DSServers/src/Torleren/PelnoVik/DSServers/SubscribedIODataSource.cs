@@ -1,5 +1,7 @@
 using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Server;
+using ITag = Torleren.Platform.PSI.Server.ITag;
+using ISubscription = Torleren.Platform.PSI.Server.ISubscription;
 using Torleren.Platform.Tasks;
 using System;
 using System.Collections.Generic;

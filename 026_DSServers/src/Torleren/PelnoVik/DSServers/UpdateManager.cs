@@ -1,7 +1,7 @@
 namespace Torleren.PelnoVik.DSServers
 {
     using Torleren.PelnoVik.EquipmentDSServer;
-    using Torleren.PelnoVik.Kernel.KernelTaskQueue;
+    using Torleren.PelnoVik.Kernel;
     using System;
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
