@@ -7,6 +7,7 @@ using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Client;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Transport;
+using IClient = Torleren.Platform.PSI.Client.IClient;
 
 unsafe internal partial class Module1
 {

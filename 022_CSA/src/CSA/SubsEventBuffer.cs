@@ -1,6 +1,5 @@
 using CSA;
 using Torleren.Platform.PSI.Client;
-using Torleren.Platform.PSI.Interfaces;
 using Torleren.Platform.PSI;
 using Torleren.Platform.Logging;
 
