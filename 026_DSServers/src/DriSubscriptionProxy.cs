@@ -68,7 +68,7 @@ public class DriSubscriptionProxy : SubscriptionProxy, IDisposable
 		}
 	}
 
-	public sealed override void Dispose()
+	public void Dispose()
 	{
 		this.Dispose(true);
 		GC.SuppressFinalize(this);

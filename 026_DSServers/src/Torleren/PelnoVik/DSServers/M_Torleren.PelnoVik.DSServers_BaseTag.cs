@@ -40,7 +40,7 @@ namespace Torleren.PelnoVik.DSServers
             }
         }
 
-        public sealed override void Dispose()
+        public void Dispose()
         {
             Dispose(true);
             GC.SuppressFinalize(this);

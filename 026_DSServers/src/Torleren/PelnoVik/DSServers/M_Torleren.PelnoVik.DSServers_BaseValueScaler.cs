@@ -69,7 +69,7 @@ namespace Torleren.PelnoVik.DSServers
         /// <summary>
         /// A null raw value always gives a null scaled value, whatever the mode.
         /// </summary>
-        public virtual void ConvertValueFromRawToScaled(IPSIValue rawValue, ref IPSIValue scaledValue, System.Globalization.CultureInfo cultureInfo, ScalingMode scaleMode, [MarshalAs(UnmanagedType.U1)] Boolean roundToFormat)
+        public virtual void ConvertValueFromRawToScaled(IPSIValue rawValue, out IPSIValue scaledValue, ScalingMode scaleMode, [MarshalAs(UnmanagedType.U1)] Boolean roundToFormat)
         {
             if (rawValue == null)
             {
@@ -85,20 +85,20 @@ namespace Torleren.PelnoVik.DSServers
                     // apply only description scaling
                     if (_engScalesMatchRangeScales)
                     {
-                        scaledValue = TagValueScaling.ConvertPSIValueToType(rawValue, _datatype.TypeInformation, cultureInfo, _scalingPrecision, roundToFormat, _isExponential);
+                        scaledValue = TagValueScaling.ConvertPSIValueToType(rawValue, _datatype.TypeInformation, _scalingPrecision, roundToFormat);
                     }
                     else
                     {
-                        TagValueScaling.ApplyScaling(rawValue, ref scaledValue, _datatype.TypeInformation, cultureInfo, _engScalingFactor, _engScalingOffset, _scalingPrecision, false, roundToFormat, _isExponential);
+                        TagValueScaling.ApplyScaling(rawValue, out scaledValue, _datatype.TypeInformation, _engScalingFactor, _engScalingOffset, _scalingPrecision, false, roundToFormat);
                     }
 
                     break;
                 case ScalingMode.PSIValue:
-                    scaledValue = TagValueScaling.ConvertPSIValueToType(rawValue, _datatype.TypeInformation, cultureInfo, _scalingPrecision, roundToFormat, _isExponential);
+                    scaledValue = TagValueScaling.ConvertPSIValueToType(rawValue, _datatype.TypeInformation, _scalingPrecision, roundToFormat);
                     break;
                 // Percent mode uses the default precision, not the tag's format precision.
                 case ScalingMode.Percent:
-                    TagValueScaling.ApplyScaling(rawValue, ref scaledValue, _datatype.TypeInformation, cultureInfo, _percentScalingFactor, _percentScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, false, roundToFormat, _isExponential);
+                    TagValueScaling.ApplyScaling(rawValue, out scaledValue, _datatype.TypeInformation, _percentScalingFactor, _percentScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, false, roundToFormat);
                     break;
                 default:
                     throw new NotSupportedException();
@@ -111,7 +111,7 @@ namespace Torleren.PelnoVik.DSServers
         /// Reverse of the raw-to-scaled path: the same factors and offsets are used with the
         /// inverse flag set to true, and rounding to format is always off.
         /// </summary>
-        public virtual void ConvertValueFromScaledToRaw(IPSIValue scaledValue, ref IPSIValue rawValue, System.Globalization.CultureInfo cultureInfo, ScalingMode scaleMode)
+        public virtual void ConvertValueFromScaledToRaw(IPSIValue scaledValue, out IPSIValue rawValue, ScalingMode scaleMode)
         {
             switch (scaleMode)
             {
@@ -119,19 +119,19 @@ namespace Torleren.PelnoVik.DSServers
                     // remove only description scaling
                     if (_engScalesMatchRangeScales)
                     {
-                        rawValue = TagValueScaling.ConvertPSIValueToType(scaledValue, _datatype.TypeInformation, cultureInfo, TagValueScaling.DEFAULT_SCALING_PRECISION, false);
+                        rawValue = TagValueScaling.ConvertPSIValueToType(scaledValue, _datatype.TypeInformation, TagValueScaling.DEFAULT_SCALING_PRECISION, false);
                     }
                     else
                     {
-                        TagValueScaling.ApplyScaling(scaledValue, ref rawValue, _datatype.TypeInformation, cultureInfo, _engScalingFactor, _engScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, true, false);
+                        TagValueScaling.ApplyScaling(scaledValue, out rawValue, _datatype.TypeInformation, _engScalingFactor, _engScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, true, false);
                     }
                     break;
 
                 case ScalingMode.PSIValue:
-                    rawValue = TagValueScaling.ConvertPSIValueToType(scaledValue, _datatype.TypeInformation, cultureInfo, TagValueScaling.DEFAULT_SCALING_PRECISION, false);
+                    rawValue = TagValueScaling.ConvertPSIValueToType(scaledValue, _datatype.TypeInformation, TagValueScaling.DEFAULT_SCALING_PRECISION, false);
                     break;
                 case ScalingMode.Percent:
-                    TagValueScaling.ApplyScaling(scaledValue, ref rawValue, _datatype.TypeInformation, cultureInfo, _percentScalingFactor, _percentScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, true, false);
+                    TagValueScaling.ApplyScaling(scaledValue, out rawValue, _datatype.TypeInformation, _percentScalingFactor, _percentScalingOffset, TagValueScaling.DEFAULT_SCALING_PRECISION, true, false);
                     break;
                 default:
                     // Any mode outside these three throws, in both directions.
