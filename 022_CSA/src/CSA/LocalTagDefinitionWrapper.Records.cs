@@ -27,7 +27,7 @@ namespace CSA
 
         /// <summary>
         /// Builds a definition from the current record: NAME, the TYPE (an array of the product of
-        /// the ASIZE dimensions), the slider scale from ZERO and FULL (0 to 32000 when both are 0), the data type and the FORMAT (low byte format, next byte width).
+        /// the ASIZE dimensions), the slider scale from ZERO and FULL (when both are 0: 0 to 32000, or the type's range with DefaultSliderScale), the data type and the FORMAT (low byte format, next byte width).
         /// </summary>
         private unsafe void BuildRecordData(LocalTagDefinition* tagDefinition)
         {
@@ -44,7 +44,11 @@ namespace CSA
             double zero = Convert.ToDouble(_localVarsRDB.GetFieldValue("ZERO").Trim(), IPSIValue.InvariantCulture);
             double full = Convert.ToDouble(_localVarsRDB.GetFieldValue("FULL").Trim(), IPSIValue.InvariantCulture);
             if (zero == 0 && full == 0)
+            {
                 full = 32000;
+                if (_bDefaultSliderScale)
+                    _scaleWrapper.GetDefaultScale(typeString, ref zero, ref full);
+            }
             uint format = Convert.ToUInt32(_localVarsRDB.GetFieldValue("FORMAT").Trim());
             List<TagProperty> properties = new List<TagProperty>();
             properties.Add(new TagProperty(SliderScalePropertyIds.SCADALowScaleProperty, new PSIValue<double>(zero)));

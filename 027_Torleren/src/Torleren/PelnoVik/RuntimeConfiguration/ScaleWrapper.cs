@@ -8,7 +8,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
     /// Maps tag data type names to two sets of numeric codes. Lookups ignore case, so "digital" and
     /// "DIGITAL" give the same code.
     /// </summary>
-    public class ScaleWrapper
+    public partial class ScaleWrapper
     {
         Dictionary<string, int> _tagDataTypeToRDBType;
         Dictionary<string, int> _tagDataTypeToIDefType;

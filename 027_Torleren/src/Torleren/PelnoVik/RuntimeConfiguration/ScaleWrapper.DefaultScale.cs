@@ -3,12 +3,7 @@ using System.Collections.Generic;
 
 namespace Torleren.PelnoVik.RuntimeConfiguration
 {
-    /// <summary>
-    /// ScaleWrapper.GetDefaultScale, which part 027's ScaleWrapper lacks: the default slider scale
-    /// of a tag data type is the range of values the type holds. Names are matched without regard
-    /// to case; an unknown name (or String) leaves the given range as it is.
-    /// </summary>
-    internal static class ScaleWrapperDefaults
+    public partial class ScaleWrapper
     {
         private static readonly Dictionary<string, double[]> _defaultScales = new Dictionary<string, double[]>(StringComparer.InvariantCultureIgnoreCase)
         {
@@ -24,7 +19,11 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
             { "LongReal", new double[] { float.MinValue, float.MaxValue } },
         };
 
-        public static void GetDefaultScale(this ScaleWrapper scaleWrapper, string type, ref double min, ref double max)
+        /// <summary>
+        /// The default slider scale of a tag data type is the range of values the type holds. Names
+        /// are matched without regard to case; an unknown name (or String) leaves the range as it is.
+        /// </summary>
+        public void GetDefaultScale(string type, ref double min, ref double max)
         {
             double[] scale;
             if (type != null && _defaultScales.TryGetValue(type, out scale))
