@@ -7,6 +7,7 @@ using Torleren.Vellelia.Framework;
 using Torleren.Vellelia.General.Common.Constants;
 using Torleren.Vellelia.General.Common.Data;
 using Torleren.Vellelia.General.Common;
+using Torleren.Vellelia.General.Common.FilterParser;
 using Torleren.Vellelia.General.Server.DataDelivery;
 
 namespace Torleren.Vellelia.General.Server
@@ -152,9 +153,13 @@ namespace Torleren.Vellelia.General.Server
 					}
 					continue;
 				}
-				string column = name == FieldConstants.InvariantDisplayName.Location ? "ObjectId" : name;
-				if (!columns.Contains(column) || row[column] == DBNull.Value
-					|| Convert.ToString(row[column], CultureInfo.InvariantCulture) != filterValues[name])
+				// A location filter names one location or several; a row matches any of them.
+				bool isLocation = name == FieldConstants.InvariantDisplayName.Location;
+				string column = isLocation ? "ObjectId" : name;
+				string value = columns.Contains(column) && row[column] != DBNull.Value ? Convert.ToString(row[column], CultureInfo.InvariantCulture) : null;
+				if (value == null || (isLocation
+					? !Array.Exists(LocationFilterParser.Parse(filterValues[name], RegionalSettings.InvariantRegionalSettings), filter => filter.Location == value)
+					: value != filterValues[name]))
 				{
 					return false;
 				}
@@ -267,7 +272,8 @@ namespace Torleren.Vellelia.General.Server
 		}
 
 		/// <summary>
-		/// Updates a value of a sample; false when the name is not one of the sample's.
+		/// Updates a value of a sample, or its field of that name when the sample has no such
+		/// column; false when there is no such sample or the name is its id.
 		/// </summary>
 		protected bool UpdateSample(IDbTransaction transaction, EditedDataDescriptor data, object auditLogHandle)
 		{
@@ -278,7 +284,7 @@ namespace Torleren.Vellelia.General.Server
 		/// <summary>
 		/// Gives the text a value is stored as: invariant, dates in ISO 8601 form.
 		/// </summary>
-		protected static object FormatValueForStorage(object value)
+		protected internal static object FormatValueForStorage(object value)
 		{
 			if (value == null || value == DBNull.Value)
 			{

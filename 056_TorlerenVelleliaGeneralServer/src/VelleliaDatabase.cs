@@ -121,9 +121,24 @@ namespace Torleren.Vellelia.General.Server
 				case "UpdateSample":
 					string column = (string)arg(args, 1);
 					DataRow set = samples.Rows.Find(arg(args, 0));
-					if (set == null || !samples.Columns.Contains(column) || column == "SetId")
+					if (set == null || column == "SetId" || column == "Id")
 					{
 						return 0;
+					}
+					if (!samples.Columns.Contains(column))
+					{
+						// A name that is no sample column is the set's field of that name.
+						List<DataRow> named = fieldRows(fields, set["SetId"], column);
+						if (named.Count == 0)
+						{
+							named.Add(add(fields, "SetId", set["SetId"], "Field", column));
+						}
+						foreach (DataRow row in named)
+						{
+							row["DataValue"] = DataManager.FormatValueForStorage(arg(args, 2)) ?? DBNull.Value;
+							row["AuditLogHandle"] = arg(args, 3) ?? DBNull.Value;
+						}
+						return named.Count;
 					}
 					set[column] = arg(args, 2) ?? DBNull.Value;
 					set["AuditLogHandle"] = arg(args, 3) ?? DBNull.Value;

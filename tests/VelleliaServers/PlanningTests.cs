@@ -42,10 +42,11 @@ namespace Torleren.Vellelia.Servers.Tests
 				Point = Area.AddNew<PlanningReportingPoint>("Line1");
 			}
 
-			public int Insert(string activity, double quantity, string product = null)
+			public int Insert(string activity, double quantity, string product = null, PlanningReportingPoint point = null)
 			{
+				point = point ?? Point;
 				EditedDataDescriptorCollection data = new EditedDataDescriptorCollection(-1, "planner", start);
-				data.Add(new EditedDataDescriptor(-1, "ObjectId", Point.FullName, TableType.PlanningItem, true));
+				data.Add(new EditedDataDescriptor(-1, "ObjectId", point.FullName, TableType.PlanningItem, true));
 				data.Add(new EditedDataDescriptor(-1, "ActivityId", activity, TableType.PlanningItem, true));
 				data.Add(new EditedDataDescriptor(-1, "PlannedStartDateTime", start, TableType.PlanningItem, true));
 				data.Add(new EditedDataDescriptor(-1, "RequiredQuantity", quantity, TableType.PlanningPeriod, true));
@@ -53,7 +54,7 @@ namespace Torleren.Vellelia.Servers.Tests
 				{
 					data.Add(new EditedDataDescriptor(-1, "Product", product, TableType.PlanningPeriod, true));
 				}
-				return Point.InsertSampleData(data);
+				return point.InsertSampleData(data);
 			}
 
 			public DataRow Record(int setId)
@@ -62,6 +63,15 @@ namespace Torleren.Vellelia.Servers.Tests
 				filter["Id"] = setId.ToString(CultureInfo.InvariantCulture);
 				return PlanningDataManager.GetPlanningDataManager(Project)
 					.GetSamplesByFilter(ModuleDescriptor.GetModuleDescriptor(Point), filter, QueryFlags.IncludeDeletedSets).Tables[0].Rows[0];
+			}
+
+			public IContainer Services()
+			{
+				Project.IsRunning = true;
+				Project.Current = Project;
+				ContainerBuilder builder = new ContainerBuilder();
+				builder.RegisterModule(new PlanningServicesModule());
+				return builder.Build();
 			}
 
 			public Variable NewVariable(string name, SampleTypeCode type)
@@ -247,6 +257,24 @@ namespace Torleren.Vellelia.Servers.Tests
 		}
 
 		[Fact]
+		public void QueryOnSeveralLocationsReadsTheRecordsOfEach()
+		{
+			Plant plant = new Plant();
+			PlanningReportingPoint line2 = plant.Area.AddNew<PlanningReportingPoint>("Line2");
+			PlanningReportingPoint line3 = plant.Area.AddNew<PlanningReportingPoint>("Line3");
+			plant.Project.IsRunning = true;
+			plant.Insert("A-1", 250);
+			plant.Insert("B-1", 100, null, line2);
+			plant.Insert("C-1", 50, null, line3);
+			FilterValues filter = new FilterValues();
+			filter["Location"] = "Area.Line1;Area.Line2";
+
+			DataTable view = PlanningDataManager.GetPlanningDataManager(plant.Project)
+				.GetModuleQueryEngine(ModuleDescriptor.GetModuleDescriptor(plant.Point)).Query(plant.Project, null, filter, QueryFlags.None).Tables[0];
+			Assert.Equal(new[] { "A-1", "B-1" }, view.Rows.Cast<DataRow>().Select(row => (string)row["ActivityId"]).OrderBy(id => id));
+		}
+
+		[Fact]
 		public void ViewsOfferTheRunningPlanningPoints()
 		{
 			Plant plant = new Plant();
@@ -269,12 +297,8 @@ namespace Torleren.Vellelia.Servers.Tests
 		public void ServicesRunAsTheSessionUser()
 		{
 			Plant plant = new Plant();
-			plant.Project.IsRunning = true;
-			Project.Current = plant.Project;
+			IContainer container = plant.Services();
 			int setId = plant.Insert("A-1", 250);
-			ContainerBuilder builder = new ContainerBuilder();
-			builder.RegisterModule(new PlanningServicesModule());
-			IContainer container = builder.Build();
 			IPlanningService planning = container.Resolve<IPlanningService>();
 			Assert.Same(planning, container.Resolve<IPlanningService>());
 			IRecordStateService states = (IRecordStateService)planning;
@@ -296,6 +320,26 @@ namespace Torleren.Vellelia.Servers.Tests
 			Assert.Throws<UnauthorizedAccessException>(() => states.GetStateNames(Guid.NewGuid()));
 			plant.Project.IsRunning = false;
 			Assert.Throws<InvalidOperationException>(() => states.GetStateNames(session));
+		}
+
+		[Fact]
+		public void FieldsEditedThroughTheServiceAreStored()
+		{
+			Plant plant = new Plant();
+			IPlanningService planning = plant.Services().Resolve<IPlanningService>();
+			int setId = plant.Insert("A-1", 250);
+
+			// RequiredQuantity is a field of the set; Product is a field the set does not have yet.
+			DataSet edit = new DataSet();
+			DataTable table = edit.Tables.Add("Data");
+			table.Columns.Add("Id", typeof(int));
+			table.Columns.Add("RequiredQuantity", typeof(string));
+			table.Columns.Add("Product", typeof(string));
+			table.Rows.Add(setId, "99", "Loaf");
+			planning.UpdateSampleData(SessionManager.StartSession("anna", "Anna Berg"), "Area.Line1", new DataSetString(edit));
+			DataRow row = plant.Record(setId);
+			Assert.Equal("99", row["RequiredQuantity"]);
+			Assert.Equal("Loaf", row["Product"]);
 		}
 
 		[Fact]
