@@ -12,7 +12,7 @@ namespace Torleren.Vellelia.Controls
 {
 	/// <summary>
 	/// Fetches the data of the dashboard instruments from the Metrics web service. One instance
-	/// serves every instrument of the process. It logs in once per server and user through the
+	/// serves every instrument of the process. It logs in once per server, user and password through the
 	/// General web service and shares that session among the instruments; the session ends when
 	/// the last instrument registered for it is deregistered. Failures are shown as the
 	/// instrument's error message.
@@ -46,7 +46,7 @@ namespace Torleren.Vellelia.Controls
 		private const string velleliaNamespace = "http://vellelia.torleren.com";
 		private static readonly InstrumentDataProvider instance = new InstrumentDataProvider();
 
-		// "server|user" to Session, and each registered instrument to its key.
+		// "server|user|password" to Session, and each registered instrument to its key.
 		private readonly Hashtable sessions = new Hashtable();
 		private readonly Hashtable registered = new Hashtable();
 
@@ -232,7 +232,7 @@ namespace Torleren.Vellelia.Controls
 		}
 
 		/// <summary>
-		/// The cached session of the instrument's server and user, or a new one from the General
+		/// The cached session of the instrument's server, user and password, or a new one from the General
 		/// service's Login. A server that cannot be reached is tried MaxLoginRetries times.
 		/// </summary>
 		private Session getSession(InstrumentData control, out bool fresh)
@@ -280,7 +280,7 @@ namespace Torleren.Vellelia.Controls
 
 		private static string sessionKey(InstrumentData control)
 		{
-			return control.ServerName + "|" + control.UserName;
+			return control.ServerName + "|" + control.UserName + "|" + control.Password;
 		}
 
 		/// <summary>

@@ -66,7 +66,6 @@ namespace Torleren.Vellelia.Controls.Tests
 			{
 				GaugeProgress unknown = dashboard.Show(new GaugeProgress(), "Plant.Line1.Metrics.Nothing");
 				GaugeProgress refused = dashboard.Show(new GaugeProgress());
-				refused.UserName = "visitor";
 				refused.Password = "wrong";
 				refused.UpdateData();
 
@@ -77,7 +76,6 @@ namespace Torleren.Vellelia.Controls.Tests
 				Assert.Contains("Invalid user name or password", refused.Message.Details);
 				// The error goes with the next request that succeeds.
 				refused.Password = "secret";
-				refused.UserName = "operator";
 				refused.UpdateData();
 				Assert.Null(refused.Message);
 			}
