@@ -296,11 +296,19 @@ namespace Torleren.PelnoVik.RuntimeManager
         }
 
         /// <summary>
-        /// The communication has no message that asks a process to reload its databases.
+        /// Asks the process to reload its runtime databases; it is Reloading until it answers with the result.
         /// </summary>
         public void ReloadRDB()
         {
-            throw new NotSupportedException();
+            try
+            {
+                if (manager.Communication.SendMessage(new CommunicationMessage(this, ProcessID, CommunicationMessageTypeEnum.ReloadRDB, 0, String.Empty)))
+                    raise(CommunicationMessageTypeEnum.ReloadRDB, 0);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                manager.EventLog.ShowError(UIResources.strRDBReloadFailure);
+            }
         }
 
         /// <summary>
@@ -313,6 +321,7 @@ namespace Torleren.PelnoVik.RuntimeManager
                 case CommunicationMessageTypeEnum.Starting:
                 case CommunicationMessageTypeEnum.Started:
                 case CommunicationMessageTypeEnum.Exception:
+                case CommunicationMessageTypeEnum.ReloadRDBError:
                     raise(message.MsgType, message.IntField, message.StringField);
                     break;
                 case CommunicationMessageTypeEnum.Stopping:

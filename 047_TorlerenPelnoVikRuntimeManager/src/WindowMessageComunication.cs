@@ -212,6 +212,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         private const string wmCtRestartProcessString = "WM_RESTARTPROCESS";
         private const string wmCtExceptionString = "WM_CTEXCEPTION";
         private const string wmCtExceptionCompletedString = "WM_CTEXCEPTION_COMPLETED";
+        private const string wmCtReloadRDBString = "WM_CTRELOADRDB";
 
         #region verbose info structure
         /// <summary>
@@ -263,6 +264,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         private readonly int wmCtRestartProcess;
         private readonly int wmCtException;
         private readonly int wmCtExceptionCompleted;
+        private readonly int wmCtReloadRDB;
         #endregion
         //the form in the current app domain that receives the window messages
         private Form hiddenForm;
@@ -317,6 +319,7 @@ namespace Torleren.PelnoVik.RuntimeManager
             wmCtRestartProcess = (Int32)InterOpUtil.RegisterWindowMessage(wmCtRestartProcessString);
             wmCtException = (Int32)InterOpUtil.RegisterWindowMessage(wmCtExceptionString);
             wmCtExceptionCompleted = (Int32)InterOpUtil.RegisterWindowMessage(wmCtExceptionCompletedString);
+            wmCtReloadRDB = (Int32)InterOpUtil.RegisterWindowMessage(wmCtReloadRDBString);
 
 
         }
@@ -482,17 +485,18 @@ namespace Torleren.PelnoVik.RuntimeManager
 
                 #endregion
             }
-            else if (m.Msg == wmCtExceptionCompleted)
+            else if (m.Msg == wmCtExceptionCompleted || m.Msg == wmCtReloadRDB)
             {
-                #region wmCtExceptionCompleted
+                #region wmCtExceptionCompleted, wmCtReloadRDB
 
+                // A process answers a reload request with the result in lParam (RDBReloadReturnStateEnum).
                 Int32 id = m.WParam.ToInt32();
 
                 if (channels.ContainsKey(id))
                 {
                     object Process = RuntimeManager.Instance.TorlerenProcesses.FindMatchProcess(id);
                     OnMessageReceived(new MessageReceivedEventArgs(new CommunicationMessage(Process, id,
-                         CommunicationMessageTypeEnum.ExceptionCompleted, m.LParam.ToInt32(), string.Empty)));
+                         m.Msg == wmCtReloadRDB ? CommunicationMessageTypeEnum.ReloadRDBError : CommunicationMessageTypeEnum.ExceptionCompleted, m.LParam.ToInt32(), string.Empty)));
                     m.Result = msgProcessed;
                 }
                 else
@@ -693,7 +697,7 @@ namespace Torleren.PelnoVik.RuntimeManager
                 case CommunicationMessageTypeEnum.Status:
                     message = (uint)wmCtStatus;
                     // Status sends this window's own handle in wParam, so the receiver knows where
-                    // to reply. Stop and Kernel pass IntField as their argument instead.
+                    // to reply. Stop, Kernel and ReloadRDB pass IntField as their argument instead.
                     wParam = hiddenForm.Handle;
                     send = true;
                     break;
@@ -702,7 +706,12 @@ namespace Torleren.PelnoVik.RuntimeManager
                     wParam = ((IntPtr)comMsg.IntField);
                     send = true;
                     break;
-                // Only Stop, Status and Kernel can be sent. Every other type throws, so send is
+                case CommunicationMessageTypeEnum.ReloadRDB:
+                    message = (uint)wmCtReloadRDB;
+                    wParam = ((IntPtr)comMsg.IntField);
+                    send = true;
+                    break;
+                // Only Stop, Status, Kernel and ReloadRDB can be sent. Every other type throws, so send is
                 // always true after the switch.
                 default:
                     throw new ArgumentOutOfRangeException("comMsg.MsgType");

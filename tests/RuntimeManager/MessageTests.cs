@@ -45,7 +45,7 @@ namespace RuntimeManager.Tests
         }
 
         [Fact]
-        public void RuntimeProcessReportsThroughWindowMessagesAndIsAskedToStop()
+        public void RuntimeProcessReportsThroughWindowMessagesAndIsAskedToReloadAndStop()
         {
             using (var project = new Project("[Client]\n"))
             {
@@ -67,6 +67,15 @@ namespace RuntimeManager.Tests
                 Assert.True(Project.WaitFor(() => client.ProcessStatus.State == InstanceStateEnum.Running));
                 Assert.Throws<ArgumentOutOfRangeException>(() => communication.SendMessage(new CommunicationMessage(null, id + 100000, CommunicationMessageTypeEnum.Kernel, 1, "")));
 
+                // asked to reload its databases, the process answers with the result
+                client.ReloadRDB();
+                Assert.Equal(InstanceStateEnum.Reloading, client.ProcessStatus.State);
+                Assert.True(Project.WaitFor(() => window.Messages.Count == 1));
+                Assert.Equal((int)InterOpUtil.RegisterWindowMessage("WM_CTRELOADRDB"), window.Messages[0].Msg);
+                InterOpUtil.PostMessage(communication.Handle, InterOpUtil.RegisterWindowMessage("WM_CTRELOADRDB"), (IntPtr)id, IntPtr.Zero);
+                Assert.True(Project.WaitFor(() => client.ProcessStatus.State == InstanceStateEnum.Running));
+                Assert.StartsWith("Database reloaded ", client.ProcessStatus.Message);
+
                 Assert.True(SendVerbose(communication.Handle, window.Handle, id, 2, "Disk\nfull\n"));
                 Assert.True(Project.WaitFor(() => client.ProcessStatus.Message == "Disk full"));
                 SendVerbose(communication.Handle, window.Handle, id, 1, "");
@@ -77,9 +86,9 @@ namespace RuntimeManager.Tests
 
                 // the manager asks the process to stop through its window, and ends it when it does not
                 manager.StopAll();
-                Assert.True(Project.WaitFor(() => window.Messages.Count > 0));
-                Assert.Equal((int)InterOpUtil.RegisterWindowMessage("WM_CTSTOP"), window.Messages[0].Msg);
-                Assert.Equal(IntPtr.Zero, window.Messages[0].WParam);
+                Assert.True(Project.WaitFor(() => window.Messages.Count > 1));
+                Assert.Equal((int)InterOpUtil.RegisterWindowMessage("WM_CTSTOP"), window.Messages[1].Msg);
+                Assert.Equal(IntPtr.Zero, window.Messages[1].WParam);
                 Assert.True(client.ProcessStatus.SysAbortExit);
                 window.ReleaseHandle();
                 }
