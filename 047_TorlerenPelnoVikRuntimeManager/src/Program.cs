@@ -64,7 +64,7 @@ namespace Torleren.PelnoVik.RuntimeManager
 
     /// <summary>
     /// The Runtime Manager window: one row per runtime process with its state and message, and the
-    /// buttons to start, stop or restart them. A change of the project or of the configuration is
+    /// buttons to start, stop or restart them, show their kernel or reload their runtime database. A change of the project or of the configuration is
     /// offered as a restart with the new configuration.
     /// </summary>
     public class RuntimeManagerForm : Form
@@ -91,6 +91,8 @@ namespace Torleren.PelnoVik.RuntimeManager
             buttons.Controls.Add(button(UIResources.strBtnCloseText, true, Close));
             buttons.Controls.Add(button(UIResources.strBtnShutdownAllText, configuration.AccessShutdown, manager.StopAll));
             buttons.Controls.Add(button(UIResources.strBtnStartAllText, true, manager.StartAll));
+            buttons.Controls.Add(button(UIResources.strToolStripMenuItemReload, true, () => selected()?.ReloadRDB()));
+            buttons.Controls.Add(button(UIResources.strToolStripMenuItemKernel, true, () => selected()?.ShowKernel()));
             buttons.Controls.Add(button(UIResources.strToolStripMenuItemRestart, true, () => selected()?.Restart()));
             buttons.Controls.Add(button(UIResources.strToolStripMenuItemStop, configuration.AccessShutdown, () => selected()?.Stop()));
             buttons.Controls.Add(button(UIResources.strToolStripMenuItemStart, true, () => selected()?.Start()));
