@@ -172,6 +172,41 @@ namespace Plant2Business.Tests
             Assert.True(File.Exists(Path.Combine(archive, "a.csv")));
         }
 
+        /// <summary>A compiled workflow whose InboxFolder parameter is bound to its folder iterator's FolderPath.</summary>
+        public class InboxWorkflow : Plant2BusinessActivity
+        {
+            public readonly List<string> Seen = new List<string>();
+            public string InboxFolder { get; set; }
+
+            public InboxWorkflow()
+            {
+                var files = Bound(new FolderContentsIteratorActivity { Name = "files", SearchPattern = "*.csv", MaxNumberOfFiles = 10 },
+                    FolderContentsIteratorActivity.FolderPathProperty, Name, "InboxFolder");
+                var each = new CodeActivity("each");
+                each.ExecuteCode += (s, e) => Seen.Add(Path.GetFileName(files.CurrentFilePath));
+                files.Activities.Add(each);
+                Activities.Add(files);
+            }
+        }
+
+        [Fact]
+        public void FolderIteratorBoundToAWorkflowParameterIteratesThatFolder()
+        {
+            string inbox = Directory.CreateDirectory(Path.Combine(folder, "bound")).FullName;
+            File.WriteAllText(Path.Combine(inbox, "a.csv"), "");
+            File.WriteAllText(Path.Combine(inbox, "b.txt"), "");
+            InboxWorkflow workflow = null;
+
+            Assert.Null(Host.Run(new WorkflowRuntime(), runtime =>
+            {
+                WorkflowInstance instance = runtime.CreateWorkflow(typeof(InboxWorkflow), new Dictionary<string, object> { { "InboxFolder", inbox } });
+                workflow = (InboxWorkflow)instance.GetWorkflowDefinition();
+                return instance;
+            }));
+
+            Assert.Equal(new[] { "a.csv" }, workflow.Seen);
+        }
+
         [Fact]
         public void RetrySequenceRetriesAfterTheDelayUntilTheContainerSucceeds()
         {

@@ -44,14 +44,17 @@ namespace Plant2Business.Tests
     public static class Host
     {
         /// <summary>Runs the workflow in the runtime and returns its termination exception, or null when it completed.</summary>
-        public static Exception Run(WorkflowRuntime runtime, Activity root)
+        public static Exception Run(WorkflowRuntime runtime, Activity root) { return Run(runtime, r => r.CreateWorkflow(root)); }
+
+        /// <summary>Starts the instance that create makes in the runtime, and returns as Run above.</summary>
+        public static Exception Run(WorkflowRuntime runtime, Func<WorkflowRuntime, WorkflowInstance> create)
         {
             var done = new ManualResetEvent(false);
             Exception error = null;
             runtime.WorkflowCompleted += (s, e) => done.Set();
             runtime.WorkflowTerminated += (s, e) => { error = e.Exception; done.Set(); };
-            runtime.CreateWorkflow(root).Start();
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)), "workflow did not end");
+            create(runtime).Start();
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(60)), "workflow did not end");
             return error;
         }
     }

@@ -36,12 +36,12 @@ namespace Torleren.Vellelia.Plant2Business.Activities.IterationActivities
                 validationErrorCollection.Add(new ValidationError(AssemblyResources.GetString("IterationActivities.FolderContentsIteratorActivity.InvalidChildCount"), InvalidNumberOfChildren));
             }
             // At design time a bound path has no value yet, so a binding counts as set; the
-            // character check then runs on whatever literal value the property holds.
+            // character check then runs only on a literal value, when the property holds one.
             if (String.IsNullOrEmpty(activity.FolderPath) && activity.GetBinding(FolderContentsIteratorActivity.FolderPathProperty) == null)
             {
                 validationErrorCollection.Add(ValidationError.GetNotSetValidationError(FolderContentsIteratorActivity.FolderPathProperty.Name));
             }
-            else
+            else if (!String.IsNullOrEmpty(activity.FolderPath))
             {
                 // find out if the path has invalid characters
                 checkForInvalidCharacters(activity.FolderPath, FolderContentsIteratorActivity.FolderPathProperty.Name, AssemblyResources.GetString("IterationActivities.FolderContentsIteratorActivity.InvalidPathFormat.Folder"), validationErrorCollection);                
