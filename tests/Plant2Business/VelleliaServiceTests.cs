@@ -1,46 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using Torleren.Vellelia.Plant2Business.Activities;
 using Torleren.Vellelia.Plant2Business.Common.Interfaces;
-using Torleren.Vellelia.WebServiceClients.RuntimeData;
-using System.ServiceModel;
 using System.Workflow.Activities;
 using System.Workflow.Runtime;
 using Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities;
-using Torleren.Vellelia.WebServiceClients.Security;
 using Xunit;
 
 namespace Plant2Business.Tests
 {
-    /// <summary>Stand-in for the Vellelia server's security service: opens a session per user and remembers releases.</summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    public class SecurityService : ISecurity
-    {
-        public readonly List<string> Released = new List<string>();
-        int next;
-
-        public CreateSessionResponse CreateSession(CreateSessionRequest request)
-        {
-            if (request.Password != "secret") throw new FaultException("invalid credentials");
-            return new CreateSessionResponse { Session = new Session { User = request.Username, SessionID = request.Username + "-" + (++next) } };
-        }
-
-        public ReleaseSessionResponse ReleaseSession(ReleaseSessionRequest request)
-        {
-            lock (Released) Released.Add(request.Session.User + ":" + request.Session.SessionID);
-            return new ReleaseSessionResponse();
-        }
-    }
-
-    /// <summary>Stand-in for the Vellelia server's runtime data service: keeps the samples written to it.</summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    public class RuntimeDataService : IRuntimeData
-    {
-        public WriteSamplesRequest Written;
-        public WriteSamplesResponse WriteSamples(WriteSamplesRequest request) { Written = request; return new WriteSamplesResponse(); }
-    }
-
     /// <summary>The sample stream that a workflow definition names.</summary>
     public class MeterStream : ISampleStream
     {
@@ -50,32 +18,12 @@ namespace Plant2Business.Tests
         public string SampleTypeCode { get { return "Forecast"; } }
     }
 
-    /// <summary>
-    /// Runs a service host's Open or Close on a thread of its own: Mono's WCF leaves a completed TransactionScope
-    /// on the thread that opens and closes its channels, which fails the next transaction-aware call there.
-    /// </summary>
-    public static class OwnThread
-    {
-        public static void Run(Action action)
-        {
-            Exception error = null;
-            var thread = new System.Threading.Thread(() => { try { action(); } catch (Exception e) { error = e; } });
-            thread.Start();
-            thread.Join();
-            if (error != null) throw error;
-        }
-    }
-
     public class VelleliaServiceTests
     {
         [Fact]
         public void SubmitRuntimeDataWritesEachRowAsASampleThroughTheHostsService()
         {
-            var service = new RuntimeDataService();
-            var host = new ServiceHost(service, new Uri("http://localhost:18732/Vellelia/RuntimeData"));
-            host.AddServiceEndpoint(typeof(IRuntimeData), new BasicHttpBinding(), "");
-            OwnThread.Run(host.Open);
-            try
+            using (var services = new Services())
             {
                 var data = new DataSet();
                 DataTable table = data.Tables.Add("Data");
@@ -94,27 +42,15 @@ namespace Plant2Business.Tests
                 Assert.Null(Host.Run(runtime, root));
 
                 Assert.Equal(2, submit.RowsProcessed);
-                Assert.Equal("operator", service.Written.Credentials.Username);
-                Assert.Equal("Site.Area.M1", service.Written.ItemPropertyNames[0].ItemFullName);
-                SampleCollection samples = service.Written.SampleCollections[0];
-                Assert.Equal(Torleren.Vellelia.WebServiceClients.RuntimeData.SampleTypeCode.Forecast, samples.SampleTypeCode);
-                Assert.Equal(new[] { "1.5", "2.5" }, Array.ConvertAll(samples.Samples, x => x.Value));
-                Assert.Equal(new DateTime(2024, 3, 1, 11, 0, 0, DateTimeKind.Utc).AddTicks(1), samples.End.ToUniversalTime());
-            }
-            finally
-            {
-                OwnThread.Run(host.Close);
+                Assert.Equal(new[] { "1.5", "2.5" }, services.Values("sample[@item='Site.Area.M1' and @property='Energy' and @type='Forecast']/@value"));
+                Assert.Equal("2024-03-01T11:00:00Z", services.Values("sample/@time")[1]);
             }
         }
 
         [Fact]
         public void UserScopeOpensASessionForItsChildrenAndReleasesIt()
         {
-            var service = new SecurityService();
-            var host = new ServiceHost(service, new Uri("http://localhost:18731/Vellelia/Security"));
-            host.AddServiceEndpoint(typeof(ISecurity), new BasicHttpBinding(), "");
-            OwnThread.Run(host.Open);
-            try
+            using (var services = new Services())
             {
                 // The validator wants the password bound (as a workflow parameter would be), not typed in.
                 var root = new SequentialWorkflowActivity("root") { Description = "secret" };
@@ -128,12 +64,7 @@ namespace Plant2Business.Tests
 
                 Assert.Null(Host.Run(new WorkflowRuntime(), root));
 
-                Assert.Equal("operator-1", seen);
-                Assert.Equal(new[] { "operator:operator-1" }, service.Released);
-            }
-            finally
-            {
-                OwnThread.Run(host.Close);
+                Assert.Equal(new[] { seen }, services.Values("session[@user='operator' and @released='true']/@id"));
             }
         }
     }
