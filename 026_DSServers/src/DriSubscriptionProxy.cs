@@ -42,11 +42,11 @@ public class DriSubscriptionProxy : SubscriptionProxy, IDisposable
 	{
 		IList<PSIAttribute> list = new List<PSIAttribute>(2);
 		// The poll rate is converted to a signed int, so values above int.MaxValue wrap negative.
-		PSIAttribute item = new PSIAttribute(AttributeId.PollRate, new PSIValue<int>((int)pollRate), storeChange: true);
+		PSIAttribute item = new PSIAttribute(AttributeId.PollRate, new PSIValue<int>((int)pollRate), required: true);
 		list.Add(item);
-		PSIAttribute item2 = new PSIAttribute(AttributeId.DoLookupName, new PSIValue<bool>(value: false), storeChange: false);
+		PSIAttribute item2 = new PSIAttribute(AttributeId.DoLookupName, new PSIValue<bool>(newValue: false), required: false);
 		list.Add(item2);
-		((BaseTask)this.m_dataSource.Subscribe(this, list, dynamicAttributes: true)).Enqueue();
+		((BaseTask)this.m_dataSource.Subscribe(this, list, active: true)).Enqueue();
 	}
 
 	public void Unsubscribe()

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
 using b;
+using ModuleSupport;
 using Torleren.CommonLibrary;
 using NativeInterop;
 
@@ -70,6 +71,7 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
+    [DllImport("DSServers.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal static extern unsafe void delete(void* p0, ulong p1);
@@ -79,6 +81,7 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern unsafe void ReleaseNativeString(sbyte* p0);
 
+    [DllImport("DSServers.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal static extern unsafe void* AllocateMemory(ulong p0);
@@ -273,10 +276,12 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern byte IsMultiProcess();
 
+    [DllImport("DSServers.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal static extern unsafe void* AllocateAlignedBlock(ulong p0);
 
+    [DllImport("DSServers.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal static extern unsafe void DeallocateRaw(void* p0);

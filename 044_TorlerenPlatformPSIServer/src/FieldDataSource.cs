@@ -25,6 +25,15 @@ namespace Torleren.Platform.PSI.Server
         }
 
         /// <summary>
+        /// A source that knows its cluster from the start, before a server adds it.
+        /// </summary>
+        protected FieldDataSource(ITaskQueue taskQueue, DelayedEnqueueManager delayedEnqueueManager, int id, string name, string cluster)
+            : base(taskQueue, delayedEnqueueManager, id, name)
+        {
+            Cluster = cluster;
+        }
+
+        /// <summary>
         /// Derived sources perform the device write carried by the queued task and report its
         /// status.
         /// </summary>

@@ -10,7 +10,7 @@ namespace Torleren.PelnoVik.DSServers
     /// Process-wide services shared by every I/O data source; all of them start out null and have
     /// to be assigned before any source or peer task uses them.
     /// </summary>
-    public class IODataSource : BaseDataSource
+    public partial class IODataSource : BaseDataSource
     {
         public static ITaskQueue IODSTaskQueue = null;
         public static DSServer IODSServer = null;

@@ -161,12 +161,14 @@ namespace Torleren.PelnoVik.DSServers
         }
 
         /// <summary>
-        /// Always sets task.Prop1; on any failure the proxy is built with a null subscription
-        /// rather than left unset.
+        /// Hooks the server's proxy (task.Prop2) to the tag; on any failure the proxy is given a
+        /// BadInvalidTag value instead.
         /// </summary>
-        protected override void CreateSubscriptionProxy(Task<ISubscriptionProxy> task, string tagName, IList<PSIAttribute> attributes, [MarshalAs(UnmanagedType.U1)] bool active, ITaskQueue taskQueue)
+        protected override void Subscribe(Task<SubscribeData, SubscriptionProxy> task)
         {
             ISubscription subscription = null;
+            string tagName = task.Prop2.TagName;
+            IList<PSIAttribute> attributes = task.Prop1.Attributes;
             ITag tag = GetTag(tagName);
 
             if (tag == null)
@@ -181,40 +183,28 @@ namespace Torleren.PelnoVik.DSServers
             {
                 subscription = null;
 
-                tag.Subscribe(attributes, active, ref subscription);
+                tag.Subscribe(task.Prop2, attributes, task.Prop1.Active, out subscription);
 
+                // The tag gives back a subscription only when it made a new one; the device is
+                // subscribed once per subscription, a proxy joining an existing one is served by it.
                 if (subscription != null)
                 {
-                    // The device is subscribed only once the tag has produced a subscription
-                    // object.
                     SubscribeDevice(subscription, attributes);
-
-                    task.Prop1 = new SubscriptionProxy(subscription, tagName, PSIAttribute.GetElementName(attributes), this, taskQueue, TaskQueue);
-
-                    GC.KeepAlive(this);
-                    return;
                 }
-                else
-                {
-                    Logger.Write("BaseDataSource::Subscribe(): Subscription creation failed", LogCategory, System.Diagnostics.TraceEventType.Error, "DataSource");
-                }
-            }
 
-            task.Prop1 = new SubscriptionProxy(null, tagName, PSIAttribute.GetElementName(attributes), this, taskQueue, TaskQueue);
-
-            GC.KeepAlive(this);
-        }
-
-        protected override void Unsubscribe(Task task, ISubscription subscription)
-        {
-            if (subscription == null)
-            {
-                Logger.Write("Subscription cannot be null", LogCategory, System.Diagnostics.TraceEventType.Error, "DataSource");
                 GC.KeepAlive(this);
                 return;
             }
 
-            ITag tag = subscription.Tag;
+            task.Prop2.SetValue(new TagValue(null, Quality.BadInvalidTag, DateTime.UtcNow.ToFileTime()), true);
+
+            GC.KeepAlive(this);
+        }
+
+        protected override void Unsubscribe(Task<SubscriptionProxy> task)
+        {
+            ISubscription subscription = null;
+            ITag tag = GetTag(task.Prop1.TagName);
 
             if (tag == null)
             {
@@ -223,8 +213,13 @@ namespace Torleren.PelnoVik.DSServers
                 return;
             }
 
-            tag.Unsubscribe(subscription);
-            UnsubscribeDevice(subscription);
+            tag.Unsubscribe(task.Prop1, out subscription);
+
+            // The tag gives back the subscription only when its last proxy has left it.
+            if (subscription != null)
+            {
+                UnsubscribeDevice(subscription);
+            }
 
             // A tag waiting for removal is removed only once its last subscription is gone.
             if (tag.IsMarkedForRemoval == true && !tag.HasSubscription())

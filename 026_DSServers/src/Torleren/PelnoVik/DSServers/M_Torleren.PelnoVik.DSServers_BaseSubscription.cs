@@ -10,7 +10,7 @@ using Torleren.Platform.PSI.Server.Interfaces;
 
 namespace Torleren.PelnoVik.DSServers
 {
-    public class BaseSubscription : Subscription
+    public partial class BaseSubscription : Subscription
     {
         private double _rangeDeadband;
         private int _timeLastUsed;

@@ -67,31 +67,39 @@ namespace Torleren.PelnoVik.DSServers
             PSIAttribute importanceAttribute = new PSIAttribute(AttributeId.ValueImportance, new PSIValue<String>(""), true);
             attr.Add(importanceAttribute);
 
-            m_tag.Subscribe(attr, true, ref m_subscription);
+            m_proxy = new SubscriptionProxy(m_tag.Name, "", m_dataSource, m_dataSource.TaskQueue);
+            m_proxy.ValueChanged += HandleValueChangedEvent;
+            m_tag.Subscribe(m_proxy, attr, true, out m_subscription);
 
-            // Assumes the tag set m_subscription; a null result would throw here.
-            m_subscription.ValueChanged += HandleValueChangedEvent;
-
-            m_dataSource.SubscribeDevice(m_subscription, attr);
+            // The tag gives back a subscription only when it made a new one, which then
+            // subscribes the device.
+            if (m_subscription != null)
+            {
+                m_dataSource.SubscribeDevice(m_subscription, attr);
+            }
 
             GC.KeepAlive(this);
         }
 
         public void Unsubscribe()
         {
-            if (m_subscription != null)
+            if (m_proxy != null)
             {
-                // The order mirrors Subscribe: the tag is released first, then the handler, then
-                // the device subscription.
-                m_tag.Unsubscribe(m_subscription);
+                // The tag is released first, then the handler, then the device subscription once
+                // the tag gives the subscription back as its last proxy left it.
+                m_tag.Unsubscribe(m_proxy, out m_subscription);
 
-                m_subscription.ValueChanged -= HandleValueChangedEvent;
+                m_proxy.ValueChanged -= HandleValueChangedEvent;
 
-                m_dataSource.UnsubscribeDevice(m_subscription);
+                if (m_subscription != null)
+                {
+                    m_dataSource.UnsubscribeDevice(m_subscription);
+                }
             }
 
             // Cleared in every case, so calling Unsubscribe again does nothing.
             m_subscription = null;
+            m_proxy = null;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean fDisposing)

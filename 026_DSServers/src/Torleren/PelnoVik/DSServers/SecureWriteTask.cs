@@ -10,7 +10,7 @@ namespace Torleren.PelnoVik.DSServers
 	/// Wraps a tag write so it can be held until its session is authenticated; the write time lets
 	/// a pending write be checked for timeout.
 	/// </summary>
-	public class SecureWriteTask : Task
+	public partial class SecureWriteTask : Task
 	{
 		private static ValueType _timeout;
 

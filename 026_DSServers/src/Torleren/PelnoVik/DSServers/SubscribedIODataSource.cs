@@ -13,7 +13,7 @@ namespace Torleren.PelnoVik.DSServers
     /// Answers tag reads from cached subscriptions instead of polling. A subscription is created on
     /// the first read, reused by later reads and evicted once idle.
     /// </summary>
-    public class SubscribedIODataSource : IODataSource
+    public partial class SubscribedIODataSource : IODataSource
     {
         public override bool IsPolled
         {
@@ -97,7 +97,7 @@ namespace Torleren.PelnoVik.DSServers
                 IPSIValue scaledValue = null;
                 // Scaling uses the raw value but keeps the quality and timestamps of the raw
                 // value.
-                tagElement.ValueScaler.ConvertValueFromRawToScaled((tagElement.Value).Value, ref scaledValue, null, scalingMode, roundToFormat);
+                tagElement.ValueScaler.ConvertValueFromRawToScaled((tagElement.Value).Value, out scaledValue, scalingMode, roundToFormat);
 
                 // set value to be used
                 valueToUse = scaledValue;
@@ -119,7 +119,9 @@ namespace Torleren.PelnoVik.DSServers
             attributes.Add(new PSIAttribute(AttributeId.PeerId, new PSIValue<string>(""), true));
 
             ISubscription subscription = null;
-            tag.Subscribe(attributes, true, ref subscription);
+            SubscriptionProxy proxy = new SubscriptionProxy(tag.Name, "", this, TaskQueue);
+            tag.Subscribe(proxy, attributes, true, out subscription);
+            _readProxies[subscription] = proxy;
 
             // Support peer subscribe messaging
             SubscribeDevice(subscription, attributes);
@@ -140,7 +142,9 @@ namespace Torleren.PelnoVik.DSServers
                 // This is the first pending read for this subscription, so add
                 // the list and an event handler to the subscription
                 _pendingReadTasks[readSubscription] = new List<Task<ReadTagData, TagValue>>();
-                readSubscription.ValueChanged += this.CompleteInitialRead;
+                SubValueChangedEventHandler handler = (newValue, qualityChanged, transactionId, serverClientUpdateMode) => CompleteInitialRead(readSubscription, newValue, qualityChanged, transactionId, serverClientUpdateMode);
+                _initialReadHandlers[readSubscription] = handler;
+                readSubscription.ValueChanged += handler;
             }
 
             _pendingReadTasks[readSubscription].Add(readTask);
@@ -180,7 +184,9 @@ namespace Torleren.PelnoVik.DSServers
                 if (!_pendingReadTasks.ContainsKey(subscription))
                 {
                     _tagToSubscription.Remove(subscription.Tag);
-                    subscription.Tag.Unsubscribe(subscription);
+                    ISubscription removed;
+                    subscription.Tag.Unsubscribe(_readProxies[subscription], out removed);
+                    _readProxies.Remove(subscription);
                     UnsubscribeDevice(subscription);
                 }
             }
@@ -203,7 +209,8 @@ namespace Torleren.PelnoVik.DSServers
                 }
 
                 _pendingReadTasks.Remove(subscription);
-                subscription.ValueChanged -= CompleteInitialRead;
+                subscription.ValueChanged -= _initialReadHandlers[subscription];
+                _initialReadHandlers.Remove(subscription);
             }
 
             GC.KeepAlive(this);
