@@ -63,11 +63,15 @@ namespace Tasks.Tests
         }
 
         /// <summary>
-        /// Runs after the checks above: on Mono, counters of the task manager that are finalized
-        /// later can clear the values of instances made after them.
+        /// Runs after the installer above. Mono keeps a process's counters in a small fixed store,
+        /// one entry per counter name, and adds a missing entry without a lock: workers opening
+        /// TasksExecuted at once could each add one, leaving no room for the queue's counter, which
+        /// then stayed 0. Opened here first, the entries exist before the workers start.
         /// </summary>
         static void TaskCountersCountEnqueuedAndExecutedTasks()
         {
+            foreach (var counter in TaskThreadCounters.GetCounters(new string[0]))
+                counter.RawValue = 0;
             TaskPerformanceHelper.CountersEnabled = true;
             var manager = new TaskManager();
             try
