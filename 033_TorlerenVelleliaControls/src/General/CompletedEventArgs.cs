@@ -4,625 +4,189 @@ using System.ComponentModel;
 namespace Torleren.Vellelia.Controls.General
 {
     // The completed-event arguments of the General and Metrics SOAP clients, in the generated pattern of
-    // CoreCheckPasswordCompletedEventArgs: Result gives the operation's return value.
+    // CoreCheckPasswordCompletedEventArgs: Result gives the operation's return value, of type T.
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class LoginCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public abstract class CompletedEventArgs<T> : System.ComponentModel.AsyncCompletedEventArgs
     {
         private object[] results;
 
+        internal CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
+                base(exception, cancelled, userState)
+        {
+            this.results = results;
+        }
+
+        public T Result
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return ((T)(this.results[0]));
+            }
+        }
+    }
+
+    public class LoginCompletedEventArgs : CompletedEventArgs<string>
+    {
         internal LoginCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class Login1CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class Login1CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal Login1CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class AuthenticateCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class AuthenticateCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal AuthenticateCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetHierarchyCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetHierarchyCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetHierarchyCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetFilterCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetFilterCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetFilterCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetDataCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetDataCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetDataCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetData1CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetData1CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetData1CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetData2CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetData2CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetData2CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetDataRecordCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetDataRecordCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetDataRecordCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetEmptyDataRecordCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetEmptyDataRecordCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetEmptyDataRecordCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetMatrixCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetMatrixCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetMatrixCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetFieldDescriptorsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetFieldDescriptorsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetFieldDescriptorsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetFieldDescriptors1CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetFieldDescriptors1CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetFieldDescriptors1CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetFilterDescriptorsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetFilterDescriptorsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetFilterDescriptorsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetFilterDescriptors1CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetFilterDescriptors1CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetFilterDescriptors1CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetAuditLogCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetAuditLogCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetAuditLogCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetCauseLocationsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetCauseLocationsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetCauseLocationsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class AvailableModulesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class AvailableModulesCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal AvailableModulesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class AboutCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class AboutCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal AboutCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetVariablesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetVariablesCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetVariablesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class UpdateVariablesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class UpdateVariablesCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal UpdateVariablesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class UpdateVariables1CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class UpdateVariables1CompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal UpdateVariables1CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetCalendarCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetCalendarCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetCalendarCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class CheckPasswordCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class CheckPasswordCompletedEventArgs : CompletedEventArgs<bool>
     {
-        private object[] results;
-
         internal CheckPasswordCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public bool Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((bool)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetViewsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetViewsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetViewsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetKPIComponentsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetKPIComponentsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetKPIComponentsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public class GetKPISettingsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    public class GetKPISettingsCompletedEventArgs : CompletedEventArgs<string>
     {
-        private object[] results;
-
         internal GetKPISettingsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
-                base(exception, cancelled, userState)
-        {
-            this.results = results;
-        }
-
-        public string Result
-        {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
-        }
+                base(results, exception, cancelled, userState) { }
     }
 }
