@@ -50,14 +50,16 @@ namespace Torleren.Transport.Tests
 
             var task = new Task(client.TaskQueue, t => { });
             var failed = new BlockingCollection<ITask>();
-            client.Proxy.SendAsyncRequest(new EchoRequest { TaskId = client.Proxy.NextMessageId(), Text = "abc" }, task, failed.Add);
+            // Sent from the session's queue, as the product's callers do, so the reply cannot be
+            // dispatched before the request is recorded.
+            new Task(client.TaskQueue, t => client.Proxy.SendAsyncRequest(new EchoRequest { TaskId = client.Proxy.NextMessageId(), Text = "abc" }, task, failed.Add)).EnqueueAndWait();
             var reply = Take(handlers.Replies);
             Assert.Equal("ABC", reply.Item1.Text);
             Assert.Same(task, reply.Item2);
 
             // A request still waiting for its reply fails when the session goes down.
             var pending = new Task(client.TaskQueue, t => { });
-            client.Proxy.SendAsyncRequest(new EchoRequest { TaskId = client.Proxy.NextMessageId(), Text = "ignore" }, pending, failed.Add);
+            new Task(client.TaskQueue, t => client.Proxy.SendAsyncRequest(new EchoRequest { TaskId = client.Proxy.NextMessageId(), Text = "ignore" }, pending, failed.Add)).EnqueueAndWait();
             host.Dispose();
             Assert.Same(pending, Take(failed));
             Assert.Equal(0, failed.Count);
