@@ -9,7 +9,7 @@ namespace Torleren.Platform.PSI
     /// a task.
     /// </summary>
     [Serializable]
-    public abstract partial class BasePsiReplyMessage : BaseRequestReplyMessage
+    public abstract class BasePsiReplyMessage : NetSessionMessage
     {
         public BasePsiReplyMessage()
         {

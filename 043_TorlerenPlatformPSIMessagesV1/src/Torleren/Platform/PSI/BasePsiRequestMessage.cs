@@ -9,7 +9,7 @@ namespace Torleren.Platform.PSI
     /// subclass defines its own wire layout.
     /// </summary>
     [Serializable]
-    public abstract partial class BasePsiRequestMessage : BaseRequestReplyMessage
+    public abstract class BasePsiRequestMessage : NetSessionMessage
     {
         public BasePsiRequestMessage()
         {
