@@ -280,7 +280,8 @@ unsafe internal partial class Module1
 		SubscriptionProxy subscription = CSAToPSI_Subscription( memory, hSubs );
 		if( subscription == null || subscription.TagElemRef == null )
 		{
-			return CSAUtils_StringToBuffer( "", pBuffer, nBufSize ) == 0 ? (short)274 : (short)274;
+			CSAUtils_StringToBuffer( "", pBuffer, nBufSize );
+			return 274;
 		}
 		TagReference tagRef = subscription.TagElemRef.TagReference;
 		string name = ( mode == SubGetTagMode.ClusterAndTagName && tagRef.HasClusterName ) ? tagRef.ClusterName + "." + tagRef.TagName : tagRef.TagName;
