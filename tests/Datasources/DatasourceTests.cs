@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NetSession;
 using Torleren.Platform.DatasourceDevelopmentKit;
 using Torleren.Platform.Logging;
 using Torleren.Platform.PluginFramework;
@@ -20,11 +21,11 @@ namespace Datasources
         {
             List<string> entries = new List<string>
             {
-                Host.Entry("Defs", typeof(ITagExistsCheckerAndResolver), "Datasources.Tests.dll", ""),
-                Host.Entry("Store", typeof(ITagValueStorer), "Datasources.Tests.dll", ""),
+                Domain.Entry("Defs", typeof(ITagExistsCheckerAndResolver), "Datasources.Tests.dll", ""),
+                Domain.Entry("Store", typeof(ITagValueStorer), "Datasources.Tests.dll", ""),
             };
             foreach (string properties in datasources)
-                entries.Add(Host.Entry(properties.Split('"')[1], typeof(IDatasource), "Torleren.Platform.DatasourceDevelopmentKit.MemoryDatasource.dll", properties));
+                entries.Add(Domain.Entry(properties.Split('"')[1], typeof(IDatasource), "Torleren.Platform.DatasourceDevelopmentKit.MemoryDatasource.dll", properties));
             return entries.ToArray();
         }
 

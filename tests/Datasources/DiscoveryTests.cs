@@ -1,4 +1,5 @@
 using System.Linq;
+using NetSession;
 using Torleren.Platform.Net;
 using Torleren.Platform.Net.Discovery;
 using Torleren.Platform.PluginFramework;
@@ -18,7 +19,7 @@ namespace Datasources
 
         private static string Entry(string properties)
         {
-            return Host.Entry("Discovery", typeof(IDiscovery), "Torleren.PelnoVik.RuntimeConfiguration.RuntimeDiscovery.dll",
+            return Domain.Entry("Discovery", typeof(IDiscovery), "Torleren.PelnoVik.RuntimeConfiguration.RuntimeDiscovery.dll",
                 "scope=\"Plant\" TorlerenIni=\"" + Host.WriteFile("Torleren.ini", Ini) + "\" " + properties);
         }
 

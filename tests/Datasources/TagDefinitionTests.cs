@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using NetSession;
 using SocialExplorer.IO.FastDBF;
 using Torleren.PelnoVik.RuntimeConfiguration;
 using Torleren.Platform.DatasourceDevelopmentKit;
@@ -29,8 +30,8 @@ namespace Datasources
             string iniPath = Host.WriteFile("Torleren.ini", "[CTEDIT]\nRUN=" + project + "\n" + ini);
             return new[]
             {
-                Host.Entry("LocalTags", typeof(ITagExistsCheckerAndResolver), "Torleren.Platform.DatasourceDevelopmentKit.RdbTagDefinitionSource.dll", "TorlerenIni=\"" + iniPath + "\""),
-                Host.Entry("Mem", typeof(IDatasource), "Torleren.Platform.DatasourceDevelopmentKit.MemoryDatasource.dll",
+                Domain.Entry("LocalTags", typeof(ITagExistsCheckerAndResolver), "Torleren.Platform.DatasourceDevelopmentKit.RdbTagDefinitionSource.dll", "TorlerenIni=\"" + iniPath + "\""),
+                Domain.Entry("Mem", typeof(IDatasource), "Torleren.Platform.DatasourceDevelopmentKit.MemoryDatasource.dll",
                     "DatasourceName=\"Mem\" TagExistsCheckers=\"LocalTags,1\" TagResolvers=\"LocalTags,1\" TagValueStorer=\"\""),
             };
         }

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using Torleren.Platform.Net;
 using Torleren.Platform.Net.Discovery;
@@ -13,60 +11,18 @@ using Xunit;
 namespace NetSession
 {
     /// <summary>
-    /// Runs a job in an application domain of its own, whose configuration file names the
-    /// "SessionManager" service and the "Discovery" service below, as the runtime's
-    /// configuration does.
+    /// Runs a job in a domain whose configuration names the "SessionManager" service and the
+    /// "Discovery" service below. The OldPSI tests compile this file too.
     /// </summary>
     internal static class Host
     {
-        internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
         internal static void Run(CrossAppDomainDelegate job, string sessionManagerProperties = "")
         {
-            string sessionDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Torleren.Platform.Net.Session.dll");
-            string entry = "<add name=\"{0}\" interface=\"{1}\" assemblyName=\"{2}\" loadingStyle=\"OnDemand\" {3}/>";
-            string xml = "<?xml version=\"1.0\"?>\n<configuration>\n  <configSections>\n"
-                + "    <section name=\"pluginStaticConfiguration\" type=\"Torleren.Platform.PluginFramework.PluginStaticConfiguration, Torleren.Platform.PluginFramework\"/>\n"
-                + "  </configSections>\n  <pluginStaticConfiguration>\n"
-                + string.Format(entry, "SessionManager", typeof(ISessionManager).FullName, AssemblyName.GetAssemblyName(sessionDll).FullName, sessionManagerProperties) + "\n"
-                + string.Format(entry, "Discovery", typeof(IDiscovery).FullName, typeof(Host).Assembly.FullName, "") + "\n"
-                + "  </pluginStaticConfiguration>\n</configuration>\n";
-            string config = Path.Combine(Path.GetTempPath(), "netsession-" + Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(config, xml);
-
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-            setup.ConfigurationFile = config;
-            AppDomain domain = AppDomain.CreateDomain("host", null, setup);
-            try
+            Domain.Run(job, new[]
             {
-                domain.SetData("job", job);
-                domain.DoCallBack(RunJob);
-                string error = (string)domain.GetData("error");
-                if (error != null)
-                    throw new Xunit.Sdk.XunitException(error);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(config);
-            }
-        }
-
-        /// <summary>
-        /// Runs the job in the domain and keeps its failure as text, since not every exception
-        /// can cross domains.
-        /// </summary>
-        private static void RunJob()
-        {
-            try
-            {
-                ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("job"))();
-            }
-            catch (Exception e)
-            {
-                AppDomain.CurrentDomain.SetData("error", e.ToString());
-            }
+                Domain.Entry("SessionManager", typeof(ISessionManager), "Torleren.Platform.Net.Session.dll", sessionManagerProperties),
+                Domain.Entry("Discovery", typeof(IDiscovery), typeof(Host).Assembly.ManifestModule.Name),
+            });
         }
 
         internal static ISessionManager SessionManager(DiscoveryItem tree)
@@ -116,7 +72,7 @@ namespace NetSession
 
         internal static void WaitFor(Func<bool> condition)
         {
-            DateTime end = DateTime.Now + Timeout;
+            DateTime end = DateTime.Now + TimeSpan.FromSeconds(10);
             while (!condition() && DateTime.Now < end)
                 Thread.Sleep(10);
             Assert.True(condition(), "timed out");
@@ -149,55 +105,18 @@ namespace NetSession
             return null;
         }
 
-        public void Advertise(string serviceName)
-        {
-            throw new DiscoveryException("Invalid Operation");
-        }
-
-        public ICacheItem TryGetValue(string pathName)
-        {
-            return Lookup(pathName);
-        }
-
-        public ICacheItem Root
-        {
-            get { return Tree; }
-        }
-
-        public string Scope
-        {
-            get { return Tree.Tag; }
-        }
-
-        public int StoreId
-        {
-            get { return 1; }
-        }
-
-        public ICacheItem CreateItem(string tagName, string nodeName)
-        {
-            return new DiscoveryItem(tagName, nodeName, this);
-        }
-
-        public event EventHandler<CacheEventArgs> NodeAddedEventHandler;
-        public event EventHandler<CacheEventArgs> NodeRemovedEventHandler;
-
-        public void InitialiseService()
-        {
-        }
-
-        public void FinaliseService()
-        {
-        }
-
-        public ServiceState ServiceState
-        {
-            get { return ServiceState.Running; }
-        }
-
-        public void Dispose()
-        {
-        }
+        public void Advertise(string serviceName) { throw new DiscoveryException("Invalid Operation"); }
+        public ICacheItem TryGetValue(string pathName) { return Lookup(pathName); }
+        public ICacheItem Root { get { return Tree; } }
+        public string Scope { get { return Tree.Tag; } }
+        public int StoreId { get { return 1; } }
+        public ICacheItem CreateItem(string tagName, string nodeName) { return new DiscoveryItem(tagName, nodeName, this); }
+        public event EventHandler<CacheEventArgs> NodeAddedEventHandler { add { } remove { } }
+        public event EventHandler<CacheEventArgs> NodeRemovedEventHandler { add { } remove { } }
+        public void InitialiseService() { }
+        public void FinaliseService() { }
+        public ServiceState ServiceState { get { return ServiceState.Running; } }
+        public void Dispose() { }
     }
 
     [Plugin]
