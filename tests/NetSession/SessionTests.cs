@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torleren.Platform.Net;
@@ -56,6 +57,23 @@ namespace NetSession
             Assert.Equal("reply", clientSide.Received[0]);
         }
 
+        /// <summary>
+        /// The host's listener, listening, and a client that connects to it once before has run,
+        /// each end with its journal.
+        /// </summary>
+        private static ISession Connect(ISessionManager manager, out ISession listener, out Journal listenerSide, out Journal clientSide, Action<ISession> before = null)
+        {
+            listener = manager.CreateListener(Host.HostName);
+            listenerSide = new Journal().Accept(listener);
+            listener.Listen();
+            if (before != null)
+                before(listener);
+            ISession client = manager.CreateClient(Host.HostName);
+            clientSide = new Journal().Watch(client);
+            client.Connect();
+            return client;
+        }
+
         [Fact]
         public void HostSessionSendsAndReceivesFramedMessagesAckedInOrder()
         {
@@ -65,13 +83,7 @@ namespace NetSession
         private static void TcpExchange()
         {
             ISessionManager manager = Host.SessionManager(Host.Tree(Host.Endpoint("Tcp1", "tcpip", Host.FreePort())));
-            ISession listener = manager.CreateListener(Host.HostName);
-            Journal listenerSide = new Journal().Accept(listener);
-            listener.Listen();
-
-            ISession client = manager.CreateClient(Host.HostName);
-            Journal clientSide = new Journal().Watch(client);
-            client.Connect();
+            ISession client = Connect(manager, out _, out Journal listenerSide, out Journal clientSide);
 
             Assert.Equal(SessionStates.Connected, client.State);
             Exchange(client, clientSide, listenerSide, 300);
@@ -88,14 +100,8 @@ namespace NetSession
         {
             ISessionManager manager = Host.SessionManager(Host.Tree(
                 Host.Endpoint("Tcp1", "tcpip", Host.FreePort()), Host.Endpoint("Tcp2", "tcpip", Host.FreePort())));
-            ISession listener = manager.CreateListener(Host.HostName);
-            Journal listenerSide = new Journal().Accept(listener);
-            listener.Listen();
-            ((ISession)((ICacheItem)listener).Children[0]).Disconnect();
-
-            ISession client = manager.CreateClient(Host.HostName);
-            Journal clientSide = new Journal().Watch(client);
-            client.Connect();
+            ISession client = Connect(manager, out _, out Journal listenerSide, out Journal clientSide,
+                l => ((ISession)((ICacheItem)l).Children[0]).Disconnect());
 
             Torleren.Platform.Net.IReadOnlyCollection<ICacheItem> endpoints = ((ICacheItem)client).Children;
             Assert.Equal(SessionStates.Disconnected, ((ISession)endpoints[0]).State);
@@ -114,13 +120,7 @@ namespace NetSession
         {
             ISessionManager manager = Host.SessionManager(Host.Tree(
                 Host.Endpoint("Tcp1", "tcpip", Host.FreePort()), Host.Endpoint("Tcp2", "tcpip", Host.FreePort())));
-            ISession listener = manager.CreateListener(Host.HostName);
-            Journal listenerSide = new Journal().Accept(listener);
-            listener.Listen();
-
-            ISession client = manager.CreateClient(Host.HostName);
-            Journal clientSide = new Journal().Watch(client);
-            client.Connect();
+            ISession client = Connect(manager, out ISession listener, out Journal listenerSide, out Journal clientSide);
             Torleren.Platform.Net.IReadOnlyCollection<ICacheItem> endpoints = ((ICacheItem)client).Children;
             Assert.Equal(SessionStates.Connected, ((ISession)endpoints[1]).State);
             Assert.True(client.Send(new TextMessage(1, "m1")));
@@ -157,13 +157,7 @@ namespace NetSession
         private static void NullExchange()
         {
             ISessionManager manager = Host.SessionManager(Host.Tree(Host.Endpoint("Default", "null")));
-            ISession listener = manager.CreateListener(Host.HostName);
-            Journal listenerSide = new Journal().Accept(listener);
-            listener.Listen();
-
-            ISession client = manager.CreateClient(Host.HostName);
-            Journal clientSide = new Journal().Watch(client);
-            client.Connect();
+            ISession client = Connect(manager, out _, out Journal listenerSide, out Journal clientSide);
 
             Assert.Equal(SessionStates.Connected, client.State);
             Assert.Equal(SessionStates.Connected, listenerSide.Peer.State);
