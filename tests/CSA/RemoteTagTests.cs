@@ -5,6 +5,7 @@ using Torleren.Platform.Tasks;
 using Torleren.Platform.Tasks.Diagnostics;
 using Torleren.Platform.Transport;
 using Xunit;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace CSA.Tests
 {
@@ -17,23 +18,11 @@ namespace CSA.Tests
             Kernel.Start();
             FakeDataSource dataSource = new FakeDataSource();
             dataSource.Add("Flow", 12.5);
-            int port = PsiLoopback.FreePort();
-            ITaskQueue serverQueue = TaskManager.Default.CreateQueue("psi-server");
-            Server server = new Server(serverQueue, "server", "Site");
-            SessionHostListener listener = new SessionHostListener("tcp", serverQueue, TaskManager.Default, PsiLoopback.Version, new DiagnosticsHub(serverQueue));
-            listener.AddTransportListener(new TcpipListener(serverQueue, TaskManager.Default, "127.0.0.1", port, new DiagnosticsHub(serverQueue), null));
-            server.AddListener(listener);
-            server.SessionAdded += s =>
-            {
-                SessionProxy proxy = new SessionProxy(s, serverQueue);
-                proxy.RegisterMessageDispatcher(dataSource, new MessageDispatcher<FakeDataSource>());
-                proxy.Attach();
-            };
-            PsiLoopback.Run(server.Startup());
-            PsiLoopback.Run(server.StartListening());
+            int port = FreePort();
+            Server server = PsiLoopback.Serve(dataSource, "Site", port);
 
             ITaskQueue queue = TaskManager.Default.CreateQueue("kernel-session");
-            SessionHost session = new SessionHost("kernel", queue, PsiLoopback.Version, new DiagnosticsHub(queue));
+            SessionHost session = new SessionHost("kernel", queue, Current, new DiagnosticsHub(queue));
             session.AddTransport(new TcpipTransport(queue, "localhost", "127.0.0.1", port, new DiagnosticsHub(queue), null));
             GCHandle handle = GCHandle.Alloc(new SessionProxy(session, queue));
             short error = -1;
@@ -63,7 +52,7 @@ namespace CSA.Tests
             Assert.Equal(20, value);
             Assert.Equal(0, error);
             handle.Free();
-            PsiLoopback.Run(server.StopListening());
+            Run(server.StopListening());
         }
     }
 }

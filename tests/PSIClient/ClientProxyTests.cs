@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using Torleren.Platform.PSI.Messages.V1;
 using Xunit;
-using static Torleren.Platform.PSI.Client.Tests.PsiLoopback;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace Torleren.Platform.PSI.Client.Tests
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Torleren.Platform.PSI.Server.Tests;
 using Torleren.Platform.Tasks;
 using Xunit;
-using static Torleren.Platform.PSI.Client.Tests.PsiLoopback;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace Torleren.Platform.PSI.Client.Tests
 {
@@ -12,6 +12,8 @@ namespace Torleren.Platform.PSI.Client.Tests
         [Fact]
         public void TheClientResolvesWritesReadsSubscribesAndBrowsesThroughADataSourceServer()
         {
+            // The product's installer step makes the client's counter category first.
+            new Torleren.Platform.Instrumentation.PerfCounterInstaller().Install(new System.Collections.Hashtable());
             int port = FreePort();
             using (var server = new Host.TestServer("server", port))
             {

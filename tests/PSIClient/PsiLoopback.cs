@@ -1,25 +1,21 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using Torleren.Platform.PSI.Messages.V1;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Tasks.Diagnostics;
 using Torleren.Platform.Transport;
-using Xunit;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace Torleren.Platform.PSI.Client.Tests
 {
     /// <summary>
     /// Plays the host's part (022 builds the client, 044 answers it): a client with one cluster
-    /// session over loopback to a server whose session proxy answers with the V1 messages.
+    /// session over loopback to a server whose session proxy answers with the V1 messages. Its
+    /// waits are those of the PSI server tests' host.
     /// </summary>
     internal sealed class PsiLoopback : IDisposable
     {
-        public const MessageVersion Version = ProductVersion.VERSION_V830_REV_0;
-        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
         public readonly ITaskQueue ClientQueue = TaskManager.Default.CreateQueue("psi-client");
         public readonly ITaskQueue UserQueue = TaskManager.Default.CreateQueue("psi-user");
         public readonly FakeDataSource DataSource = new FakeDataSource();
@@ -30,54 +26,41 @@ namespace Torleren.Platform.PSI.Client.Tests
         {
             // The product's installer step makes the client's counter category first.
             new Torleren.Platform.Instrumentation.PerfCounterInstaller().Install(new System.Collections.Hashtable());
-            TcpipTransportSettings.Default.ClientRetryTime = 300;
         }
 
         public PsiLoopback()
         {
             int port = FreePort();
-            ITaskQueue serverQueue = TaskManager.Default.CreateQueue("psi-server");
-            var diagnostics = new DiagnosticsHub(serverQueue);
-            _server = new Transport.Server(serverQueue, "server", "plant");
-            var listener = new SessionHostListener("tcp", serverQueue, TaskManager.Default, Version, diagnostics);
-            listener.AddTransportListener(new TcpipListener(serverQueue, TaskManager.Default, "127.0.0.1", port, diagnostics, null));
-            _server.AddListener(listener);
-            _server.SessionAdded += session =>
-            {
-                var proxy = new SessionProxy(session, serverQueue);
-                proxy.RegisterMessageDispatcher(DataSource, new MessageDispatcher<FakeDataSource>());
-                proxy.Attach();
-            };
-            Run(_server.Startup());
-            Run(_server.StartListening());
+            _server = Serve(DataSource, "plant", port);
 
             Client = new ClientBase(ClientQueue, new DelayedEnqueueManager());
-            var clientSession = new SessionHost("client", ClientQueue, Version, new DiagnosticsHub(ClientQueue));
+            var clientSession = new SessionHost("client", ClientQueue, Current, new DiagnosticsHub(ClientQueue));
             clientSession.AddTransport(new TcpipTransport(ClientQueue, "localhost", "127.0.0.1", port, new DiagnosticsHub(ClientQueue), null));
             Client.AddCluster("plant");
             Client.AddSession("plant", clientSession);
             Client.ClusterEnable("plant");
         }
 
-        public static int FreePort()
+        /// <summary>
+        /// A server of the cluster on the port, listening, whose sessions the data source answers.
+        /// </summary>
+        public static Transport.Server Serve(FakeDataSource dataSource, string cluster, int port)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        public static void Run(ITask task)
-        {
-            Assert.True(((BaseTask)task).EnqueueAndWait((int)Timeout.TotalMilliseconds), "task timed out");
-        }
-
-        public static T Take<T>(BlockingCollection<T> items)
-        {
-            T item;
-            Assert.True(items.TryTake(out item, Timeout), "nothing arrived in time");
-            return item;
+            ITaskQueue queue = TaskManager.Default.CreateQueue("psi-server");
+            var diagnostics = new DiagnosticsHub(queue);
+            var server = new Transport.Server(queue, "server", cluster);
+            var listener = new SessionHostListener("tcp", queue, TaskManager.Default, Current, diagnostics);
+            listener.AddTransportListener(new TcpipListener(queue, TaskManager.Default, "127.0.0.1", port, diagnostics, null));
+            server.AddListener(listener);
+            server.SessionAdded += session =>
+            {
+                var proxy = new SessionProxy(session, queue);
+                proxy.RegisterMessageDispatcher(dataSource, new MessageDispatcher<FakeDataSource>());
+                proxy.Attach();
+            };
+            Run(server.Startup());
+            Run(server.StartListening());
+            return server;
         }
 
         /// <summary>

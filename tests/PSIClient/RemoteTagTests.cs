@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Torleren.Platform.Tasks;
 using Xunit;
-using static Torleren.Platform.PSI.Client.Tests.PsiLoopback;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace Torleren.Platform.PSI.Client.Tests
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Xunit;
-using static Torleren.Platform.PSI.Client.Tests.PsiLoopback;
+using static Torleren.Platform.PSI.Server.Tests.Host;
 
 namespace Torleren.Platform.PSI.Client.Tests
 {
