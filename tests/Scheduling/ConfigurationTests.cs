@@ -11,7 +11,6 @@ namespace Scheduling.Tests
 {
     public class ConfigurationTests : IDisposable
     {
-        static readonly DateTime Day = new DateTime(2030, 3, 4);
         readonly SchedulerHost _host = new SchedulerHost();
         readonly IScheduler _scheduler;
         readonly List<string> _events = new List<string>();
@@ -20,13 +19,7 @@ namespace Scheduling.Tests
 
         public ConfigurationTests()
         {
-            _scheduler = _host.Create("plant.sch");
-            Run(_scheduler.AddResource("Plant.Line1", "line one", "Idle"));
-            foreach (string state in new[] { "Idle", "Run", "Clean" })
-            {
-                Run(_scheduler.AddState("Plant.Line1", state, "", state, 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
-            }
-            Run(_scheduler.Initialise());
+            _scheduler = _host.Configured("Plant.Line1");
         }
 
         public void Dispose()

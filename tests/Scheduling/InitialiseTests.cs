@@ -33,13 +33,7 @@ namespace Scheduling.Tests
         IScheduler Configured(string fileText)
         {
             System.IO.File.WriteAllText(_host.File("plant.sch"), fileText);
-            IScheduler scheduler = _host.Create("plant.sch");
-            // The host declares its equipment and states before it loads the file.
-            Run(scheduler.AddResource("Plant.Line1", "line one", "Idle"));
-            Run(scheduler.AddState("Plant.Line1", "Idle", "", "stopped", 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
-            Run(scheduler.AddState("Plant.Line1", "Run", "", "running", 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
-            Run(scheduler.Initialise());
-            return scheduler;
+            return _host.Configured("Plant.Line1");
         }
 
         [Fact]

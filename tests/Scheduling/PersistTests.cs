@@ -12,7 +12,6 @@ namespace Scheduling.Tests
 {
     public class PersistTests : IDisposable
     {
-        static readonly DateTime Day = new DateTime(2030, 3, 4);
         readonly SchedulerHost _host = new SchedulerHost();
 
         public void Dispose()
@@ -20,22 +19,10 @@ namespace Scheduling.Tests
             _host.Dispose();
         }
 
-        IScheduler Configured()
-        {
-            IScheduler scheduler = _host.Create("plant.sch");
-            Run(scheduler.AddResource("Plant.Line1", "line one", "Idle"));
-            foreach (string state in new[] { "Idle", "Run", "Clean" })
-            {
-                Run(scheduler.AddState("Plant.Line1", state, "", state, 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
-            }
-            Run(scheduler.Initialise());
-            return scheduler;
-        }
-
         [Fact]
         public void WhatIsPersistedReloadsIntoANewScheduler()
         {
-            IScheduler first = Configured();
+            IScheduler first = _host.Configured("Plant.Line1");
             var category = Run(first.AddCategory("Holidays")).Prop1;
             Run(first.AddSpecialDay(category.CategoryId, "Founders day", At(Day.AddDays(1))));
             int id = Run(first.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "shift")).Prop1.ScheduleId;
@@ -50,7 +37,7 @@ namespace Scheduling.Tests
             Assert.Equal(XName.Get("Scheduler", Ns), written.Root.Name);
             Assert.Equal(new FileInfo(file).LastWriteTimeUtc.ToFileTimeUtc(), Run(first.GetSchedulingFileDiskTime()).Prop1.DiskFileTime);
 
-            IScheduler second = Configured();
+            IScheduler second = _host.Configured("Plant.Line1");
             Assert.True(((Scheduler)second).ScheduleLoaded);
             var entries = Run(second.GetSchedules(ScheduleEntryType.Config, true, "Plant.Line1", At(Day), At(Day.AddDays(3)))).Prop1.ScheduleEntries;
             // Daily, with the special day left out.

@@ -16,7 +16,6 @@ namespace Scheduling.Tests
 {
     public class RedundancyTests : IDisposable
     {
-        static readonly DateTime Day = new DateTime(2030, 3, 4);
 
         /// <summary>
         /// One server of a redundant pair, as its host sets it up: the scheduler, a server that the

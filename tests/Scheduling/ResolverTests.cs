@@ -11,22 +11,12 @@ namespace Scheduling.Tests
 {
     public class ResolverTests : IDisposable
     {
-        static readonly DateTime Day = new DateTime(2030, 3, 4);
         readonly SchedulerHost _host = new SchedulerHost();
         readonly IScheduler _scheduler;
 
         public ResolverTests()
         {
-            _scheduler = _host.Create("plant.sch");
-            foreach (string resource in new[] { "Plant", "Plant.Line1" })
-            {
-                Run(_scheduler.AddResource(resource, resource, "Idle"));
-                foreach (string state in new[] { "Idle", "Run", "Clean" })
-                {
-                    Run(_scheduler.AddState(resource, state, "", state, 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
-                }
-            }
-            Run(_scheduler.Initialise());
+            _scheduler = _host.Configured("Plant", "Plant.Line1");
         }
 
         public void Dispose()

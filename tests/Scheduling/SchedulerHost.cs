@@ -19,6 +19,7 @@ namespace Scheduling.Tests
     public sealed class SchedulerHost : IDisposable
     {
         public const string Ns = "urn:Torleren.Platform.Scheduling.V1";
+        public static readonly DateTime Day = new DateTime(2030, 3, 4);
 
         public readonly TaskManager Manager = new TaskManager();
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "scheduling-" + Guid.NewGuid().ToString("N"));
@@ -38,6 +39,25 @@ namespace Scheduling.Tests
         public IScheduler Create(string file, bool isPrimary = true)
         {
             return Scheduler.Create(Queue, isPrimary, 0, Manager.CreateQueue("xml"), File(file));
+        }
+
+        /// <summary>
+        /// A scheduler on plant.sch as the host declares its equipment before it loads the file:
+        /// each resource with the states Idle, Run and Clean, each state with a command of its own.
+        /// </summary>
+        public IScheduler Configured(params string[] resources)
+        {
+            IScheduler scheduler = Create("plant.sch");
+            foreach (string resource in resources)
+            {
+                Run(scheduler.AddResource(resource, resource, "Idle"));
+                foreach (string state in new[] { "Idle", "Run", "Clean" })
+                {
+                    Run(scheduler.AddState(resource, state, "", state, 0, new CountingCommand(Queue), null, 0, 0, 0));
+                }
+            }
+            Run(scheduler.Initialise());
+            return scheduler;
         }
 
         public static T Run<T>(T task) where T : ITask
