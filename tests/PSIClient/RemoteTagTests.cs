@@ -14,11 +14,7 @@ namespace Torleren.Platform.PSI.Client.Tests
             using (var loop = new PsiLoopback())
             {
                 loop.DataSource.Add("Pump1.Speed", 12.5);
-                var statuses = new BlockingCollection<RemoteTagStatus>();
-                var known = new RemoteTagProxy(loop.UserQueue, new TagReference("plant", "Pump1.Speed"), loop.Client);
-                known.StatusChanged += tag => statuses.Add(tag.Status);
-                known.Resolve();
-                while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
+                var known = loop.Resolved("Pump1.Speed");
                 Assert.Equal(System.TypeCode.Double, known.DataType.ValueType);
 
                 var unknownStatuses = new BlockingCollection<RemoteTagStatus>();
