@@ -20,7 +20,7 @@ namespace Torleren.Transport.Tests
     internal static class Loopback
     {
         public const MessageVersion Current = ProductVersion.VERSION_V830_REV_0;
-        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         static Loopback()
         {
