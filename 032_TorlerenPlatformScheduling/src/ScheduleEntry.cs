@@ -56,16 +56,16 @@ namespace Torleren.Platform.Scheduling
         //the end time for eac resource.
         public static DateTime GetOccurrenceEnd(DateTime occurrenceStart, DateTime start, DateTime end)
         {
-            // Keeps the entry's day span: start on day 100 and end on day 101 at 06:00 gives the
-            // occurrence date plus one day at 06:00. Spans across a year end give a negative day
-            // difference.
+            // Keeps the entry's day span and the end's time of day to the tick: start on day 100
+            // and end on day 101 at 06:00 gives the occurrence date plus one day at 06:00. Spans
+            // across a year end give a negative day difference.
             return new DateTime(occurrenceStart.Year,
                                 occurrenceStart.Month,
                                 occurrenceStart.Day,
                                 end.Hour,
                                 end.Minute,
                                 end.Second,
-                                DateTimeKind.Local).AddDays(end.DayOfYear - start.DayOfYear);
+                                DateTimeKind.Local).AddTicks(end.Ticks % TimeSpan.TicksPerSecond).AddDays(end.DayOfYear - start.DayOfYear);
         }
     }
 }

@@ -45,6 +45,9 @@ namespace Scheduling.Tests
         {
             DateTime start = DateTime.Now.AddSeconds(3), end = start.AddSeconds(4);
             Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(start), At(end), "short run")).Prop1.Result);
+            // The entry resolves to the end it was given, to the tick, as the switch reads it.
+            var resolved = Assert.Single(Run(_scheduler.GetSchedules(ScheduleEntryType.Runtime, true, "Plant.Line1", At(start), At(end))).Prop1.ScheduleEntries);
+            Assert.Equal(At(end).ToString(), resolved.GetfieldData("end"));
 
             // With no peer the scheduler switches on its own.
             Run(_scheduler.StartSynchronisation(null, null, true));
