@@ -280,9 +280,10 @@ namespace Torleren.Platform.PSI.Server
         {
             var task = new Task<String>(tagName, _taskQueue, task =>
             {
-                // The indexer throws KeyNotFoundException if the name was never put in the map,
-                // for example a dynamic tag that no client has resolved yet.
-                _tagNameMap[task.Prop1].MarkedForRemoval = true;
+                // A dynamic tag that no client has resolved yet is not in the map.
+                TagData data;
+                if (_tagNameMap.TryGetValue(task.Prop1, out data))
+                    data.MarkedForRemoval = true;
                 var message = new TagRemovedMessage(new TagReference(Cluster, task.Prop1));
                 foreach (var session in _sessionList)
                     session.Send(message);

@@ -138,12 +138,19 @@ namespace DSServers.Tests
                 server.AddDatasource(dataSource);
                 server.Start();
                 var client = new Client(port).Start();
-                client.Resolve("Alarm1.State");
+                client.Ask<TagNotExistReplyMessage>(new ResolveTagRequestMessage(new TagReference("Alarm2.State")));
                 var added = client.Received<TagAddedMessage>();
                 var removed = client.Received<TagRemovedMessage>();
 
+                // The IO server's alarm side puts the property tag on the device, then announces it.
+                AddTag(device, "Alarm2.State", ITagDefinition.DataType.dataType_Long, "3");
                 Run(new Task(queue, t => { fixed (char* name = "Alarm2.State") dataSource.AddAlarmPropertyTag(name); }));
                 Assert.Equal("Alarm2.State", Take(added).Reference.TagName);
+                var read = new TagReadRequestMessage(2, TagElementName.FIELD_VQT, null) { TagHash = client.Resolve("Alarm2.State") };
+                Assert.Equal(3.0, client.Ask<TagReadReplyMessage>(read).TagValue.Value.GetAsDouble(0));
+                Run(new Task(queue, t => { fixed (char* name = "Alarm2.State") dataSource.DeleteAlarmPropertyTag(name); }));
+                Assert.Equal("Alarm2.State", Take(removed).Reference.TagName);
+                // A tag that no client resolved goes the same way.
                 Run(new Task(queue, t => { fixed (char* name = "Alarm1.State") dataSource.DeleteAlarmPropertyTag(name); }));
                 Assert.Equal("Alarm1.State", Take(removed).Reference.TagName);
                 Assert.Empty(dataSource.TagCollection);

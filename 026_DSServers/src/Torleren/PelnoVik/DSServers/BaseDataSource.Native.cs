@@ -77,10 +77,30 @@ namespace Torleren.PelnoVik.DSServers
         {
             for (int i = 0; i < _device->tagCount; i++)
             {
-                AddTagInstance(new BaseTag(this, _device->tags[i]));
+                GetTag(new string(_device->tags[i]->name));
             }
             base.Start(task);
             OnStatusChanged(true, 1);
+        }
+
+        /// <summary>
+        /// A name the source has no tag for yet becomes its tag when the device holds it, so a tag
+        /// the device gained after Start (an alarm property tag that AddAlarmPropertyTag announces)
+        /// is served too.
+        /// </summary>
+        protected override Tag GetTag(string name)
+        {
+            Tag tag = base.GetTag(name);
+            for (int i = 0; tag == null && i < _device->tagCount; i++)
+            {
+                if (string.Equals(new string(_device->tags[i]->name), name, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    tag = new BaseTag(this, _device->tags[i]);
+                    tag.Initialize();
+                    AddTagInstance(tag);
+                }
+            }
+            return tag;
         }
 
         protected override void ReadTag(Task<ReadTagData, TagValue> task)
@@ -202,6 +222,18 @@ namespace Torleren.PelnoVik.DSServers
                 DeviceEntry.Release(_callback, 24);
                 _callback = null;
             }
+        }
+    }
+
+    public unsafe partial class AlarmDataSource
+    {
+        /// <summary>
+        /// An alarm source's property tags come and go with its alarms, so the server asks it for a
+        /// name it does not know rather than listing its tags once at Start.
+        /// </summary>
+        public override bool UsesDynamicTagDefinitions
+        {
+            get { return true; }
         }
     }
 
