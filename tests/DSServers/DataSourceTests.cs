@@ -4,6 +4,7 @@ using NativeInterop;
 using Torleren.PelnoVik.DSServers;
 using Torleren.Platform.PSI;
 using Torleren.Platform.PSI.Client;
+using Torleren.Platform.PSI.Client.Tests;
 using Torleren.Platform.PSI.Messages.V1;
 using Torleren.Platform.Tasks;
 using Torleren.Platform.Transport;
@@ -27,16 +28,9 @@ namespace DSServers.Tests
                 server.AddDatasource(DataSource(device, "PLC1"));
                 server.Start();
                 ITaskQueue queue = TaskManager.Default.CreateQueue("client");
-                var client = new ClientBase(queue, new DelayedEnqueueManager());
-                client.AddCluster("Cluster1");
-                client.AddSession("Cluster1", Session("client-session", port));
-                client.ClusterEnable("Cluster1");
+                var client = PsiLoopback.ClientOf(queue, port);
                 var reference = new TagReference("Cluster1", "Pump1");
-                var statuses = new BlockingCollection<RemoteTagStatus>();
-                var tag = new RemoteTagProxy(queue, reference, client);
-                tag.StatusChanged += t => statuses.Add(t.Status);
-                tag.Resolve();
-                while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
+                var tag = PsiLoopback.Resolved(queue, client, reference);
 
                 var read = tag.TagRead(TagElementName.FIELD_VQT, new List<PSIAttribute>());
                 Run(read);

@@ -20,17 +20,9 @@ namespace Torleren.Platform.PSI.Client.Tests
                 server.AddDatasource(new Host.MemoryDataSource(1, "IO1", "Pump1"));
                 server.Start();
                 ITaskQueue queue = TaskManager.Default.CreateQueue("e2e-client");
-                var client = new ClientBase(queue, new DelayedEnqueueManager());
-                client.AddCluster("Cluster1");
-                client.AddSession("Cluster1", Host.Session("e2e-session", port));
-                client.ClusterEnable("Cluster1");
-
+                var client = PsiLoopback.ClientOf(queue, port);
                 var reference = new TagReference("Cluster1", "Pump1");
-                var statuses = new BlockingCollection<RemoteTagStatus>();
-                var tag = new RemoteTagProxy(queue, reference, client);
-                tag.StatusChanged += t => statuses.Add(t.Status);
-                tag.Resolve();
-                while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
+                var tag = PsiLoopback.Resolved(queue, client, reference);
 
                 TagWriteStatus local;
                 var write = tag.TagWrite(TagElementName.FIELD_VQT, new PSIValue<double>(4.5), null, new List<PSIAttribute>(), out local);

@@ -68,12 +68,27 @@ namespace Torleren.Platform.PSI.Client.Tests
         /// </summary>
         public RemoteTagProxy Resolved(string name)
         {
+            return Resolved(UserQueue, Client, new TagReference("plant", name));
+        }
+
+        public static RemoteTagProxy Resolved(ITaskQueue queue, ClientBase client, TagReference reference)
+        {
             var statuses = new BlockingCollection<RemoteTagStatus>();
-            var tag = new RemoteTagProxy(UserQueue, new TagReference("plant", name), Client);
+            var tag = new RemoteTagProxy(queue, reference, client);
             tag.StatusChanged += t => statuses.Add(t.Status);
             tag.Resolve();
             while (Take(statuses) != RemoteTagStatus.ResolvedOnline) { }
             return tag;
+        }
+
+        /// <summary>A client whose cluster Cluster1 has one session to the data source server on the port.</summary>
+        public static ClientBase ClientOf(ITaskQueue queue, int port)
+        {
+            var client = new ClientBase(queue, new DelayedEnqueueManager());
+            client.AddCluster("Cluster1");
+            client.AddSession("Cluster1", Session("client-session", port));
+            client.ClusterEnable("Cluster1");
+            return client;
         }
 
         private bool _serverStopped;
