@@ -529,12 +529,11 @@ namespace Torleren.PelnoVik.Dbf
                 // that column.
                 if (keyValues[i].Length != 0)
                 {
-                    if (i > 0)
+                    if (values.Count > 0)
                         sql += " and ";
 
-                    // LIKE is used for each key, so wildcard characters inside a key value also
-                    // match.
-                    sql += "[" + _primaryKeyColumns[i].ColumnName + "] like ?";
+                    // Each key is compared for equality.
+                    sql += "[" + _primaryKeyColumns[i].ColumnName + "] = ?";
                     values.Add(keyValues[i]);
                 }
             }
