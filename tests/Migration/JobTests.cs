@@ -35,6 +35,23 @@ namespace Migration.Tests
         }
 
         [Fact]
+        public void RemovingAMemoryUnitKeepsTheVariablesOfOtherUnits()
+        {
+            // An underscore in a unit name is an ordinary character, not a wild card.
+            string plant = MigrationProject.Folder("Plant");
+            MigrationProject.Table(plant, "UNITS", "NAME SERVER NUMBER ADDR PROTOCOL PORT MEMORY PERSIST COMMENT PERIOD",
+                new[] { "MEM_1", "IOServer", "1", "", "", "MEMORY", "", "", "", "" },
+                new[] { "MEMA1", "IOServer", "2", "10.0.0.5", "MODBUS", "PORT1", "", "", "", "" });
+            MigrationProject.Table(plant, "VARIABLE", "NAME CLUSTER TYPE UNIT ADDR RAW_ZERO RAW_FULL ENG_ZERO ENG_FULL ENG_UNITS FORMAT COMMENT",
+                new[] { "Level", "C1", "INT", "MEM_1", "I1", "", "", "", "", "", "", "" },
+                new[] { "Pump", "C1", "DIGITAL", "MEMA1", "40001", "", "", "", "", "", "", "" });
+
+            Assert.Equal(1, new ProjectRoot("Plant", false).ProcessVariables());
+
+            Assert.Equal(new[] { "Pump" }, MigrationProject.Rows("Plant", "VARIABLE").Keys);
+        }
+
+        [Fact]
         public void AbortLeavesTheTablesAsTheyWere()
         {
             var root = new ProjectRoot("Plant", false) { Abort = true };

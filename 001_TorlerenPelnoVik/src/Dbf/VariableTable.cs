@@ -90,9 +90,9 @@ namespace Torleren.PelnoVik.Dbf
 		public void RemoveUnit(String unitName)
 		{
 			// Doubling single quotes keeps a name such as O'Brien inside the SQL literal; null is
-			// treated as an empty name. LIKE is used, so % and _ in the name act as wildcards.
+			// treated as an empty name. An exact comparison is used, so % and _ are ordinary characters.
 			string safeUnitName = (unitName ?? "").Replace("'", "''");
-			base._connection.Execute("delete from " + this.TableName + " where [unit] like '" + safeUnitName + "'");
+			base._connection.Execute("delete from " + this.TableName + " where [unit] = '" + safeUnitName + "'");
 		}
 
 	}
