@@ -87,7 +87,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Networking
                 RemoteTimeRequestMessage remoteRequestMessage = e.Message as RemoteTimeRequestMessage;
 
                 bool sendMessage = false;
-                if (remoteRequestMessage != null)
+                if (remoteRequestMessage != null && _serverSession != null)
                 {
                     sendMessage = true;
                 }
