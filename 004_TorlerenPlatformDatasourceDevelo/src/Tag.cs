@@ -587,11 +587,11 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 			}
 			else
 			{
-				// For a scalar tag, the only index accepted is {0}, which becomes null. An empty
-				// or any other index array fails as a conversion error.
+				// For a scalar tag, the only indices accepted are an empty array or {0}, which
+				// become null. Any other index array fails as a conversion error.
 				if ((!DataType.IsArray) && (indices != null))
 				{
-					if ((indices.Length == 1) && (indices[0] == 0))
+					if ((indices.Length == 0) || ((indices.Length == 1) && (indices[0] == 0)))
 					{
 						indices = null;
 					}

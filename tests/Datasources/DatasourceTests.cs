@@ -70,6 +70,9 @@ namespace Datasources
             Assert.Equal(2047.5, ValueStore.Values["Mem/Level"].Value.ToDouble(null), 6);
             Assert.Equal((OperationStatus)OperationOutcome.PSL_E_LIMIT_FAIL, Write(tag, 150).GeneralStatus);
             Assert.Equal(50, Read(tag).Value.ToDouble(null), 6);
+            // A scalar tag takes an empty index array as no index, as the PSI write request sends it.
+            Assert.Equal((OperationStatus)OperationOutcome.PSL_S_OK, tag.EndWrite(tag.BeginWrite(new PSIValue<double>(60), new int[0], null, null, null)).GeneralStatus);
+            Assert.Equal(60, Read(tag).Value.ToDouble(null), 6);
 
             Quality quality;
             IList<TagProperty> properties = tag.EndReadProperties(tag.BeginReadProperties(new[] { PropertyId.PSI_PROP_SCALING_ENG_HIGH, PropertyId.Comment }, null), out quality);
