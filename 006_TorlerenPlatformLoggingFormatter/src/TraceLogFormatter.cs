@@ -40,7 +40,7 @@ namespace Torleren.Platform.Logging.Formatters
             var priority = log.Priority.ToString();
             var severity = log.Severity.ToString();
             // Only the first category is shown.
-            var category = log.CategoriesStrings[0].ToString();
+            var category = log.CategoriesStrings.Length > 0 ? log.CategoriesStrings[0].ToString() : string.Empty;
             var title = log.Title;
             var detailFormat = "{0}";
 
