@@ -192,6 +192,11 @@ namespace Torleren.Platform.Net.Message
                 IsDeserializing = ex == null;
             }
 
+            if (ex != null)
+            {
+                InvokeSessionEventHandler(_deserializedEventHandler, null, ex);
+            }
+
             if (Logger.ShouldLog(TraceEventType.Stop, Category.NetStream))
             {
                 Logger.Trace(
@@ -560,7 +565,7 @@ namespace Torleren.Platform.Net.Message
             if (msgHeader.DataLength > 0)
             {
                 // Read the message body, growing the buffer only as data arrives
-                MemoryStream messagestream = ReadBody(_stream, msgHeader.DataLength);
+                MemoryStream messagestream = ReadBody(stream, msgHeader.DataLength);
 
                 int netmessageLength = msgHeader.DataLength + MessageHeader.HeaderLength;
 
@@ -631,7 +636,7 @@ namespace Torleren.Platform.Net.Message
 
             while (offset < bytestoread)
             {
-                int bytesread = _stream.Read(buffer, offset, bytestoread - offset);
+                int bytesread = stream.Read(buffer, offset, bytestoread - offset);
 
                 if (bytesread <= 0)
                 {
