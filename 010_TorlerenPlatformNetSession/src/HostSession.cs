@@ -307,8 +307,8 @@ namespace Torleren.Platform.Net.Session
                                 base.OnSent(this, sessionEA);
                             }
                             _onSentList.Clear();
-                            _switchingEndpoints = false;
                         }
+                        _switchingEndpoints = false;
 
                         base.OnSent(this, ea);
                     }
