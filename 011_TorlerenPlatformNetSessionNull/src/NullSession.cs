@@ -398,6 +398,7 @@ namespace Torleren.Platform.Net.Session.Null
                         _reconnectTimer.Dispose();
                         _reconnectTimer = null;
                     }
+                    RequestedState = SessionStates.Null;
                     Abort(new SessionEventArgs());
                 }
             }
