@@ -246,15 +246,16 @@ namespace Torleren.Platform.PSI
 
                     // The first match in the order Values enumerates is returned. Priority is
                     // reported to the caller but plays no part in choosing the source.
-                    foreach (IDatasource ds in _datasources.Values)
+                    foreach (string dsName in _datasources.Keys)
                     {
+                        IDatasource ds = _datasources[dsName];
                         // A source that reports SupportsDynamicTags must also implement
                         // ITagResolver. Otherwise the cast throws InvalidCastException, which the
                         // catch below does not handle.
                         if (ds.SupportsDynamicTags && ((ITagResolver)ds).TagExists(reference))
                         {
-                            priority = _datasourcePriorities[ds.Name];
-                            datasourceHash = _datasourceHashMap[ds.Name];
+                            priority = _datasourcePriorities[dsName];
+                            datasourceHash = _datasourceHashMap[dsName];
                             datasourceTheTagExistsIn = ds;
                             result = true;
                             break;
@@ -287,15 +288,16 @@ namespace Torleren.Platform.PSI
 
                     // Same search as TagExists, but a source counts only when it returns a
                     // non-null tag.
-                    foreach (IDatasource ds in _datasources.Values)
+                    foreach (string dsName in _datasources.Keys)
                     {
+                        IDatasource ds = _datasources[dsName];
                         if (ds.SupportsDynamicTags)
                         {
                             resolvedTag = ((ITagResolver)ds).ResolveTag(reference);
                             if (resolvedTag != null)
                             {
-                                priority = _datasourcePriorities[ds.Name];
-                                datasourceHash = _datasourceHashMap[ds.Name];
+                                priority = _datasourcePriorities[dsName];
+                                datasourceHash = _datasourceHashMap[dsName];
                                 datasourceTheResolvegTagIsIn = ds;
                                 break;
                             }
