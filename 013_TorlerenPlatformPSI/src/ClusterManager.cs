@@ -277,6 +277,10 @@ namespace Torleren.Platform.PSI
       {
          // A new delegate removes the earlier one because delegate equality compares the target
          // and the method.
+         if (messageDispatcher == null)
+         {
+            return;
+         }
          OnDataReceive -= new EventHandler<SessionEventArgs>(messageDispatcher.MessageReceived);
          OnDataSend -= new EventHandler<SessionEventArgs>(messageDispatcher.MessageSent);
       }
