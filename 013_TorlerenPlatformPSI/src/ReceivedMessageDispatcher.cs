@@ -152,7 +152,7 @@ namespace Torleren.Platform.PSI
 
             if (!receivedHandlers.ContainsKey(type))
             {
-               receivedHandlers.Add(type, handler.Invoke);
+               receivedHandlers.Add(type, handler);
             }
             else
             {
@@ -232,7 +232,7 @@ namespace Torleren.Platform.PSI
 
             if (!sentHandlers.ContainsKey(type))
             {
-               sentHandlers.Add(type, handler.Invoke);
+               sentHandlers.Add(type, handler);
             }
             else
             {
@@ -309,7 +309,7 @@ namespace Torleren.Platform.PSI
 
             if (!failedHandlers.ContainsKey(type))
             {
-               failedHandlers.Add(type, handler.Invoke);
+               failedHandlers.Add(type, handler);
             }
             else
             {

@@ -35,7 +35,8 @@ namespace OldPSI
             List<TagExistsOffer> offers = new List<TagExistsOffer>();
             List<DatasourceStatus> statuses = new List<DatasourceStatus>();
             List<SessionStatusUpdate> updates = new List<SessionStatusUpdate>();
-            manager.RegisterReceiveHandlerFor<TagExistsReplyMessage>((session, message) => { lock (offers) offers.Add(new TagExistsOffer(session, (TagExistsReplyMessage)message)); });
+            MessageReceivedHandler offer = (session, message) => { lock (offers) offers.Add(new TagExistsOffer(session, (TagExistsReplyMessage)message)); };
+            manager.RegisterReceiveHandlerFor<TagExistsReplyMessage>(offer);
             manager.RegisterReceiveHandlerFor<DatasourceStatusMessage>((session, message) => { lock (statuses) statuses.Add(new DatasourceStatus(session, (DatasourceStatusMessage)message)); });
             manager.OnSessionConnect += (s, e) => { lock (updates) updates.Add(new SessionStatusUpdate((ISession)s, ((ISession)s).State)); };
 
@@ -58,6 +59,13 @@ namespace OldPSI
             cluster2.Disable();
             Assert.Equal(ClusterSendState.Success, manager.SendDefault(new TagExistsRequestMessage(Speed)));
             Host.WaitFor(() => offers.Count == 3);
+            // An unregistered handler hears no more replies.
+            int later = 0;
+            manager.UnregisterReceiveHandlerFor<TagExistsReplyMessage>(offer);
+            manager.RegisterReceiveHandlerFor<TagExistsReplyMessage>((session, message) => System.Threading.Interlocked.Increment(ref later));
+            Assert.Equal(ClusterSendState.Success, manager.SendDefault(new TagExistsRequestMessage(Speed)));
+            Host.WaitFor(() => later == 1);
+            Assert.Equal(3, offers.Count);
 
             cluster1.Disable();
             Assert.Equal(ClusterSendState.FailureNoClustersFound, manager.SendDefault(new TagExistsRequestMessage(Speed)));
