@@ -84,7 +84,7 @@ namespace Torleren.Platform.PSI
             TagEntry tagEntry = DataAccessFacade.GetTagEntryByTagHash(propertiesMsg.TagHash);
 
             // is the tag actually available - I.E.  we have it in our table as well as the tag object
-            if (tagEntry != null && tagEntry.TagObject == null)
+            if (tagEntry == null || tagEntry.TagObject == null)
             {
                 // Send a reply with an empty list to indicate we couldn't find the tag.
                 propertiesReplyMessage = new ReadPropertiesReplyMessage(propertiesMsg.TaskId, new List<TagProperty>());

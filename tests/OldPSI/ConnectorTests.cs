@@ -137,6 +137,9 @@ namespace OldPSI
             write = new TagWriteRequestMessage(10, TagElementName.FIELD_VQT, new PSIValue<double>(1), new int[0], none);
             write.TagHash = tagHash + 100;
             Assert.Equal(OperationStatus.FailedInvalidTag, client.Request<TagWriteReplyMessage>(write).TagWriteStatus.GeneralStatus);
+            ReadPropertiesRequestMessage properties = new ReadPropertiesRequestMessage(11, new List<PropertyId> { PropertyId.Units });
+            properties.TagHash = tagHash + 100;
+            Assert.Empty(client.Request<ReadPropertiesReplyMessage>(properties).TagProperties);
 
             // Clients that asked hear of the datasource going off line.
             PlantDatasource.Instance.GoOffline();
