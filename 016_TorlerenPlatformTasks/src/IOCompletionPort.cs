@@ -137,6 +137,8 @@ namespace Torleren.Platform.Tasks
                 out numBytes, out completionKey, out lpOverlapped, INFINITE))
             {
                 CheckWin32Error();
+                value = 0;
+                return false;
             }
 
             Interlocked.Decrement(ref _dataPackets);
