@@ -343,7 +343,7 @@ namespace Torleren.Platform.Tasks
 
 			// Wakes a worker only when none is active. Busy workers pick the queue up from the
 			// line, and the manager thread wakes more if it backs up.
-			if (_activeThreads == 0)
+			if (Interlocked.CompareExchange(ref _activeThreads, 0, 0) == 0)
 			{
 				_counters.IncrementFirstThreadWoken();
 				WakeTaskThread();
@@ -417,6 +417,14 @@ namespace Torleren.Platform.Tasks
 				}
 				counters.IncrementTransitionsToIdle();
 				Interlocked.Decrement(ref _activeThreads);
+				// A queue scheduled while this worker still counted as active woke no worker.
+				lock (_waitingQueues)
+				{
+					if (_waitingQueues.Count > 0)
+					{
+						WakeTaskThread();
+					}
+				}
 			} while (WaitForPendingTasks());
 			counters.ReleaseInstance();
 		}

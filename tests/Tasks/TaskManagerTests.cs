@@ -208,5 +208,39 @@ namespace Tasks.Tests
             Assert.Equal(new[] { "early", "late" }, order);
             Assert.InRange(lateAt, 280, 5000);
         }
+
+        [Fact]
+        public void AQueueScheduledWhileTheOnlyWorkerGoesIdleStillRuns()
+        {
+            // One worker and no manager thread: the second task is enqueued just after the worker
+            // found nothing left, while it still counts as active.
+            using (var manager = new LateEnqueueManager())
+            {
+                var queue = manager.CreateQueue("late");
+                var ran = new ManualResetEventSlim();
+                manager.Late = new Task(queue, t => ran.Set());
+                new Task(queue, t => { }).Enqueue();
+                Assert.True(ran.Wait(5000));
+            }
+        }
+
+        private sealed class LateEnqueueManager : TaskManager
+        {
+            public volatile ITask Late;
+
+            public LateEnqueueManager() : base(1, 100, 100, 250, 0) { }
+
+            protected override TaskQueue GetNextScheduledQueue(TaskQueue previousQueue)
+            {
+                TaskQueue next = base.GetNextScheduledQueue(previousQueue);
+                ITask late = Late;
+                if (next == null && late != null)
+                {
+                    Late = null;
+                    late.Enqueue();
+                }
+                return next;
+            }
+        }
     }
 }
