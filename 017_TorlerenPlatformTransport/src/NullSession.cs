@@ -52,9 +52,10 @@ namespace Torleren.Platform.Transport
             var str = new StringBuilder("NullSession::BeginStart(): ");
             str.AppendFormat("this={0}, delayStart={1}.", this, delayStart.ToString());
 
-            // Every started session, server or client, is appended under its name; duplicates of
+            // Every started client session is appended under its name; duplicates of
             // one name share a list, keyed case-insensitively under the current culture.
             List<NullSession> clients = null;
+            if (!this.IsServer)
             lock (_clients)
             { 
                 if (!_clients.TryGetValue(this.Name, out clients)) 
@@ -70,7 +71,7 @@ namespace Torleren.Platform.Transport
 
             // When no listener with this name exists yet, the session stays registered and waits
             // for NotifyServerIsReady when a listener starts.
-            this.TryConnect();
+            if (!this.IsServer) this.TryConnect();
         }
 
         protected override void DoSend(IMessage message, bool delaySendAllowed)
