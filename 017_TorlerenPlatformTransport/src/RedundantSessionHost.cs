@@ -474,6 +474,7 @@ namespace Torleren.Platform.Transport
                             s.HighWaterMark -= HandleHighWaterMarkEvent;
                             s.LowWaterMark -= HandleLowWaterMarkEvent;
                             s.ConnectFailed -= HandleConnectFailedEvent;
+                            _sessionsToSessionInfo[s].SessionState = ConnectionState.Idle;
                         }
 
                         _started = false;
