@@ -472,13 +472,29 @@ namespace Torleren.Platform.Transport
 				try
 				{
 					var buf = new byte[bytesToReceive];
-					stream.BeginRead(buf, 0, bytesToReceive, asyncResult =>
+					int offset = 0;
+					AsyncCallback readCallback = null;
+					readCallback = asyncResult =>
 					{
 						new Task(_taskQueue, er =>
 						{
+							bool done = true;
 							try
 							{
-								stream.EndRead(asyncResult);
+								int read = stream.EndRead(asyncResult);
+								if (read == 0)
+								{
+									t.Exception = new EndOfStreamException("Stream closed before the expected bytes were received");
+								}
+								else
+								{
+									offset += read;
+									if (offset < bytesToReceive)
+									{
+										stream.BeginRead(buf, offset, bytesToReceive - offset, readCallback, null);
+										done = false;
+									}
+								}
 							}
 							catch (Exception ex) when (ex.IsSocketException() || ex.IsPipeException())
 							{
@@ -487,10 +503,11 @@ namespace Torleren.Platform.Transport
 							}
 							finally
 							{
-								t.Complete();
+								if (done) t.Complete();
 							}
 						}).Enqueue();
-					}, null);
+					};
+					stream.BeginRead(buf, 0, bytesToReceive, readCallback, null);
 					t.Prop1 = buf;
 				}
 				catch (Exception ex) when (ex.IsSocketException() || ex.IsPipeException())
