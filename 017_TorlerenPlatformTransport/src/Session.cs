@@ -256,7 +256,7 @@ namespace Torleren.Platform.Transport
 
 		protected virtual void OnConnectFailed(ISession sender)
 		{
-			if (_startTask != null)
+			if (_startTask != null && _state != ConnectionState.ResetRequested)
 			{
 				_startTask.Complete();
 				_startTask = null;
