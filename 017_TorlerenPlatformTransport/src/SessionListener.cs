@@ -96,6 +96,7 @@ namespace Torleren.Platform.Transport
                 //Idempotent support (Allows STOP when already closed)
                 if (_state == ConnectionState.Closed || _state== ConnectionState.Closing)
                 {
+                    task.Complete();
                     return;
                 }
                 if (_state != ConnectionState.Open)

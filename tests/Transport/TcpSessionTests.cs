@@ -61,6 +61,15 @@ namespace Torleren.Transport.Tests
         }
 
         [Fact]
+        public void AServerThatStoppedListeningStopsAgainAndShutsDown()
+        {
+            var host = Host.Tcp(FreePort()).Start();
+            host.Dispose();
+            host.Dispose();
+            Run(host.Server.Shutdown());
+        }
+
+        [Fact]
         public void SessionDiagnosticsListConnectedSessions()
         {
             int port = FreePort();
