@@ -471,11 +471,11 @@ namespace Torleren.Platform.Transport
         {
             DoOperation(Logger.Priority.High, () =>
             {
-                // Drops only connections that never became secure, and only when the new mode is
-                // OptionalAllowInsecureConnectionOnServer.
+                // Drops only connections that never became secure, and only when the new mode can
+                // or must secure them (not Insecure), so that they reconnect under it.
                 if (_secureConnectionWorker != null &&
                     _secureConnectionWorker.SecureStream == null &&
-                    configuration.SecurityMode == SecurityMode.OptionalAllowInsecureConnectionOnServer)
+                    configuration.SecurityMode != SecurityMode.Insecure)
                 {
                     CleanupConnection();
                 }

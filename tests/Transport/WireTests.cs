@@ -104,6 +104,31 @@ namespace Torleren.Transport.Tests
             }
         }
 
+        private sealed class ModeProvider : ISecureStreamConfigurationProvider
+        {
+            public volatile SecurityMode Mode = SecurityMode.Off;
+            public SecurityMode GetSecurityMode() { return Mode; }
+            public bool CheckCertificateRevocation() { return false; }
+            public string GetCertifcateThumbprint() { return "00"; }
+        }
+
+        [Fact]
+        public void RequiringSecurityDropsTheUnsecuredSessions()
+        {
+            int port = FreePort();
+            var provider = new ModeProvider();
+            var serverFactory = new SimpleSecureStreamConfigurationFactory(provider);
+            using (var host = Host.Tcp(port, serverFactory).Start())
+            {
+                var client = Client.Tcp(port).Start();
+                Take(host.Proxies);
+                provider.Mode = SecurityMode.Required;
+                Take(client.Disconnected);
+                client.Stop();
+            }
+            serverFactory.Dispose();
+        }
+
         /// <summary>
         /// A self-signed server certificate made with openssl, installed with its private key where
         /// the server looks it up by thumbprint (LocalMachine My) and trusted as a root; Mono's TLS
