@@ -43,8 +43,8 @@ namespace Torleren.Common
 
 			for (int i = 0; i < array1.Length; i++)
 			{
-				// A null element in the first array throws NullReferenceException here.
-				if (!array1.GetValue(i).Equals(array2.GetValue(i)))
+				// A null element equals only a null element in the same position.
+				if (!object.Equals(array1.GetValue(i), array2.GetValue(i)))
 					return false;
 			}
 
