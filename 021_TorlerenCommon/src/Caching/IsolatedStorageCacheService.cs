@@ -549,7 +549,13 @@ namespace Torleren.Common.Caching
 							{
 								// An unreadable index makes the existing file names meaningless,
 								// so every file in the store is removed and numbering restarts.
-								storeFile.DeleteFile("*");
+								foreach (string file in storeFile.GetFileNames("*"))
+								{
+									if (file != "cache.index")
+									{
+										storeFile.DeleteFile(file);
+									}
+								}
 							}
 							catch (Exception deleteException)
 							{
