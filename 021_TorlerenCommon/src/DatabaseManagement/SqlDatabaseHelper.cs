@@ -71,11 +71,11 @@ namespace Torleren.Common.DatabaseManagement
 
             /* Note:
              * 1. Only sections that are delimited by 'GO' on a new line will be executed. 
-             *    i.e. "SELECT 'GOOGLE'" will work... but most others will not!!!
+             *    i.e. "SELECT 'GOOGLE'" and lines starting with other words beginning with GO will work.
              */
 
-            // Split against 'GO' at the start of a line
-            Regex goRegEx = new Regex("^GO", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            // Split against lines that hold only 'GO', perhaps followed by a comment
+            Regex goRegEx = new Regex(@"^[ \t]*GO(?=[ \t]*(?:--|\r?$))", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             // When the text holds no GO line, Split yields a single element and the whole script
             // runs as one batch.
             string[] statements = goRegEx.Split(commandText);
