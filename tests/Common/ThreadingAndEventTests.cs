@@ -62,6 +62,19 @@ namespace Torleren.Common.Tests
             }
         }
 
+        public class OneShotSubscriber
+        {
+            public EventBroker Broker;
+            public int Calls;
+
+            [Subscription("values")]
+            public void OnValue(object sender, ValueEventArgs e)
+            {
+                Calls++;
+                Broker.Unregister(this);
+            }
+        }
+
         [Fact]
         public void EventBrokerDeliversPublicationsToSubscriptions()
         {
@@ -82,6 +95,13 @@ namespace Torleren.Common.Tests
                 broker.Unregister(subscriber);
                 publisher.Raise(8);
                 Assert.Equal(7, subscriber.ForegroundValue);
+
+                // A handler may unregister itself while the publication is delivered.
+                OneShotSubscriber oneShot = new OneShotSubscriber { Broker = broker };
+                broker.Register(oneShot);
+                publisher.Raise(9);
+                publisher.Raise(10);
+                Assert.Equal(1, oneShot.Calls);
             }
         }
     }

@@ -155,7 +155,7 @@ namespace Torleren.Common.EventBrokering
             {
                 cleanDeadReferences();
 
-                foreach (Subscription subscription in subscriptions)
+                foreach (Subscription subscription in subscriptions.ToArray())
                 {
                     try
                     {
