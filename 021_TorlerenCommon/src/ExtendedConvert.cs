@@ -51,10 +51,9 @@ namespace Torleren.Common
                             {
                                 try
                                 {
-                                    // Parsing uses the thread's current culture, while the
-                                    // conversion below uses Culture.Instance.CurrentCulture. The
-                                    // two can differ on decimal separators.
-                                    value = Double.Parse(str);
+                                    // Parsing uses Culture.Instance.CurrentCulture, the same
+                                    // culture as the conversion below.
+                                    value = Double.Parse(str, Culture.Instance.CurrentCulture);
                                 }
                                 catch (FormatException e)
                                 {
