@@ -188,6 +188,18 @@ namespace Torleren.Common
         /// </summary>
         public void Dispose()
         {
+            // Stop before taking the lock so that the polling thread is not waited on while it is held.
+            if (!isDisposed)
+            {
+                try
+                {
+                    Stop();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
+
             lock (syncObject)
             {
                 if (!isDisposed)
@@ -240,21 +252,40 @@ namespace Torleren.Common
         /// </summary>
         public void Stop()
         {
+            Thread thread = null;
+
             lock (syncObject)
             {
                 checkDisposed();
 
                 if (isRunning)
                 {
+                    // End the polling thread.
+                    exitThread = true;
+                    pollIntervalComplete.Set();
+                    thread = pollingThread;
+                }
+            }
+
+            if (thread == null)
+            {
+                return;
+            }
+
+            // Wait for the thread to exit before returning, outside the lock so that event
+            // handlers can still access this object. The polling thread cannot wait on itself.
+            if (thread != Thread.CurrentThread)
+            {
+                thread.Join();
+            }
+
+            lock (syncObject)
+            {
+                if (pollingThread == thread)
+                {
                     // Stop the timer.
                     timer.Dispose();
                     timer = null;
-
-                    // End the polling thread and wait for the thread to exit before
-                    // returning.
-                    exitThread = true;
-                    pollIntervalComplete.Set();
-                    pollingThread.Join();
                     pollingThread = null;
 
                     // Indicate the timer has stopped.
@@ -323,6 +354,12 @@ namespace Torleren.Common
 
                 // Raise polling notification.
                 onPollOccurred();
+
+                // The timer may have been stopped or disposed from within this thread.
+                if (pollingThread != Thread.CurrentThread)
+                {
+                    break;
+                }
 
                 // Wait for the interval to complete.
                 pollIntervalComplete.WaitOne();
