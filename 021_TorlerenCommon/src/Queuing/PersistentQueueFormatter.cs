@@ -80,15 +80,15 @@ namespace Torleren.Common.Queuing
             return innerFormatter.Deserialize(inputStream);
         }
 
-        private static void serializeBinary(Stream stream, object graph)
+        private void serializeBinary(Stream stream, object graph)
         {
-            IFormatter innerFormatter = new BinaryFormatter();
+            IFormatter innerFormatter = new BinaryFormatter(this.SurrogateSelector, this.Context) { Binder = this.Binder };
             innerFormatter.Serialize(stream, graph);
         }
 
-        private static object deserializeBinary(Stream stream)
+        private object deserializeBinary(Stream stream)
         {
-            IFormatter innerFormatter = new BinaryFormatter();
+            IFormatter innerFormatter = new BinaryFormatter(this.SurrogateSelector, this.Context) { Binder = this.Binder };
             return innerFormatter.Deserialize(stream);
         }
 
