@@ -90,8 +90,7 @@ namespace Torleren.Common.Tests
                     queue.Process();
                     Assert.Equal(new object[] { "first", 2 }, processed);
                     queue.AllowProcessing = false;
-                    ProcessingException held = Assert.Throws<ProcessingException>(() => queue.Process());
-                    Assert.False(held.Dequeue);
+                    Assert.Throws<InvalidOperationException>(() => queue.Process());
                 }
                 using (PersistentQueue queue = PersistentQueue.Open(folder, "jobs", entry => { throw new ProcessingException(entry, true); }))
                 {
@@ -99,6 +98,14 @@ namespace Torleren.Common.Tests
                     Assert.Throws<ProcessingException>(() => queue.Process());
                     Assert.Equal(0, queue.Count);
                 }
+
+                // A queue whose name starts another queue's name leaves that queue's file alone.
+                using (PersistentQueue other = PersistentQueue.Open(folder, "jobs", entry => { }))
+                    other.Enqueue("kept");
+                using (PersistentQueue queue = PersistentQueue.Open(folder, "job", entry => { }))
+                    Assert.Equal(0, queue.Count);
+                using (PersistentQueue other = PersistentQueue.Open(folder, "jobs", entry => { }))
+                    Assert.Equal("kept", other.Peek());
             }
             finally
             {

@@ -152,7 +152,7 @@ namespace Torleren.Common.Queuing
 			this.headFilePath = Path.ChangeExtension(this.simpleFilePath, ".head.xml");
 
 			// search for existing files
-			string[] filePaths = Directory.GetFiles(folderPath, name + "*.xml");
+			string[] filePaths = queueFiles(folderPath, name);
 
 			// The whole-queue file alongside split or chunk files is an inconsistent state, so
 			// everything is treated as corrupt.
@@ -213,34 +213,35 @@ namespace Torleren.Common.Queuing
 		{
 			object entry = null;
 
+			lock (this.syncRoot)
+			{
+				this.checkDisposed();
+
+				if (!this.enabled)
+					throw new InvalidOperationException("The queue is disabled");
+
+				if (!this.allowProcessing)
+					throw new InvalidOperationException("The queue is held");
+
+				if (this.simple.Count == 0)
+					throw new InvalidOperationException("The queue is empty");
+
+				if (this.simple.Count > 0)
+					entry = this.peek();
+			}
+
 			try
 			{
-				lock (this.syncRoot)
-				{
-					this.checkDisposed();
-
-					if (!this.enabled)
-						throw new InvalidOperationException("The queue is disabled");
-
-					if (!this.allowProcessing)
-						throw new InvalidOperationException("The queue is held");
-
-					if (this.simple.Count == 0)
-						throw new InvalidOperationException("The queue is empty");
-
-					if (this.simple.Count > 0)
-						entry = this.peek();
-				}
-
 				// The callback runs without the lock; the dequeue afterwards takes the lock again
-				// and checks Count because Clear may have emptied the queue meanwhile.
+				// and checks that the entry is still at the front, because Clear or another caller
+				// may have changed the queue meanwhile.
 				if (null != entry)
 				{
 					this.processMethod(entry);
 
 					lock (this.syncRoot)
 					{
-						if (this.simple.Count > 0)
+						if (this.simple.Count > 0 && object.ReferenceEquals(this.peek(), entry))
 							this.dequeue();
 					}
 				}
@@ -252,7 +253,7 @@ namespace Torleren.Common.Queuing
 				{
 					lock (this.syncRoot)
 					{
-						if (this.simple.Count > 0)
+						if (this.simple.Count > 0 && object.ReferenceEquals(this.peek(), entry))
 							this.dequeue();
 					}
 				}
@@ -265,6 +266,24 @@ namespace Torleren.Common.Queuing
 				// entry stays queued for a later attempt.
 				throw new ProcessingException(entry, false, Convert.ToString(ex, DisplayFormatInfo.InvariantDisplayFormat), ex);
 			}
+		}
+
+		private static string[] queueFiles(string folderPath, string name)
+		{
+			ArrayList matches = new ArrayList();
+			foreach (string path in Directory.GetFiles(folderPath, name + "*.xml"))
+			{
+				string fileName = Path.GetFileName(path);
+				if (fileName.Length < name.Length + 4 || !fileName.StartsWith(name, StringComparison.OrdinalIgnoreCase) || !fileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+					continue;
+				string middle = fileName.Substring(name.Length, fileName.Length - name.Length - 4);
+				bool isNumber = middle.Length > 1 && middle[0] == '.';
+				for (int i = 1; i < middle.Length; i++)
+					isNumber &= middle[i] >= '0' && middle[i] <= '9';
+				if (middle.Length == 0 || string.Compare(middle, ".head", true) == 0 || string.Compare(middle, ".tail", true) == 0 || isNumber)
+					matches.Add(path);
+			}
+			return (string[])matches.ToArray(typeof(string));
 		}
 
 		private void checkDisposed()
@@ -385,21 +404,19 @@ namespace Torleren.Common.Queuing
 						// writes them.
 						minIteration = (minIteration == 0 || seqNumber < minIteration) ? seqNumber : minIteration;
 						maxIteration = (maxIteration == 0 || seqNumber > maxIteration) ? seqNumber : maxIteration;
-
-						Queue loadedQueue = loadQueueChunk(path);
-
-						// merge queue
-						move(loadedQueue, simpleQueue);
 					}
 				}
 
-				// check to make sure we have the chunked files we are expecting
-				for (long c = minIteration; c < maxIteration; c++)
+				// check to make sure we have the chunked files we are expecting, and merge them in sequence order
+				for (long c = minIteration; c <= maxIteration; c++)
 				{
 					string chunkName = Path.ChangeExtension(this.simpleFilePath, string.Format(DisplayFormatInfo.InvariantDisplayFormat, ".{0}.xml", c));
 
 					if (!File.Exists(chunkName))
 						throw new NotSupportedException();
+
+					// merge queue
+					move(loadQueueChunk(chunkName), simpleQueue);
 				}
 
 				// the contents of the chunk files between are valid
@@ -467,8 +484,7 @@ namespace Torleren.Common.Queuing
 		{
 			string guid = Guid.NewGuid().ToString("D", DisplayFormatInfo.InvariantDisplayFormat);
 
-			string[] files = Directory.GetFiles(Path.GetDirectoryName(this.simpleFilePath),
-				string.Format(DisplayFormatInfo.InvariantDisplayFormat, "{0}*.xml", Path.GetFileNameWithoutExtension(this.simpleFilePath)));
+			string[] files = queueFiles(Path.GetDirectoryName(this.simpleFilePath), this.name);
 
 			foreach (string file in files)
 			{
@@ -477,8 +493,7 @@ namespace Torleren.Common.Queuing
 			}
 
 			// delete any files old or new
-			files = Directory.GetFiles(Path.GetDirectoryName(this.simpleFilePath),
-				string.Format(DisplayFormatInfo.InvariantDisplayFormat, "{0}*.xml", Path.GetFileNameWithoutExtension(this.simpleFilePath)));
+			files = queueFiles(Path.GetDirectoryName(this.simpleFilePath), this.name);
 
 			foreach (string file in files)
 			{
@@ -510,9 +525,8 @@ namespace Torleren.Common.Queuing
 			// only write the simple queue if we actually have items
 			if (this.simple.Count > 0)
 			{
-				// OpenWrite does not truncate, so a shorter write over a longer existing file
-				// leaves its old trailing bytes.
-				using (Stream fs = File.OpenWrite(this.simpleFilePath))
+				// Create truncates any existing file, so no old trailing bytes remain.
+				using (Stream fs = File.Create(this.simpleFilePath))
 				{
 					this.formatter.Serialize(fs, this.simple);
 				}
@@ -724,7 +738,7 @@ namespace Torleren.Common.Queuing
 
 		private void saveQueueChunk(string filePath, Queue queue)
 		{
-			using (Stream fs = File.OpenWrite(filePath))
+			using (Stream fs = File.Create(filePath))
 			{
 				this.formatter.Serialize(fs, queue);
 			}
