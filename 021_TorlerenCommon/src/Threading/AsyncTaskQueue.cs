@@ -128,12 +128,15 @@ namespace Torleren.Common.Threading
         {
             // Waiting with a zero timeout only checks whether a pass is active, so at most one
             // pass is queued at a time.
-            if (isRunning && processingComplete.WaitOne(0, false))
+            lock (queueSyncRoot)
             {
-                processingComplete.Reset();
-                ManagedThreadPool.QueueTask(
-                    taskName,
-                    processWorker);
+                if (isRunning && processingComplete.WaitOne(0, false))
+                {
+                    processingComplete.Reset();
+                    ManagedThreadPool.QueueTask(
+                        taskName,
+                        processWorker);
+                }
             }
         }
 
@@ -176,7 +179,14 @@ namespace Torleren.Common.Threading
             finally
             {
                 // Always set, even on failure, so later calls and Dispose are not blocked.
-                processingComplete.Set();
+                lock (queueSyncRoot)
+                {
+                    processingComplete.Set();
+                    if (queue.Count > 0)
+                    {
+                        processQueue();
+                    }
+                }
             }
         }
 
