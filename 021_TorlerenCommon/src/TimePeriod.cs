@@ -114,7 +114,7 @@ namespace Torleren.Common
         {
             // Converts both ends; if local conversion reverses their order near a clock change,
             // the constructor throws.
-            return new TimePeriod(start.ToLocalTime(), end.ToLocalTime());
+            return new TimePeriod(Start.ToLocalTime(), End.ToLocalTime());
         }
 
         /// <summary>
