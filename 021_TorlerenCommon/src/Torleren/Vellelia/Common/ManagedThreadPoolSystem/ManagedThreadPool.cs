@@ -78,9 +78,11 @@ namespace Torleren.Vellelia.Common.ManagedThreadPoolSystem
 
             public TimeSpan Remove(Task task)
             {
-                // The task must have been added first. Otherwise the lookup returns null and the
-                // unboxing cast throws.
-                DateTime startTime = (DateTime)startTimes[task];
+                // A task that is not tracked, for example after a Reset, reports a zero duration.
+                object value = startTimes[task];
+                if (value == null)
+                    return TimeSpan.Zero;
+                DateTime startTime = (DateTime)value;
                 startTimes.Remove(task);
 
                 TimeSpan duration = DateTime.UtcNow - startTime;
