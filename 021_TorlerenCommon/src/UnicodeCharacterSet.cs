@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace Torleren.Common
@@ -138,16 +139,15 @@ namespace Torleren.Common
         /// </returns>
         public override int GetHashCode()
         {
-            // Hashing the name is case-sensitive while equality ignores case, so "Latin" and
-            // "LATIN" compare equal but can hash differently. A default instance has a null name
-            // and throws here.
-            return name.GetHashCode() ^ start.GetHashCode() ^ end.GetHashCode();
+            // Hashing the name ignores case under the invariant culture, matching equality.
+            // A default instance has a null name, which hashes to zero.
+            return (name == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(name)) ^ start.GetHashCode() ^ end.GetHashCode();
         }
 
 
         private bool equals(UnicodeCharacterSet characterSet)
         {
-            // Names are compared ignoring case under the invariant culture, unlike GetHashCode.
+            // Names are compared ignoring case under the invariant culture, as in GetHashCode.
             // Two default instances compare equal because both names are null.
             return (string.Compare(characterSet.Name, Name, true, CultureInfo.InvariantCulture) == 0) 
                 && (characterSet.start == Start) 
