@@ -278,9 +278,9 @@ namespace Torleren.Common.VelleliaGraph
             VelleliaXPathNavigator ampaXPathNavigator = other as VelleliaXPathNavigator;
             if (ampaXPathNavigator != null)
             {
-                // The position is taken from the other navigator, yet the method still returns
-                // false even when the move succeeded.
+                // The position is taken from the other navigator.
                 xPathProxy = ampaXPathNavigator.xPathProxy;
+                return true;
             }
             // Any navigator that is not an VelleliaXPathNavigator leaves the position unchanged.
             return false;
