@@ -83,12 +83,21 @@ namespace JaldeMex.TimeSchedulerControls
                 {
                     // Each polling task is stopped before it is disposed. On the finalizer path
                     // only the references are cleared.
-                    _CheckRDBMemoryTimeAndSchedulingDiskTimeTask.Stop();
-                    _CheckRDBMemoryTimeAndSchedulingDiskTimeTask.Dispose();
-                    _getClustersTask.Stop();
-                    _getClustersTask.Dispose();
-                    _getUserInfoTask.Stop();
-                    _getUserInfoTask.Dispose();
+                    if (_CheckRDBMemoryTimeAndSchedulingDiskTimeTask != null)
+                    {
+                        _CheckRDBMemoryTimeAndSchedulingDiskTimeTask.Stop();
+                        _CheckRDBMemoryTimeAndSchedulingDiskTimeTask.Dispose();
+                    }
+                    if (_getClustersTask != null)
+                    {
+                        _getClustersTask.Stop();
+                        _getClustersTask.Dispose();
+                    }
+                    if (_getUserInfoTask != null)
+                    {
+                        _getUserInfoTask.Stop();
+                        _getUserInfoTask.Dispose();
+                    }
                 }
                 _disposed = true;
 

@@ -154,5 +154,11 @@ namespace CTAPI.Tests
             Assert.False(answered.Wait(1000));
             Assert.Equal("Other*(Pump)", Show(_trees.Last()));
         }
+
+        [Fact]
+        public void AScreenClosedBeforeItsPollersStartedDisposesItsTree()
+        {
+            new ResourceTree(_runtime.Worker, _runtime.CallbackQueue).Dispose();
+        }
     }
 }
