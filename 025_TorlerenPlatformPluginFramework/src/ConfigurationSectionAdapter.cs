@@ -95,7 +95,12 @@ namespace Torleren.Platform.PluginFramework
                 xmlTextWriter.WriteValue(reader.Value);
                 xmlTextWriter.WriteEndAttribute();
               }
-              else
+            }
+            for (bool hasMoreAttributes = reader.MoveToFirstAttribute();
+                 hasMoreAttributes;
+                 hasMoreAttributes = reader.MoveToNextAttribute())
+            {
+              if (!nameAttribute.Equals(reader.Name,StringComparison.InvariantCultureIgnoreCase))
               {
                 xmlTextWriter.WriteStartElement(reader.Name);
                 xmlTextWriter.WriteValue(reader.Value);

@@ -54,7 +54,8 @@ namespace Plugins
         [Fact]
         public void CreatesServicesByNameAndByInterfaceWithConfiguredProperties()
         {
-            string other = Host.Entry("Other", "Startup", "greeting=\"Hi\" repeat=\"2\" region=\"/env:Root\\west\"");
+            // The name may stand after the other attributes.
+            string other = Host.Entry("Other", "Startup", "greeting=\"Hi\" repeat=\"2\" region=\"/env:Root\\west\"").Replace("<add name=\"Other\"", "<add").Replace("/>", " name=\"Other\"/>");
             Host.Run(Host.Config(GreeterEntry + other), nameof(CreateServices), "/env:Region=east", "/env:Root=plant");
         }
 
