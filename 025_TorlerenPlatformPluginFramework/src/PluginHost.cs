@@ -24,6 +24,10 @@ namespace Torleren.Platform.PluginFramework
         /// host.
         /// </summary>
         private static PluginHost _instance = null;
+        /// <summary>
+        /// Set once the host has been constructed, initialised and its plugins started.
+        /// </summary>
+        private static volatile bool _instanceReady = false;
 
         /// <summary>
         /// The event handler that is called when the plugin framework is shutting down.
@@ -104,7 +108,7 @@ namespace Torleren.Platform.PluginFramework
             // Double-checked creation. Only the first caller's environment is applied. Later
             // calls, including Initialise with a different dictionary, return the existing host
             // unchanged.
-            if (_instance == null)
+            if (!_instanceReady)
             {
                 lock (_syncInstance)
                 {
@@ -118,6 +122,7 @@ namespace Torleren.Platform.PluginFramework
                         // Start failures are only traced. The returned list is not passed back to
                         // the caller of Initialise or Instance.
                         _instance.StartPlugins(out failedPlugins);
+                        _instanceReady = true;
                     }
                 }
             }
@@ -407,7 +412,17 @@ namespace Torleren.Platform.PluginFramework
 
             foreach (Assembly asm in assemblies)
             {
-                foreach (Type t in asm.GetExportedTypes())
+                Type[] exportedTypes;
+                try
+                {
+                    exportedTypes = asm.GetExportedTypes();
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+
+                foreach (Type t in exportedTypes)
                 {
                     object[] attributes = t.GetCustomAttributes(typeof(ServiceImplementerAttribute), true);
                     if (attributes.Length > 0)
