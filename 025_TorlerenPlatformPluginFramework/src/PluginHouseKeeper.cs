@@ -645,8 +645,10 @@ namespace Torleren.Platform.PluginFramework
             
             foreach (Assembly asm in assemblies)
             {
-                // GetExportedTypes throws NotSupportedException for dynamic libraries, and that
-                // exception ends the whole discovery.
+                // GetExportedTypes throws NotSupportedException for dynamic libraries, so they
+                // are skipped.
+                if (asm.IsDynamic)
+                    continue;
                 Type[] types = asm.GetExportedTypes(); 
                 
                 // go through the list of classes, all the classes implementing the interface
