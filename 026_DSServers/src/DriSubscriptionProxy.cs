@@ -57,6 +57,7 @@ public class DriSubscriptionProxy : SubscriptionProxy, IDisposable
 	private void FreeTagName()
 	{
 		Marshal.FreeHGlobal(this.m_tagName);
+		this.m_tagName = IntPtr.Zero;
 	}
 
 	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
