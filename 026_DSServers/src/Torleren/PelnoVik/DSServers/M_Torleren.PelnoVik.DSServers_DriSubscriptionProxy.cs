@@ -109,6 +109,7 @@ namespace Torleren.PelnoVik.DSServers
                 // The name buffer is freed only on explicit disposal; the finalizer path frees
                 // nothing.
                 Module1.free(this.m_tagName);
+                this.m_tagName = null;
 
                 GC.KeepAlive(this);
             }
