@@ -31,23 +31,27 @@ namespace Torleren.PelnoVik.DSServers
             {
                 NativeModule.DestroyCallbackList(callbacks);
                 NativeModule.Delete((void*) callbacks, 16UL);
+                this.m_messageCallbacks = null;
             }
             callbacks = this.m_validationCallbacks;
             if (callbacks != null)
             {
                 NativeModule.DestroyCallbackList(callbacks);
                 NativeModule.Delete((void*) callbacks, 16UL);
+                this.m_validationCallbacks = null;
             }
             callbacks = this.m_validationAckCallbacks;
             if (callbacks != null)
             {
                 NativeModule.DestroyCallbackList(callbacks);
                 NativeModule.Delete((void*) callbacks, 16UL);
+                this.m_validationAckCallbacks = null;
             }
             if ((statusMap = this.m_proxyToStatusCallback) != null)
             {
                 NativeModule.DestroyStatusCallbackMap((NativeInterop.StdMapBase*) statusMap, (NativeInterop.StdDbStorage*) statusMap);
                 NativeModule.Delete((void*) statusMap, 16UL);
+                this.m_proxyToStatusCallback = null;
             }
             GC.KeepAlive(this);
         }

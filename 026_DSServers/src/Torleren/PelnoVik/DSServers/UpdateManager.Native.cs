@@ -219,10 +219,12 @@ namespace Torleren.PelnoVik.DSServers
             if (m_alarmTranHandle >= 0)
             {
                 Module1.TranClose(m_alarmTranHandle);
+                m_alarmTranHandle = -1;
             }
             if (m_trendTranHandle >= 0)
             {
                 Module1.TranClose(m_trendTranHandle);
+                m_trendTranHandle = -1;
             }
             lock (m_events)
             {
