@@ -181,7 +181,8 @@ namespace Torleren.PelnoVik.DSServers
             {
                 // While initial reads are pending the subscription is kept; the next read
                 // schedules a fresh eviction check.
-                if (!_pendingReadTasks.ContainsKey(subscription))
+                ISubscription current = null;
+                if (!_pendingReadTasks.ContainsKey(subscription) && _tagToSubscription.TryGetValue(subscription.Tag, out current) && current == subscription)
                 {
                     _tagToSubscription.Remove(subscription.Tag);
                     ISubscription removed;
