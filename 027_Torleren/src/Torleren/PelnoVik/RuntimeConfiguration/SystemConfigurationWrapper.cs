@@ -126,9 +126,9 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
         }
         unsafe void cleanup()
         {
-            m_pAllComponentList.Clear();
-            m_pMyComponentList.Clear();
-            m_pNetworkPointList.Clear();
+            if (m_pAllComponentList != null) m_pAllComponentList.Clear();
+            if (m_pMyComponentList != null) m_pMyComponentList.Clear();
+            if (m_pNetworkPointList != null) m_pNetworkPointList.Clear();
 
             // The server list is released before the configuration is deleted. The pointer is then
             // cleared, so a second cleanup skips the native release.
