@@ -196,7 +196,7 @@ namespace Torleren.PelnoVik.RuntimeConfiguration
             string EffectiveRegKey;
             // When ApplyGlobally is set, the shared PlatformComms key is used instead of the
             // Torleren-specific key.
-            if (hklmRegistry32GetValue(GlobalSecuritySettingsKey, ApplyGloballyValueName, false))
+            if (hklmRegistry32GetValue(GlobalSecuritySettingsKey, ApplyGloballyValueName, 0) != 0)
                 EffectiveRegKey = GlobalSecuritySettingsKey;
             else
                 EffectiveRegKey = TorlerenSecuritySettingsKey;
