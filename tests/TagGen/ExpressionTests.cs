@@ -97,6 +97,8 @@ namespace TagGen.Tests
 		{
 			Assert.Equal(new List<string> { "P1=3", "P2=6", "V1=9" },
 				Generate(@"<calculator name=""seq"">{in.seq}+(10-4)/2*1</calculator>", "{in.seq}"));
+			Assert.Equal(new List<string> { "P1=2", "P2=2", "V1=2" },
+				Generate(@"<calculator name=""q"">12/2/3</calculator>", "{in.q}"));
 		}
 
 		[Fact]
@@ -119,6 +121,8 @@ namespace TagGen.Tests
 		{
 			Assert.Equal(new List<string> { "P1=x", "V1=x" },
 				Generate(string.Empty, "x", @"filter=""( '{in.type}=PUMP' and not '{in.name}=P2' ) or '{in.name}=V1'"""));
+			Assert.Equal(new List<string> { "P1=x" },
+				Generate(string.Empty, "x", @"filter=""not '{in.name}=P2' and '{in.type}=PUMP'"""));
 		}
 	}
 }

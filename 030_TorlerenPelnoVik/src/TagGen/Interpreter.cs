@@ -327,6 +327,7 @@ namespace Torleren.PelnoVik.TagGen
           // Operator tokens push a null expression. Their meaning lives only in the symbol.
           theSubExpressions.Push( new LastSeen( theSymbol, theExpression ) );
         }
+        FoldProduct( theSubExpressions );
       }
 
       // The end of input closes the outermost level the same way a ")" closes an inner one.
@@ -688,6 +689,7 @@ namespace Torleren.PelnoVik.TagGen
         {
           theSubExpressions.Push( new LastSeen( theSymbol, theExpression ) );
         }
+        FoldNot( theSubExpressions );
       }
 
       if ( !UpdateBooleanExpression( theSubExpressions ) )
@@ -743,6 +745,47 @@ namespace Torleren.PelnoVik.TagGen
       }
 
       return theExpression;
+    }
+
+    /// <summary>
+    /// Combines "x * y" or "x / y" at the top of aStack as soon as y is complete, so a chain of
+    /// * and / groups from the left.
+    /// </summary>
+    private void FoldProduct( Stack<LastSeen> aStack )
+    {
+      if ( ( aStack.Count < 4 ) || ( aStack.Peek().mSymbol != Symbol.Expression ) )
+      {
+        return;
+      }
+      LastSeen theRight = aStack.Pop();
+      LastSeen theOperator = aStack.Pop();
+      if ( ( ( theOperator.mSymbol == Symbol.MultiplicationSign ) || ( theOperator.mSymbol == Symbol.DivisionSign ) )
+      &&   ( aStack.Peek().mSymbol == Symbol.Expression ) )
+      {
+        aStack.Push( new LastSeen( Symbol.Expression, CreateExpression( theOperator.mSymbol, aStack.Pop().mExpression, theRight.mExpression ) ) );
+        return;
+      }
+      aStack.Push( theOperator );
+      aStack.Push( theRight );
+    }
+
+    /// <summary>
+    /// Applies each "not" directly below the expression at the top of aStack to that expression
+    /// alone.
+    /// </summary>
+    private void FoldNot( Stack<LastSeen> aStack )
+    {
+      while ( aStack.Peek().mSymbol == Symbol.Expression )
+      {
+        LastSeen theOperand = aStack.Pop();
+        if ( aStack.Peek().mSymbol != Symbol.Not )
+        {
+          aStack.Push( theOperand );
+          return;
+        }
+        aStack.Pop();
+        aStack.Push( new LastSeen( Symbol.Expression, new Not( theOperand.mExpression ) ) );
+      }
     }
 
     /// <summary>
