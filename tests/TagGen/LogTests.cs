@@ -46,6 +46,11 @@ namespace TagGen.Tests
 				Assert.Contains("[E]\t\terror line", log);
 				Assert.DoesNotContain("hidden error", log);
 				Assert.Equal("hidden error", engine.LastErrorMessage);
+
+				// A log file that cannot be opened leaves no closed writer for the next close.
+				Assert.True(engine.SetLogInfo(space.PathOf("run.log"), LogLevel.Summary));
+				Assert.True(engine.SetLogInfo(space.PathOf("missing/run.log"), LogLevel.Summary));
+				engine.Dispose();
 			}
 		}
 

@@ -75,6 +75,7 @@ namespace Torleren.PelnoVik.TagGen
                 {
                     theLogger.mLogFile.Flush();
                     theLogger.mLogFile.Close();
+                    theLogger.mLogFile = null;
                 }
 
                 // The file is opened in append mode, so logs from earlier runs are kept.
