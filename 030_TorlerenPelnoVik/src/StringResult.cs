@@ -57,9 +57,10 @@ namespace Torleren.PelnoVik
 				float n = 0;
 				try
 				{
-					// Parses with the current culture, so "1,5" and "1.5" read differently by
-					// locale.
-					n = float.Parse(mValue);
+					// Parses with the current culture; text it rejects, such as "1.5" where a
+					// comma is the decimal separator, is read invariantly.
+					if (!float.TryParse(mValue, out n))
+						n = float.Parse(mValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch (Exception)
 				{

@@ -26,9 +26,10 @@ namespace Torleren.PelnoVik.TagGen
             float lNumber = 0.0f;
             try
             {
-                // float.Parse uses the current culture, so "1.5" may fail where a comma is the
-                // decimal separator.
-                lNumber = float.Parse(aNumber);
+                // The current culture is tried first, as everywhere in TagGen; text it rejects,
+                // such as "1.5" where a comma is the decimal separator, is read invariantly.
+                if (!float.TryParse(aNumber, out lNumber))
+                    lNumber = float.Parse(aNumber, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {
