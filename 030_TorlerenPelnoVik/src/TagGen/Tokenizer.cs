@@ -532,7 +532,7 @@ namespace Torleren.PelnoVik.TagGen
 		/// The literal stops at any brace, so literal text always ends where a reference or forced
 		/// literal begins.
 		/// </summary>
-		private static Regex theLiteralPattern = new Regex("(?<literal>[^{}]+)(?<remainder>.*)$");
+		private static Regex theLiteralPattern = new Regex("^(?<literal>[^{}]+)(?<remainder>.*)$");
 
 		private static Regex theNumberPattern = new Regex("^\\s*(?<number>[\\d,.]+)(?<remainder>.*)$");
 		private static Regex theOperatorPattern = new Regex("^\\s*(?<operator>[+-/*()])(?<remainder>.*)$");
