@@ -543,20 +543,26 @@ namespace Torleren.Platform.Scheduling
                 this.SpecialDaysIncluded = recurrence.SpecialDaysIncluded;
                 // The categories are rebuilt through SpecialDayCategory.Create, and the copy
                 // shares the source's IdGenerator.
-                this.SpecialDayCategories = new SpecialDayCategories(recurrence.SpecialDayCategories.IdGenerator);
-                foreach (SpecialDayCategory category in recurrence.SpecialDayCategories)
+                if (recurrence.SpecialDayCategories != null)
                 {
-                    SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
-                    this.SpecialDayCategories.Add(newCategory);
+                    this.SpecialDayCategories = new SpecialDayCategories(recurrence.SpecialDayCategories.IdGenerator);
+                    foreach (SpecialDayCategory category in recurrence.SpecialDayCategories)
+                    {
+                        SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
+                        this.SpecialDayCategories.Add(newCategory);
+                    }
                 }
 
                 // The included list is filled with separately created instances rather than the
                 // entries added to SpecialDayCategories above.
-                this.IncludedSpecialDayCategories = new List<SpecialDayCategory>();
-                foreach (SpecialDayCategory category in recurrence.IncludedSpecialDayCategories)
+                if (recurrence.IncludedSpecialDayCategories != null)
                 {
-                    SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
-                    this.IncludedSpecialDayCategories.Add(newCategory);
+                    this.IncludedSpecialDayCategories = new List<SpecialDayCategory>();
+                    foreach (SpecialDayCategory category in recurrence.IncludedSpecialDayCategories)
+                    {
+                        SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
+                        this.IncludedSpecialDayCategories.Add(newCategory);
+                    }
                 }
             }
         }
@@ -665,7 +671,7 @@ namespace Torleren.Platform.Scheduling
                 ^ this.DayOfMonth
                 ^ this.MonthOfYear
                 ^ this.SpecialDaysIncluded.GetHashCode()
-                ^ this.GetSpecialDaysRecurrence().GetHashCode();
+                ^ (this.GetSpecialDaysRecurrence() ?? string.Empty).GetHashCode();
         }
 
         /// <summary>
@@ -1218,7 +1224,7 @@ namespace Torleren.Platform.Scheduling
             if (this.DayOfMonth > 0 && this.MonthOfYear > 0 && this.Interval > 0)
             {
                 // Fixed day of month method.
-                if (start.Month > this.MonthOfYear)
+                if (start.Month > this.MonthOfYear || (start.Month == this.MonthOfYear && start.Day > this.DayOfMonth))
                 {
                     start = new DateTime(start.Year + this.Interval, 1, 1, start.Hour, start.Minute, start.Second);
                 }
@@ -1247,6 +1253,12 @@ namespace Torleren.Platform.Scheduling
 
                     if (result != DateTime.MaxValue)
                     {
+                        if (result.Month < this.MonthOfYear)
+                        {
+                            DateTime newYear = new DateTime(result.Year, this.MonthOfYear, 1, result.Hour, result.Minute, result.Second);
+                            return this.GetNextYearlyOccurence(newYear, index);
+                        }
+
                         // A matching weekday past the target month moves the search to day 1 of
                         // MonthOfYear, Interval years later.
                         if (result.Month > this.MonthOfYear)
@@ -1497,7 +1509,7 @@ namespace Torleren.Platform.Scheduling
         {
             // Only the included list is checked. A deletion that does not affect this recurrence
             // changes nothing.
-            if (this.IncludedSpecialDayCategories.Contains(category))
+            if (this.IncludedSpecialDayCategories != null && this.IncludedSpecialDayCategories.Contains(category))
             {
                 this.IncludedSpecialDayCategories.Remove(category);
 

@@ -68,6 +68,27 @@ namespace Scheduling.Tests
         }
 
         [Fact]
+        public void YearlySchedulesFallInTheirMonthAndNotBeforeTheirStart()
+        {
+            List<string> Occurrences(int id, DateTime from, DateTime to)
+            {
+                return Run(_scheduler.GetSchedules(ScheduleEntryType.Config, true, "Plant.Line1", At(from), At(to))).Prop1.ScheduleEntries
+                    .Where(e => e.GetfieldData("id") == id.ToString()).Select(e => e.GetfieldData("occurrencestart")).ToList();
+            }
+
+            // Day is Monday 4 March 2030. Every 1 March, from a start past that day: first in 2031.
+            int fixedDay = Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "fixed")).Prop1.ScheduleId;
+            Assert.Equal(Error.NoError, Run(_scheduler.SetRecurrence(fixedDay, 7, 1, 0, 0, -1, -1, 0, 1, 3, 0, "")).Prop1.Result);
+            Assert.Empty(Occurrences(fixedDay, Day.AddDays(-4), Day));
+            Assert.Equal(new[] { At(new DateTime(2031, 3, 1, 8, 0, 0)).ToString() }, Occurrences(fixedDay, new DateTime(2031, 2, 28), new DateTime(2031, 3, 2)));
+
+            // The second Monday of April, from a start in March: 8 April 2030.
+            int ordinal = Run(_scheduler.AddSchedule("Plant.Line1", "Clean", At(Day.AddHours(8)), At(Day.AddHours(9)), "ordinal")).Prop1.ScheduleId;
+            Assert.Equal(Error.NoError, Run(_scheduler.SetRecurrence(ordinal, 7, 1, 0, 2, -1, -1, 2, 0, 4, 0, "")).Prop1.Result);
+            Assert.Equal(new[] { At(new DateTime(2030, 4, 8, 8, 0, 0)).ToString() }, Occurrences(ordinal, Day, new DateTime(2030, 5, 1)));
+        }
+
+        [Fact]
         public void ResourcesAndStatesChangeWithTheirEvents()
         {
             Model.ResourceAdded += r => _events.Add("resource added " + r.FullName());
