@@ -470,7 +470,8 @@ namespace Torleren.Platform.Scheduling
                             && (Parent.Mode == OperatingMode.Manual || Parent.Mode == OperatingMode.ManualInherited))
                 {
                     mode = OperatingMode.ManualInherited;
-                    SetManualState(GetInheritedState(Parent), false, modifiedTime);
+                    _mode = OperatingMode.ManualInherited;
+                    SetManualState(GetInheritedState(Parent), true, modifiedTime);
                 }
             }
             else if (Mode == OperatingMode.ManualInherited)
