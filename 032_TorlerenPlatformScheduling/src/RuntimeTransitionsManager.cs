@@ -80,6 +80,14 @@ namespace Torleren.Platform.Scheduling
                     {
                         AddResourceToRuntimeEntries(resource);
                     }
+                    _scheduler.ScheduleEntriesListChanged -= new Definitions.ScheduleEntriesListChangedEventHandler(ScheduleEntriesListChanged);
+                    _scheduler.ScheduleAdded -= new Definitions.ScheduleAddedEventHandler(ScheduleAdded);
+                    _scheduler.ScheduleDeleted -= new Definitions.ScheduleDeletedEventHandler(ScheduleDeleted);
+                    _scheduler.ScheduleModified -= new Definitions.ScheduleModifiedEventHandler(ScheduleModified);
+                    _scheduler.ScheduleEntriesListChanged += new Definitions.ScheduleEntriesListChangedEventHandler(ScheduleEntriesListChanged);
+                    _scheduler.ScheduleAdded += new Definitions.ScheduleAddedEventHandler(ScheduleAdded);
+                    _scheduler.ScheduleDeleted += new Definitions.ScheduleDeletedEventHandler(ScheduleDeleted);
+                    _scheduler.ScheduleModified += new Definitions.ScheduleModifiedEventHandler(ScheduleModified);
                     _scheduler.ResourceAdded += new Definitions.ResourceAddedEventHandler(OnResourceAdded);
                     _scheduler.ResourceDeleted += new Definitions.ResourceDeletedEventHandler(OnResourceDeleted);
                     _scheduler.StateAdded += new Definitions.StateAddedEventHandler(OnStateAdded);
@@ -346,11 +354,11 @@ namespace Torleren.Platform.Scheduling
                 }
 
                 // A scheduled entry interrupted by manual mode goes back into the future list, so
-                // it can resume when Auto returns; Add throws if that start key is already there.
+                // it can resume when Auto returns; it replaces any entry with the same start key.
                 if(_runtimeEntries[resource] != null && _runtimeEntries[resource].IsUserEntry() == true)
                 {
                 //add time slot for previous automatic entry
-                    _futureEntries[resource].Add(_runtimeEntries[resource].Start, _runtimeEntries[resource]);
+                    _futureEntries[resource][_runtimeEntries[resource].Start] = _runtimeEntries[resource];
                 }                
                 _runtimeEntries[resource] = RuntimeEntrySwitch.Switch(resource.Name, _runtimeEntries[resource], newEntry, _currentSchedulerTime);
             }

@@ -84,6 +84,38 @@ namespace Scheduling.Tests
         }
 
         [Fact]
+        public void ManualModeInterruptsAScheduledStateAfterTheSchedulesChanged()
+        {
+            Run(_scheduler.StartSynchronisation(null, null, true));
+            Assert.Single(_idle.WaitForRuns(1));
+            DateTime start = DateTime.Now.AddMinutes(-1), end = start.AddMinutes(10);
+            Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Idle", At(start), At(end), "idle shift")).Prop1.Result);
+            // Setting the mode switches at once: the scheduled Idle takes over from the default Idle.
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant.Line1", "mode", "0")).Prop1.Result);
+            // A later schedule resolves the running one again.
+            Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(end.AddMinutes(1)), At(end.AddMinutes(2)), "later")).Prop1.Result);
+
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant.Line1", "mode", "2")).Prop1.Result);
+            Assert.Equal(Error.NoError, Run(_scheduler.SetResourceProperty("Plant.Line1", "state", "Clean")).Prop1.Result);
+            Assert.Single(_clean.WaitForRuns(1));
+            Assert.Equal("Clean", State());
+        }
+
+        [Fact]
+        public void SchedulesAddedAfterARestartAreSwitched()
+        {
+            Run(_scheduler.StartSynchronisation(null, null, true));
+            Assert.Single(_idle.WaitForRuns(1));
+            Run(_scheduler.StopSynchronisation());
+            Run(_scheduler.StartSynchronisation(null, null, true));
+
+            DateTime start = DateTime.Now.AddSeconds(1);
+            Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Clean", At(start), At(start.AddMinutes(5)), "after restart")).Prop1.Result);
+            Assert.Single(_clean.WaitForRuns(1));
+            Assert.Equal("Clean", State());
+        }
+
+        [Fact]
         public void SwitchingBeginsOnlyAfterTheStartDelay()
         {
             var idle = new CountingCommand(_host.Queue);
