@@ -28,6 +28,10 @@ namespace Torleren.Platform.Scheduling
             // An empty or missing id draws a fresh id from the generator. Otherwise the text is
             // parsed with int.Parse, which throws on non-numeric or out-of-range text.
             int id = string.IsNullOrEmpty(schedule.Id) ? idGenerator.getNext() : int.Parse(schedule.Id);
+            if (!string.IsNullOrEmpty(schedule.Id))
+            {
+                idGenerator.setUsed(id);
+            }
             this.Schedule = new Schedule(id, (Timestamp)schedule.ModifiedTime, schedule.Deleted, drStates, schedule.Start, schedule.End, schedule.Description);
             // Without an XML recurrence the schedule stays one-off. With one, SetRecurrence
             // restamps ModifiedTime with the current time, replacing the value read from XML.
