@@ -146,6 +146,7 @@ namespace Torleren.Vellelia.Controls.Balloon
             this.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("$this.BackgroundImage")));
             this.ClientSize = ((System.Drawing.Size)(resources.GetObject("$this.ClientSize")));
             this.Controls.Add(this.messageText);
+            this.Controls.Add(this.titleText);
             this.DockPadding.All = 2;
             this.Enabled = ((bool)(resources.GetObject("$this.Enabled")));
             this.Font = ((System.Drawing.Font)(resources.GetObject("$this.Font")));
