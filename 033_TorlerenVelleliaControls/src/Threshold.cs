@@ -121,6 +121,12 @@ namespace Torleren.Vellelia.Controls
 		/// <returns>Color</returns>
 		static private Color getColor(string colorString)
 		{
+			// A plain number is a 24-bit RGB value with no alpha byte, as the server sends it, so it
+			// is made opaque; the converters below would leave it fully transparent.
+			int rgb;
+			if (int.TryParse(colorString, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out rgb))
+				return Color.FromArgb(255, Color.FromArgb(rgb));
+
 			// try it as a windows color
 			TypeConverter converter;
             

@@ -104,6 +104,27 @@ namespace Torleren.Vellelia.Controls.Tests
 			}
 		}
 
+		[Fact]
+		public void GaugeBandIsDrawnInTheColourOfTheValuesThreshold()
+		{
+			using (Dashboard dashboard = new Dashboard())
+			{
+				GaugeProgress gauge = dashboard.Show(new GaugeProgress());
+
+				// 81 lies in the "Fair" band (60 to 85), whose colour the server sends as 16776960.
+				int yellow = 0;
+				using (Bitmap bitmap = Dashboard.Render(gauge))
+					for (int x = 0; x < bitmap.Width; x++)
+						for (int y = 0; y < bitmap.Height; y++)
+						{
+							Color c = bitmap.GetPixel(x, y);
+							if (c.R > 200 && c.G > 200 && c.B < 100)
+								yellow++;
+						}
+				Assert.True(yellow > 50, yellow + " yellow pixels");
+			}
+		}
+
 		static double[] values(InstrumentData control)
 		{
 			double[] result = new double[control.Samples.Count];

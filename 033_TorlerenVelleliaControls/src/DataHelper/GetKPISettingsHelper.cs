@@ -218,7 +218,7 @@ namespace Torleren.Vellelia.Controls.DataHelper
                             // The value is parsed with the current culture and must be a whole
                             // number, or FormatException is thrown. For example, 16711680
                             // (0x00FF0000) gives R=255, G=0, B=0.
-                            color = System.Drawing.Color.FromArgb(int.Parse(val));
+                            color = System.Drawing.Color.FromArgb(255, System.Drawing.Color.FromArgb(int.Parse(val)));
                         }
 
                         // Value of the threshold
