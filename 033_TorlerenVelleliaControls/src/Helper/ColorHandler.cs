@@ -33,7 +33,8 @@ namespace Torleren.Vellelia.Controls.Helper
 			{
 				Hue = H;
 				Saturation = S;
-				light = L;
+				light = 0;
+				Light = L;
 			}
 
 			/// <summary>
