@@ -138,8 +138,9 @@ namespace Torleren.Vellelia.Controls
         titleStringFormat.FormatFlags = StringFormatFlags.NoWrap;
         titleStringFormat.Trimming = StringTrimming.EllipsisCharacter;
         titleStringFormat.LineAlignment = StringAlignment.Far;
-        graphics.DrawString(this.Title, new Font(this.Font.FontFamily, this.Font.SizeInPoints, FontStyle.Bold),
-          this.ForeBrush, this.titleRect, titleStringFormat);
+        using (Font titleFont = new Font(this.Font.FontFamily, this.Font.SizeInPoints, FontStyle.Bold))
+          graphics.DrawString(this.Title, titleFont,
+            this.ForeBrush, this.titleRect, titleStringFormat);
         titleStringFormat.Dispose();
       }
     }
@@ -175,9 +176,12 @@ namespace Torleren.Vellelia.Controls
             markerPoints[0] = new PointF((float)pos, this.markersRect.Top + markersMargin);
             markerPoints[1] = new PointF((float)pos + ThresholdMarkerSize, this.markersRect.Top + markersMargin + ThresholdMarkerSize);
             markerPoints[2] = new PointF((float)pos - ThresholdMarkerSize, this.markersRect.Top + markersMargin + ThresholdMarkerSize);
+            if (thresholdBrush != null)
+              thresholdBrush.Dispose();
             thresholdBrush = new SolidBrush(tv.ColorBand);
             graphics.FillPolygon(thresholdBrush, markerPoints);
-            graphics.DrawPolygon(new Pen(this.ForeColor, 1.0f), markerPoints);
+            using (Pen markerPen = new Pen(this.ForeColor, 1.0f))
+              graphics.DrawPolygon(markerPen, markerPoints);
           }
         }
       }
@@ -260,6 +264,7 @@ namespace Torleren.Vellelia.Controls
       GraphicsPath borderPath = new GraphicsPath();
       borderPath.AddLines(borders);
       graphics.DrawPath(this.DrawingPen, borderPath);
+      borderPath.Dispose();
     }
 
     private void drawMinMaxLabels(System.Drawing.Graphics graphics)
@@ -411,12 +416,15 @@ namespace Torleren.Vellelia.Controls
         progressBarPath.CloseFigure();
         graphics.FillPath(thresholdBrush, progressBarPath);
 
-        graphics.DrawPath(new Pen(ForeColor, 2.0f), progressBarPath);
+        using (Pen outlinePen = new Pen(ForeColor, 2.0f))
+          graphics.DrawPath(outlinePen, progressBarPath);
+        progressBarPath.Dispose();
       }
       else 
       {
         graphics.FillRectangle(thresholdBrush, progressBar);
-        graphics.DrawRectangle(new Pen(ForeColor, 2.0f), progressBar.Left, progressBar.Top, progressBar.Width, progressBar.Height);
+        using (Pen outlinePen = new Pen(ForeColor, 2.0f))
+          graphics.DrawRectangle(outlinePen, progressBar.Left, progressBar.Top, progressBar.Width, progressBar.Height);
       }
     }
 
@@ -485,6 +493,8 @@ namespace Torleren.Vellelia.Controls
         if (barRight > right)
         {
           RectangleF segment1 = new RectangleF((float)pos, this.progressRect.Y, (float)width, this.progressBarThickness);
+          if (thresholdBrush != null)
+            thresholdBrush.Dispose();
           thresholdBrush = new SolidBrush(color);
           graphics.FillRectangle(thresholdBrush, segment1);
           right -= width;
@@ -492,6 +502,8 @@ namespace Torleren.Vellelia.Controls
         else if (barRight < pos)
         {
           RectangleF segment1 = new RectangleF((float)pos, this.progressRect.Y, (float)width, this.progressBarThickness);
+          if (thresholdAlphaBrush != null)
+            thresholdAlphaBrush.Dispose();
           thresholdAlphaBrush = new SolidBrush(System.Drawing.Color.FromArgb(this.AlphaBlendFactor, color));
           graphics.FillRectangle(thresholdAlphaBrush, segment1);
           right -= width;
@@ -502,6 +514,8 @@ namespace Torleren.Vellelia.Controls
           // the solid part from the onset up to barRight.
           width = right - barRight;
           RectangleF segment1 = new RectangleF((float)barRight, this.progressRect.Y, (float)width, this.progressBarThickness);
+          if (thresholdAlphaBrush != null)
+            thresholdAlphaBrush.Dispose();
           thresholdAlphaBrush = new SolidBrush(System.Drawing.Color.FromArgb(this.AlphaBlendFactor, color));
           graphics.FillRectangle(thresholdAlphaBrush, segment1);
           right -= width;
