@@ -33,7 +33,7 @@ namespace Torleren.Vellelia.Controls
 			/// Constructs an InstrumentPropertyDescriptor for the specified property
 			/// </summary>
 			public InstrumentPropertyDescriptor(PropertyDescriptor baseProp, Attribute[] filter)
-				: base (baseProp.Name, filter)
+				: base (baseProp, filter)
 			{
 				// Must be assigned before setupBrowsableAttribute runs, because IsBrowsable and
 				// Category both read baseDescriptor.
