@@ -554,7 +554,11 @@ namespace Torleren.Vellelia.Controls
 			// progressRect, which sizeChildProgressRectangle moves to the child bar's row.
 			barLength = (float)(right - currentRect.X);
 			RectangleF rect = new RectangleF(currentRect.X, currentRect.Y, barLength, progressRect.Height);
-			if (rect.Width == 0) return;
+			if (rect.Width == 0)
+			{
+				if (!this.ShrinkBars) barLength = progressRect.Width;
+				return;
+			}
 			Color colorToFill = getSampleValueColor(dataParameters);
 			if (thresholdBrush != null)
 				thresholdBrush.Dispose();
