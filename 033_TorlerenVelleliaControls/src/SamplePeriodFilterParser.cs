@@ -76,9 +76,10 @@ namespace Torleren.Vellelia.Controls
                     // throws ArgumentOutOfRangeException from Substring, not the FormatException
                     // path.
                     string value = requestPeriodType.Substring(startIndex);
-                    // Dates after "beginning" are read as invariant and not converted, while bare
+                    // Dates after "beginning" are read as invariant and kept in UTC, while bare
                     // dates are read in the current culture and shifted to UTC.
-                    beginning = DateTime.Parse(value, CultureInfo.InvariantCulture);
+                    beginning = DateTime.Parse(value, CultureInfo.InvariantCulture,
+                        DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                 }
                 else
                 {
