@@ -50,8 +50,8 @@ namespace Torleren.Vellelia.Controls
 		{
 			try
 			{
-				// Parses with the current culture; unparseable text leaves the onset as NaN.
-				this.onset = Double.Parse(sampleNode.InnerText);
+				// Parses with the invariant culture; unparseable text leaves the onset as NaN.
+				this.onset = Double.Parse(sampleNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch(Exception)
 			{}
