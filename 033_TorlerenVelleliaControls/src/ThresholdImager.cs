@@ -305,9 +305,17 @@ namespace Torleren.Vellelia.Controls
 				if (url != String.Empty)
 				{
 					WebRequest request = WebRequest.Create(url);
-					HttpWebResponse response = (HttpWebResponse) request.GetResponse();
-					Stream stream = response.GetResponseStream();
-					result = Image.FromStream(stream);
+					WebResponse response = request.GetResponse();
+					try
+					{
+						using (Stream stream = response.GetResponseStream())
+						using (Image loaded = Image.FromStream(stream))
+							result = new Bitmap(loaded);
+					}
+					finally
+					{
+						response.Close();
+					}
 				}
 			}
 			catch{}

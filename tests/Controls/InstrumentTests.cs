@@ -105,6 +105,39 @@ namespace Torleren.Vellelia.Controls.Tests
 		}
 
 		[Fact]
+		public void ThresholdImagerShowsTheCustomImageOfTheValuesThreshold()
+		{
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				foreach (var image in new[] { Tuple.Create("poor.png", Color.Red), Tuple.Create("fair.png", Color.Blue), Tuple.Create("good.png", Color.Green) })
+					using (Bitmap bitmap = new Bitmap(8, 8))
+					{
+						using (Graphics graphics = Graphics.FromImage(bitmap))
+							graphics.Clear(image.Item2);
+						bitmap.Save(System.IO.Path.Combine(folder, image.Item1), System.Drawing.Imaging.ImageFormat.Png);
+					}
+				using (Dashboard dashboard = new Dashboard())
+				{
+					ThresholdImager imager = new ThresholdImager();
+					imager.BaseImageUrl = new Uri(folder + "/").AbsoluteUri;
+					imager.CustomImageArray = "poor.png,fair.png,good.png";
+					imager.ImageLightStyle = ThresholdImager.LightStyle.Custom;
+					dashboard.Show(imager);
+
+					// 81 lies in the "Fair" band, the second image.
+					using (Bitmap bitmap = Dashboard.Render(imager))
+						Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(imager.Width / 2, imager.Height / 2).ToArgb());
+				}
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
 		public void GaugeBandIsDrawnInTheColourOfTheValuesThreshold()
 		{
 			using (Dashboard dashboard = new Dashboard())
