@@ -597,7 +597,7 @@ namespace Torleren.Vellelia.Controls
 		/// </summary>
 		/// <remarks>This will affect the current setting of the RequestDuration</remarks>
 		[Category("Property.Category.Analysis")]
-		[DefaultValue(true)]
+		[DefaultValue(false)]
 		[HtmlExport(true)]
         [Description("Property.Description.ShowTrendDirection")]
         [Browsable(true)]

@@ -160,7 +160,7 @@ namespace Torleren.Vellelia.Controls
 		/// Gets or sets whether legend is shown.
 		/// </summary>
 		[Category("Property.Category.Appearance")]
-		[DefaultValue(false)]
+		[DefaultValue(true)]
 		[Description("Property.Description.ShowLegend")]
 		[HtmlExport(true)]
 		public bool ShowLegend
