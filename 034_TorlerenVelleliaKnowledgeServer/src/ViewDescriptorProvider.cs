@@ -139,9 +139,9 @@ namespace Torleren.Vellelia.Knowledge.Server
                 {
                     foreach (Item doc in General.Server.Helper.ItemSorter.Sort((foundItem.Items["Library"]).Items))
                     {
-                        // The direct cast throws if a library child is not a Document, so a
-                        // non-null result here is always a Document.
-                        Document document = (Document)doc;
+                        // A library child that is not a Document yields null here and is
+                        // skipped.
+                        Document document = doc as Document;
                         if (document != null
                             && !(document is Diary)
                             && document.IsRunning
