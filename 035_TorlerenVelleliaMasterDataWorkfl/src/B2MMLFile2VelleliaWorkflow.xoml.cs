@@ -1091,7 +1091,7 @@ namespace Torleren.Vellelia.MasterData.Workflows
             this.NotifyAdminActivity.Bcc = null;
             this.NotifyAdminActivity.CC = null;
             this.NotifyAdminActivity.Name = "NotifyAdminActivity";
-            this.NotifyAdminActivity.Port = "25";
+            this.NotifyAdminActivity.SetBinding(SendEmailActivity.PortProperty, new ActivityBind("B2MMLFile2VelleliaWorkflow", "Port"));
             this.NotifyAdminActivity.ReplyTo = null;
             this.NotifyAdminActivity.Subject = "Vellelia Master data synchronization actions required.";
             this.NotifyAdminActivity.SetBinding(SendEmailActivity.FromProperty, new ActivityBind("B2MMLFile2VelleliaWorkflow", "FromAddress"));

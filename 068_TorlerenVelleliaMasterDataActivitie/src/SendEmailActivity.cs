@@ -14,6 +14,7 @@ namespace Torleren.Vellelia.MasterData.Activities
         public static DependencyProperty EmailAddressCollectionProperty = DependencyProperty.Register("EmailAddressCollection", typeof(Collection<string>), typeof(SendEmailActivity));
         public static DependencyProperty BodyProperty = DependencyProperty.Register("Body", typeof(string), typeof(SendEmailActivity));
         public static DependencyProperty SmtpHostProperty = DependencyProperty.Register("SmtpHost", typeof(string), typeof(SendEmailActivity));
+        public static DependencyProperty PortProperty = DependencyProperty.Register("Port", typeof(string), typeof(SendEmailActivity));
         public static DependencyProperty SendingEmailEvent = DependencyProperty.Register("SendingEmail", typeof(EventHandler), typeof(SendEmailActivity));
         public static DependencyProperty SentEmailEvent = DependencyProperty.Register("SentEmail", typeof(EventHandler), typeof(SendEmailActivity));
 
@@ -21,7 +22,7 @@ namespace Torleren.Vellelia.MasterData.Activities
         public Collection<string> EmailAddressCollection { get { return (Collection<string>)GetValue(EmailAddressCollectionProperty); } set { SetValue(EmailAddressCollectionProperty, value); } }
         public string Body { get { return (string)GetValue(BodyProperty); } set { SetValue(BodyProperty, value); } }
         public string SmtpHost { get { return (string)GetValue(SmtpHostProperty); } set { SetValue(SmtpHostProperty, value); } }
-        public string Port { get; set; }
+        public string Port { get { return (string)GetValue(PortProperty); } set { SetValue(PortProperty, value); } }
         public string Subject { get; set; }
         public string CC { get; set; }
         public string Bcc { get; set; }

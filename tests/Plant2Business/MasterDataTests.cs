@@ -51,9 +51,9 @@ namespace Plant2Business.Tests
             B2MMLFile2VelleliaWorkflow created = null;
             Exception error = Host.Run(new WorkflowRuntime(), runtime =>
             {
+                parameters["Port"] = smtpPort.ToString();
                 WorkflowInstance instance = runtime.CreateWorkflow(typeof(B2MMLFile2VelleliaWorkflow), parameters);
                 created = (B2MMLFile2VelleliaWorkflow)instance.GetWorkflowDefinition();
-                ((SendEmailActivity)created.GetActivityByName("NotifyAdminActivity")).Port = smtpPort.ToString();
                 return instance;
             });
             workflow = created;
