@@ -402,9 +402,12 @@ namespace Torleren.Vellelia.Servers.Tests
 
 			Torleren.Vellelia.General.Server.DataDelivery.UpdateReportingPointDataSubmission update =
 				new Torleren.Vellelia.General.Server.DataDelivery.UpdateReportingPointDataSubmission("Area.Line1", start);
-			update.Values["RequiredQuantity"] = new Torleren.Vellelia.General.Server.DataDelivery.DataSubmissionValue("RequiredQuantity", 15);
+			update.Values["RequiredQuantity"] = new Torleren.Vellelia.General.Server.DataDelivery.DataSubmissionValue("RequiredQuantity", 15) { Comment = "recounted", Status = 2 };
 			manager.ProcessDataSubmission(update);
 			Assert.Equal("15", plant.Record(submission.SetId)["RequiredQuantity"]);
+			DataRow field = manager.GetData(new FieldDescriptorCollection()).Tables["Field"].Select().Single(r => (int)r["SetId"] == submission.SetId && (string)r["Field"] == "RequiredQuantity");
+			Assert.Equal("recounted", field["Comment"]);
+			Assert.Equal(2, field["Status"]);
 		}
 	}
 }

@@ -676,6 +676,9 @@ namespace Torleren.Vellelia.Knowledge.Server.Helper
 					// Update already existing data
 					// NOTE: Field is different than VelleliaTest since we don't have Field Descriptors
 					var data = new EditedDataDescriptor(setId, dataId, dsv.Name, dsv.Value, TableType.Field, false);
+					data.DataStatus = dsv.Status;
+					data.Comment = dsv.Comment;
+					data.StringType = dsv.StringType;
 					updateKnowledgeField(dbTrans, data, auditLogHandle);
 				}
 			}

@@ -750,6 +750,8 @@ namespace Torleren.Vellelia.Planning.Server.Helper
                     EditedDataDescriptor editedDescriptor = new EditedDataDescriptor(setId, dataId,
                                                                 dsv.Name, dsv.Value,
                                                                 TableType.Data, false);
+                    editedDescriptor.DataStatus = dsv.Status;
+                    editedDescriptor.Comment = dsv.Comment;
 
                     updatePlanningField(dbTrans, editedDescriptor, auditLogHandle);
                 }
