@@ -98,6 +98,22 @@ namespace Plant2Business.Tests
         }
 
         [Fact]
+        public void HealthCheckChecksEachAdapterInTurn()
+        {
+            var root = Root();
+            root.IntegrationMode = IntegrationMode.HealthCheck;
+            var first = Csv("first", Path.Combine(folder, "first.csv"));
+            var second = Csv("second", Path.Combine(folder, "second.csv"));
+            root.Activities.Add(first);
+            root.Activities.Add(second);
+
+            Assert.Null(Host.Run(new WorkflowRuntime(), root));
+
+            Assert.Equal(ActivityExecutionResult.Succeeded, first.ExecutionResult);
+            Assert.Equal(ActivityExecutionResult.Succeeded, second.ExecutionResult);
+        }
+
+        [Fact]
         public void FilterThenPivotGroupsTheKeptRows()
         {
             string csv = Path.Combine(folder, "day.csv");

@@ -168,11 +168,15 @@ namespace Torleren.Vellelia.Plant2Business.Activities.Adapters
 		protected virtual ActivityExecutionStatus ExecuteHealthCheck( ActivityExecutionContext context )
 		{
 			Log.Information( "HealthCheck: starting" );
-			// AdapterFields is null outside web service mode, so a health check in any other mode
-			// throws here, and that exception is logged and rethrown by Execute.
-			foreach( AdapterField field in AdapterFields )
+			// AdapterFields is null outside web service mode, so in any other mode there are no
+			// fields to check.
+			AdapterFieldCollection fields = AdapterFields;
+			if( fields != null )
 			{
-				Log.Information( "HealthCheck: checking {0}", field );
+				foreach( AdapterField field in fields )
+				{
+					Log.Information( "HealthCheck: checking {0}", field );
+				}
 			}
 			Log.Information( "HealthCheck: complete" );
 			return ActivityExecutionStatus.Closed;
