@@ -63,6 +63,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
         /// </summary>
         private DataTable outputTable;
         private DataTable inputTable;
+        private DataColumn emptyPivotedColumn;
 
         public PivotDataActivity()
 		{
@@ -343,11 +344,12 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
         {
             string pivotedColumnName = inputRow[PivotColumn].ToString();
 
-            DataColumn pivotedColumn = outputTable.Columns[pivotedColumnName];
+            DataColumn pivotedColumn = pivotedColumnName.Length == 0 ? emptyPivotedColumn : outputTable.Columns[pivotedColumnName];
             if (pivotedColumn == null)
             {
                 pivotedColumn = outputTable.Columns.Add(pivotedColumnName,
                                                         inputTable.Columns[pivotedValueColumn].DataType);
+                if (pivotedColumnName.Length == 0) emptyPivotedColumn = pivotedColumn;
             }
 
             return pivotedColumn;
@@ -363,7 +365,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
             foreach (string passedThroughColumnName in passedThroughColumnNames)
             {
                 field = sourceAdapterFields[passedThroughColumnName];
-                if (field != null)
+                if (field != null && !outputTable.Columns.Contains(passedThroughColumnName))
                 {
                     outputTable.Columns.Add(field.GetDataColumn());
                 }
@@ -381,7 +383,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
             foreach (string groupingColumnName in groupingColumnNames)
             {
                 field = sourceAdapterFields[groupingColumnName];
-                if (field != null)
+                if (field != null && !outputTable.Columns.Contains(groupingColumnName))
                 {
                     outputTable.Columns.Add(field.GetDataColumn());
                 }
@@ -391,6 +393,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
         private void initialiseOutput()
         {
             string outputTableName = OutputTableName;
+            emptyPivotedColumn = null;
             // GetSourceAdapter returns null when Source is empty or does not name an adapter,
             // which makes this line throw.
             AdapterFieldCollection sourceAdapterFields = GetSourceAdapter().AdapterFields;
