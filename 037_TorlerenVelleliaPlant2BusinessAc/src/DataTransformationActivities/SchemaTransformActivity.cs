@@ -548,8 +548,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
                     OutputDataSet = ds;
                 }
                 var name = OutputTableName;
-                // The columns are added below whether or not the table already existed. A reused
-                // table that already has a column with the same name makes Columns.Add throw.
+                // The columns are added below only where the table does not already have a column
+                // of the same name, so a reused table keeps its existing columns.
                 dtOutput = ds.Tables.Contains(name) ? ds.Tables[name] : ds.Tables.Add(name);
             } else {
                 dtOutput = new DataTable("Data");
@@ -563,7 +563,10 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
             foreach (FieldMapping map in FieldMapping) {
                 var af = map.TargetField;
                 if (af != null) {
-                    dtOutput.Columns.Add(af.GetDataColumn());
+                    var dc = af.GetDataColumn();
+                    if (!dtOutput.Columns.Contains(dc.ColumnName)) {
+                        dtOutput.Columns.Add(dc);
+                    }
                 } else {
                     errtargets.Add(map.Target);
                     Log.Error("No adapter field found for Target {1} ({0} -> {1})", map.Source, map.Target);
@@ -582,10 +585,10 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
         {
             switch (OutputType) {
                 case IOType.DataRow:
-                    OutputDataRow = dtOutput.Rows[0];
+                    OutputDataRow = dtOutput.Rows.Count > 0 ? dtOutput.Rows[0] : null;
                     break;
                 case IOType.DataRowView:
-                    OutputDataRowView = dtOutput.DefaultView[0];
+                    OutputDataRowView = dtOutput.DefaultView.Count > 0 ? dtOutput.DefaultView[0] : null;
                     break;
                 case IOType.DataView:
                     OutputDataView = dtOutput.DefaultView;
