@@ -277,6 +277,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
                 failureFilePath = appendArchiveFileExtension(PartialFailureExtension);
                 TrackData("PartialFailureArchivePath", failureFilePath);
 
+                if (!Directory.Exists(ArchiveDirectory)) Directory.CreateDirectory(ArchiveDirectory);
+
                 // Collect data and write the failed rows that need to be archived
                 DataRow[] errorRows = processingTable.GetErrors();
                 // True when every row has errors, in which case no success file is written at all.
@@ -309,8 +311,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
             // An existing archive of the same name is removed first because File.Move throws if
             // the destination exists.
             if (File.Exists(archivePath)) File.Delete(archivePath);
-            // The directory is only created on the full-success path; the partial path writes into
-            // ArchiveDirectory without creating it.
+            // The directory is created before the move; the partial path creates it before
+            // writing into ArchiveDirectory.
             if (!Directory.Exists(ArchiveDirectory)) Directory.CreateDirectory(ArchiveDirectory);
 
             File.Move(SourceFilePath, archivePath);
