@@ -466,7 +466,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
                     if (fileValue.Length == 0 || fileValue.Trim().Length == 0)
                     {
                         // Check whether there is a default value for the column.
-                        if (col.DefaultValue != null)
+                        if (col.DefaultValue != DBNull.Value)
                         {
                             // Set the columns value to the default.
                             row[col] = col.DefaultValue;
@@ -540,8 +540,12 @@ namespace Torleren.Vellelia.Plant2Business.Activities.FileSystemActivities
                 // Iterate through the fields.
                 foreach (AdapterField field in AdapterFields)
                 {
-                    // Add the field as a new data column to the output table.
-                    outputTable.Columns.Add(field.GetDataColumn());
+                    // Add the field as a new data column to the output table, unless it is already there.
+                    DataColumn dataColumn = field.GetDataColumn();
+                    if (!outputTable.Columns.Contains(dataColumn.ColumnName))
+                    {
+                        outputTable.Columns.Add(dataColumn);
+                    }
                 }
             }
         }
