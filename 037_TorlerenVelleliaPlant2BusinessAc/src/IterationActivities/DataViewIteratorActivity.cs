@@ -202,9 +202,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.IterationActivities
 			if (InputType == IOType.DataSet)
 			{
 				// A DataSet with no tables, or a null table name, skips the loop and closes
-				// straight away. If the named table is missing, Tables[name] returns null and the
-				// next line throws.
-				if ((InputDataSet != null) && (InputTableName != null) && (InputDataSet.Tables.Count > 0))
+				// straight away. If the named table is missing, the loop is skipped as well.
+				if ((InputDataSet != null) && (InputTableName != null) && (InputDataSet.Tables.Count > 0) && InputDataSet.Tables.Contains(InputTableName))
 				{
 					// Enumerates the table's DefaultView, so any sort or row filter set on that
 					// view applies here.
