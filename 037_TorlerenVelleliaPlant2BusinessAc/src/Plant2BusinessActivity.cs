@@ -450,9 +450,9 @@ namespace Torleren.Vellelia.Plant2Business.Activities {
                     context.CancelActivity(activity);
                 }
 
-                // Starts the next child that has not run yet; i is its 1-based position, e.g. the
-                // 2nd of 4 logs 50.0%.
-                if (activity.ExecutionStatus == ActivityExecutionStatus.Initialized)
+                // Starts the next child that has not run yet, only while the workflow is still
+                // executing; i is its 1-based position, e.g. the 2nd of 4 logs 50.0%.
+                if (activity.ExecutionStatus == ActivityExecutionStatus.Initialized && this.ExecutionStatus == ActivityExecutionStatus.Executing)
                 {
                     allClosed = false;
 
@@ -463,8 +463,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities {
                 }
             }
 
-            // Reached only when no child is executing or waiting to start, which ends the health
-            // check.
+            // Reached only when no child is executing or, while still executing, waiting to start,
+            // which ends the health check.
             if (allClosed)
             {
                 context.CloseActivity();
