@@ -12,7 +12,6 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 	{
 		private const string timestampColumnName = "TimeStamp";
 		private const string valueColumnName = "Value";
-		private DataTable aggregatedForecastDataTable;
 
 		/// <summary>
 		/// Aggregates the energy forecast data that would be submitted to the Vellelia web service as runtime data.
@@ -23,7 +22,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 		{
 			// A fresh table is built on every call, so a table returned earlier is not altered by
 			// a later call.
-			aggregatedForecastDataTable = new DataTable();
+			DataTable aggregatedForecastDataTable = new DataTable();
 
 			// A null input yields an empty table with no columns rather than an exception.
 			if (forecastDataTable != null)
