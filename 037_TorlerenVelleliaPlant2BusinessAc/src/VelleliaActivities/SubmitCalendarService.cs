@@ -58,6 +58,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 			using (WebServiceBinding webServiceBinding = new WebServiceBinding())
 			{
 				string sessionId = submitCalendarServiceParameterList.SessionId;
+				bool ownsSession = string.IsNullOrEmpty(sessionId);
 				string username = submitCalendarServiceParameterList.Username;
 				string password = submitCalendarServiceParameterList.Password;
 				// The XML is built before login, so invalid input fails without opening a session.
@@ -77,8 +78,11 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 				// Submit the calendar
 				webServiceBinding.SubmitCalendar(sessionId, calendarXml);
 
-				// Logout
-				webServiceBinding.Logout(sessionId);
+				// Logout, only when the session was opened here
+				if (ownsSession)
+				{
+					webServiceBinding.Logout(sessionId);
+				}
 			}
 		}
 	}
