@@ -71,6 +71,21 @@ namespace Plant2Business.Tests
             }
         }
 
+        [Fact]
+        public void SubmitDataOfAViewSubmitsOnlyTheRowsTheViewShows()
+        {
+            using (var services = new Services("<view module='Planning' location='Site.Line1' name='Batches'><field name='Batch' /></view>"))
+            {
+                var start = new DateTime(2024, 3, 1, 6, 0, 0, DateTimeKind.Utc);
+                DataTable table = Batches(false, new object[] { "B1", 10.0, start, "ann" }, new object[] { "B2", 20.0, start, "bob" }).Tables["Data"];
+                SubmitDataActivity submit = Submit(null);
+                submit.InputType = IOType.DataView;
+                submit.InputDataView = new DataView(table) { RowFilter = "Batch <> 'B2'" };
+                Assert.Null(Host.Run(new WorkflowRuntime(), Root(submit)));
+                Assert.Equal(new[] { "1:B1:10:ann" }, Records(services));
+            }
+        }
+
         static string[] Records(Services services)
         {
             return services.Data.SelectNodes("record").Cast<XmlElement>().Select(r => r.GetAttribute("setId") + ":" +

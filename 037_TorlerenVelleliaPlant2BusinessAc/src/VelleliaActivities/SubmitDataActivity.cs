@@ -489,9 +489,9 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
                 case IOType.DataView:
                     {
                         // DataSet input needs a table named InputTableName, which defaults to
-                        // "Data". DataView input uses the view's underlying table, so every row is
-                        // processed, not just the rows the view's filter would show.
-                        DataTable table = this.InputType == IOType.DataSet ? this.InputDataSet.Tables[this.InputTableName] : this.InputDataView.Table;
+                        // "Data". DataView input uses a copy of the rows the view shows, so only
+                        // the rows that pass the view's filter are processed.
+                        DataTable table = this.InputType == IOType.DataSet ? this.InputDataSet.Tables[this.InputTableName] : this.InputDataView.ToTable();
                         // Each row is a separate request. A failure partway through leaves the
                         // earlier rows already submitted.
                         foreach (DataRow dataRow in table.Rows)
