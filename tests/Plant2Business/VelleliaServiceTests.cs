@@ -44,6 +44,7 @@ namespace Plant2Business.Tests
                 Assert.Equal(2, submit.RowsProcessed);
                 Assert.Equal(new[] { "1.5", "2.5" }, services.Values("sample[@item='Site.Area.M1' and @property='Energy' and @type='Forecast']/@value"));
                 Assert.Equal("2024-03-01T11:00:00Z", services.Values("sample/@time")[1]);
+                Assert.Equal(new[] { "Good", "Good" }, services.Values("sample/@quality"));
             }
         }
 

@@ -54,7 +54,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
                     var sample = new Sample
                                      {
                                          TimeStamp = Convert.ToDateTime(row[dateColumn], CultureInfo.InvariantCulture).ToUniversalTime(),
-                                         Quality = Quality.Bad,
+                                         Quality = qualityColumn == null ? Quality.Bad : (Quality)Enum.Parse(typeof(Quality), Convert.ToString(row[qualityColumn], CultureInfo.InvariantCulture)),
                                          Value = Convert.ToString(row[valueColumn], CultureInfo.InvariantCulture)
                                      };
 
