@@ -147,14 +147,14 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 			if (activity.InputDataSet != null)
 			{
 				// The table is looked up by InputTableName; when no table has that name the lookup
-				// gives null and the Contains calls below will throw.
+				// gives null and each column that is set is reported as missing.
 				DataTable table = activity.InputDataSet.Tables[activity.InputTableName];
 
 				if (String.IsNullOrEmpty(valueColumn))
 				{
 					validationErrorCollection.Add(ValidationError.GetNotSetValidationError(SubmitRuntimeDataActivity.ValueColumnProperty.Name));
 				}
-				else  if (!table.Columns.Contains(valueColumn))
+				else  if (table == null || !table.Columns.Contains(valueColumn))
 				{
 					// A column that is set but missing from the table is reported with its name in
 					// the message, which differs from the not-set error.
@@ -166,7 +166,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 				{
 					validationErrorCollection.Add(ValidationError.GetNotSetValidationError(SubmitRuntimeDataActivity.QualityColumnProperty.Name));
 				}
-				else if (!table.Columns.Contains(qualityColumn))
+				else if (table == null || !table.Columns.Contains(qualityColumn))
 				{
 					validationErrorCollection.Add(
 						new ValidationError(AssemblyResources.GetString("VelleliaActivities.SubmitRuntimeDataActivity.InvalidQualityColumn", qualityColumn), 0, false, activity.QualityColumn));
@@ -176,7 +176,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 				{
 					validationErrorCollection.Add(ValidationError.GetNotSetValidationError(SubmitRuntimeDataActivity.DateTimeColumnProperty.Name));
 				}
-				else if (!table.Columns.Contains(dateTimeColumn))
+				else if (table == null || !table.Columns.Contains(dateTimeColumn))
 				{
 					validationErrorCollection.Add(
 						new ValidationError(AssemblyResources.GetString("VelleliaActivities.SubmitRuntimeDataActivity.InvalidDateTimeColumn", dateTimeColumn), 0, false, activity.DateTimeColumn));
