@@ -116,13 +116,13 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
                 // created so that a session can still be opened.
                 service = executionContext.GetService<IUserScopeService>() ?? new UserScopeService();
                 // SessionId is set only if CreateSession returns. If it throws, the error is
-                // logged and the nested activities still run, with SessionId left at its previous
-                // value.
+                // logged and rethrown, so the nested activities do not run.
                 SessionId = service.CreateSession(Username, Password);
             }
             catch (Exception ex)
             {
                 Log.Error("{0}", ex);
+                throw;
             }
             // The nested activities run after the session attempt, so they can read SessionId.
             return base.Execute(executionContext);
