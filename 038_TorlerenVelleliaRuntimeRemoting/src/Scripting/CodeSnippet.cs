@@ -133,7 +133,7 @@ namespace Torleren.Vellelia.Runtime.Remoting.Scripting
 				
 				if (index >= 0)
 				{
-					if (source.IndexOf("//" + ScriptStartingLineMarker, lastIndex, index - lastIndex) >= 0)
+					if (source.IndexOf(ScriptStartingLineMarker, lastIndex, index - lastIndex) >= 0)
 					{
 						return lineCount;
 					}
