@@ -45,6 +45,11 @@ namespace RuntimeRemoting.Tests
 			Assert.Equal(2, relativeLine);
 			Assert.Throws<ArgumentOutOfRangeException>(() => file.FindCodeSnippet(6, out relativeLine));
 
+			CodeSnippet end = file.CodeSnippets.Add("Plant.Tank", null, "}");
+			file.CodeSnippets.Remove(end);
+			Assert.Equal(2, file.CodeSnippets.Count);
+			Assert.Same(level, file.CodeSnippets[1]);
+
 			CodeCompileErrorCollection errors = new CodeCompileErrorCollection();
 			errors.Add(new CodeCompileError("Plant.Tank", "Level", 1, 5, 1, 5, "The field is never used", "CS0169", true));
 			Assert.False(errors.ContainsErrors);

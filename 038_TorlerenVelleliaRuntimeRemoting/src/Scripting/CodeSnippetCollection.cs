@@ -63,7 +63,17 @@ namespace Torleren.Vellelia.Runtime.Remoting.Scripting
                 throw new ArgumentNullException("codeSnippet");
             }
 
-            CodeSnippet toRemove = this[codeSnippet.ItemFullName, codeSnippet.PropertyName];
+            // the snippet itself first: utility snippets of one item share the same key
+            CodeSnippet toRemove = List.Contains(codeSnippet) ? codeSnippet : null;
+            foreach (CodeSnippet c in this)
+            {
+                if (toRemove == null && c.ItemFullName == codeSnippet.ItemFullName &&
+                    c.PropertyName == codeSnippet.PropertyName)
+                {
+                    toRemove = c;
+                    break;
+                }
+            }
 
             if (toRemove == null)
             {
