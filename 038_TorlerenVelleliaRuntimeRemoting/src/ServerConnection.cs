@@ -248,6 +248,12 @@ namespace Torleren.Vellelia.Runtime.Remoting
 		/// </summary>
 		public void Reconnect()
 		{
+			lock (stateLockObject)
+			{
+			// a reconnect is already pending when the connection is broken
+			if (state == ServerConnectionState.Broken)
+				return;
+
 			// close the client connection
 			try { clientConnection.Close(); }
 			catch { }
@@ -266,6 +272,7 @@ namespace Torleren.Vellelia.Runtime.Remoting
 
 			// schedule reconnection
 			this.scheduleReconnect();
+			}
 		}
 
 		private void throwConnectionFailedException(Exception ex)
