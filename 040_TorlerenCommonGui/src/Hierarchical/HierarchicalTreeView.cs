@@ -408,7 +408,7 @@ namespace Torleren.Common.Gui.Hierarchical
 
             bool cancel = true;
             HierarchicalTreeNode node = e.Node as HierarchicalTreeNode;
-            if (node != null && node.Data.ActionProvider != null)
+            if (node != null && node.Data.ActionProvider != null && e.Label != null)
             {
                 try
                 {
