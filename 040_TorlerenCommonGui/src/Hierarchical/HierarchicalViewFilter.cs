@@ -32,8 +32,8 @@ namespace Torleren.Common.Gui.Hierarchical
 				// followed, so a duplicate name lower in the list is never searched.
 				if (data != null && data.Name == names[index])
 				{
-					// A matched item whose Children is null makes the next level's foreach throw.
-					return (index + 1 < names.Length) ? applyFilter(data.Children, names, index + 1) : data;
+					// A matched item whose Children is null has no next level, so no match is found.
+					return (index + 1 < names.Length) ? (data.Children != null ? applyFilter(data.Children, names, index + 1) : null) : data;
 				}
 			}
 
