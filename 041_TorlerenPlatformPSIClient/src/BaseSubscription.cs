@@ -105,8 +105,9 @@ namespace Torleren.Platform.PSI.Client
         /// <param name="value">The initial tag value used for the subscription.</param>
         public BaseSubscription(TagValue value)
         {
-            // Only the value is set here. The attributes, element reference and scaling mode keep
-            // their field defaults: null for references and the enum's zero value.
+            // Only the value and an empty attribute list are set here. The element reference and
+            // scaling mode keep their field defaults: null for references and the enum's zero value.
+            _attributes = new List<PSIAttribute>();
             _value = value;
         }
 
