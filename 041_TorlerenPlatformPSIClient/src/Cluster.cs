@@ -128,6 +128,11 @@ namespace Torleren.Platform.PSI.Client
 
             clusterProxy.HookupCluster(this);
 
+            if (_state == ClusterState.Enabled)
+            {
+                OnClusterStateChanged(this);
+            }
+
             foreach (SessionProxy sessionProxy in _sessions.Values)
             {
                 clusterProxy.OnClusterSessionAdded(sessionProxy.Session);
