@@ -60,14 +60,20 @@ namespace Torleren.Platform.PSI.Client
             get
             {
                 // A copy is returned so callers can iterate while the session set changes.
-                return new List<SessionProxy>(_sessions.Values);
+                lock (_sessions)
+                {
+                    return new List<SessionProxy>(_sessions.Values);
+                }
             }
         }
 
         public SessionProxy GetSession(string sessionName)
         {
             // An unknown name throws KeyNotFoundException.
-            return _sessions[sessionName];
+            lock (_sessions)
+            {
+                return _sessions[sessionName];
+            }
         }
 
         /// <summary>
@@ -79,7 +85,10 @@ namespace Torleren.Platform.PSI.Client
             SessionProxy sessionProxy = new SessionProxy(session, _taskQueue);
             sessionProxy.Connected += OnSessionConnected;
             sessionProxy.Disconnected += OnSessionDisconnected;
-            _sessions.Add(session.Name, sessionProxy);
+            lock (_sessions)
+            {
+                _sessions.Add(session.Name, sessionProxy);
+            }
             
             // The handlers are wired and the proxy is registered before Attach, so any event
             // Attach raises already reaches this cluster.
@@ -92,14 +101,17 @@ namespace Torleren.Platform.PSI.Client
         public void Shutdown()
         {
             // Each session is detached and its handlers removed before the map is cleared.
-            foreach (SessionProxy sessionProxy in _sessions.Values)
+            lock (_sessions)
             {
-                sessionProxy.Detach();
+                foreach (SessionProxy sessionProxy in _sessions.Values)
+                {
+                    sessionProxy.Detach();
 
-                sessionProxy.Connected -= OnSessionConnected;
-                sessionProxy.Disconnected -= OnSessionDisconnected;
+                    sessionProxy.Connected -= OnSessionConnected;
+                    sessionProxy.Disconnected -= OnSessionDisconnected;
+                }
+                _sessions.Clear();
             }
-            _sessions.Clear();
             
             _client.RemoveClusterProxy(this);
         }
@@ -167,18 +179,21 @@ namespace Torleren.Platform.PSI.Client
         {
             Task task = new Task(_taskQueue, (t) =>
                 {
-                    SessionProxy sessionProxy;
-                    if (_sessions.TryGetValue(session.Name, out sessionProxy))
+                    lock (_sessions)
                     {
-                        return;
-                    }
+                        SessionProxy sessionProxy;
+                        if (_sessions.TryGetValue(session.Name, out sessionProxy))
+                        {
+                            return;
+                        }
 
-                    sessionProxy = new SessionProxy(session, _taskQueue);
-                    sessionProxy.Connected += OnSessionConnected;
-                    sessionProxy.Disconnected += OnSessionDisconnected;
-                    _sessions.Add(session.Name, sessionProxy);
-                    
-                    sessionProxy.Attach();
+                        sessionProxy = new SessionProxy(session, _taskQueue);
+                        sessionProxy.Connected += OnSessionConnected;
+                        sessionProxy.Disconnected += OnSessionDisconnected;
+                        _sessions.Add(session.Name, sessionProxy);
+                        
+                        sessionProxy.Attach();
+                    }
                 });
             task.Enqueue();
         }
@@ -190,14 +205,17 @@ namespace Torleren.Platform.PSI.Client
         {
             Task task = new Task(_taskQueue, (t) =>
                 {
-                    SessionProxy sessionProxy;
-                    if (_sessions.TryGetValue(session.Name, out sessionProxy))
+                    lock (_sessions)
                     {
-                        sessionProxy.Detach();
+                        SessionProxy sessionProxy;
+                        if (_sessions.TryGetValue(session.Name, out sessionProxy))
+                        {
+                            sessionProxy.Detach();
 
-                        sessionProxy.Connected -= OnSessionConnected;
-                        sessionProxy.Disconnected -= OnSessionDisconnected;
-                        _sessions.Remove(session.Name);
+                            sessionProxy.Connected -= OnSessionConnected;
+                            sessionProxy.Disconnected -= OnSessionDisconnected;
+                            _sessions.Remove(session.Name);
+                        }
                     }
                 });
             task.Enqueue();
@@ -214,7 +232,7 @@ namespace Torleren.Platform.PSI.Client
             // The message goes to every connected session, not just one. For example, no sessions
             // gives FailureNoSessionsFound, and two sessions with one connected gives Success.
             ClusterSendState sendState = ClusterSendState.FailureNoSessionsFound;
-            foreach (SessionProxy sessionProxy in _sessions.Values)
+            foreach (SessionProxy sessionProxy in Sessions)
             {
                 ClusterSendState innerSendState = ClusterSendState.FailureSessionNotConnected;
                 if (sessionProxy.State == ConnectionState.Connected)
