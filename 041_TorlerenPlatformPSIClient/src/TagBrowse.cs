@@ -134,7 +134,7 @@ namespace Torleren.Platform.PSI.Client
             {
                 // While no session is open, the reconciler is either null or left over from a
                 // previous open. Only states other than None read from it.
-                if (_sessionState != TagBrowseSessionState.None)
+                if (_sessionState != TagBrowseSessionState.None && _reconciler != null)
                 {
                     return _reconciler.ExpectedTotal;
                 }
@@ -237,7 +237,7 @@ namespace Torleren.Platform.PSI.Client
 
             // Fields can be read in Busy and Error states as well as Open. They come from whatever
             // record the reconciler currently holds.
-            if (_sessionState != TagBrowseSessionState.None)
+            if (_sessionState != TagBrowseSessionState.None && _reconciler != null)
             {
                 return _reconciler.GetField(fieldName, ref fieldValue);
             }
@@ -1179,10 +1179,13 @@ namespace Torleren.Platform.PSI.Client
                 case TagBrowseSessionState.Busy:
                     // update the current operation error immediately as server session may be removed from
                     // server session list before error is detected.
-                    this._taskStatus.Error = TagBrowseError.ConnectionClosed;
-                    if (Logger.ShouldLog(30, TraceEventType.Verbose, "TagBrowsing"))
+                    if (this._taskStatus != null)
                     {
-                        Logger.Write("TagBrowsing", string.Format("The error code of the current operation #{0} is {1}", this._taskStatus.TaskID, this._taskStatus.Error), 30, TraceEventType.Verbose, "TagBrowsing");
+                        this._taskStatus.Error = TagBrowseError.ConnectionClosed;
+                        if (Logger.ShouldLog(30, TraceEventType.Verbose, "TagBrowsing"))
+                        {
+                            Logger.Write("TagBrowsing", string.Format("The error code of the current operation #{0} is {1}", this._taskStatus.TaskID, this._taskStatus.Error), 30, TraceEventType.Verbose, "TagBrowsing");
+                        }
                     }
 
                     break;
@@ -1234,7 +1237,10 @@ namespace Torleren.Platform.PSI.Client
                 // with the server's new session.
                 case TagBrowseSessionState.Busy:
                     // if an operation is in progress, let the inner task operation report the error
-                    this._taskStatus.Error = TagBrowseError.ConnectionClosed;
+                    if (this._taskStatus != null)
+                    {
+                        this._taskStatus.Error = TagBrowseError.ConnectionClosed;
+                    }
                     break;
                 // A reconnect while Open or Error also moves the session to Error and raises
                 // Connected. The merged cursor is no longer used, and the caller must Close and
