@@ -623,7 +623,7 @@ namespace Torleren.Platform.PSI {
         /// <summary>
         /// A regular expression to determine if the requested field is a valid Field
         /// </summary>
-        private static string filtersRegexStr = String.Concat(@"(?<obr>\()|(?<cbr>\))|(?<fld>", TagBrowseField.NamesForRegex, @")\s*(?=[\>\<=])|(?<cmp>", Operator.ComparisonOpsForRegex, @")|(?<log>", Operator.LogicalOpsForRegex, @")|(?<val>""[^""]*""|[^\s\(\)]+)|(?<nbs>\s*)");
+        private static string filtersRegexStr = String.Concat(@"(?<obr>\()|(?<cbr>\))|(?<fld>", TagBrowseField.NamesForRegex, @")\s*(?=[\>\<=])|(?<cmp>", Operator.ComparisonOpsForRegex, @")|(?<log>", Operator.LogicalOpsForRegex, @")\b|(?<val>""[^""]*""|[^\s\(\)]+)|(?<nbs>\s*)");
 
         /// <summary>
         /// Alternation order matters: a field name only matches when it is followed by a comparison

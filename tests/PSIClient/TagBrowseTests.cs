@@ -38,6 +38,9 @@ namespace Torleren.Platform.PSI.Client.Tests
                 var close = browse.Close();
                 Run(close);
                 Assert.Equal(TagBrowseError.OK, close.Prop1);
+
+                // A value that starts with a logical operator's name is still one value.
+                Assert.Equal(TagBrowseError.TB_ERR_OK, TagBrowseValidator.ValidateFilters("tag=orange"));
             }
         }
     }
