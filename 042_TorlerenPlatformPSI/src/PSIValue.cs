@@ -849,7 +849,23 @@ namespace Torleren.Platform.PSI
             // Because floating point values may be sent up as a string we need to check and explicity convert them.
             if (data.GetTypeCode() == TypeCode.String && valtype != TypeCode.String)
             {
-                data = (IConvertible)data.ToDouble((IFormatProvider)cultureInfo);
+                bool boolData;
+                if (valtype == TypeCode.Char || valtype == TypeCode.DateTime)
+                {
+                    return CreateValueObject(valtype, data.ToString(cultureInfo), (IFormatProvider)cultureInfo);
+                }
+                else if (valtype == TypeCode.Boolean && bool.TryParse(data.ToString(cultureInfo), out boolData))
+                {
+                    data = (IConvertible)boolData;
+                }
+                else if (valtype == TypeCode.Int64 || valtype == TypeCode.UInt64 || valtype == TypeCode.Decimal)
+                {
+                    data = (IConvertible)decimal.Parse(data.ToString(cultureInfo), NumberStyles.Float | NumberStyles.AllowThousands, cultureInfo);
+                }
+                else
+                {
+                    data = (IConvertible)data.ToDouble((IFormatProvider)cultureInfo);
+                }
             }
 
             IPSIValue psiVal = null;
@@ -1117,6 +1133,17 @@ namespace Torleren.Platform.PSI
         {
             // We need to handle Convertible which is not a Formattable.
             var convertible = (IConvertible)valueData;
+            if (TypeInformation == TypeCode.Char)
+            {
+                return convertible.ToString(formatProvider);
+            }
+
+            if (TypeInformation == TypeCode.DateTime || TypeInformation == TypeCode.Decimal ||
+                TypeInformation == TypeCode.Int64 || TypeInformation == TypeCode.UInt64)
+            {
+                return ((IFormattable)valueData).ToString(format, formatProvider);
+            }
+
             if (TypeInformation != TypeCode.String)
             {
                 // Perform an explicit convert to ensure both conversions use the formatProvider.
