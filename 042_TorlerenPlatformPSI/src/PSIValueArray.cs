@@ -1478,7 +1478,7 @@ namespace Torleren.Platform.PSI
                     break;
                 case TypeCode.UInt32:
                     {
-                        Int32 arraySize = Data.GetLength(0) / (sizeof(UInt32) * 2);
+                        Int32 arraySize = Data.GetLength(0) / sizeof(UInt32);
                         UInt32[] newValue = new UInt32[arraySize]; 
                         Int32 position = 0;
                         for (Int32 i = 0; i < arraySize; i++)
@@ -1491,7 +1491,7 @@ namespace Torleren.Platform.PSI
                     break;
                 case TypeCode.Single:
                     {
-                        Int32 arraySize = Data.GetLength(0) / (sizeof(Single) * 2);
+                        Int32 arraySize = Data.GetLength(0) / sizeof(Single);
                         Single[] newValue = new Single[arraySize]; 
                         Int32 position = 0;
                         for (Int32 i = 0; i < arraySize; i++)
@@ -1504,7 +1504,7 @@ namespace Torleren.Platform.PSI
                     break;
                 case TypeCode.Char:
                     {
-                        Int32 arraySize = Data.GetLength(0) / (sizeof(Char) * 4);
+                        Int32 arraySize = Data.GetLength(0) / sizeof(Char);
                         Char[] newValue = new Char[arraySize]; 
                         Int32 position = 0;
                         for (Int32 i = 0; i < arraySize; i++)

@@ -103,6 +103,10 @@ namespace Torleren.Platform.PSI.Tests
             Assert.Equal(strings, PSIValueArray<int>.CreateArray(TypeCode.String, strings.GetAsBytes()));
             var number = new PSIValue<decimal>(-3.25m);
             Assert.Equal(number, PSIValue<int>.CreateValueObject(TypeCode.Decimal, number.GetAsBytes()));
+            var counts = new PSIValueArray<uint>(new uint[] { 1, 2, 3 });
+            Assert.Equal(counts, PSIValueArray<int>.CreateArray(TypeCode.UInt32, counts.GetAsBytes()));
+            var letters = new PSIValueArray<char>(new[] { 'a', 'b', 'c' });
+            Assert.Equal(letters, PSIValueArray<int>.CreateArray(TypeCode.Char, letters.GetAsBytes()));
         }
     }
 }
