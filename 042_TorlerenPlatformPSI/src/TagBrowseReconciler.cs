@@ -182,7 +182,7 @@ namespace Torleren.Platform.PSI
                 {
                     _tagBrowseEntries.Add(tagBrowseEntry);
                     // The name map stores list positions. It must be rebuilt whenever the list is
-                    // reordered or shrunk; NextBatchComplete does this.
+                    // reordered or shrunk; NextBatchComplete and GetNextBatch do this.
                     _tagBrowseEntriesNames[tagBrowseEntry.TagName] = _tagBrowseEntries.Count-1;
                 }
             }
@@ -295,9 +295,17 @@ namespace Torleren.Platform.PSI
                 if (n > 0)
                 {
                     // Removing the delivered entries moves later entries down by n. Both indexes
-                    // are shifted to match, but the name map is left pointing at the old positions
-                    // until NextBatchComplete rebuilds it.
+                    // are shifted to match, and the name map is updated for the moved entries.
+                    // Delivered names map below any reconciled index.
+                    for (int i = rangeStartIdx; i < rangeStartIdx + n; i++)
+                    {
+                        _tagBrowseEntriesNames[_tagBrowseEntries[i].TagName] = int.MinValue;
+                    }
                     _tagBrowseEntries.RemoveRange(rangeStartIdx, n);
+                    for (int i = rangeStartIdx; i < CurrentTotal; i++)
+                    {
+                        _tagBrowseEntriesNames[_tagBrowseEntries[i].TagName] = i;
+                    }
                     _lastReconciledIndex -= n;
                     _curIndex -= n;
                 }
@@ -359,8 +367,7 @@ namespace Torleren.Platform.PSI
             }
             // After all sessions finish, everything counts as reconciled. Before that, only count
             // more entries are released. For example, with the index at 9 and a count of 50, it
-            // becomes 59 even if fewer entries exist, and the bounds checks in Next and
-            // GetNextBatch still compare against it.
+            // becomes 59, or the last entry's index if fewer entries exist.
             var oldLastReconciledIndex = _lastReconciledIndex;
             if (AllEntriesReceived)
             {
@@ -370,7 +377,7 @@ namespace Torleren.Platform.PSI
             else
             {
                 // Increase our current index by the count we were on, minus 1 for the first element
-                _lastReconciledIndex += count;
+                _lastReconciledIndex = Math.Min(_lastReconciledIndex + count, CurrentTotal - 1);
             }
 
             //rebuild entry -> index mapping in reconciled region
