@@ -34,8 +34,7 @@ namespace Torleren.Platform.PSI
 		#region Variables
 		private TypeCode _valueType;
 		/// <summary>
-		/// Zero for scalars that were parsed or deserialized. The public constructor stores the
-		/// size it was given, so it holds 1 there.
+		/// Zero for scalars, whether constructed, parsed or deserialized.
 		/// </summary>
 		private int _arraySize;
 		private bool _isArray;
@@ -68,7 +67,7 @@ namespace Torleren.Platform.PSI
 			_valueType = type;
 			// The table is indexed by the numeric TypeCode value.
 			_typeInformation = TypeManager.SupportedTypeInformation[(int)_valueType];
-			_arraySize = arraySize;
+			_arraySize = arraySize > 1 ? arraySize : 0;
 			// A size of 1 is kept as a scalar; only sizes above 1 mark an array.
 			if (arraySize > 1)
 			{
@@ -187,7 +186,15 @@ namespace Torleren.Platform.PSI
 		/// <returns>If operation is successful</returns>
 		public static bool TryParse(string descriptor, out TypeDescriptor result)
 		{
-			return parseHelper(descriptor, out result);
+			try
+			{
+				return parseHelper(descriptor, out result);
+			}
+			catch (Exception)
+			{
+				result = null;
+				return false;
+			}
 		}
 
 		/// <summary>
