@@ -356,6 +356,14 @@ namespace Torleren.Platform.PSI.Server
             // resync after reconnecting.
             this._remoteDataSourceId = InvalidId;
             this._syncronisationFromPeerFinished = false;
+            // No acknowledgement can arrive over a lost session, so a pending shutdown signal ends
+            // here.
+            if (_signalTask != null && _signalTask.CompleteManually)
+            {
+                _signalTask.Complete();
+                _signalTask = null;
+            }
+
             this.State = PeerDataSourceState.Offline;
         }
 
