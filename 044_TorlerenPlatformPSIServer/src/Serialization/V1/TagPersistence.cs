@@ -83,6 +83,7 @@ namespace Torleren.Platform.PSI.Server.Serialization.V1
                     }
                     reader.Read();
                 }
+                reader.ReadEndElement();
             }
         }
 
