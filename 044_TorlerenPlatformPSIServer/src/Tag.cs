@@ -854,8 +854,8 @@ namespace Torleren.Platform.PSI.Server
             bool readOnly = false;
             bool bDataValid = true;
             bool arrayIndexError = false;
-            bool qualityUpdate = (fromClient && (tagElement == _overrideTagElement) && (String.Compare(PSIAttribute.GetItemName(tagData.Attributes), "q", true) == 0));
-            if (!qualityUpdate)
+            bool qualityUpdate = (fromClient && tagElement != null && (tagElement == _overrideTagElement) && (String.Compare(PSIAttribute.GetItemName(tagData.Attributes), "q", true) == 0));
+            if (!qualityUpdate && tagElement != null)
             {
                 readOnly = ReadOnly(tagElement);
                 bDataValid = DataValid(tagElement, tagData, out arrayIndexError);

@@ -68,6 +68,7 @@ namespace Torleren.Platform.PSI.Server.Tests
                 Assert.Equal(OperationStatus.TagNotFound, write(hash + 100, "", new PSIValue<double>(1)));
                 Assert.Equal((OperationStatus)PSIConstants.StatusIdGeneral.Value.BadAccessDenied, write(hash, "Valid", new PSIValue<double>(1)));
                 Assert.Equal((OperationStatus)PSIConstants.StatusIdGeneral.Value.BadValueType, write(hash, "OverrideMode", new PSIValue<int>(99)));
+                Assert.Equal((OperationStatus)PSIConstants.StatusIdGeneral.Value.BadInvalidTag, write(hash, "NoSuchElement", new PSIValue<double>(1)));
                 // The refused writes left the field value alone.
                 Assert.Equal(0.0, client.Ask<TagReadReplyMessage>(new TagReadRequestMessage(2, "Field", null) { TagHash = hash }).TagValue.Value.GetAsDouble(0));
                 client.Stop();
