@@ -393,7 +393,9 @@ namespace Torleren.Platform.PSI.Server
 
                     // The cached close runs now that the state has left Wait. The session is Open
                     // or Error here, and Close accepts both.
-                    _cachedCloseTask.Enqueue();
+                    Task<TagBrowseSessionCloseRequestMessage> cachedCloseTask = _cachedCloseTask;
+                    _cachedCloseTask = null;
+                    cachedCloseTask.Enqueue();
                 }
 
                 // The handler is unregistered before the outer task completes so it cannot fire
@@ -646,12 +648,14 @@ namespace Torleren.Platform.PSI.Server
                     _sessionProxy.Send(replyMessage);
                 }
 
-                // A cached close reaches this point only after it was enqueued from an open or
-                // batch completion. It is now handled by this close. If the session is Closed, the
+                // A close cached while this close was in flight is settled here. If the session
+                // is Closed, the
                 // cached task is completed without running. If it is Error, the cached task is
                 // enqueued so it runs again as a retry. Any other state throws.
                 if (_cachedCloseTask != null)
                 {
+                    Task<TagBrowseSessionCloseRequestMessage> cachedCloseTask = _cachedCloseTask;
+                    _cachedCloseTask = null;
                     switch (_sessionState)
                     {
                         case TagBrowseSessionState.Closed:
@@ -664,7 +668,7 @@ namespace Torleren.Platform.PSI.Server
                                      30, TraceEventType.Verbose, "TagBrowsing");
                             }
 
-                            _cachedCloseTask.Complete();
+                            cachedCloseTask.Complete();
                             break;
 
                         case TagBrowseSessionState.Error:
@@ -677,12 +681,12 @@ namespace Torleren.Platform.PSI.Server
                                      30, TraceEventType.Verbose, "TagBrowsing");
                             }
 
-                            _cachedCloseTask.Enqueue();
+                            cachedCloseTask.Enqueue();
                             break;
 
                         default:
                             throw new InvalidOperationException(string.Format("Session #{0} could not complete close operation #{1} due to the session is {2}",
-                                Handle, _cachedCloseTask.Prop1.TaskId, _sessionState));
+                                Handle, cachedCloseTask.Prop1.TaskId, _sessionState));
                     }
                 }
 
@@ -1062,7 +1066,9 @@ namespace Torleren.Platform.PSI.Server
 
                     // The cached close runs now that the state is Open or Error, both of which
                     // Close accepts.
-                    _cachedCloseTask.Enqueue();
+                    Task<TagBrowseSessionCloseRequestMessage> cachedCloseTask = _cachedCloseTask;
+                    _cachedCloseTask = null;
+                    cachedCloseTask.Enqueue();
                 }
 
                 completedTask.Completed.Unregister(OnInnerDataSourceNextBatchCompleted);
