@@ -447,15 +447,16 @@ namespace Torleren.Platform.PSI.Server
 		{
 			// Build regular expression - chomp outside quotes first and translate C style escapes
 			char[] chomp = new char[] { '\\', '"' };
-			// Strips backslashes and double quotes from both ends of the value. Any backslash left
-			// inside is then doubled, so the regex treats it as a literal backslash and not as an
-			// escape.
-			string regExStr = rhs.Trim(chomp).Replace("\\", @"\\");
+			// Strips backslashes and double quotes from both ends of the value. For Torleren
+			// expressions any backslash left inside is then doubled, so the regex treats it as a
+			// literal backslash and not as an escape.
+			string regExStr = rhs.Trim(chomp);
 
 			// The client is to provide the correct filter, i.e. escape sequences, csv, etc...
 			// So require no further conversion
 			if (!useGenericRegEx)
 			{
+				regExStr = regExStr.Replace("\\", @"\\");
 				// Each Torleren pattern token is swapped for its .NET regex form in dictionary
 				// order. An earlier substitution can therefore change text that a later key would
 				// match.

@@ -35,6 +35,10 @@ namespace Torleren.Platform.PSI.Server.Tests
 
                 var close = client.Ask<TagBrowseSessionCloseReplyMessage>(new TagBrowseSessionCloseRequestMessage(3, open.ServerHandle, 3));
                 Assert.Equal(TagBrowseError.TagBrowsingOK, close.Error);
+
+                // A generic regular expression keeps its escapes.
+                var generic = client.Ask<TagBrowseSessionOpenReplyMessage>(new TagBrowseSessionOpenRequestMessage(4, 12, 4, @"tag=pump\d", "tag", "", true));
+                Assert.Equal(new[] { "IO1:2", "IO2:1" }, generic.Data.Select(d => d.Item1.DatasourceName + ":" + d.Item2).OrderBy(s => s));
                 client.Stop();
             }
         }
