@@ -90,6 +90,9 @@ namespace Torleren.Platform.PSI.Server
                 CheckForUpdate(this._referencedTagElement, new TagValue((IPSIValue)null, Quality.BadGeneral, (Timestamp)0), valueUpdateMode, 0, ValueUpdateModeServerClient.Invalid);
                 return;
             }
+            if (tagElement == null)
+                return;
+
             CheckForUpdate(this._referencedTagElement, curTagElement.Value, valueUpdateMode, 0, ValueUpdateModeServerClient.Invalid);             
         }
 
