@@ -106,7 +106,7 @@ namespace Torleren.Platform.Xml
                 SecurityIdentifier account = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 NTAccount user = account.Translate(typeof(NTAccount)) as NTAccount;
 
-                fsec.AddAccessRule(new FileSystemAccessRule(user.ToString(), FileSystemRights.FullControl, AccessControlType.Allow));
+                fsec.AddAccessRule(new FileSystemAccessRule(user.ToString(), FileSystemRights.Read, AccessControlType.Allow));
                 File.SetAccessControl(_filename, fsec);
             }
             catch (SystemException e)
