@@ -30,7 +30,7 @@ namespace Torleren.PelnoVik.PlatformTran
 
         public override void Detach()
         {
-            this.UnregisterReceivedMessageHandler(typeof(AddUserMessage));
+            base.UnregisterReceivedUserMessageHandler(typeof(AddUserMessage));
             base.UnregisterReceivedUserMessageHandler(typeof(RemoveUserMessage));
             base.Detach();
         }
