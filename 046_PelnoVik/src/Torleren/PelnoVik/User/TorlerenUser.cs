@@ -47,9 +47,10 @@ namespace Torleren.PelnoVik.User
         {
             // Only a Windows user owns native memory; the other constructor leaves the pointer
             // null.
-            if (_isWinUser)
+            if (_isWinUser && _winUserInfo != null)
             {
                 Mem.DeleteRaw(_winUserInfo);
+                _winUserInfo = null;
             }
         }
 
