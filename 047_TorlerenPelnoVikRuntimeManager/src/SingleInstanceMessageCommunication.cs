@@ -199,11 +199,12 @@ namespace Torleren.PelnoVik.RuntimeManager
                         sMsg = new byte[1024]
                     };
 
-                    // The length is counted in characters, not bytes. A multibyte code page could
-                    // need more than 1024 bytes and overflow sMsg. At exactly 1024 bytes no
+                    // The length is counted in characters, then reduced until the encoded bytes
+                    // fit in sMsg. At exactly 1024 bytes no
                     // terminating zero remains, and the receiver then reads to the end of the
                     // array.
                     int length = Math.Min(comMsg.StringField.Length, 1024);
+                    while (Encoding.Default.GetByteCount(comMsg.StringField.Substring(0, length)) > 1024) { --length; }
                     Encoding.Default.GetBytes(comMsg.StringField, 0, length, verboseWindowMessage.sMsg, 0);
                     
                     return SendVerboseMessage(hWnd, verboseWindowMessage);

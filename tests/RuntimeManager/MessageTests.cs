@@ -110,6 +110,11 @@ namespace RuntimeManager.Tests
             Assert.True(second.SendMessage(new CommunicationMessage(null, -1, CommunicationMessageTypeEnum.VerboseTrace, 0, "started again -n")));
             Assert.True(Project.WaitFor(() => texts.Count == 1));
             Assert.Equal("VerboseTrace started again -n", texts[0]);
+            // A line longer in bytes than the message holds is cut, not refused.
+            string wide = new string('\u00e9', 600);
+            Assert.True(second.SendMessage(new CommunicationMessage(null, -1, CommunicationMessageTypeEnum.VerboseTrace, 0, wide)));
+            Assert.True(Project.WaitFor(() => texts.Count == 2));
+            Assert.StartsWith("VerboseTrace " + Encoding.Default.GetString(Encoding.Default.GetBytes(wide.Substring(0, 500))), texts[1]);
             Assert.Throws<ArgumentOutOfRangeException>(() => second.SendMessage(new CommunicationMessage(null, -1, CommunicationMessageTypeEnum.Stop, 0, "")));
             first.ReleaseHandle();
         }
