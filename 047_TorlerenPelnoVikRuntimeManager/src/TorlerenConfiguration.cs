@@ -737,7 +737,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         {
             int num = 0;
             // Only the low 32 bits of the affinity mask are examined.
-            int mask = affinity.ToInt32();
+            int mask = unchecked((int)affinity.ToInt64());
 
             // Gives the index of the lowest set bit: mask 0b1100 gives CPU 2. A mask of 0 gives 0.
             while (mask != 0 && (mask & 1) == 0)
