@@ -136,7 +136,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         private bool SendVerboseMessage(IntPtr hWnd, VerboseInfo verboseInfo)
         {
             CopyDataStruct cpData = new CopyDataStruct();
-            cpData.dwData = -1;
+            cpData.dwData = new IntPtr(-1);
             cpData.cbData = Marshal.SizeOf(verboseInfo);
             // Allocate memory for the data and copy
             IntPtr ptrCopyData = Marshal.AllocHGlobal(cpData.cbData);

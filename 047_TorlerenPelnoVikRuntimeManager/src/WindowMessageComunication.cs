@@ -246,8 +246,8 @@ namespace Torleren.PelnoVik.RuntimeManager
             /// <summary>
             /// dwData is read as a signed 32-bit process id.
             /// </summary>
-            public Int32 dwData;   // Previously this as a UInt, but it is being Declared as an "int" because
-            //the Argument List sent by the System is declaring it as an Integer.
+            public IntPtr dwData;   // Declared pointer-sized to match the native ULONG_PTR, and
+            //converted to an Integer when read.
             public Int32 cbData;
             public IntPtr lpData;
         }
@@ -520,7 +520,7 @@ namespace Torleren.PelnoVik.RuntimeManager
 
                     // For WM_COPYDATA the process id comes from dwData and the sender window from
                     // wParam, unlike the registered messages, which carry the id in wParam.
-                    Int32 id = copyData.dwData;
+                    Int32 id = copyData.dwData.ToInt32();
                     object process = RuntimeManager.Instance.
                         TorlerenProcesses.FindMatchProcess(id);
                     //add the process id to the hash table so that subsquent window messages from the process

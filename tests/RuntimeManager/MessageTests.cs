@@ -28,7 +28,7 @@ namespace RuntimeManager.Tests
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        struct CopyData { public int dwData; public int cbData; public IntPtr lpData; }
+        struct CopyData { public IntPtr dwData; public int cbData; public IntPtr lpData; }
 
         static bool SendVerbose(IntPtr to, IntPtr from, int processId, int type, string text)
         {
@@ -37,7 +37,7 @@ namespace RuntimeManager.Tests
             Encoding.ASCII.GetBytes(text).CopyTo(data, 8);
             IntPtr buffer = Marshal.AllocHGlobal(data.Length), copyData = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CopyData)));
             Marshal.Copy(data, 0, buffer, data.Length);
-            Marshal.StructureToPtr(new CopyData { dwData = processId, cbData = data.Length, lpData = buffer }, copyData, false);
+            Marshal.StructureToPtr(new CopyData { dwData = (IntPtr)processId, cbData = data.Length, lpData = buffer }, copyData, false);
             bool sent = InterOpUtil.SendMessage(to, InterOpUtil.WM_COPYDATA, from, copyData);
             Marshal.FreeHGlobal(copyData);
             Marshal.FreeHGlobal(buffer);

@@ -44,7 +44,7 @@ extern void *XSetErrorHandler(int (*handler)(Display *, void *));
 #define SLOT_SIZE 4096
 #define SLOTS 16
 
-typedef struct { int32_t dwData; int32_t cbData; void *lpData; } CopyDataStruct;
+typedef struct { intptr_t dwData; int32_t cbData; void *lpData; } CopyDataStruct;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static Display *display;
