@@ -1,6 +1,6 @@
 // The native half of CSA (C++ in the product, not in the tree), written from its callers: the
 // PSI client block that the kernel holds (CSAToPSI), its constructor and the entry points that
-// Module1.2.cs hands on to. Offsets of the block: 0 subscription table, 4 resolved-tag table,
+// Module1.EntryPoints.cs hands on to. Offsets of the block: 0 subscription table, 4 resolved-tag table,
 // 8 client, 12 local tag resolver, 16 CSA task queue, 20 subscription buffer map, 24 remote tag
 // mapping, 28 server status handlers, 32 async task cross reference, 36 async completed handler,
 // 44 cluster list, 52 licensed tags, 56 running flag.
