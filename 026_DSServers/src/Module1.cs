@@ -426,16 +426,16 @@ internal partial class Module1
         }
         // Element count times 2 bytes per char; the guard above caps the count, so this product
         // cannot wrap a 64-bit value.
-        ulong num = _Count * 2;
+        ulong byteCount = _Count * 2;
         void* result;
         // Requests of 4096 bytes or more go to the large-block allocator and smaller ones to the
         // plain allocator, so a block must later be released by the matching path for its size.
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             // A zero count yields a null buffer rather than a zero-byte allocation; callers must
@@ -579,14 +579,14 @@ internal partial class Module1
         }
         // For example, 100 elements need 4800 bytes, which is at least 4096, so the large-block
         // path is taken.
-        ulong num = _Count * 48;
+        ulong byteCount = _Count * 48;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -654,11 +654,10 @@ internal partial class Module1
     internal static unsafe void FreeCjStorage(StdCjStorage* t)
     {
         // A zero pointer means nothing was allocated, so the free is skipped.
-        ulong num = (ulong)(*(long*)t);
-        ulong num2 = num;
-        if (num != 0L)
+        ulong buffer = (ulong)(*(long*)t);
+        if (buffer != 0L)
         {
-            FreeNativeBuffer(num2);
+            FreeNativeBuffer(buffer);
         }
     }
 
@@ -672,14 +671,14 @@ internal partial class Module1
         }
         // For example, 64 elements need exactly 4096 bytes and already take the large-block path,
         // while 63 elements (4032 bytes) do not.
-        ulong num = _Count * 64;
+        ulong byteCount = _Count * 64;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -697,14 +696,14 @@ internal partial class Module1
         }
         // For example, 512 device pointers need 4096 bytes and take the large-block path, while
         // 511 need 4088 bytes and do not.
-        ulong num = _Count * 8;
+        ulong byteCount = _Count * 8;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -728,14 +727,14 @@ internal partial class Module1
         {
             ThrowBadArrayLength();
         }
-        ulong num = _Count * 64;
+        ulong byteCount = _Count * 64;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -753,14 +752,14 @@ internal partial class Module1
         }
         // For example, 74 elements need 4144 bytes and use the large-block path, while 73 need
         // 4088 bytes and use the plain one.
-        ulong num = _Count * 56;
+        ulong byteCount = _Count * 56;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -816,14 +815,14 @@ internal partial class Module1
         {
             ThrowBadArrayLength();
         }
-        ulong num = _Count * 48;
+        ulong byteCount = _Count * 48;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -843,14 +842,14 @@ internal partial class Module1
         {
             ThrowBadArrayLength();
         }
-        ulong num = _Count * 8;
+        ulong byteCount = _Count * 8;
         void* result;
-        if (num >= 4096)
+        if (byteCount >= 4096)
         {
-            result = AllocateLargeBlock(num);
-        } else if (num != 0)
+            result = AllocateLargeBlock(byteCount);
+        } else if (byteCount != 0)
         {
-            result = AllocateMemory(num);
+            result = AllocateMemory(byteCount);
         } else
         {
             result = null;
@@ -1001,7 +1000,7 @@ internal partial class Module1
     [SecurityCritical]
     [PrePrepareMethod]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void OnModuleUnload(object A_0, EventArgs A_1)
+    internal static void OnModuleUnload(object sender, EventArgs e)
     {
         // Only the first caller after unload registration gets past the exchange; later or
         // repeated unload events do nothing.
@@ -1009,9 +1008,9 @@ internal partial class Module1
         {
             // The count is decremented before the exit callback runs, but the module is
             // uninitialized only by the caller that brought the count to zero.
-            bool num = Interlocked.Decrement(ref moduleReferenceCount) == 0;
+            bool lastReference = Interlocked.Decrement(ref moduleReferenceCount) == 0;
             RunAppExitCallback();
-            if (num)
+            if (lastReference)
             {
                 UninitializeModule();
             }
@@ -1027,9 +1026,9 @@ internal partial class Module1
         {
             // This undoes the reference taken in LoadModuleLanguageSupport when initialization
             // fails partway through.
-            bool num = Interlocked.Decrement(ref moduleReferenceCount) == 0;
+            bool lastReference = Interlocked.Decrement(ref moduleReferenceCount) == 0;
             RunAppExitCallback();
-            if (num)
+            if (lastReference)
             {
                 UninitializeModule();
             }
@@ -1060,7 +1059,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void LoadModuleLanguageSupport(LanguageSupport* t)
     {
-        bool flag = false;
+        bool referenceTaken = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
@@ -1068,14 +1067,14 @@ internal partial class Module1
             // names the last step that was reached.
             SetModuleErrorMessage((ModuleErrorHandle*)t, "The C++ module failed to load.\n");
             // The increment sits in an empty try's finally so a thread abort cannot fall between
-            // taking the reference and setting flag.
+            // taking the reference and setting referenceTaken.
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             } finally
             {
                 Interlocked.Increment(ref moduleReferenceCount);
-                flag = true;
+                referenceTaken = true;
             }
             InitializeModule(t);
         } catch (Exception ex)
@@ -1083,7 +1082,7 @@ internal partial class Module1
             Exception innerException = ex;
             // The reference is released only if it was actually taken, so the count never goes
             // below its value before the load.
-            if (flag)
+            if (referenceTaken)
             {
                 ReleaseModuleReference(t, innerException);
             }
@@ -1092,7 +1091,7 @@ internal partial class Module1
             ThrowModuleLoadErrorWithInner(GetModuleErrorMessage((ModuleErrorHandle*)t), innerException);
         } catch
         {
-            if (flag)
+            if (referenceTaken)
             {
                 ReleaseModuleReference(t, null);
             }
@@ -1269,8 +1268,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool num = true;
-        if (BeginInitStored() == num)
+        if (BeginInitStored())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(256);
             __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());

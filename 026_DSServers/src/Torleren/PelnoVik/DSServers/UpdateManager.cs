@@ -155,8 +155,7 @@ namespace Torleren.PelnoVik.DSServers
             UpdateManager instance = GetInstance();
             if (instance != null)
             {
-                int num = type;
-                if (num == 0x13)
+                if (type == 0x13)
                 {
                     instance.m_alarmTranHandle = hTran;
                 }
@@ -175,8 +174,7 @@ namespace Torleren.PelnoVik.DSServers
             UpdateManager instance = GetInstance();
             if (instance != null)
             {
-                int num = type;
-                if (num == 0x13)
+                if (type == 0x13)
                 {
                     instance.m_trendTranHandle = hTran;
                 }
@@ -193,17 +191,17 @@ namespace Torleren.PelnoVik.DSServers
         /// </summary>
         private bool ServersExist()
         {
-            bool flag;
+            bool serversExist;
             if (((this.m_primaryAlarmServer == "") && (this.m_standbyAlarmServer == "")) && ((this.m_primaryTrendServer == "") && (this.m_standbyTrendServer == "")))
             {
-                flag = false;
+                serversExist = false;
             }
             else
             {
-                flag = true;
+                serversExist = true;
             }
             GC.KeepAlive(this);
-            return flag;
+            return serversExist;
         }
 
         /// <summary>
