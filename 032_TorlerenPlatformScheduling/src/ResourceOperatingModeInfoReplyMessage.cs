@@ -103,9 +103,9 @@ namespace Torleren.Platform.Scheduling
             {
                 _resourceName = br.ReadString();
                 bytesRead += SerializationHelper.GetByteCount(_resourceName, Encoding.UTF8);
-                int num = (int)br.ReadInt32();
+                int count = br.ReadInt32();
                 bytesRead += sizeof(int);
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                 {
                     string key = br.ReadString();
                     bytesRead += SerializationHelper.GetByteCount(key, Encoding.UTF8);
@@ -114,7 +114,7 @@ namespace Torleren.Platform.Scheduling
                     // A duplicate key on the wire overwrites the earlier entry instead of
                     // throwing. Key comparison here is case-sensitive, unlike the runtime info
                     // reply.
-                    _fields[key] = (IConvertible)value;
+                    _fields[key] = value;
                 }
                 _modifiedTime = (Timestamp)br.ReadInt64();
                 bytesRead += sizeof(long);

@@ -82,16 +82,16 @@ namespace Torleren.Platform.Scheduling
             bytesRead += sizeof(long);
             _resourceName = br.ReadString();
             bytesRead += SerializationHelper.GetByteCount(_resourceName, Encoding.UTF8);
-            int num = (int)br.ReadInt32();
+            int count = br.ReadInt32();
             bytesRead += sizeof(int);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 string key = br.ReadString();
                 bytesRead += SerializationHelper.GetByteCount(key, Encoding.UTF8);
                 string value = br.ReadString();
                 bytesRead += SerializationHelper.GetByteCount(value, Encoding.UTF8);
                 // Values arrive as strings, whatever their type was on the sender.
-                _fields[key] = (IConvertible)value;
+                _fields[key] = value;
             }
             return (bytesRead);
         }
