@@ -1425,17 +1425,17 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 			bool foundMode = false;
 			// Only the first deadband and scaling-mode attributes found are used, and the scan
 			// stops once both are found.
-			foreach (PSIAttribute foo in attributes)
+			foreach (PSIAttribute attribute in attributes)
 			{
-				if (foo.Id == AttributeId.PSI_ATTR_DEADBAND)
+				if (attribute.Id == AttributeId.PSI_ATTR_DEADBAND)
 				{
 					foundDeadband = true;
-					deadbandValue = foo.Value;
+					deadbandValue = attribute.Value;
 				}
-				else if (foo.Id == AttributeId.PSI_ATTR_SCALING_MODE)
+				else if (attribute.Id == AttributeId.PSI_ATTR_SCALING_MODE)
 				{
 					foundMode = true;
-					mode = (ScalingMode)foo.Value.ToByte(null);
+					mode = (ScalingMode)attribute.Value.ToByte(null);
 				}
 				if (foundDeadband && foundMode)
 				{
@@ -1448,11 +1448,11 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 			bool bRoundToFormat = false;
 			// The raw value-context attribute decides whether the initial scaled value is rounded
 			// to the format precision.
-			foreach (PSIAttribute foo in attributes)
+			foreach (PSIAttribute attribute in attributes)
 			{
-				if (foo.Id == AttributeId.PSI_ATTR_VALUECONTEXT_RAW)
+				if (attribute.Id == AttributeId.PSI_ATTR_VALUECONTEXT_RAW)
 				{
-					bRoundToFormat = foo.Value.ToBoolean(null);
+					bRoundToFormat = attribute.Value.ToBoolean(null);
 					break;
 				}
 			}
@@ -1513,21 +1513,21 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 
 			if (attributes != null)
 			{
-				foreach (PSIAttribute foo in attributes)
+				foreach (PSIAttribute attribute in attributes)
 				{
 					// Value blocking is honoured only when the range check is not forced. If it is
 					// false, the conversion result is kept but the limit status is dropped.
-					if (foo.Id == AttributeId.PSI_ATTR_VALUE_BLOCKING && !checkRangeUnconditionally)
+					if (attribute.Id == AttributeId.PSI_ATTR_VALUE_BLOCKING && !checkRangeUnconditionally)
 					{
-						bRoundToFormat = foo.Value.ToBoolean(null);
+						bRoundToFormat = attribute.Value.ToBoolean(null);
 					}
-					if (foo.Id == AttributeId.PSI_ATTR_SCALING_MODE)
+					if (attribute.Id == AttributeId.PSI_ATTR_SCALING_MODE)
 					{
-						mode = (ScalingMode)foo.Value.ToByte(null);
+						mode = (ScalingMode)attribute.Value.ToByte(null);
 					}
-					if (foo.Id == AttributeId.PSI_ATTR_VALUECONTEXT_RAW)
+					if (attribute.Id == AttributeId.PSI_ATTR_VALUECONTEXT_RAW)
                     {
-						bRawModeSpecified = foo.Value.ToBoolean(null);
+						bRawModeSpecified = attribute.Value.ToBoolean(null);
 					}
 				}
 			}
@@ -1722,9 +1722,9 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
 			else
 			{
                 // Each element is converted as a double and checked against the same range.
-                int ofWhat = inValue.ArraySize;
-                IConvertible[] scaledValueArray = new IConvertible[ofWhat];
-                for (int i = 0; i < ofWhat; i++)
+                int arraySize = inValue.ArraySize;
+                IConvertible[] scaledValueArray = new IConvertible[arraySize];
+                for (int i = 0; i < arraySize; i++)
                 {
                     scaledValueArray[i] = scaleSingleValue(inValue.GetAsDouble(i), scalingFactor, scalingOffset, scalingPrecision, unscale, bRoundToFormat);
 
