@@ -128,10 +128,10 @@ namespace Torleren.Platform.Transport
 				}
 				else
 				{
-					var acceptServerSecurityRequestTask = InitiateServerSecurityRequest(InsecureStream);
-					yield return acceptServerSecurityRequestTask;
+					var initiateServerSecurityRequestTask = InitiateServerSecurityRequest(InsecureStream);
+					yield return initiateServerSecurityRequestTask;
 
-					authenticationSucceeded = acceptServerSecurityRequestTask.Prop1;
+					authenticationSucceeded = initiateServerSecurityRequestTask.Prop1;
 				}
 
 				if (!authenticationSucceeded)
@@ -162,17 +162,17 @@ namespace Torleren.Platform.Transport
 						yield break;
 					}
 
-					var remoteSecureConnectionMessageTask2 = ReceiveBytes(secureStream, ConnectionGoodBytes.Length);
-					yield return remoteSecureConnectionMessageTask2;
+					var remoteSecureConnectionMessageTask = ReceiveBytes(secureStream, ConnectionGoodBytes.Length);
+					yield return remoteSecureConnectionMessageTask;
 
-					if (remoteSecureConnectionMessageTask2.Exception != null)
+					if (remoteSecureConnectionMessageTask.Exception != null)
 					{
 						this.SetSecureConnectionState(false, false, true);
 
 						yield break;
 					}
 
-					remoteSecureConnectionMessage = remoteSecureConnectionMessageTask2.Prop1;
+					remoteSecureConnectionMessage = remoteSecureConnectionMessageTask.Prop1;
 
 					localSecureConnectionMessage = ConnectionGoodBytes;
 					var sendBytesTask = SendBytes(secureStream, ConnectionGoodBytes);
@@ -184,10 +184,10 @@ namespace Torleren.Platform.Transport
 				{
 					var secureStream = new SslStream(InsecureStream, true, this.IsValidCertificateCheck);
 					SecureStream = secureStream;
-					var sendBytesTask = AuthenticateAsClient(secureStream);
-					yield return sendBytesTask;
+					var authenticateAsClientTask = AuthenticateAsClient(secureStream);
+					yield return authenticateAsClientTask;
 
-					if (sendBytesTask.Exception != null)
+					if (authenticateAsClientTask.Exception != null)
 					{
 						this.SetSecureConnectionState(false, false, true);
 
@@ -198,10 +198,10 @@ namespace Torleren.Platform.Transport
 					localSecureConnectionMessage = _certificateCheckSucceeded ? ConnectionGoodBytes : ConnectionBadBytes;
 					var packet = localSecureConnectionMessage;
 
-					var sendBytesTask2 = SendBytes(secureStream, packet);
-					yield return sendBytesTask2;
+					var sendBytesTask = SendBytes(secureStream, packet);
+					yield return sendBytesTask;
 
-					if (sendBytesTask2.Exception != null)
+					if (sendBytesTask.Exception != null)
 					{
 						this.SetSecureConnectionState(false, false, true);
 
