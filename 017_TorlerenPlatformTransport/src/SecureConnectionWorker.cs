@@ -196,9 +196,8 @@ namespace Torleren.Platform.Transport
 
 					// Handshake step 2: client sends confirmation
 					localSecureConnectionMessage = _certificateCheckSucceeded ? ConnectionGoodBytes : ConnectionBadBytes;
-					var packet = localSecureConnectionMessage;
 
-					var sendBytesTask = SendBytes(secureStream, packet);
+					var sendBytesTask = SendBytes(secureStream, localSecureConnectionMessage);
 					yield return sendBytesTask;
 
 					if (sendBytesTask.Exception != null)
