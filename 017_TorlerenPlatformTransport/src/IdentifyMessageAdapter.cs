@@ -94,9 +94,7 @@ namespace Torleren.Platform.Transport
 
             // Only the V100 type name and hash are sent, while both V100 and V101 hashes are
             // accepted on receive.
-            int hashCode                        = _assemblyTypeHashV100;
-
-            _binaryWriter.Write(hashCode);
+            _binaryWriter.Write(_assemblyTypeHashV100);
 
             _binaryWriter.Write(_assemblyTypeNameV100);
                         
