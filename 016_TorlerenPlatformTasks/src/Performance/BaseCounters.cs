@@ -57,20 +57,20 @@ namespace Torleren.Platform.Tasks.Performance
         public static TInstance CreateInstance(string instanceName)
         {
             var inst = new TInstance();
-            var guid = instanceName;
+            var uniqueName = instanceName;
 
             if (instanceName != TotalsName)
             {
                 int count = 1;
                 var weakRef = new WeakReference(inst);
 
-                while (!_instances.TryAdd(guid, weakRef))
+                while (!_instances.TryAdd(uniqueName, weakRef))
                 {
-                    guid = $"{instanceName} ({count++})";
+                    uniqueName = $"{instanceName} ({count++})";
                 }
             }
 
-            inst._instanceName = guid;
+            inst._instanceName = uniqueName;
 
             return inst;
         }
