@@ -313,15 +313,15 @@ namespace Torleren.Platform.Tasks
         private static int IteratedBitcount(ulong number)
         {
             // Linear time bit count function
-            ulong num = number;
+            ulong remainingBits = number;
             int count = 0;
             // Stops after the highest set bit, so at most 64 passes.
-            while (num != 0)
+            while (remainingBits != 0)
             {
-                if ((num & 1) == 1)
+                if ((remainingBits & 1) == 1)
                     count++;
 
-                num >>= 1;
+                remainingBits >>= 1;
             }
 
             return count;
