@@ -287,7 +287,7 @@ namespace Torleren.Platform.Net.Message
             return IsSerializing;
         }
 
-        void SerializeThread(object oo)
+        void SerializeThread(object state)
         {
             if (Logger.ShouldLog(TraceEventType.Start, Category.NetStream))
             {
@@ -302,7 +302,7 @@ namespace Torleren.Platform.Net.Message
 
             SessionException ex = null;
 
-            for (int seriallporttotal = 0; seriallporttotal < _maxDequeueCount && IsSerializing; ++seriallporttotal)
+            for (int dequeueCount = 0; dequeueCount < _maxDequeueCount && IsSerializing; ++dequeueCount)
             {
                 MessageHeader headers = new MessageHeader(Interlocked.Increment(ref _sendSequence));
 
@@ -313,10 +313,10 @@ namespace Torleren.Platform.Net.Message
                     // If they ack queue has data and we have not processed too many or there is nothing else to send
                     if (_ackQueue.Count > 0 && (_sendQueue.Count == 0 || consecutiveAckMessages++ < 5))
                     {
-                        int num = Math.Min(_ackQueue.Count, _maxMessagesPerSend);
-                        outMessageArr = new IMessage[num];
+                        int messageCount = Math.Min(_ackQueue.Count, _maxMessagesPerSend);
+                        outMessageArr = new IMessage[messageCount];
 
-                        for (int i = 0; i < num; ++i)
+                        for (int i = 0; i < messageCount; ++i)
                         {
                             // Send ack buffer as one outbound message
                             outMessageArr[i] = _ackQueue.Dequeue();
@@ -339,11 +339,11 @@ namespace Torleren.Platform.Net.Message
                     {
                         Debug.Assert(_sendQueue.Count > 0);
 
-                        int num = Math.Min(_sendQueue.Count, _maxMessagesPerSend);
-                        outMessageArr = new IMessage[num];
+                        int messageCount = Math.Min(_sendQueue.Count, _maxMessagesPerSend);
+                        outMessageArr = new IMessage[messageCount];
 
                         // Do this before the write per queue not after
-                        for (int i = 0; i < num; ++i)
+                        for (int i = 0; i < messageCount; ++i)
                         {
                             // Send buffer as one outbound message
                             outMessageArr[i] = _sendQueue.Dequeue();
