@@ -51,10 +51,10 @@ namespace Torleren.PelnoVik.Migration
 
 			theLogger = new Logger(append);
 
-			CSV params1 = new CSV();
-			params1.Add(Resources.LogLabelTime, DateTime.Now.ToString());
+			CSV startupRecord = new CSV();
+			startupRecord.Add(Resources.LogLabelTime, DateTime.Now.ToString());
 
-			Log("", Resources.LogFunctionStartup, params1);
+			Log("", Resources.LogFunctionStartup, startupRecord);
 		}
 
 		public static void Close()
@@ -93,11 +93,11 @@ namespace Torleren.PelnoVik.Migration
 			// on, so earlier logs are never overwritten.
 			if (!append)
 			{
-				int num = 1;
+				int fileNumber = 1;
 				while (File.Exists(_filePath))
 				{
-					_filePath = TorlerenIni.UserPath + FILE_NAME + num.ToString() + FILE_EXT;
-					++num;
+					_filePath = TorlerenIni.UserPath + FILE_NAME + fileNumber.ToString() + FILE_EXT;
+					++fileNumber;
 				}
 			}
 
