@@ -64,11 +64,11 @@ namespace Torleren.PelnoVik.Migration
                 IncludeTable table = new IncludeTable(_connection);
                 foreach (IncludeRow row in table)
                 {
-                    string name2 = row.Name;
+                    string includedProjectName = row.Name;
 
-                    if (!_root.Projects.ContainsKey(name2))
+                    if (!_root.Projects.ContainsKey(includedProjectName))
                     {
-                        new Project(name2, _root, true);
+                        new Project(includedProjectName, _root, true);
                     }
                 }
             }
