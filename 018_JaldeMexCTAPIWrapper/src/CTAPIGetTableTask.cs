@@ -47,17 +47,17 @@ namespace JaldeMex.CTAPIWrapper
         {
             if (TableOpen(ctapiInstance))
             {
-                // Despite its name, this flag is true while more records remain; FindNext clears
+                // This flag is true while more records remain; FindNext clears
                 // it after the last record.
-                bool end = true;
-                int l = FieldsName.Length;
-                while (end)
+                bool moreRecords = true;
+                int fieldCount = FieldsName.Length;
+                while (moreRecords)
                 {
                     List<string> rec = new List<string>();
                     // One buffer is reused for every field; each value is copied out with ToString
                     // before the next read overwrites it.
                     StringBuilder retrievedProperty = new StringBuilder(MaxFieldWidth); ;
-                    for(int i = 0; i < l; i++)
+                    for(int i = 0; i < fieldCount; i++)
                     {
                         if (GetColumn(FieldsName[i], retrievedProperty))
                         {
@@ -74,7 +74,7 @@ namespace JaldeMex.CTAPIWrapper
                     Table.Add(new Record(rec));
                     // Reaching the end of data returns false with Result still true, so the loop
                     // stops without reporting a failure.
-                    end = FindNext();
+                    moreRecords = FindNext();
                 }
                 TableClose();
             }
