@@ -111,11 +111,11 @@ namespace Torleren.PelnoVik.ZalvoTo
   
         internal static String GetRegistryKeyValue(String root, String subKey, String valueName, String defaultValue)
         {
-            String k = root + "\\" + subKey;
+            String keyName = root + "\\" + subKey;
             // Registry.GetValue returns the default only when the value is missing. It returns
             // null when the key itself does not exist, and the cast throws if the value is not a
             // string.
-            return ((String)Registry.GetValue(k, valueName, (Object)defaultValue));
+            return ((String)Registry.GetValue(keyName, valueName, (Object)defaultValue));
         }
 
         /// <summary>
