@@ -87,10 +87,10 @@ namespace Torleren.Platform.Transport
           _tokenManager.AddUserReference(user, out userToken);
 
           IMessage addUserToken = CombinedMessageFactory.Create(user, userToken);
-          IMessage message1 = CombinedMessageFactory.Create(new AddUserMessage(), addUserToken);
+          IMessage announcement = CombinedMessageFactory.Create(new AddUserMessage(), addUserToken);
           // This announcement is sent ahead of the user message so the server can record the token
           // before it has to resolve it.
-          Send(message1);
+          Send(announcement);
         }
         else
         {
