@@ -212,7 +212,7 @@ namespace Torleren.Platform.Transport
 
         private void HandleConnectedEvent(ISession sender, MessageVersion version)
         {
-            SessionInfo sessionInfo = _sessionsToSessionInfo[(ISession)sender];
+            SessionInfo sessionInfo = _sessionsToSessionInfo[sender];
             sessionInfo.SessionState = ConnectionState.Connected;
             sessionInfo.Version = version;
 
@@ -220,7 +220,7 @@ namespace Torleren.Platform.Transport
             // connecting later replaces it through the reset below.
             if (_activeSession == null)
             {
-                _activeSession = (ISession)sender;
+                _activeSession = sender;
                 _activeSessionInfo = sessionInfo;
 
                 if (Connected != null)
@@ -243,7 +243,7 @@ namespace Torleren.Platform.Transport
             }
 
             if (SubSessionConnected != null)
-                SubSessionConnected((ISession)sender);
+                SubSessionConnected(sender);
         }
 
         private void HandleHighWaterMarkEvent(ISession sender)
@@ -268,10 +268,10 @@ namespace Torleren.Platform.Transport
 
         private void HandleDisconnectedEvent(ISession sender)
         {
-            _sessionsToSessionInfo[(ISession)sender].SessionState = ConnectionState.Disconnected;
+            _sessionsToSessionInfo[sender].SessionState = ConnectionState.Disconnected;
 
             if (SubSessionDisconnected != null)
-                SubSessionDisconnected((ISession)sender);
+                SubSessionDisconnected(sender);
 
             if (sender == _activeSession) //handle loss of active session connection
             {
@@ -334,7 +334,7 @@ namespace Torleren.Platform.Transport
 
         private void HandleConnectFailedEvent(ISession sender)
         {
-            _sessionsToSessionInfo[(ISession)sender].SessionState = ConnectionState.Disconnected;
+            _sessionsToSessionInfo[sender].SessionState = ConnectionState.Disconnected;
             if (ConnectFailed != null)
             {
                 // Raised only when every session is Disconnected. A session still Idle or
