@@ -424,7 +424,7 @@ namespace Torleren.Platform.Transport
             // Shift any bytes not processed to the start of the buffer.
             if (packetStart != 0)
             {
-                Buffer.BlockCopy(_receiveBuffer, (int)packetStart, _receiveBuffer, 0, (int)bytesToProcess);
+                Buffer.BlockCopy(_receiveBuffer, packetStart, _receiveBuffer, 0, bytesToProcess);
                 receivedEnd -= packetStart;
                 packetStart = 0;
             }
