@@ -42,7 +42,7 @@ namespace Torleren.PelnoVik.Migration
                 }
 
                 // Configure the application configuration file location to be in the configuration folder
-                StringBuilder configPath = new StringBuilder(260);
+                StringBuilder configPath = new StringBuilder(DiskAid.MAX_PATH);
                 // APP_CONFIG_FILE is redirected only when a config folder was returned; otherwise
                 // the default file beside the executable stays in use.
                 if (DiskAid.GetConfigFolder(configPath, configPath.Capacity) > 0)
