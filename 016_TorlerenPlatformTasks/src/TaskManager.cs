@@ -66,16 +66,16 @@ namespace Torleren.Platform.Tasks
 			}
 
 			// Threads are pushed from #N down to #1, so ToArray (pop order) lists #1 first.
-			Stack<Thread> s = new Stack<Thread>();
+			Stack<Thread> threadStack = new Stack<Thread>();
 			for (int i = maxThreads; i > 0; i--)
 			{
 				t = new Thread(TaskThreadProc);
 				t.Name = string.Format("Task Thread #{0}", i);
 				t.IsBackground = true;
-				s.Push(t);
+				threadStack.Push(t);
 				t.Start();
 			}
-			_taskThreads = s.ToArray();
+			_taskThreads = threadStack.ToArray();
 
 			_counters = BaseCounters<TaskManagerCounters>.CreateInstance(
 				string.Format("ProcID:{0} {1}", Process.GetCurrentProcess().Id, TaskManagerName));
