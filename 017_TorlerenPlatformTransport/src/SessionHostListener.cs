@@ -191,11 +191,11 @@ namespace Torleren.Platform.Transport
         {
             int serviceId;
 
-            SessionHost s = ServerSessionList.OfType<SessionHost>().FirstOrDefault(x => x.PeerSessionId == transportHost.PeerId && x.IsServerCanBeUsed);
+            SessionHost peerSessionHost = ServerSessionList.OfType<SessionHost>().FirstOrDefault(x => x.PeerSessionId == transportHost.PeerId && x.IsServerCanBeUsed);
 
-            if (s != null)
+            if (peerSessionHost != null)
             {
-                serviceId = s.SessionId;
+                serviceId = peerSessionHost.SessionId;
             }
             else
             {
