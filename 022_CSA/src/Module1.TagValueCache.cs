@@ -67,10 +67,10 @@ unsafe internal partial class Module1
 	/// </summary>
 	internal static short CSATagValueCache_ValueFree( CSATagValueCache* inst, int hVal )
 	{
-		TagValueTableRoot* inst2 = (TagValueTableRoot*)( (int)inst + 4 );
-		if( CSATagValueCache_valTable( inst2 ).ContainsHandle( hVal ) == true )
+		TagValueTableRoot* tableRoot = (TagValueTableRoot*)( (int)inst + 4 );
+		if( CSATagValueCache_valTable( tableRoot ).ContainsHandle( hVal ) == true )
 		{
-			CSATagValueCache_valTable( inst2 ).Free( hVal );
+			CSATagValueCache_valTable( tableRoot ).Free( hVal );
 
 			return 0;
 		}
@@ -510,11 +510,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -561,22 +556,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
@@ -590,11 +582,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -635,22 +622,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
@@ -664,11 +648,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -709,22 +688,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
@@ -738,11 +714,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -783,22 +754,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
@@ -812,11 +780,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -857,22 +820,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
@@ -886,11 +846,6 @@ unsafe internal partial class Module1
 		IPSIValue current;
 		Int16 code;
 		Int32[] indices = null;
-		Exception exc1;
-		OverflowException exc2;
-		IndexOutOfRangeException exc3 = null;
-		exc2 = null;
-		exc1 = null;
 		TagValue tagValue = new TagValue();
 
 		if( !CSATagValueCache_valTable( (TagValueTableRoot*)( (int)s + 4 ) ).TryGetValue( hVal, out tagValue ) )
@@ -930,22 +885,19 @@ unsafe internal partial class Module1
 				code = 274;
 			}
 		}
-		catch( IndexOutOfRangeException exception3 )
+		catch( IndexOutOfRangeException exception )
 		{
-			exc3 = exception3;
-			Logger.Write( exc3, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 259;
 		}
-		catch( OverflowException exception2 )
+		catch( OverflowException exception )
 		{
-			exc2 = exception2;
-			Logger.Write( exc2, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 257;
 		}
-		catch( Exception exception1 )
+		catch( Exception exception )
 		{
-			exc1 = exception1;
-			Logger.Write( exc1, 0, TraceEventType.Critical, "CSAToPSI" );
+			Logger.Write( exception, 0, TraceEventType.Critical, "CSAToPSI" );
 			return 256;
 		}
 		return code;
