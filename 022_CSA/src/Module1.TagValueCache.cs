@@ -526,8 +526,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<string>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<string>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -538,16 +538,16 @@ unsafe internal partial class Module1
 			{
 				// The new value takes current.TypeInformation, not the argument's type, so writing
 				// never changes a handle's stored type.
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				// A one-element index array, so only the first dimension is addressed.
 				indices = new Int32[ ] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
@@ -595,8 +595,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<Int32>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<Int32>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -605,15 +605,15 @@ unsafe internal partial class Module1
 			}
 			else if( !current.IsArray && (index == 0) )
 			{
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				indices = new Int32[ ] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
@@ -661,8 +661,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<UInt32>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<UInt32>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -671,15 +671,15 @@ unsafe internal partial class Module1
 			}
 			else if( !current.IsArray && (index == 0) )
 			{
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				indices = new Int32[] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
@@ -727,8 +727,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<Double>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<Double>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -737,15 +737,15 @@ unsafe internal partial class Module1
 			}
 			else if( !current.IsArray && (index == 0) )
 			{
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				indices = new Int32[] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
@@ -793,8 +793,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<Boolean>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<Boolean>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -803,15 +803,15 @@ unsafe internal partial class Module1
 			}
 			else if( !current.IsArray && (index == 0) )
 			{
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				indices = new Int32[ ] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
@@ -858,8 +858,8 @@ unsafe internal partial class Module1
 		{
 			if( (current == null) && (index == 0) )
 			{
-				TagValue val2 = new TagValue( new PSIValue<UInt64>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
-				CSATagValueCache_ValueSetValue( s, hVal, val2 );
+				TagValue newValue = new TagValue( new PSIValue<UInt64>(val), Quality.GoodGeneral, new Timestamp( 0 ) );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( (current == null) && (index > 0) )
@@ -868,15 +868,15 @@ unsafe internal partial class Module1
 			}
 			else if( !current.IsArray && (index == 0) )
 			{
-				TagValue val3 = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val3 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValue( current.TypeInformation, val ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else if( current.IsArray )
 			{
 				indices = new Int32[] { index };
-				TagValue val4 = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
-				CSATagValueCache_ValueSetValue( s, hVal, val4 );
+				TagValue newValue = new TagValue( IPSIValue.CreatePSIValueArray( current, indices, IPSIValue.CreatePSIValue( current.TypeInformation, val ) ), tagValue.Quality, tagValue.Timestamp, tagValue.QualityTimestamp, tagValue.ValueTimestamp );
+				CSATagValueCache_ValueSetValue( s, hVal, newValue );
 				code = 0;
 			}
 			else
