@@ -109,7 +109,7 @@ namespace Torleren.PelnoVik.DSServers
             }
             if ((sessionProxy.AuthenticationLevel == SessionAuthenticationLevel.SystemAuthenticated) && (sessionProxy.State == ConnectionState.Connected))
             {
-                sessionProxy.Send(this.BuildPeerMessage((_LogicalUnitID*) fromUnit, (_LogicalUnitID*) toUnit, msgData));
+                sessionProxy.Send(this.BuildPeerMessage(fromUnit, toUnit, msgData));
             }
             GC.KeepAlive(this);
         }
@@ -127,7 +127,7 @@ namespace Torleren.PelnoVik.DSServers
             }
             if ((sessionProxy.AuthenticationLevel == SessionAuthenticationLevel.SystemAuthenticated) && (sessionProxy.State == ConnectionState.Connected))
             {
-                sessionProxy.Send(this.BuildValidationMessage((_LogicalUnitID*) unit, driverName, IODeviceName));
+                sessionProxy.Send(this.BuildValidationMessage(unit, driverName, IODeviceName));
             }
             GC.KeepAlive(this);
         }

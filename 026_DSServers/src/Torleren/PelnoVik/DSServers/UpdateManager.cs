@@ -100,7 +100,7 @@ namespace Torleren.PelnoVik.DSServers
         /// </summary>
         public static UpdateManager GetInstance()
         {
-            return (UpdateManager) m_instance;
+            return m_instance;
         }
 
         /// <summary>
