@@ -33,8 +33,7 @@ public class DriSubscriptionProxy : SubscriptionProxy, IDisposable
 		this.m_isTrended = isTrended;
 		this.m_dataSource = dataSource;
 		// The buffer size must match the limit passed to the copy below; Dispose frees it.
-		IntPtr intPtr = Marshal.AllocHGlobal(255);
-		this.m_tagName = intPtr;
+		this.m_tagName = Marshal.AllocHGlobal(255);
 		UpdateManager.MarshalStringToUnMan(this.m_tag.Name, (sbyte*)(void*)this.m_tagName, 255);
 	}
 
@@ -42,10 +41,10 @@ public class DriSubscriptionProxy : SubscriptionProxy, IDisposable
 	{
 		IList<PSIAttribute> list = new List<PSIAttribute>(2);
 		// The poll rate is converted to a signed int, so values above int.MaxValue wrap negative.
-		PSIAttribute item = new PSIAttribute(AttributeId.PollRate, new PSIValue<int>((int)pollRate), required: true);
-		list.Add(item);
-		PSIAttribute item2 = new PSIAttribute(AttributeId.DoLookupName, new PSIValue<bool>(newValue: false), required: false);
-		list.Add(item2);
+		PSIAttribute pollRateAttribute = new PSIAttribute(AttributeId.PollRate, new PSIValue<int>((int)pollRate), required: true);
+		list.Add(pollRateAttribute);
+		PSIAttribute lookupNameAttribute = new PSIAttribute(AttributeId.DoLookupName, new PSIValue<bool>(newValue: false), required: false);
+		list.Add(lookupNameAttribute);
 		((BaseTask)this.m_dataSource.Subscribe(this, list, active: true)).Enqueue();
 	}
 

@@ -628,16 +628,16 @@ internal partial class Module1
     {
         // The same proxy is registered with both the secure-write manager and the peer-driver
         // comms, and the unregister method removes it from both in the same order.
-        Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer t = (Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer)GCHandle.FromIntPtr((IntPtr)sessionInst).Target;
-        Torleren.PelnoVik.DSServers.IODataSource.IOSecureWriteManager.RegisterSessionProxy(t);
-        Torleren.PelnoVik.DSServers.IODataSource.IOPeerDriverComms.RegisterSessionProxy(t);
+        Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer sessionProxy = (Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer)GCHandle.FromIntPtr((IntPtr)sessionInst).Target;
+        Torleren.PelnoVik.DSServers.IODataSource.IOSecureWriteManager.RegisterSessionProxy(sessionProxy);
+        Torleren.PelnoVik.DSServers.IODataSource.IOPeerDriverComms.RegisterSessionProxy(sessionProxy);
     }
 
     internal static unsafe void UnregisterIoSessionProxy(void* sessionInst)
     {
-        Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer t = (Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer)GCHandle.FromIntPtr((IntPtr)sessionInst).Target;
-        Torleren.PelnoVik.DSServers.IODataSource.IOSecureWriteManager.UnregisterSessionProxy(t);
-        Torleren.PelnoVik.DSServers.IODataSource.IOPeerDriverComms.UnregisterSessionProxy(t);
+        Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer sessionProxy = (Torleren.PelnoVik.PlatformTran.PlatformSessionProxyServer)GCHandle.FromIntPtr((IntPtr)sessionInst).Target;
+        Torleren.PelnoVik.DSServers.IODataSource.IOSecureWriteManager.UnregisterSessionProxy(sessionProxy);
+        Torleren.PelnoVik.DSServers.IODataSource.IOPeerDriverComms.UnregisterSessionProxy(sessionProxy);
     }
 
     internal static unsafe StdBvStorage* ConstructBvFromKey(StdBxStorage* t, StdBvStorage* result, StdSizeTraits* _Keyval)
