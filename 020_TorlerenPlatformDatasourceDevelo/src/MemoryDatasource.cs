@@ -48,7 +48,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
                 // Expected format is "name,priority" entries joined by colons, for example
                 // "CheckerA,1:CheckerB,2". An empty string yields one entry that has no comma, so
                 // nothing is added.
-                string[] tagExistCheckersList = ((string)value).Split(':');
+                string[] tagExistCheckersList = value.Split(':');
                 
                 foreach (string existsChecker in tagExistCheckersList)
                 {
@@ -74,7 +74,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
                             // Convert.ToInt16 throws on a priority that is not numeric or lies
                             // outside -32768 to 32767, which aborts the remaining entries.
                             // Checkers added before the failure stay registered.
-                            this.AddTagExistsChecker(tagExistsChecker, (short)Convert.ToInt16(part[1])) ;
+                            this.AddTagExistsChecker(tagExistsChecker, Convert.ToInt16(part[1])) ;
                         }
                     }
                 }
@@ -91,7 +91,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
             {
                 // Same "name,priority:name,priority" format and skipping rules as
                 // TagExistsCheckers.
-                string[] tagResolversList = ((string)value).Split(':') ;
+                string[] tagResolversList = value.Split(':') ;
                 
                 foreach (string tagResolver in tagResolversList)
                 {
@@ -112,7 +112,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
                         {
                             // A priority that is not numeric or is out of the Int16 range throws
                             // here and stops the loop partway through.
-                            this.AddTagResolver(tagDefinitionResolver, (short)Convert.ToInt16(part[1])) ;
+                            this.AddTagResolver(tagDefinitionResolver, Convert.ToInt16(part[1])) ;
                         }
                     }
                 }
@@ -129,7 +129,7 @@ namespace Torleren.Platform.DatasourceDevelopmentKit
             {
                 // Expected format is "name,flag", for example "Storer,Y". Any value other than
                 // exactly "Y", including "y", turns persistence off.
-                string[] m_part = ((string)value).Split(',');
+                string[] m_part = value.Split(',');
 
                 if (m_part.Length == 2)
                 {
