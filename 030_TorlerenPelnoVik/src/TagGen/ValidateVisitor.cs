@@ -157,7 +157,7 @@ namespace Torleren.PelnoVik.TagGen
 			// and regex metacharacters in the name take effect.
 			Regex pattern = new Regex(anElementName.ToLowerInvariant() + "$");
 			// Search runs backwards, so when names repeat, the most recently seen element wins.
-			for (int index = (int)mSeenElements.Count; 0 < index; --index)
+			for (int index = mSeenElements.Count; 0 < index; --index)
 			{
 				if (pattern.IsMatch(mSeenElements[index - 1].FullName.ToLowerInvariant()))
 				{
@@ -168,7 +168,7 @@ namespace Torleren.PelnoVik.TagGen
 			Logger.Log(LogLevel.Info, String.Format("ValidateVisitor::LookUpElement({0}) NOT FOUND", anElementName.ToLowerInvariant()));
 			// On a miss, every seen name is logged, newest first, to help find what the name
 			// should have matched.
-			for (int index = (int)mSeenElements.Count; 0 < index; --index)
+			for (int index = mSeenElements.Count; 0 < index; --index)
 			{
 				Logger.Log(LogLevel.Info, String.Format("ValidateVisitor::LookUpElement({0}) FullName={1}",
 					anElementName.ToLowerInvariant(),
