@@ -33,8 +33,8 @@ namespace Torleren.Platform.Scheduling
         public override int SerializeKey(BinaryWriter bw, MessageVersion version, ISynchronisable<string> element)
         {
             int bytesWritten = 0;
-            bw.Write((string)element.GetKey());
-            bytesWritten += SerializationHelper.GetByteCount((string)element.GetKey(), Encoding.UTF8);
+            bw.Write(element.GetKey());
+            bytesWritten += SerializationHelper.GetByteCount(element.GetKey(), Encoding.UTF8);
             return (bytesWritten);
         }
 

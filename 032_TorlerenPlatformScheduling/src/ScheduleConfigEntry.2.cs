@@ -116,7 +116,7 @@ namespace Torleren.Platform.Scheduling
         public ScheduleConfigEntry(Resource resource, DRStates drStates, XmlSchedule schedule, UniqueSequenceNumberGenerator idGenerator, SpecialDayCategories categories)
         {
             Resource = resource;
-            int scheduleId = UniqueSequenceNumberGenerator.BuildSequentialNumber((int)schedule.ServerId, (int)schedule.Id);
+            int scheduleId = UniqueSequenceNumberGenerator.BuildSequentialNumber(schedule.ServerId, schedule.Id);
             if (schedule.Recurrence != null)
             {
                 // A recurrence whose values the Recurrence constructor rejects with

@@ -122,7 +122,7 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                             else if (reader.Name == ModifiedTimeElem)
                             {
                                 reader.Read();
-                                ModifiedTime = (Timestamp) base.CreateTimestampFromString(reader.Value);
+                                ModifiedTime = base.CreateTimestampFromString(reader.Value);
                             }
                             else if (!reader.Read())
                             {

@@ -123,7 +123,7 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                             // Timestamps are read from the inner text node, so an empty element
                             // yields the -1 sentinel or whatever text follows.
                             reader.Read();
-                            ModifiedTime = (Timestamp) base.CreateTimestampFromString(reader.Value);
+                            ModifiedTime = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == StateElem)
                         {
@@ -135,12 +135,12 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                         else if (reader.Name == StartElem)
                         {
                             reader.Read();
-                            Start = (Timestamp)base.CreateTimestampFromString(reader.Value);
+                            Start = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == EndElem)
                         {
                             reader.Read();
-                            End = (Timestamp)base.CreateTimestampFromString(reader.Value);
+                            End = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == DescElem)
                         {

@@ -183,7 +183,7 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                             // Read moves into the text node; an empty RecursUntil gives the -1
                             // sentinel.
                             reader.Read();
-                            RecursUntil = (Timestamp) base.CreateTimestampFromString(reader.Value);
+                            RecursUntil = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == DayOrdinalElem)
                         {

@@ -138,7 +138,7 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                             // Read moves into the text node. An empty element has no text node, so
                             // Value is then taken from whatever node follows.
                             reader.Read();
-                            ModifiedTime = (Timestamp) base.CreateTimestampFromString(reader.Value);
+                            ModifiedTime = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == NameElem)
                         {
@@ -150,12 +150,12 @@ namespace Torleren.Platform.Scheduling.Serialization.V1
                         else if (reader.Name == StartElem)
                         {
                             reader.Read();
-                            Start = (Timestamp)base.CreateTimestampFromString(reader.Value);
+                            Start = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (reader.Name == EndElem)
                         {
                             reader.Read();
-                            End = (Timestamp)base.CreateTimestampFromString(reader.Value);
+                            End = base.CreateTimestampFromString(reader.Value);
                         }
                         else if (!reader.Read())
                         {
