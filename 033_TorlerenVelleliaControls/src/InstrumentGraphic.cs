@@ -902,17 +902,17 @@ namespace Torleren.Vellelia.Controls
             switch (brightness)
             {
                 case ColorBrightness.Lighter:
-                    hsl.Light += (int)(brightnessChangeWeight);
+                    hsl.Light += brightnessChangeWeight;
                     break;
                 case ColorBrightness.Light:
-                    hsl.Light += (int)(brightnessChangeWeight / 2);
+                    hsl.Light += brightnessChangeWeight / 2;
                     break;
                 case ColorBrightness.Dark:
-                    hsl.Light -= (int)(brightnessChangeWeight / 2);
+                    hsl.Light -= brightnessChangeWeight / 2;
                     break;
 
                 case ColorBrightness.Darker:
-                    hsl.Light -= (int)(brightnessChangeWeight);
+                    hsl.Light -= brightnessChangeWeight;
                     break;
             }
 

@@ -391,7 +391,7 @@ namespace Torleren.Vellelia.Controls
                 // overload passes int.MinValue, so it gives just the title, range and last update.
                 if (index >= 0 && index < Samples.Count)
                 {
-                    InstrumentValue sample = (InstrumentValue)Samples[index];
+                    InstrumentValue sample = Samples[index];
                     // The "EU" placeholder in the formatted value is replaced with the escaped
                     // units for tooltip text.
                     toolTip += String.Format(Torleren.Vellelia.Controls.Resources.Strings.Torleren_Vellelia_Controls_MultiLangString_14, sample.Value.ToString(this.Format, CultureInfo.CurrentCulture).Replace("EU", EscapedUnits));
@@ -817,7 +817,7 @@ namespace Torleren.Vellelia.Controls
             InstrumentValue sample = null;
             if (Samples.Count > index)
             {
-                sample = (InstrumentValue)Samples[index];
+                sample = Samples[index];
             }
 
             RectangleF sampleR = this.sampleRectangle(index);
@@ -1012,14 +1012,14 @@ namespace Torleren.Vellelia.Controls
                 // A negative index, including the int.MinValue used before any hover, throws here.
                 // The catch then falls back to the latest sample and remembers it as the current
                 // index.
-                iValue = (InstrumentValue)Samples[currentMouseIndex];
+                iValue = Samples[currentMouseIndex];
             }
             catch
             {
                 this.currentMouseIndex = Samples.Count - 1;
                 // This throws when there are no samples. determineEffectiveShowXAxis only enables
                 // this label when at least one sample carries axis data.
-                iValue = (InstrumentValue)Samples[currentMouseIndex];
+                iValue = Samples[currentMouseIndex];
             }
             if (iValue != null)
             {
