@@ -83,7 +83,7 @@ namespace Torleren.Common.VelleliaGraph
             get
             {
                 // With no position the node type is 0, which is XPathNodeType.Root.
-                XPathNodeType type = xPathProxy != null ? (XPathNodeType) xPathProxy.NodeType : 0;
+                XPathNodeType type = xPathProxy != null ? xPathProxy.NodeType : XPathNodeType.Root;
                 trace("NodeType:" + type);
                 return type;
             }
@@ -259,11 +259,11 @@ namespace Torleren.Common.VelleliaGraph
         public override bool IsSamePosition(XPathNavigator other)
         {
             trace("IsSamePosition()");
-            VelleliaXPathNavigator other1 = other as VelleliaXPathNavigator;
+            VelleliaXPathNavigator otherNavigator = other as VelleliaXPathNavigator;
             // Only the attribute and element positions are compared, not which object graph they
             // belong to, so navigators over different graphs can compare as equal. A null proxy on
             // either side throws NullReferenceException.
-            return other1 != null && (other1.xPathProxy.AttributePosition == this.xPathProxy.AttributePosition && other1.xPathProxy.ElementPosition == this.xPathProxy.ElementPosition);
+            return otherNavigator != null && (otherNavigator.xPathProxy.AttributePosition == this.xPathProxy.AttributePosition && otherNavigator.xPathProxy.ElementPosition == this.xPathProxy.ElementPosition);
         }
 
 
