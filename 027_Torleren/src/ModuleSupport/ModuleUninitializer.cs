@@ -19,19 +19,19 @@ namespace ModuleSupport
 		[SecuritySafeCritical]
 		internal void AddHandler(EventHandler handler)
 		{
-			var lockObject = false;
-			// lockObject becomes true only once the lock is held, so the finally exits only a lock
+			var lockTaken = false;
+			// lockTaken becomes true only once the lock is held, so the finally exits only a lock
 			// that was actually taken.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				Monitor.Enter(@lock, ref lockObject);
+				Monitor.Enter(@lock, ref lockTaken);
 				RuntimeHelpers.PrepareDelegate(handler);
 				Push(handler);
 			}
 			finally
 			{
-				if (lockObject)
+				if (lockTaken)
 					Monitor.Exit(@lock);
 			}
 		}
@@ -56,17 +56,17 @@ namespace ModuleSupport
 		[PrePrepareMethod]
 		private void SingletonDomainUnload(object source, EventArgs arguments)
 		{
-			var lockObject = false;
+			var lockTaken = false;
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				Monitor.Enter(@lock, ref lockObject);
+				Monitor.Enter(@lock, ref lockTaken);
 				foreach (EventHandler item in this)
 					item(source, arguments);
 			}
 			finally
 			{
-				if (lockObject)
+				if (lockTaken)
 					Monitor.Exit(@lock);
 			}
 		}
