@@ -17,22 +17,22 @@ namespace Torleren.PelnoVik.Kernel
 	{
 		public static KernelTaskQueue Initialise(string name)
 		{
-			KernelTaskQueue gitq_hInstance;
+			KernelTaskQueue instance;
 
 
 			// create task queue instance
-			gitq_hInstance = new KernelTaskQueue(name);
+			instance = new KernelTaskQueue(name);
 
-			if (true == gitq_hInstance._bInitialised)
+			if (true == instance._bInitialised)
 			{
-				return gitq_hInstance;
+				return instance;
 			}
 			else
 			{
 				// clear out task queue instance
 
 
-				Release(gitq_hInstance);
+				Release(instance);
 				return null;
 			}
 		}
@@ -54,15 +54,15 @@ namespace Torleren.PelnoVik.Kernel
 
 		public static KernelTaskQueue GetInstance(short hTask)
 		{
-			KernelTaskQueue gitq_pInstance = null;
+			KernelTaskQueue instance = null;
 
-			if (!_instances.TryGetValue(hTask, out gitq_pInstance))
+			if (!_instances.TryGetValue(hTask, out instance))
 			{
 				Logger.Write("KernelTaskQueue: can't find the instance which created the kernel task " + hTask, 0, TraceEventType.Error, "TaskFramework");
 			}
 
 			// Null when no instance owns the handle; the miss is logged as an error.
-			return gitq_pInstance;
+			return instance;
 		}
 
 
