@@ -147,7 +147,7 @@ namespace JaldeMex.TimeSchedulerControls
             // 100-nanosecond ticks, and 116444736000000000 is the tick count from 1601-01-01 to
             // 1970-01-01. The cast to long comes before the multiply so the product cannot
             // overflow 32 bits. For example, 86400 gives 1970-01-02 00:00 UTC.
-            long llt = (((long)(UInt32)time_t) * 10000000) + 116444736000000000;
+            long llt = (((long)time_t) * 10000000) + 116444736000000000;
             return DateTime.FromFileTimeUtc(llt);
         }
 
