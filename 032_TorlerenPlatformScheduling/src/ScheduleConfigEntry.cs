@@ -85,11 +85,11 @@ namespace Torleren.Platform.Scheduling
             }
             
             // Generate ID if not provided.
-            int id2 = id == 0 ? idGenerator.getNext() : id;
+            int scheduleId = id == 0 ? idGenerator.getNext() : id;
             
             // The recurrence goes in through the constructor, so an Invalid or Undefined frequency
             // is kept as is, unlike when it is set through SetRecurrence.
-            this.Schedule = new Schedule(id2, modifiedTime, deleted, drStates, start, end, description, recurrence);
+            this.Schedule = new Schedule(scheduleId, modifiedTime, deleted, drStates, start, end, description, recurrence);
         }
 
         public ResourceStateInfo ResourceStateInfo

@@ -1041,10 +1041,10 @@ namespace Torleren.Platform.Scheduling
                handler();
             }
 
-            var handler2 = ScheduleEntriesListChanged;
-            if (handler2 != null)
+            var scheduleEntriesHandler = ScheduleEntriesListChanged;
+            if (scheduleEntriesHandler != null)
             {
-               handler2();
+               scheduleEntriesHandler();
             }
             // Set only after everything has loaded. ConfigurationActionScheduleCheck relies on it
             // to tell a normal request from one made during start-up.

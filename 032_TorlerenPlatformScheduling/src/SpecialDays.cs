@@ -47,7 +47,7 @@ namespace Torleren.Platform.Scheduling
             out SpecialDay newSpecialDay)
         {
             newSpecialDay = null;
-            SpecialDay newSpecialDay1;
+            SpecialDay specialDay;
             DateTime newStart;
             DateTime newEnd;
             try
@@ -57,7 +57,7 @@ namespace Torleren.Platform.Scheduling
                 // InvalidTimestamp.
                 newStart = new DateTime(newStart.Year, newStart.Month, newStart.Day, 0, 0, 0, newStart.Kind);
                 newEnd = newStart.AddDays(1.0);
-                newSpecialDay1 = new SpecialDay(
+                specialDay = new SpecialDay(
                     id,
                     name,
                     start,
@@ -71,11 +71,11 @@ namespace Torleren.Platform.Scheduling
                 return Error.InvalidTimestamp;
             }
 
-            var error = Add(newSpecialDay1.Id, newSpecialDay1);
+            var error = Add(specialDay.Id, specialDay);
 
             if (error == Error.NoError)
             {
-                newSpecialDay = newSpecialDay1;
+                newSpecialDay = specialDay;
             }
 
             return error;
