@@ -32,7 +32,7 @@ unsafe internal partial class Module1
 			return false;
 		}
 		CSA.CSAToPSI* memory = (CSA.CSAToPSI*)@new( 57u );
-		bool cleanupNeeded = false;
+		bool constructed = false;
 		CSA.CSAToPSI* instance;
 		try
 		{
@@ -44,11 +44,11 @@ unsafe internal partial class Module1
 			{
 				instance = null;
 			}
-			cleanupNeeded = true;
+			constructed = true;
 		}
 		finally
 		{
-			if( !cleanupNeeded )
+			if( !constructed )
 			{
 				delete( (void*)memory );
 			}

@@ -13,7 +13,7 @@ unsafe internal partial class Module1
 		if( tmpStructInst == null )
 		{
 			CSATagValueCache* memory = (CSATagValueCache*)@new( 8u );
-			bool cleanupNeeded = false;
+			bool constructed = false;
 			CSATagValueCache* instance;
 			try
 			{
@@ -25,11 +25,11 @@ unsafe internal partial class Module1
 				{
 					instance = null;
 				}
-				cleanupNeeded = true;
+				constructed = true;
 			}
 			finally
 			{
-				if( !cleanupNeeded )
+				if( !constructed )
 				{
 					delete( (void*)memory );
 				}
