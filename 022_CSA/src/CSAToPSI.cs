@@ -19,13 +19,13 @@ using IClient = Torleren.Platform.PSI.Client.IClient;
 unsafe internal partial class Module1
 {
 	internal static CSA.CSAToPSI* theInstance;
-	internal static CSATagValueCache* tmpStructInst;
+	internal static CSATagValueCache* theValueCache;
 
 	/// <summary>The kernel's client is the one CSAToPSI_Allocate made.</summary>
 	internal static CSA.CSAToPSI* ClientAPIInst { get { return theInstance; } }
 
 	/// <summary>The kernel's value cache is the one CSATagValueCache_Allocate made.</summary>
-	internal static CSATagValueCache* tagValueCacheInst { get { return tmpStructInst; } }
+	internal static CSATagValueCache* tagValueCacheInst { get { return theValueCache; } }
 
 	internal static CSATagValueCache* CSATagValueCache_ctor( CSATagValueCache* memory )
 	{

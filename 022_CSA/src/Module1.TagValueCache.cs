@@ -10,7 +10,7 @@ unsafe internal partial class Module1
 {
 	internal static CSATagValueCache* CSATagValueCache_Allocate( )
 	{
-		if( tmpStructInst == null )
+		if( theValueCache == null )
 		{
 			CSATagValueCache* memory = (CSATagValueCache*)@new( 8u );
 			bool constructed = false;
@@ -34,9 +34,9 @@ unsafe internal partial class Module1
 					delete( (void*)memory );
 				}
 			}
-			tmpStructInst = instance;
+			theValueCache = instance;
 		}
-		return tmpStructInst;
+		return theValueCache;
 	}
 
 	internal static int CSATagValueCache_ValueCreate( CSATagValueCache* inst, Int16* error )
