@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 internal struct HINSTANCE__ { public int unused; }
 internal struct _EXCEPTION_POINTERS { public IntPtr ExceptionRecord; public IntPtr ContextRecord; }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress { uninitialized, started, completed }
 }
