@@ -735,7 +735,7 @@ namespace Torleren.PelnoVik.RuntimeManager
         /// <example>For 1 processor, CPU = 0</example>
         private int processorAffinityToCpu(IntPtr affinity)
         {
-            int num = 0;
+            int cpu = 0;
             // Only the low 32 bits of the affinity mask are examined.
             int mask = unchecked((int)affinity.ToInt64());
 
@@ -743,10 +743,10 @@ namespace Torleren.PelnoVik.RuntimeManager
             while (mask != 0 && (mask & 1) == 0)
             {
                 mask >>= 1;
-                ++num;
+                ++cpu;
             }
 
-            return num;
+            return cpu;
         }
 
         private string loadProjectSignature()
