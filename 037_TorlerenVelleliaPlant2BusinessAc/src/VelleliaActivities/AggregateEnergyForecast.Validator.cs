@@ -23,10 +23,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 			if( activity.Parent == null )
 				return errors;
 
-			// Despite its name, this flag is true when neither a value nor a binding exists, so
-			// true means the required setting is missing.
-			bool bindingFound = activity.ForecastDataTable == null && activity.GetBinding( AggregateEnergyForecastActivity.ForecastDataTableProperty ) == null;
-			if( bindingFound )
+			bool valueAndBindingMissing = activity.ForecastDataTable == null && activity.GetBinding( AggregateEnergyForecastActivity.ForecastDataTableProperty ) == null;
+			if( valueAndBindingMissing )
 			{
 				errors.Add( ValidationError.GetNotSetValidationError( AggregateEnergyForecastActivity.ForecastDataTableProperty.Name ) );
 			}
