@@ -193,7 +193,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DataTransformationActiviti
 				OutputDataView = new DataView();
 
 			// Output filter target
-			IOType ioType = (IOType)InputType;
+			IOType ioType = InputType;
 			switch (ioType)
 			{
 				case IOType.DataSet:

@@ -238,7 +238,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DatabaseServerActivities
 			DatabaseFactory dbFactory = new DatabaseFactory(this.DatabaseType);
 
 			// Execute the commands against the target database
-			IOType ioType = (IOType)InputType;
+			IOType ioType = InputType;
 			// Only DataRow and DataView are handled; any other InputType falls through and the
 			// activity closes without writing anything.
 			switch (ioType)
@@ -278,7 +278,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DatabaseServerActivities
 			AdapterFieldCollection adapterFields = AdapterFields;
 
 			// define the DataRows of the input dataview
-			DataView inputDataView = (DataView)InputDataView;
+			DataView inputDataView = InputDataView;
 
 			// Connect to the database and execute multiple rows
 			using (DbConnection dbConnection = dbFactory.CreateConnection())
@@ -343,7 +343,7 @@ namespace Torleren.Vellelia.Plant2Business.Activities.DatabaseServerActivities
 			// Get AdapterFields used to get a FieldMapping
 			AdapterFieldCollection adapterFields = AdapterFields;
 
-			DataRow dataRow = (DataRow)InputDataRow;
+			DataRow dataRow = InputDataRow;
 
 			// Connect to the database and execute a single row
 			using (DbConnection dbConnection = dbFactory.CreateConnection())
