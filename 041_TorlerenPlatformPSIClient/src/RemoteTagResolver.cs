@@ -427,7 +427,7 @@ namespace Torleren.Platform.PSI.Client
                     remoteTag.UpdateRemoteTagDetails(RemoteTagStatus.Initialising, Quality.BadWaitingForInitialData, null, null, null);
                     // The count of sessions sent to becomes the number of replies the tag waits
                     // for before it can be marked invalid.
-                    remoteTag.PendingTagExistsRequests = (short)numberSent;
+                    remoteTag.PendingTagExistsRequests = numberSent;
                 }
                 else
                 {
