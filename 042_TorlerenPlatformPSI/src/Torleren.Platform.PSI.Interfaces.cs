@@ -566,7 +566,7 @@ namespace Torleren.Platform.PSI
                 // out-of-range element. An element back in range does not reset it to NotLimited.
                 for (int i = 0; i < arraySize; i++)
                 {
-                    double convertedValue = (double)value.GetAsIConvertible(i).ToDouble(null);
+                    double convertedValue = value.GetAsIConvertible(i).ToDouble(null);
 
                     // Out of range is judged first against FLT_EPSILON, then confirmed against a
                     // tolerance of one ten-thousandth of the range span, capped at 0.5. Example:
@@ -596,7 +596,7 @@ namespace Torleren.Platform.PSI
                 // is still NotLimited.
                 for (int i = 0; i < arraySize; i++)
                 {
-                    double convertedValue = (double)value.GetAsIConvertible(i).ToDouble(null);
+                    double convertedValue = value.GetAsIConvertible(i).ToDouble(null);
 
                     if ((tempLow - convertedValue) > FLT_EPSILON)
                     {
@@ -707,7 +707,7 @@ namespace Torleren.Platform.PSI
                 // so 2.345 at precision 2 becomes 2.35 rather than banker's 2.34.
                 if ((scalingPrecision != DEFAULT_SCALING_PRECISION) && (scalingPrecision >= 0 && scalingPrecision <= 15))
                 {
-                    returnValue = (IConvertible)Math.Round(((IConvertible)returnValue).ToDouble(null), scalingPrecision, MidpointRounding.AwayFromZero);
+                    returnValue = (IConvertible)Math.Round(returnValue.ToDouble(null), scalingPrecision, MidpointRounding.AwayFromZero);
                 }
             }
 
