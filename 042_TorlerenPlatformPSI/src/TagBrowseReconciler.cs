@@ -268,7 +268,7 @@ namespace Torleren.Platform.PSI
             }
             else if (newIdx > _lastReconciledIndex && !AllEntriesReceived)
             {
-                err = TagBrowseError.Pending; // [CTC#50604] The reconciler doesn't know if newIdx is out of range. Indicate to the client that they should try again.
+                err = TagBrowseError.Pending; // The reconciler doesn't know if newIdx is out of range. Indicate to the client that they should try again.
             }
             else
             {
