@@ -217,7 +217,7 @@ namespace Torleren.Vellelia.Planning.Server
 						throw new InvalidOperationException(errorMessage);
 					}
 
-					// bug 40593.  Uses the quantity of the nested value, not the total quantity of the 'parent' recipe.
+					// Uses the quantity of the nested value, not the total quantity of the 'parent' recipe.
 					recurseNestedRecipe(childProduct, Convert.ToDouble(fe, formatProvider), 
 						parameterElement, parentProductList, formatProvider);
 				}
