@@ -567,7 +567,7 @@ namespace Torleren.Platform.PSI.Server
              subscribeTask.Completed.Register(_taskQueue, itask =>
                  {
                      var task = (Task<SubscribeData, SubscriptionProxy>)itask;
-                     var subscriptionProxy2 = (SessionSubscriptionProxy)task.Prop2;
+                     var subscribedProxy = (SessionSubscriptionProxy)task.Prop2;
                      if (sender.State != ConnectionState.ESTABLISHED)
                          return;
 
@@ -575,7 +575,7 @@ namespace Torleren.Platform.PSI.Server
 
                      // The light reply is only sent to clients at V720_REV_0 or later. Older
                      // clients always get the full reply.
-                     if (subscriptionProxy2.IsLightweight && sender.MessageVersion >= ProductVersion.VERSION_V720_REV_0)
+                     if (subscribedProxy.IsLightweight && sender.MessageVersion >= ProductVersion.VERSION_V720_REV_0)
                      {
                          outboundMessage = new SubscribeReplyLightMessage(subscribeRequest.SubscriptionHash, task.Prop2.Value.TagValueLight, SubscriptionQuality.Subscribed);
                      }
@@ -859,8 +859,8 @@ namespace Torleren.Platform.PSI.Server
                 }
                 else if (Logger.ShouldLog(0, TraceEventType.Error, "PSIServer"))
                 {
-                    String message2 = String.Format("The receiver of a peer message is incorrect. DataSource '{0}' does not exist.", peerMessage.Receiver);
-                    Logger.Write(message2, 0, TraceEventType.Error, "PSIServer");
+                    String errorText = String.Format("The receiver of a peer message is incorrect. DataSource '{0}' does not exist.", peerMessage.Receiver);
+                    Logger.Write(errorText, 0, TraceEventType.Error, "PSIServer");
                 }
 
                 // Returning true tells the caller the message was consumed, so it is not passed on
