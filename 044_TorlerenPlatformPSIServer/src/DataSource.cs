@@ -679,7 +679,7 @@ namespace Torleren.Platform.PSI.Server
 				Task<XmlDataSource> readTask = XmlCache.Read(xmlDataSource);
 				// The read callback runs on this source's task queue, keeping cache restore on the
 				// same queue as all other tag access.
-				readTask.Completed.Register(_taskQueue, delegate(ITask readTask1) { XmlCacheReadCompleted(readTask1); task.Complete(); });
+				readTask.Completed.Register(_taskQueue, delegate(ITask completedReadTask) { XmlCacheReadCompleted(completedReadTask); task.Complete(); });
 				readTask.Enqueue();
 
 				// The offset staggers the first save across sources; for example a frequency of
@@ -731,7 +731,7 @@ namespace Torleren.Platform.PSI.Server
                 task.CompleteManually = true;
 
                 Task persistTask = XmlCache.Stop();
-                persistTask.Completed.Register(_taskQueue, delegate(ITask persistTask1) { task.Complete(); });
+                persistTask.Completed.Register(_taskQueue, delegate(ITask completedPersistTask) { task.Complete(); });
                 persistTask.Enqueue();
             }
 		}
