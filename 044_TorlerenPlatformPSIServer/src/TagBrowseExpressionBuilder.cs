@@ -274,7 +274,7 @@ namespace Torleren.Platform.PSI.Server
 					case "iodev":
 						return (Tag t) => { return TagBrowseExpressionBuilder.MatchRegEx(t.DataSource.Name, conditionStr, valueStr, useGenericRegEx); };
 					case "tag":
-						return (Tag t) => { return TagBrowseExpressionBuilder.MatchRegEx((string)t.Name, conditionStr, valueStr, useGenericRegEx); };
+						return (Tag t) => { return TagBrowseExpressionBuilder.MatchRegEx(t.Name, conditionStr, valueStr, useGenericRegEx); };
 					case "addr":
 						return (Tag t) => { return TagBrowseExpressionBuilder.MatchRegEx(t.GetProperty(PropertyId.Address).Value.GetAsString(0), conditionStr, valueStr, useGenericRegEx); };
 					case "type":
