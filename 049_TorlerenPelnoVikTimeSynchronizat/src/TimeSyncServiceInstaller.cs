@@ -83,11 +83,11 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service {
                 configKey.SetValue("TimeClientEnabled", 0, RegistryValueKind.DWord);
                 configKey.SetValue("ServicePort", DefaultPort, RegistryValueKind.DWord);
             }
-            catch(ObjectDisposedException tb) {
-                ex = tb;
+            catch(ObjectDisposedException caught) {
+                ex = caught;
             }
-            catch(SecurityException tc) {
-                ex = tc;
+            catch(SecurityException caught) {
+                ex = caught;
             }
 
             // Caught errors are only printed to the console, so installation still counts as
@@ -121,17 +121,17 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service {
 
                 EventLog.DeleteEventSource("TimeSyncService");
             }
-            catch(ObjectDisposedException tb) {
-                ex = tb;
+            catch(ObjectDisposedException caught) {
+                ex = caught;
             }
-            catch(SecurityException tc) {
-                ex = tc;
+            catch(SecurityException caught) {
+                ex = caught;
             }
-            catch(InvalidOperationException td) {
-                ex = td;
+            catch(InvalidOperationException caught) {
+                ex = caught;
             }
-            catch(UnauthorizedAccessException te) {
-                ex = te;
+            catch(UnauthorizedAccessException caught) {
+                ex = caught;
             }
 
             if(ex != null) {
