@@ -144,7 +144,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                             ServiceProgram.WriteLog(
                                 String.Format("TimeSynchronizer.Start(): Failed to convert to milliseconds, PollTimeMinutes={0}", _serviceSettings.PollTimeMinutes), 
                                 EventLogEntryType.Error, 
-                                15);
+                                (int)TimeSyncService.EventLogID.ID_SERVICE_POLLTIME_OVERFLOW);
                         }
                     }
 
@@ -219,7 +219,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
         /// <param name="timerTask">The timer task from whence this was called, so it can be informed when the synchronization is complete</param>
         private void Synchronizing(Task timerTask)
         {
-            ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("PerformingSync"), EventLogEntryType.Information, 12);
+            ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("PerformingSync"), EventLogEntryType.Information, (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_EVENT_TRIGGERED);
 
             if (!_isSynchronizing)
             {
@@ -227,7 +227,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
             }
             else
             {
-                ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("SyncNotPerformed"), EventLogEntryType.Information, 13);
+                ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("SyncNotPerformed"), EventLogEntryType.Information, (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_EVENT_IGNORED);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
         /// <param name="timerTask">The timer task from whence this was called, so it can be informed when the synchronization is complete</param>
         private void CheckConfiguration(Task timerTask)
         {
-            ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("ReReadingServiceConfig"), EventLogEntryType.Information, 10);
+            ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("ReReadingServiceConfig"), EventLogEntryType.Information, (int)TimeSyncService.EventLogID.ID_SERVICE_CONFIG_CHECK_EVENT_TRIGGERED);
 
             if (!_isSynchronizing)
             {
@@ -247,7 +247,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
             }
             else
             {
-                ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("ConfigNotReRead"), EventLogEntryType.Information, 11);
+                ServiceProgram.WriteLog(ConfigProgram.GetLocalizedString("ConfigNotReRead"), EventLogEntryType.Information, (int)TimeSyncService.EventLogID.ID_SERVICE_CONFIG_CHECK_EVENT_IGNORED);
             }
         }
 
@@ -287,7 +287,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                                 ServiceProgram.WriteLog(
                                     String.Format("TimeSynchronizer.Synchronize(): Failed to convert to milliseconds, PollTimeMinutes={0}", _serviceSettings.PollTimeMinutes), 
                                     EventLogEntryType.Error,
-                                    15);
+                                    (int)TimeSyncService.EventLogID.ID_SERVICE_POLLTIME_OVERFLOW);
                             }
                             
                             _timerTaskSync.Change(pollTime, pollTime);
@@ -439,7 +439,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                 }
                 catch (LoadSettingsException ex)
                 {
-                    ServiceProgram.WriteLog(ex.Message, EventLogEntryType.Error, 9);
+                    ServiceProgram.WriteLog(ex.Message, EventLogEntryType.Error, (int)TimeSyncService.EventLogID.ID_SERVICE_CONFIG_LOAD_FAILED);
                 }
             }
             
@@ -475,7 +475,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                                 String.Format(CultureInfo.CurrentCulture, "{0} '{1}'.\n\n{2}: {3}", 
                                 ConfigProgram.GetLocalizedString("SyncFailed"), timeSourceName, ConfigProgram.GetLocalizedString("Error"), ConfigProgram.GetLocalizedString("SyncFailedMessage1")),
                                 EventLogEntryType.Warning, 
-                                7);
+                                (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_FAILED_NO_RESPONSE);
                         }
                     }
                 }
@@ -485,7 +485,7 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                         String.Format(CultureInfo.CurrentCulture, "{0} '{1}'.\n\n{2}: {3}", 
                         ConfigProgram.GetLocalizedString("SyncFailed"), timeSourceName, ConfigProgram.GetLocalizedString("Error"), ConfigProgram.GetLocalizedString("SyncFailedMessage2")),
                         EventLogEntryType.Warning, 
-                        8);
+                        (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_FAILED_LOCALHOST);
                 }
             }
 
@@ -513,14 +513,14 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                     ServiceProgram.WriteLog(
                         String.Format(CultureInfo.CurrentCulture, "{0} '{1}'.", ConfigProgram.GetLocalizedString("SyncSuccessful"), timeClient.TimeSourceHostName),
                         EventLogEntryType.Information, 
-                        6);
+                        (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_SUCCESSFUL);
                 }
                 else
                 {
                     ServiceProgram.WriteLog(
                         String.Format(CultureInfo.CurrentCulture, "{0} '{1}'.\n\n{2}: {3}", ConfigProgram.GetLocalizedString("SyncFailed"), timeClient.TimeSourceHostName, ConfigProgram.GetLocalizedString("Error"), ConfigProgram.GetLocalizedString("SyncFailedMessage1")),
                         EventLogEntryType.Warning, 
-                        7);
+                        (int)TimeSyncService.EventLogID.ID_SERVICE_SYNC_FAILED_NO_RESPONSE);
                 }
 
                 parentTask.Prop1 = syncTask.Prop2;
