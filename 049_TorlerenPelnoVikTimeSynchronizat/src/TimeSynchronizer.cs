@@ -332,14 +332,14 @@ namespace Torleren.PelnoVik.TimeSynchronization.Service
                 else
                 {
                     // disable time client
-                    _timerTaskSync.Change(-1, -1);
+                    _timerTaskSync.Change(Timeout.Infinite, Timeout.Infinite);
                 }
 
                 success = true;
             }
             else // read file failed
             {
-                _timerTaskSync.Change(-1, -1);
+                _timerTaskSync.Change(Timeout.Infinite, Timeout.Infinite);
             }
 
             return success;
