@@ -94,10 +94,21 @@ namespace TimeSync.Tests
 
         public static EventLogEntry[] Events(DateTime since)
         {
-            using (var log = new EventLog("Application"))
+            // Mono's file event log fails a read that meets an entry the service is still writing; it is read again.
+            for (int attempt = 1; ; attempt++)
             {
-                return log.Entries.Cast<EventLogEntry>()
-                    .Where(entry => entry.Source == "TimeSyncService" && entry.TimeGenerated.Ticks >= since.Ticks - since.Ticks % TimeSpan.TicksPerMillisecond).ToArray();
+                try
+                {
+                    using (var log = new EventLog("Application"))
+                    {
+                        return log.Entries.Cast<EventLogEntry>()
+                            .Where(entry => entry.Source == "TimeSyncService" && entry.TimeGenerated.Ticks >= since.Ticks - since.Ticks % TimeSpan.TicksPerMillisecond).ToArray();
+                    }
+                }
+                catch (NullReferenceException) when (attempt < 20)
+                {
+                    Thread.Sleep(50);
+                }
             }
         }
 
