@@ -121,7 +121,8 @@ namespace Torleren.Platform.PSI
                     return v1.GetAsUInt64(0).CompareTo(v2.GetAsUInt64(0));
 
                 // Types not listed above fall back to a difference test with a zero tolerance, so
-                // any difference at all counts as unequal.
+                // any difference at all counts as unequal; unequal values are then ordered by
+                // their double values, the ones the difference test compared.
                 default:
 
                     // if its none of the above then see if its different or not
@@ -131,8 +132,8 @@ namespace Torleren.Platform.PSI
                         return 0;
                     }
 
-                    // everything else is different so return less than via trying to create a comparison
-                    return -1;
+                    // everything else is different so order it by its double value
+                    return v1.GetAsDouble(0).CompareTo(v2.GetAsDouble(0));
             }
         }
     }

@@ -40,6 +40,15 @@ namespace Torleren.Platform.PSI.Tests
         }
 
         [Fact]
+        public void ComparatorOrdersValuesOfAnUnlistedTypeBothWays()
+        {
+            var comparator = new IPSIValueComparator();
+            IPSIValue low = new PSIValue<sbyte>(-5), high = new PSIValue<sbyte>(7);
+            Assert.True(comparator.Compare(low, high) < 0);
+            Assert.True(comparator.Compare(high, low) > 0);
+        }
+
+        [Fact]
         public void ReconcilerMergesSourcesInOrderAndPrefersTheBetterSource()
         {
             var reconciler = new TagBrowseReconciler("tag:a");
