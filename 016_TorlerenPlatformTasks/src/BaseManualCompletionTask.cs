@@ -144,12 +144,12 @@ namespace Torleren.Platform.Tasks
         }
 
         /// <summary>
-        /// A task that already failed completes immediately even in manual mode, so its waiters are
-        /// not left blocked.
+        /// A task that already failed, or was canceled (Execute then skips its body), completes
+        /// immediately even in manual mode, so its waiters are not left blocked.
         /// </summary>
         protected override void OnExecuteCompleted()
         {
-            if ( !_completeManually || Exception != null )
+            if ( !_completeManually || Exception != null || IsCanceled )
             {
                 OnCompleted();
             }

@@ -190,6 +190,16 @@ namespace Tasks.Tests
         }
 
         [Fact]
+        public void ManuallyCompletedTaskCancelledBeforeItRunsStillCompletes()
+        {
+            bool ran = false;
+            var task = new Task(_queue, t => ran = true) { CompleteManually = true };
+            task.Cancel();
+            Assert.True(task.EnqueueAndWait(5000));
+            Assert.False(ran);
+        }
+
+        [Fact]
         public void DelayedEnqueueRunsTasksOnlyAfterTheirDelayEarliestFirst()
         {
             var order = new List<string>();
