@@ -205,10 +205,10 @@ namespace Torleren.Platform.PSI
                 _rwl.AcquireReaderLock(_readerLockTimeout);
                 try
                 {
-                    // Names that are not registered give 0.
+                    // Names that are not registered give -1, which is never a registered id.
                     if (!_datasourceHashMap.ContainsKey(datasourceName))
                     {
-                        return 0;
+                        return -1;
                     }
                     retVal = _datasourceHashMap[datasourceName];
                 }

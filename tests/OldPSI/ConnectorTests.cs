@@ -156,6 +156,21 @@ namespace OldPSI
         }
 
         [Fact]
+        public void AnUnregisteredDatasourceNameHasNoId()
+        {
+            Host.Run(UnregisteredName);
+        }
+
+        private static void UnregisteredName()
+        {
+            ConnectorLoader loader = new ConnectorLoader();
+            loader.Load();
+            BaseConnector connector = (BaseConnector)loader.Connector;
+            Assert.Equal(0, connector.GetHashCodeForDatasource("Plant"));
+            Assert.Equal(-1, connector.GetHashCodeForDatasource("Mill"));
+        }
+
+        [Fact]
         public void LoaderShutdownUnregistersTheDatasourcesWhichTheConnectorThenFreezes()
         {
             Host.Run(LoaderShutdown);
