@@ -530,6 +530,13 @@ namespace Torleren.Vellelia.Controls
         }
       }
      
+      // Below the lowest onset (the whole bar when there are no thresholds) no band is drawn, so
+      // the bar is filled there up to the sample in the default colour.
+      if (thresholdBrush != null)
+        thresholdBrush.Dispose();
+      thresholdBrush = new SolidBrush(this.DefaultProgressColor);
+      graphics.FillRectangle(thresholdBrush, this.progressRect.X, this.progressRect.Y,
+        (float)(Math.Min(barRight, right) - this.progressRect.X), this.progressBarThickness);
     }    
 
     protected override void Dispose(bool disposing)

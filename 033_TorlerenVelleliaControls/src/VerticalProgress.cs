@@ -706,6 +706,16 @@ namespace Torleren.Vellelia.Controls
                     topOfRect = topOfRect + yValueLength;
                 }
             }
+
+            // Below the lowest onset (the whole bar when there are no thresholds) no band is
+            // drawn, so the bar is filled there up to the sample in the default colour.
+            double fillTop = Math.Max(valueHandleMidPoint, topOfRect);
+            if (this.thresholdBrush != null)
+            {
+                this.thresholdBrush.Dispose();
+            }
+            this.thresholdBrush = new SolidBrush(DefaultProgressColor);
+            graphics.FillRectangle(this.thresholdBrush, progressRect.Left, (float)fillTop, progressRect.Width, (float)(progressRect.Bottom - fillTop));
         }
     }
 }

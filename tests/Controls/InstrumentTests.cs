@@ -41,6 +41,26 @@ namespace Torleren.Vellelia.Controls.Tests
 		}
 
 		[Fact]
+		public void MultiColourBarsWithoutThresholdsAreFilledUpToTheValue()
+		{
+			foreach (ProgressGraphics bar in new ProgressGraphics[] { new HorizontalProgress(), new VerticalProgress() })
+				using (Dashboard dashboard = new Dashboard())
+				{
+					bar.ShowMultiColorProgress = true;
+					bar.DefaultProgressColor = Color.Magenta;
+					dashboard.Show(bar, "Plant.Line1.Metrics.Availability");
+
+					int magenta = 0;
+					using (Bitmap bitmap = Dashboard.Render(bar))
+						for (int x = 0; x < bitmap.Width; x++)
+							for (int y = 0; y < bitmap.Height; y++)
+								if (bitmap.GetPixel(x, y).ToArgb() == Color.Magenta.ToArgb())
+									magenta++;
+					Assert.True(magenta > 50, bar.GetType().Name + ": " + magenta + " magenta pixels");
+				}
+		}
+
+		[Fact]
 		public void VerticalBarShowsFlatTrend()
 		{
 			using (Dashboard dashboard = new Dashboard())
