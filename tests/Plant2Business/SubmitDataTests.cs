@@ -86,6 +86,25 @@ namespace Plant2Business.Tests
             }
         }
 
+        [Fact]
+        public void SubmitDataRaisesInsertedForANewRecordAndUpdatedForAMergedOne()
+        {
+            using (var services = new Services("<view module='Planning' location='Site.Line1' name='Batches'><field name='Batch' /></view>"))
+            {
+                var start = new DateTime(2024, 3, 1, 6, 0, 0, DateTimeKind.Utc);
+                var events = new List<string>();
+                SubmitDataActivity submit = Submit(Batches(false, new object[] { "B1", 10.0, start, "ann" }));
+                submit.InsertedData += (s, e) => events.Add("inserted");
+                submit.UpdatedData += (s, e) => events.Add("updated");
+                Assert.Null(Host.Run(new WorkflowRuntime(), Root(submit)));
+                submit = Submit(Batches(false, new object[] { "B1", 12.5, start, "ann" }));
+                submit.InsertedData += (s, e) => events.Add("inserted");
+                submit.UpdatedData += (s, e) => events.Add("updated");
+                Assert.Null(Host.Run(new WorkflowRuntime(), Root(submit)));
+                Assert.Equal(new[] { "inserted", "updated" }, events);
+            }
+        }
+
         static string[] Records(Services services)
         {
             return services.Data.SelectNodes("record").Cast<XmlElement>().Select(r => r.GetAttribute("setId") + ":" +

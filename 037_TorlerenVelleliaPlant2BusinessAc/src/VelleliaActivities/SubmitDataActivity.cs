@@ -581,8 +581,9 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
             {
                 request.SubmitDataRecords[0].Fields = dataFields.ToArray();
                 SubmitDataResponse response = client.Proxy.SubmitData(request);
-                // Only one record is submitted per request, so only the first result is read.
-                return response.DataSubmissionResults[0].SetId.ToString();
+                // Only one record is submitted per request, so only the first result is read. An
+                // insert returns null, so that raiseEvent reports it as an insert.
+                return updateExistingRecord ? response.DataSubmissionResults[0].SetId.ToString() : null;
             }
             return setId;
         }
@@ -599,8 +600,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 
 
         /// <summary>
-        /// An empty SetId means the service was asked to insert. Any SetId, including one that came
-        /// back from a fresh insert, is reported as an update.
+        /// An empty SetId means the service was asked to insert. Any other SetId is reported as an
+        /// update.
         /// </summary>
         private void raiseEvent(string setId, string logMessage)
         {
