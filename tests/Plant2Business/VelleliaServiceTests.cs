@@ -53,7 +53,7 @@ namespace Plant2Business.Tests
         {
             using (var services = new Services())
             {
-                // The validator wants the password bound (as a workflow parameter would be), not typed in.
+                // The password is bound, as a workflow parameter would be.
                 var root = new SequentialWorkflowActivity("root") { Description = "secret" };
                 var scope = new UserScopeActivity { Username = "operator" };
                 scope.SetBinding(UserScopeActivity.PasswordProperty, new System.Workflow.ComponentModel.ActivityBind("root", "Description"));
@@ -66,6 +66,20 @@ namespace Plant2Business.Tests
                 Assert.Null(Host.Run(new WorkflowRuntime(), root));
 
                 Assert.Equal(new[] { seen }, services.Values("session[@user='operator' and @released='true']/@id"));
+            }
+        }
+
+        [Fact]
+        public void UserScopeOpensASessionWithAPasswordSetDirectly()
+        {
+            using (var services = new Services())
+            {
+                var root = new SequentialWorkflowActivity("root");
+                root.Activities.Add(new UserScopeActivity { Username = "operator", Password = "secret" });
+
+                Assert.Null(Host.Run(new WorkflowRuntime(), root));
+
+                Assert.Single(services.Values("session[@user='operator' and @released='true']/@id"));
             }
         }
     }

@@ -28,9 +28,8 @@ namespace Torleren.Vellelia.Plant2Business.Activities.VelleliaActivities
 			{
 				bool validateUsername = string.IsNullOrEmpty(activity.Username) && 
 					activity.GetBinding(UserScopeActivity.UsernameProperty) == null;
-				// The password check passes when SessionId is set or the Password property is
-				// bound; a Password value alone does not satisfy it.
-				bool validatePassword = string.IsNullOrEmpty(activity.SessionId) &&
+				// The password check passes when the Password property is set or bound.
+				bool validatePassword = string.IsNullOrEmpty(activity.Password) &&
 					activity.GetBinding(UserScopeActivity.PasswordProperty) == null;
 
 				if (validateUsername)
