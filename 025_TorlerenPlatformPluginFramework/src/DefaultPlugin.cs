@@ -8,8 +8,6 @@ namespace Torleren.Platform.PluginFramework
   /// </summary>
   public abstract class DefaultPlugin : Plugin
   {
-    private readonly object _sync = new object();
-
     /// <summary>
     /// Initialises a DefaultPlugin object.
     /// </summary>
@@ -39,11 +37,10 @@ namespace Torleren.Platform.PluginFramework
     public override T GetObjectByName<T>(string serviceName, Type implementationType)
     {
       T result = default(T);
-      lock (_sync)
+      lock (myLock)
       {
         IService service = null;
-        // The cache lock here is _sync, not the base class lock that OnGetObject and ClearServices
-        // use.
+        // The cache is read under the base class lock that OnGetObject and ClearServices also use.
         if (AvailableSerices.ContainsKey(serviceName))
         {
           service = AvailableSerices[serviceName];

@@ -40,7 +40,7 @@ namespace Torleren.Platform.PluginFramework
     /// Lock
     /// The locking object used to synchronise instance access to thread sensitive member data accross the system
     /// </summary>
-    private Object myLock = new Object();
+    internal Object myLock = new Object();
 
     #region Plugin services
 

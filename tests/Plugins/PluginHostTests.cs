@@ -209,6 +209,26 @@ namespace Plugins
             Assert.Empty(SamplePlugin().AvailableSerices);
         }
 
+        [Fact]
+        public void LooksUpAServiceUnderThePluginsCacheLock()
+        {
+            Host.Run(Host.Config(GreeterEntry), nameof(LookUpUnderTheCacheLock));
+        }
+
+        private static void LookUpUnderTheCacheLock()
+        {
+            Plugin plugin = SamplePlugin();
+            object cacheLock = typeof(Plugin).GetField("myLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+            Thread lookup = new Thread(() => plugin.GetObjectByName<IService>("Greeter", plugin.Assembly.GetType("Plugins.SamplePlugin.Greeter")));
+            // While another thread holds the lock, as ClearServices and OnGetObject do, the lookup waits.
+            lock (cacheLock)
+            {
+                lookup.Start();
+                Assert.False(lookup.Join(500));
+            }
+            Assert.True(lookup.Join(5000));
+        }
+
         private static Plugin SamplePlugin()
         {
             return PluginHost.Instance.Plugins.Single(p => p.GetType().Name == "SamplePlugin");
