@@ -557,6 +557,9 @@ namespace Torleren.Platform.PluginFramework
                                     {
                                         throw new ServiceInitialisationException(traceMessage, ex);
                                     }
+                                    // A service whose initialisation failed is left out of the
+                                    // result.
+                                    continue;
                                 }
                             }
 
@@ -673,7 +676,7 @@ namespace Torleren.Platform.PluginFramework
                                     }
                                     else
                                     {
-                                        // Unlike GetServices, a service whose initialisation
+                                        // As in GetServices, a service whose initialisation
                                         // failed is not handed out when errors are suppressed.
                                         service = null;
                                     }

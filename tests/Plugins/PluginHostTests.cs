@@ -83,6 +83,17 @@ namespace Plugins
         }
 
         [Fact]
+        public void ServicesThatFailToInitialiseAreLeftOutWhenErrorsAreSuppressed()
+        {
+            Host.Run(Host.Config(Host.Entry("Greeter", "Startup", "")), nameof(LeaveOutUninitialisedServices));
+        }
+
+        private static void LeaveOutUninitialisedServices()
+        {
+            Assert.Empty(GreetersByInterface(false));
+        }
+
+        [Fact]
         public void InvalidConfigurationThrows()
         {
             Host.Run(Host.Config("<add name=\"Greeter\""), nameof(ReadInvalidConfiguration));
@@ -244,9 +255,9 @@ namespace Plugins
             return ((IGreeter)greeter).Greet(name);
         }
 
-        private static IService[] GreetersByInterface()
+        private static IService[] GreetersByInterface(bool throwOnError = true)
         {
-            return PluginHost.Instance.GetServices<IGreeter>().ToArray();
+            return PluginHost.Instance.GetServices<IGreeter>(throwOnError).ToArray();
         }
     }
 }
