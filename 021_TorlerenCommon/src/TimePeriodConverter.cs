@@ -26,8 +26,8 @@ namespace Torleren.Common
         private const string startTimeAttribute = "startTime";
         private const string endTimeAttribute = "endTime";
         /// <summary>
-        /// Exactly this many attributes must be present on the element; any extra or missing
-        /// attribute is rejected before the names are checked.
+        /// Exactly this many attributes must be present on the element (none for an undefined
+        /// period); any extra or missing attribute is rejected before the names are checked.
         /// </summary>
         private const int noOfFields = 2;
 
@@ -84,8 +84,13 @@ namespace Torleren.Common
                         continue;
                     }
 
-                    // The element name itself is never checked; any element with exactly two
-                    // attributes named startTime and endTime is accepted.
+                    // The element name itself is never checked; any element with no attributes
+                    // reads as undefined, and any with exactly two named startTime and endTime is
+                    // accepted.
+                    if (tr.AttributeCount == 0)
+                    {
+                        return TimePeriod.Undefined;
+                    }
                     if (tr.AttributeCount != noOfFields)
                     {
                         throw new NotSupportedException (
@@ -151,12 +156,15 @@ namespace Torleren.Common
                 // builder holds the complete text before it is read.
                 XmlTextWriter tw = new XmlTextWriter (sw);
 
-                // Produces text of the form <timperiod startTime="..." endTime="..." />, which
-                // ConvertFrom reads back.
+                // Produces text of the form <timperiod startTime="..." endTime="..." />, or
+                // <timperiod /> for an undefined period, which ConvertFrom reads back.
                 tw.WriteStartElement (timePeriodElement);
 
-                tw.WriteAttributeString (startTimeAttribute, dateTimeConverter.ConvertToInvariantString (tp.Start));
-                tw.WriteAttributeString (endTimeAttribute, dateTimeConverter.ConvertToInvariantString (tp.End));
+                if (tp.IsDefined)
+                {
+                    tw.WriteAttributeString (startTimeAttribute, dateTimeConverter.ConvertToInvariantString (tp.Start));
+                    tw.WriteAttributeString (endTimeAttribute, dateTimeConverter.ConvertToInvariantString (tp.End));
+                }
                 tw.WriteEndElement ();
 
                 return sb.ToString ();

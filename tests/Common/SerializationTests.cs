@@ -44,6 +44,13 @@ namespace Torleren.Common.Tests
         }
 
         [Fact]
+        public void UndefinedTimePeriodRoundTripsThroughItsConverter()
+        {
+            string text = TypeConverterHelper.ConvertToInvariantString(TimePeriod.Undefined);
+            Assert.Equal(TimePeriod.Undefined, TypeConverterHelper.ConvertFromInvariantString(typeof(TimePeriod), text));
+        }
+
+        [Fact]
         public void ComparableStringCollectionEscapesItsSeparator()
         {
             ComparableStringCollection names = new ComparableStringCollection();
