@@ -54,6 +54,17 @@ namespace Torleren.Common.Tests
         }
 
         [Fact]
+        public void StringSetKeepsTranslationsWithClosingBraces()
+        {
+            StringSet set = new StringSet(new DisplayLanguageInfo("en"), new DisplayLanguageInfo("de"));
+            set.Add("en", "{0} units");
+            set.Add("de", "{0} Einheiten");
+            StringSet restored = (StringSet)new StringSetPersistenceConverter().ConvertFromInvariantString(set.ToString());
+            Assert.Equal("{0} units", restored["en"]);
+            Assert.Equal("{0} Einheiten", restored["de"]);
+        }
+
+        [Fact]
         public void AssemblyResourcesGiveTheCallersStringsAndFallBackToTheKey()
         {
             Assert.Equal("Unknown.Key", AssemblyResources.GetString("Unknown.Key"));

@@ -16,9 +16,10 @@ namespace Torleren.Common.Globalization
         private const string invariant = "<invariant>";
         /// <summary>
         /// A name runs up to "=" and cannot contain "," or "=". The value is matched lazily up to
-        /// the first "}", so a translation containing "}" is cut short on reading.
+        /// the first "}" that ends the text or is followed by the next ", name={", so a translation
+        /// containing "}" is read whole.
         /// </summary>
-        private const string extractPattern = @"(?<name>[^=,]*)={(?<value>.*?)}";
+        private const string extractPattern = @"(?<name>[^=,]*)={(?<value>.*?)}(?=,[^=,]*={|\s*$)";
 
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
