@@ -1201,22 +1201,27 @@ namespace Torleren.Platform.Scheduling
          //We need to check the file time is not greater than 0x7FFFFFFFFFFFFFFF
          if (addScheduleTask.Prop1.Start > 0 && addScheduleTask.Prop1.Start <= DateTime.MaxValue.ToFileTime() && addScheduleTask.Prop1.End > 0 && addScheduleTask.Prop1.End <= DateTime.MaxValue.ToFileTime())
          {
-            // The resource is not checked for null. An unknown resource name throws at GetDRStates
-            // and aborts the batch.
             Resource resource = _resourceTree.FindByFullName(addScheduleTask.Prop1.Resource);
 
-            ScheduleConfigEntry entry;
-            addScheduleTask.Prop1.Result = LogicalScheduleEntries.Add(resource, false, resource.GetDRStates(addScheduleTask.Prop1.State), addScheduleTask.Prop1.Start, addScheduleTask.Prop1.End, addScheduleTask.Prop1.Description, null, out entry);
-
-            if (addScheduleTask.Prop1.Result == Error.NoError)
+            if (resource != null)
             {
-               addScheduleTask.Prop1.ScheduleId = entry.Schedule.Id;
-               SynchroniseScheduleEntry(entry);
-               var handler = ScheduleAdded;
-               if (handler != null)
+               ScheduleConfigEntry entry;
+               addScheduleTask.Prop1.Result = LogicalScheduleEntries.Add(resource, false, resource.GetDRStates(addScheduleTask.Prop1.State), addScheduleTask.Prop1.Start, addScheduleTask.Prop1.End, addScheduleTask.Prop1.Description, null, out entry);
+
+               if (addScheduleTask.Prop1.Result == Error.NoError)
                {
-                  handler(entry.Resource, entry);
+                  addScheduleTask.Prop1.ScheduleId = entry.Schedule.Id;
+                  SynchroniseScheduleEntry(entry);
+                  var handler = ScheduleAdded;
+                  if (handler != null)
+                  {
+                     handler(entry.Resource, entry);
+                  }
                }
+            }
+            else
+            {
+               addScheduleTask.Prop1.Result = Error.UnknownResource;
             }
          }
          else

@@ -68,6 +68,14 @@ namespace Scheduling.Tests
         }
 
         [Fact]
+        public void AScheduleForAnUnknownResourceFailsAndTheNextIsStillAdded()
+        {
+            Assert.Equal(Error.UnknownResource, Run(_scheduler.AddSchedule("Plant.Line9", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "nowhere")).Prop1.Result);
+            Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "shift")).Prop1.Result);
+            Assert.Single(ConfigEntries(true));
+        }
+
+        [Fact]
         public void YearlySchedulesFallInTheirMonthAndNotBeforeTheirStart()
         {
             List<string> Occurrences(int id, DateTime from, DateTime to)
