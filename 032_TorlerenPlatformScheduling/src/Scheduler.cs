@@ -1070,9 +1070,6 @@ namespace Torleren.Platform.Scheduling
       {
          if (XmlCache != null)
          {
-            // An action whose processor does not add itself to ScheduleActionsPersisted leaves
-            // that dictionary empty. An example is AddState, DeleteState or an equipment change. A
-            // second batch could then start before the first write completes.
             if (PendingScheduleActions.Count > 0 && ScheduleActionsPersisted.Count == 0)
             {
                // Execute all pending schedule actions against their model
@@ -1593,6 +1590,12 @@ namespace Torleren.Platform.Scheduling
                handler(equipment, addStateTask.Prop1.StateName);
             }
          }
+
+         // Before the file has loaded the task is not batched and completes on its own.
+         if (addStateTask.CompleteManually)
+         {
+            ScheduleActionsPersisted[addStateTask.Prop1] = addStateTask;
+         }
       }
 
       private void ProcessDeleteState(ITask task)
@@ -1609,6 +1612,8 @@ namespace Torleren.Platform.Scheduling
                handler(equipment, deleteStateTask.Prop1.State);
             }
          }
+
+         ScheduleActionsPersisted[deleteStateTask.Prop1] = deleteStateTask;
       }
 
       /// <summary>
@@ -1652,6 +1657,12 @@ namespace Torleren.Platform.Scheduling
          {
             handler(equipment);
          }
+
+         // Before the file has loaded the task is not batched and completes on its own.
+         if (addResourceTask.CompleteManually)
+         {
+            ScheduleActionsPersisted[addResourceTask.Prop1] = addResourceTask;
+         }
       }
 
       private void ProcessDeleteResource(ITask task)
@@ -1667,6 +1678,8 @@ namespace Torleren.Platform.Scheduling
                handler(equipment);
             }
          }
+
+         ScheduleActionsPersisted[deleteResourceTask.Prop1] = deleteResourceTask;
       }
 
       private void ProcessModifyResource(ITask task)
@@ -1689,6 +1702,8 @@ namespace Torleren.Platform.Scheduling
             }
             equipment.Description = modifyResourceTask.Prop1.Description;
          }
+
+         ScheduleActionsPersisted[modifyResourceTask.Prop1] = modifyResourceTask;
       }
 
       private void ProcessAddCategory(ITask task)

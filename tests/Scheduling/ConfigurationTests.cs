@@ -106,9 +106,11 @@ namespace Scheduling.Tests
             Model.StateDeleted += (r, s) => _events.Add("state deleted " + r.FullName() + " " + s);
             Model.DefaultStateChanged += (r, s) => _events.Add("default " + r.FullName() + " " + r.DefaultState.Name + ">" + s);
 
-            // Once the file is loaded these changes join the next write; the host does not wait on
-            // them, the explicit save at the end completes with that write.
-            _scheduler.AddResource("Plant.Line2", "line two", "Idle").Enqueue();
+            // Once the file is loaded these changes join the next write, and one queued while a write
+            // is in flight waits for it. ModifyState is applied at once, so the new equipment's write
+            // is waited for; the host does not wait on the rest, the explicit save at the end
+            // completes with their write.
+            Run(_scheduler.AddResource("Plant.Line2", "line two", "Idle"));
             _scheduler.AddState("Plant.Line2", "Idle", "", "idle", 0, new CountingCommand(_host.Queue), null, 0, 0, 0).Enqueue();
             Run(_scheduler.ModifyState("Plant.Line1", "Run", "", "running", 5, new CountingCommand(_host.Queue), null, 0, 0, 0));
             _scheduler.ModifyResource("Plant.Line1", "first line", "Run").Enqueue();
@@ -127,6 +129,20 @@ namespace Scheduling.Tests
             Assert.Equal("Run", line1.DefaultState.Name);
             Assert.Equal(5, line1.GetState("Run").Delay);
             Assert.False(line1.ContainsState("Clean"));
+        }
+
+        [Fact]
+        public void ResourceAndStateChangesCompleteWithTheirWrite()
+        {
+            Run(_scheduler.AddResource("Plant.Line2", "line two", "Idle"));
+            Run(_scheduler.AddState("Plant.Line2", "Idle", "", "idle", 0, new CountingCommand(_host.Queue), null, 0, 0, 0));
+            Run(_scheduler.ModifyResource("Plant.Line1", "first line", "Run"));
+            Run(_scheduler.DeleteState("Plant.Line1", "Clean", 0));
+            Run(_scheduler.DeleteResource("Plant.Line2"));
+
+            Assert.Null(Model.ResourceTree.FindByFullName("Plant.Line2"));
+            Assert.False(Model.ResourceTree.FindByFullName("Plant.Line1").ContainsState("Clean"));
+            Assert.Equal("first line", Model.ResourceTree.FindByFullName("Plant.Line1").Description);
         }
 
         [Fact]
