@@ -1492,10 +1492,10 @@ namespace Torleren.Platform.Scheduling
          foreach (SpecialDayCategory category in SpecialDayCategories)
          {
             XmlSpecialDayCategory xmlCategory = null;
-            // Categories are keyed by name. If two categories share a name, for example a deleted
-            // one and a live one, only the first is written. The special days of the second are
-            // still added to that first category's collection.
-            if (!dataOut.SpecialDayCategories.TryGetValue(category.Name, out xmlCategory))
+            // Categories are keyed by name, as the file is read back by name. If two categories
+            // share a name, for example a deleted one and a live one, the live one is written, else
+            // the first; the other is left out with its special days.
+            if (!dataOut.SpecialDayCategories.TryGetValue(category.Name, out xmlCategory) || (xmlCategory.Deleted && !category.Deleted))
             {
                int id = 0, serverId = 0;
                xmlCategory = new XmlSpecialDayCategory();
@@ -1507,6 +1507,10 @@ namespace Torleren.Platform.Scheduling
                xmlCategory.Deleted = category.Deleted;
 
                dataOut.SpecialDayCategories[category.Name] = xmlCategory;
+            }
+            else
+            {
+               continue;
             }
 
             foreach (SpecialDay day in category.SpecialDays)

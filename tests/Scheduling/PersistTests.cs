@@ -49,5 +49,20 @@ namespace Scheduling.Tests
             Assert.Equal("2", Run(second.GetResourceProperty("Plant.Line1", "mode")).Prop1.FieldValue);
             Assert.Equal("Clean", ((Scheduler)second).ResourceTree.FindByFullName("Plant.Line1").ManualState.Name);
         }
+
+        [Fact]
+        public void ACategoryRenamedToADeletedOnesNameReloadsWithItsDays()
+        {
+            IScheduler first = _host.Configured("Plant.Line1");
+            Run(first.DeleteCategory(Run(first.AddCategory("Holidays")).Prop1.CategoryId));
+            int feasts = Run(first.AddCategory("Feasts")).Prop1.CategoryId;
+            Assert.Equal(Error.NoError, Run(first.ModifyCategory(feasts, "Holidays")).Prop1.Result);
+            Run(first.AddSpecialDay(feasts, "Founders day", At(Day.AddDays(1))));
+            Run(first.Deinitialise());
+
+            IScheduler second = _host.Configured("Plant.Line1");
+            IFields day = Assert.Single(Run(second.GetSpecialDays(true)).Prop1.SpecialDays);
+            Assert.Equal("Holidays", day.GetfieldData("groupname"));
+        }
     }
 }
