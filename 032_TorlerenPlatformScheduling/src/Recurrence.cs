@@ -542,7 +542,7 @@ namespace Torleren.Platform.Scheduling
                 this.MonthOfYear = recurrence.MonthOfYear;
                 this.SpecialDaysIncluded = recurrence.SpecialDaysIncluded;
                 // The categories are rebuilt through SpecialDayCategory.Create, and the copy
-                // shares the source's IdGenerator.
+                // shares the source's IdGenerator and subscribes to its own categories.
                 if (recurrence.SpecialDayCategories != null)
                 {
                     this.SpecialDayCategories = new SpecialDayCategories(recurrence.SpecialDayCategories.IdGenerator);
@@ -551,16 +551,22 @@ namespace Torleren.Platform.Scheduling
                         SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
                         this.SpecialDayCategories.Add(newCategory);
                     }
+                    this.SpecialDayCategories.SpecialDayCategoryDeleted += new SpecialDayCategoryDeletedEventHandler(this.SpecialDayCategoryDeleted);
                 }
 
-                // The included list is filled with separately created instances rather than the
-                // entries added to SpecialDayCategories above.
+                // The included list holds the entries added to SpecialDayCategories above, so a
+                // deletion there is found in it. One no longer among the categories is created
+                // separately.
                 if (recurrence.IncludedSpecialDayCategories != null)
                 {
                     this.IncludedSpecialDayCategories = new List<SpecialDayCategory>();
                     foreach (SpecialDayCategory category in recurrence.IncludedSpecialDayCategories)
                     {
-                        SpecialDayCategory newCategory = SpecialDayCategory.Create(category);
+                        SpecialDayCategory newCategory;
+                        if (!this.SpecialDayCategories.TryGetValue(category.Id, out newCategory))
+                        {
+                            newCategory = SpecialDayCategory.Create(category);
+                        }
                         this.IncludedSpecialDayCategories.Add(newCategory);
                     }
                 }

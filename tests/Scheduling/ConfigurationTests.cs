@@ -187,5 +187,19 @@ namespace Scheduling.Tests
             Assert.Empty(Run(_scheduler.GetCategories(true)).Prop1.Categories);
             Assert.Equal(Error.UnknownKey, Run(_scheduler.ModifyCategory(category.CategoryId + 1, "Other")).Prop1.Result);
         }
+
+        [Fact]
+        public void ACopiedRecurrenceLosesACategoryDeletedFromItsCategories()
+        {
+            var categories = new SpecialDayCategories(new UniqueSequenceNumberGenerator(0, 0));
+            SpecialDayCategory holidays;
+            categories.Add("Holidays", out holidays);
+            var copy = new Recurrence(new Recurrence(Recurrence.RecurrenceFrequency.Daily, 1, 0, Recurrence.RecurrenceDays.Everyday, -1, -1, 0, 0, 0,
+                Recurrence.RecurrenceSpecialDaysIncluded.Selected, holidays.Id.ToString(), categories));
+
+            copy.SpecialDayCategories.Delete(copy.SpecialDayCategories[holidays.Id]);
+            Assert.Empty(copy.IncludedSpecialDayCategories);
+            Assert.Equal(Recurrence.RecurrenceSpecialDaysIncluded.None, copy.SpecialDaysIncluded);
+        }
     }
 }
