@@ -57,7 +57,8 @@ namespace Torleren.Platform.Transport
         /// <summary>
         /// Starts as invalid, so CalculateSecureConnectionResult returns
         /// disconnectInvalidConfiguration until a cipher suite message or an identify header from
-        /// the peer has been read.
+        /// the peer has been read, and again after an identify message of a protocol version that
+        /// no adapter serves.
         /// </summary>
         private SecurityMode _remoteSecurityMode;
 
@@ -565,7 +566,7 @@ namespace Torleren.Platform.Transport
                 IdentifyMessage identifyMessage;
                 identifyResult = _identifyMessageAdapter.ExtractIdentifyMessage(bytesReceived, out messageHeader, out identifyMessage);
 
-                ProcessIdentifyResult(bytesReceived, identifyResult, messageHeader, identifyMessage);
+                ProcessIdentifyResult(bytesReceived, ref identifyResult, messageHeader, identifyMessage);
             }
             else
             {
@@ -600,7 +601,7 @@ namespace Torleren.Platform.Transport
 
                 // The whole buffer length is passed as the byte count, not the number of bytes
                 // actually received.
-                ProcessIdentifyResult(buffer.Length, identifyResult, messageHeader, identifyMessage);
+                ProcessIdentifyResult(buffer.Length, ref identifyResult, messageHeader, identifyMessage);
             }
         }
 
@@ -609,7 +610,7 @@ namespace Torleren.Platform.Transport
         /// <param name="identifyResult">   The identify result.   </param>
         /// <param name="messageHeader">    The message header. </param>
         /// <param name="identifyMessage">  Message describing the identify. </param>
-        private void ProcessIdentifyResult(int bytesReceived, IdentifyResult identifyResult, MessageHeader messageHeader, IdentifyMessage identifyMessage)
+        private void ProcessIdentifyResult(int bytesReceived, ref IdentifyResult identifyResult, MessageHeader messageHeader, IdentifyMessage identifyMessage)
         {
             switch (identifyResult)
             {
@@ -671,8 +672,11 @@ namespace Torleren.Platform.Transport
                             0,
                             TraceEventType.Error,
                             "Transport");
-                        // Only the local variable changes here. The caller gets no failure signal,
-                        // yet _peerIdentified is already true while _protocolAdapter stays null.
+                        // The caller gets the failure. The host stays unidentified, as no adapter
+                        // exists, and the remote mode invalid, so a caller that checks only
+                        // CalculateSecureConnectionResult refuses the link too.
+                        _peerIdentified = false;
+                        _remoteSecurityMode = SecurityMode.invalid;
                         identifyResult = IdentifyResult.invalidVersion;
                     }
 

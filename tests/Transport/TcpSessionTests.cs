@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Torleren.PelnoVik.PlatformMessages;
+using Torleren.Platform.Net.Message;
 using Torleren.Platform.Tasks.Diagnostics;
 using Torleren.Platform.Transport;
 using Xunit;
@@ -94,6 +97,40 @@ namespace Torleren.Transport.Tests
                 Run(refresh);
                 Assert.Empty(refresh.Prop1);
             }
+        }
+
+        [Fact]
+        public void ClientHangsUpOnAPeerOfAProtocolBelowTheLegacyOne()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = Client.Tcp(((IPEndPoint)listener.LocalEndpoint).Port);
+            client.Proxy.Attach();
+            client.Session.Start().Enqueue();
+            var buffer = new byte[1024];
+            while (true)
+            {
+                // The first attempt offers a cipher suite; the peer hangs up and the client retries
+                // with its identify message, which the peer echoes with protocol version 0.9.
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var stream = peer.GetStream();
+                    stream.ReadTimeout = (int)Loopback.Timeout.TotalMilliseconds;
+                    int length = stream.Read(buffer, 0, buffer.Length);
+                    if (length == CipherSuiteMessage.ByteCount)
+                    {
+                        continue;
+                    }
+                    buffer[length - 2] = 9;
+                    buffer[length - 1] = 0;
+                    stream.Write(buffer, 0, length);
+                    Assert.Equal(0, stream.Read(buffer, 0, buffer.Length));
+                    break;
+                }
+            }
+            Assert.Empty(client.Connected);
+            listener.Stop();
+            client.Stop();
         }
     }
 }
