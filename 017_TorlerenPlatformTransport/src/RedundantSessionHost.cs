@@ -525,7 +525,10 @@ namespace Torleren.Platform.Transport
 
         public ITask<SessionDiagnosticRecord> GetDiagnosticRecord()
         {
-            return _activeSession.GetDiagnosticRecord();
+            // With no active session, the record names this host and, as GetSessionProperties
+            // does, reports Idle.
+            return _activeSession?.GetDiagnosticRecord() ?? new Task<SessionDiagnosticRecord>(_taskQueue,
+                t => { t.Prop1 = new SessionDiagnosticRecord { Name = _name, State = ConnectionState.Idle }; });
         }
         #endregion
         

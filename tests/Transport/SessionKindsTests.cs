@@ -52,6 +52,16 @@ namespace Torleren.Transport.Tests
             }
         }
 
+        [Fact]
+        public void RedundantSessionGivesADiagnosticRecordBeforeAnySessionConnects()
+        {
+            var redundant = new RedundantSessionHost("redundant", Queue("redundant"));
+            var record = redundant.GetDiagnosticRecord();
+            Run(record);
+            Assert.Equal("redundant", record.Prop1.Name);
+            Assert.Equal(ConnectionState.Idle, record.Prop1.State);
+        }
+
         private static Session TcpSession(string name, ITaskQueue queue, Torleren.Platform.Tasks.Diagnostics.IDiagnosticService diagnostics, int port)
         {
             var session = new SessionHost(name, queue, Current, diagnostics);
