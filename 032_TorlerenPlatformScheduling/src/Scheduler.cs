@@ -1200,7 +1200,15 @@ namespace Torleren.Platform.Scheduling
          {
             Resource resource = _resourceTree.FindByFullName(addScheduleTask.Prop1.Resource);
 
-            if (resource != null)
+            if (resource == null)
+            {
+               addScheduleTask.Prop1.Result = Error.UnknownResource;
+            }
+            else if (resource.GetDRStates(addScheduleTask.Prop1.State) == null)
+            {
+               addScheduleTask.Prop1.Result = Error.UnknownState;
+            }
+            else
             {
                ScheduleConfigEntry entry;
                addScheduleTask.Prop1.Result = LogicalScheduleEntries.Add(resource, false, resource.GetDRStates(addScheduleTask.Prop1.State), addScheduleTask.Prop1.Start, addScheduleTask.Prop1.End, addScheduleTask.Prop1.Description, null, out entry);
@@ -1215,10 +1223,6 @@ namespace Torleren.Platform.Scheduling
                      handler(entry.Resource, entry);
                   }
                }
-            }
-            else
-            {
-               addScheduleTask.Prop1.Result = Error.UnknownResource;
             }
          }
          else

@@ -68,9 +68,10 @@ namespace Scheduling.Tests
         }
 
         [Fact]
-        public void AScheduleForAnUnknownResourceFailsAndTheNextIsStillAdded()
+        public void AScheduleForAnUnknownResourceOrStateFailsAndTheNextIsStillAdded()
         {
             Assert.Equal(Error.UnknownResource, Run(_scheduler.AddSchedule("Plant.Line9", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "nowhere")).Prop1.Result);
+            Assert.Equal(Error.UnknownState, Run(_scheduler.AddSchedule("Plant.Line1", "Fly", At(Day.AddHours(8)), At(Day.AddHours(16)), "nothing")).Prop1.Result);
             Assert.Equal(Error.NoError, Run(_scheduler.AddSchedule("Plant.Line1", "Run", At(Day.AddHours(8)), At(Day.AddHours(16)), "shift")).Prop1.Result);
             Assert.Single(ConfigEntries(true));
         }
