@@ -156,21 +156,6 @@ namespace OldPSI
         }
 
         [Fact]
-        public void AnUnregisteredDatasourceNameHasNoId()
-        {
-            Host.Run(UnregisteredName);
-        }
-
-        private static void UnregisteredName()
-        {
-            ConnectorLoader loader = new ConnectorLoader();
-            loader.Load();
-            BaseConnector connector = (BaseConnector)loader.Connector;
-            Assert.Equal(0, connector.GetHashCodeForDatasource("Plant"));
-            Assert.Equal(-1, connector.GetHashCodeForDatasource("Mill"));
-        }
-
-        [Fact]
         public void LoaderShutdownUnregistersTheDatasourcesWhichTheConnectorThenFreezes()
         {
             Host.Run(LoaderShutdown);
@@ -183,6 +168,8 @@ namespace OldPSI
             BaseConnector connector = (BaseConnector)loader.Connector;
             PlantDatasource plant = PlantDatasource.Instance;
             Assert.Equal(0, connector.GetHashCodeForDatasource("Plant"));
+            // A name never registered gets no id, not the first datasource's 0.
+            Assert.Equal(-1, connector.GetHashCodeForDatasource("Mill"));
             // A name already registered keeps its datasource and priority.
             connector.RegisterDatasource("Plant", 9, new PlantDatasource());
             IDatasource source;
