@@ -28,9 +28,9 @@ namespace Torleren.Platform.PSI.Server
         private long _clientHandle = TagBrowseHandle.BadHandle;
 
         /// <summary>
-        /// Closed allows only Open. Open and Error allow Close. Only Open allows NextBatch. Wait
-        /// means an operation is in flight, and the only request accepted then is a Close while the
-        /// connection is down.
+        /// Closed allows Open, and a Close only while the connection is down. Open and Error allow
+        /// Close. Only Open allows NextBatch. Wait means an operation is in flight, and the only
+        /// request accepted then is a Close while the connection is down.
         /// </summary>
         private TagBrowseSessionState _sessionState = TagBrowseSessionState.Closed;
         /// <summary>
@@ -119,7 +119,7 @@ namespace Torleren.Platform.PSI.Server
 
         /// <summary>
         /// Same pattern as Open. The task is completed from OnInnerCloseCompleted, or later if the
-        /// close is cached.
+        /// close is cached, or at once if the session is already Closed while disconnected.
         /// </summary>
         public Task<TagBrowseSessionCloseRequestMessage> Close(TagBrowseSessionCloseRequestMessage request)
         {
@@ -469,6 +469,18 @@ namespace Torleren.Platform.PSI.Server
                     else
                         throw new InvalidOperationException(string.Format("Session #{0} performed close operation with exception due to the session is {1}", Handle, _sessionState));
 
+                case TagBrowseSessionState.Closed:
+
+                    // The close made on disconnect can come after the client's own close has
+                    // finished but before its queued unregistering has run. It completes without
+                    // running, as a cached close does on a Closed session.
+                    if (_sessionProxy.State == ConnectionState.Disconnected)
+                    {
+                        task.Complete();
+                        break;
+                    }
+                    else
+                        throw new InvalidOperationException(string.Format("Session #{0} performed close operation with exception due to the session is {1}", Handle, _sessionState));
 
                 default:
                     throw new InvalidOperationException(string.Format("Session #{0} performed close operation with exception due to the session is {1}", Handle, _sessionState));
