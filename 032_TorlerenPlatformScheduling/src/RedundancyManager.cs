@@ -21,8 +21,17 @@ namespace Torleren.Platform.Scheduling
     };
 
     public delegate void RedundancyFailedEventHandler(RedundancyFailedReason failureReason);
+    /// <summary>
+    /// Synchronisation started event handler delegate
+    /// </summary>
     public delegate void SynchronisationStartedEventHandler(Scheduler.SchedulerIdentifier schedulerIdentifier);
+    /// <summary>
+    /// Synchronisation completed event handler delegate
+    /// </summary>
     public delegate void SynchronisationCompletedEventHandler(Scheduler.SchedulerIdentifier schedulerIdentifier);
+    /// <summary>
+    /// Synchronisation notification completed event handler delegate
+    /// </summary>
     public delegate void SynchronisationNotificationCompletedEventHandler();
     public delegate void PeerStatusReceivedEventHandler(RunState state);
     public delegate void ResourceRuntimeInfoReceivedEventHandler(ITask originatingTask, Dictionary<string, IConvertible> fields);
