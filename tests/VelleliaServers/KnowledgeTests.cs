@@ -12,6 +12,7 @@ using Torleren.Vellelia.General.Server.DataDelivery;
 using Torleren.Vellelia.General.Server.Exceptions;
 using Torleren.Vellelia.General.Server.ViewDescriptors;
 using Torleren.Vellelia.Knowledge.Server;
+using Torleren.Vellelia.Knowledge.Server.DataDelivery;
 using Torleren.Vellelia.Knowledge.Server.Helper;
 using Xunit;
 using KnowledgeViews = Torleren.Vellelia.Knowledge.Server.ViewDescriptorProvider;
@@ -172,6 +173,7 @@ namespace Torleren.Vellelia.Servers.Tests
 			UpdateReportingPointDataSubmission later = new UpdateReportingPointDataSubmission("Area.Line1", sampleTime.AddHours(1));
 			later.Values["Topic"] = new DataSubmissionValue("Topic", "Belt");
 			manager.ProcessDataSubmission(later);
+			manager.ProcessDataSubmission(new KnowledgeDataSubmission("Area.Line1", sampleTime.AddHours(2), "tag", 1000, false, new Hashtable { { "Topic", "Fan" } }, TimeSpan.FromSeconds(5)));
 
 			DataSet data = read(project);
 			Assert.Equal("Motor", fieldValue(data, setId, "Topic"));
@@ -179,6 +181,9 @@ namespace Torleren.Vellelia.Servers.Tests
 			DataRow created = data.Tables["Sample"].Select().Single(r => (DateTime)r["SampleDateTime"] == sampleTime.AddHours(1));
 			Assert.Equal("Belt", fieldValue(data, (int)created["SetId"], "Topic"));
 			Assert.Equal(0, created["Duration"]);
+			DataRow named = data.Tables["Sample"].Select().Single(r => (DateTime)r["SampleDateTime"] == sampleTime.AddHours(2));
+			Assert.Equal("Fan", fieldValue(data, (int)named["SetId"], "Topic"));
+			Assert.Equal(5, named["Duration"]);
 
 			Assert.Throws<DataDeliveryInvalidSubmissionException>(() => manager.ProcessDataSubmission(new ReportingPointDataSubmission("Area.Line1")));
 		}

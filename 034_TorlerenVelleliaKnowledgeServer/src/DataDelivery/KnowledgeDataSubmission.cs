@@ -1,16 +1,19 @@
 using System;
 using System.Collections;
+using System.Text;
 using Torleren.Vellelia.General.Common;
 using Torleren.Vellelia.General.Server.DataDelivery;
 using Torleren.Vellelia.General.Server.Exceptions;
 using Torleren.Common;
+using Torleren.Common.Globalization;
 
 namespace Torleren.Vellelia.Knowledge.Server.DataDelivery
 {
 	/// <summary>
 	/// Represents the data to be submitted for a KnowledgeReportingPoint Data Submission.
 	/// </summary>
-	public sealed class KnowledgeDataSubmission : ReportingPointDataSubmission
+	[Serializable]
+	public class KnowledgeDataSubmission : ReportingPointDataSubmission
 	{
 		#region Constructors
 
@@ -38,23 +41,51 @@ namespace Torleren.Vellelia.Knowledge.Server.DataDelivery
 			this.duration = duration;
 		}
 
+		public KnowledgeDataSubmission(DateTime timestamp, string objectId)
+			: base(timestamp, objectId)
+		{
+		}
+
+		public KnowledgeDataSubmission(string objectId)
+			: base(objectId)
+		{
+		}
+
 		#endregion
 
 		#region Properties
 
 		// Member variables
-		private TimeSpan duration;
+		private TimeSpan duration = TimeSpan.Zero;
 
 		/// <summary>
-		/// Gets the duration of the data sample.
+		/// Gets or sets the duration of the data sample; TimeSpan.Zero when it is never set.
 		/// </summary>
-		public TimeSpan Duration
+		public virtual TimeSpan Duration
 		{
 			// Read by the insert path and by ConvertToVelleliaRecord, which both store it as an Int32
 			// count of seconds.
 			get { return duration; }
+			set { duration = value; }
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Creates the header for the data submission.
+		/// </summary>
+		/// <param name="formatProvider">The value to use when translating to string.</param>
+		/// <returns>The header for the data submission.</returns>
+		protected override string CreateHeader(IFormatProvider formatProvider)
+		{
+			StringBuilder header = new StringBuilder(base.CreateHeader(formatProvider));
+
+			// The duration goes into the header after the base fields, so it always comes last.
+			header.Append(FormatNameValue("Duration", Duration, formatProvider));
+
+			// Converted with the invariant display format, so the header text does not depend on
+			// the server culture.
+			return Convert.ToString(header, DisplayFormatInfo.InvariantDisplayFormat);
+		}
 	}
 }

@@ -73,6 +73,23 @@ namespace Torleren.Vellelia.General.Server.DataDelivery
 		public ReportingPointDataSubmission(string objectId) : this(DateTime.UtcNow, objectId) { }
 
 		/// <summary>
+		/// A record of the named field values taken at sampleTime. A submission is stored at once
+		/// when it is processed, and no data cache is kept, so dataCacheTag, timeout and
+		/// throwOnTimeout change nothing. A null namedValues is left to the caller to refuse.
+		/// </summary>
+		public ReportingPointDataSubmission(string objectId, DateTime sampleTime, string dataCacheTag, int timeout, bool throwOnTimeout, IDictionary namedValues)
+			: this(sampleTime, objectId)
+		{
+			if (namedValues != null)
+			{
+				foreach (DictionaryEntry entry in namedValues)
+				{
+					values[entry.Key] = new DataSubmissionValue((string)entry.Key, entry.Value);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Gets the <see cref="DataSubmissionValue"/>s by field name.
 		/// </summary>
 		public IDictionary Values { get { return values; } }
